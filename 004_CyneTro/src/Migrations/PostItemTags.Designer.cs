@@ -1,0 +1,28 @@
+namespace CyneTro.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class PostItemTags : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(PostItemTags));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201703151256491_PostItemTags"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace ElnoLix.Utilities.Enums
+{
+    /// <summary>
+    /// Values start at 1, so a default of 0 matches neither action.
+    /// </summary>
+    public enum AttachmentActionTypes
+    {
+        [System.ComponentModel.DataAnnotations.Display(Name = "Upload File")]
+        [System.ComponentModel.Description("Upload File")]
+        UploadFile = 1,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Use Text")]
+        [System.ComponentModel.Description("Use Text")]
+        UseText = 2
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace ElnoLix.Utilities.Enums
+{
+    /// <summary>
+    /// Only NoShare is set to 1; the others follow as 2 and 3, so reordering changes them.
+    /// </summary>
+    public enum ShareTypes
+    {
+        NoShare = 1,
+        ShareWithTeam,
+        ShareWithOrganization
+    }
+}

@@ -1,0 +1,50 @@
+using ElnoLix.BL.Model;
+using ElnoLix.DL.Entities;
+using ElnoLix.PDF;
+using ElnoLix.Utilities;
+using ElnoLix.Utilities.Enums;
+using System;
+
+namespace ElnoLix.BL.Managers.API.PostRules.TriggerConditions
+{
+    /// <summary>
+    /// Class TimeCheck.
+    /// </summary>
+    /// <seealso cref="ElnoLix.BL.Managers.API.PostRules.TriggerConditions.IDocumentTriggerCheck" />
+    public class TimeCheck : IDocumentTriggerCheck
+    {
+        /// <summary>
+        /// Determines if the specified trigger condition is valid comparing with the specified document info.
+        /// </summary>
+        /// <param name="triggerCondition">The trigger condition.</param>
+        /// <param name="info">The information.</param>
+        /// <returns>System.Boolean.</returns>
+        public bool Check(TriggerConditionModel triggerCondition, PostItemProcessInfo info)
+        {
+            TimeSpan time;
+            // Text such as "14:30" parses to 14 h 30 m. Unparseable text is false for every
+            // operator.
+            if (!TimeSpan.TryParse(triggerCondition.Text, out time))
+                return false;
+
+            // Compared with the current UTC time of day, which carries sub-second ticks.
+            switch (triggerCondition.OperatorId)
+            {
+                case (int)ConditionOperatorType.Equal:
+                    return DateTime.UtcNow.TimeOfDay == time;
+                case (int)ConditionOperatorType.NotEqual:
+                    return DateTime.UtcNow.TimeOfDay != time;
+                case (int)ConditionOperatorType.GreaterThan:
+                    return DateTime.UtcNow.TimeOfDay > time;
+                case (int)ConditionOperatorType.GreaterThanEqual:
+                    return DateTime.UtcNow.TimeOfDay >= time;
+                case (int)ConditionOperatorType.LessThan:
+                    return DateTime.UtcNow.TimeOfDay < time;
+                case (int)ConditionOperatorType.LessThanEqual:
+                    return DateTime.UtcNow.TimeOfDay <= time;
+                default:
+                    return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using ElnoLix.BL.Model.API.Logging;
+using ElnoLix.DL;
+using ElnoLix.PDF;
+using ElnoLix.Utilities.Enums;
+using ElnoLix.Utilities.Helper;
+
+namespace ElnoLix.BL.Managers.API.Validation
+{
+    /// <summary>
+    /// Fails the document with the Dimension reason when the PDF helper rejects the page size. The
+    /// helper's message is passed on as the error text.
+    /// </summary>
+    public class DimensionValidator : BasePdfValidator
+    {
+        public DimensionValidator(PdfManipulator manipulator) : base(manipulator)
+        {
+        }
+
+        public override Model.PostItemError Validate(Model.PostItemProcessInfo documentInfo)
+        {
+            Model.PostItemError error = new Model.PostItemError();
+
+            if(!pdfManipulator.ValidateDimension(documentInfo.FilePath, out string message))
+            {
+                error.ErrorCode = (int)ReasonTypes.Dimension;
+                error.ErrorDescription = message;
+                return error;
+            }
+
+            return error;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using ElnoLix.Utilities.Enums;
+using System.ComponentModel.DataAnnotations;
+
+namespace ElnoLix.BL.Model
+{
+    /// <summary>
+    /// Editable copy of the CogsModel price bands, without CreatedDate.
+    /// </summary>
+    public class EditCogsModel
+    {
+        public int Id { get; set; }
+        public int MaxNumberSheets { get; set; }
+        public GoodsTypes GoodsType { get; set; }
+        public decimal Fixed { get; set; }
+        public decimal From1To249 { get; set; }
+        public decimal From250To499 { get; set; }
+        public decimal From500To749 { get; set; }
+        public decimal From750To999 { get; set; }
+        public decimal From1000To1999 { get; set; }
+        public decimal From2000To2499 { get; set; }
+        public decimal From2500To4999 { get; set; }
+        public decimal From5000To9999 { get; set; }
+        public decimal From10000To24999 { get; set; }
+        public decimal From25000 { get; set; }
+    }
+}

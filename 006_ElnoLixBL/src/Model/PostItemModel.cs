@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using ElnoLix.Utilities.Enums;
+
+namespace ElnoLix.BL.Model
+{
+    /// <summary>
+    /// A single posted item with its recipient, postcode parts, price breakdown and processing
+    /// state; RuleIDs starts empty, never null, after construction.
+    /// </summary>
+    public class PostItemModel : BaseModel
+    {
+        public PostItemModel()
+        {
+            RuleIDs = new List<int>();
+        }
+        #region Base properties
+
+        ///<summary>The unique reference no per document</summary>
+        public string UniqueNumberReference { get; set; }
+
+        ///<summary>The unique documentreference no per document</summary>
+        public string UniqueDocumentReference { get; set; }
+
+        /// <summary>
+        /// Extracted address is holded as recipient information
+        /// </summary>
+        public string Recipient { get; set; }
+
+        /// <summary>
+        /// Post item status which is nothing but audit status ID
+        /// </summary>
+        public int StatusId { get; set; }
+
+        #endregion Base properties
+
+        /// <summary>
+        /// PostItem addresss reference
+        /// </summary>
+        public string Reference { get; set; }
+
+        /// <summary>
+        /// Postcode is kept whole and also split into InCode and OutCode for sorting.
+        /// </summary>
+        public string PostCode { get; set; }
+
+        public string DeliveryPointSuffix { get; set; }
+
+        /// <summary>
+        /// Confidence score for the delivery point suffix; null when no score was given.
+        /// </summary>
+        public Double? DeliveryPointSuffixScore { get; set; }
+
+        public string InCode { get; set; }
+
+        public string OutCode { get; set; }
+
+        public string SSCResidue
+        {
+            get; set;
+        }
+
+        public string SSCDirect
+        {
+            get; set;
+        }
+
+        public DestinationCode? DestinationCode
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// PostItem address
+        /// </summary>
+        public string Address { get; set; }
+
+        /// <summary>
+        /// The batch that this post item belongs to
+        /// </summary>
+        public int PostBatchId { get; set; }
+
+        /// <summary>
+        /// The batch that this post item belongs to
+        /// </summary>
+        public virtual PostBatchModel PostBatch { get; set; }
+
+        public string PDFId { get; set; }
+
+        /// <summary>
+        /// Cost is stored next to its parts (postage, print, envelope, enclosure), so changing one
+        /// part does not update it.
+        /// </summary>
+        public decimal Cost { get; set; }
+
+        public decimal PostagePrice { get; set; }
+
+        public decimal PrintPrice { get; set; }
+
+        public decimal EnvelopePrice { get; set; }
+
+        public decimal EnclosurePrice { get; set; }
+
+        public int PageCount { get; set; }
+
+        /// <summary>
+        /// Weight is decimal so that weight bands can be matched exactly.
+        /// </summary>
+        public decimal Weight { get; set; }
+
+        /// <summary>
+        /// Number of pages the original document had
+        /// </summary>
+        public int OriginalPageCount { get; set; }
+
+        public string Reason { get; set; }
+
+        public string Error { get; set; }
+
+        public int? DocumentErrorTypeId { get; set; }
+
+        /// <summary>
+        /// Set with RecalledByUserProfile and ReCallDate when an item is recalled; null while it is
+        /// not recalled.
+        /// </summary>
+        public Guid? RecalledByUserProfileId { get; set; }
+
+        public virtual UserProfileModel RecalledByUserProfile { get; set; }
+
+        public DateTime? PostRoomDropOff { get; set; }
+
+        public DateTime? ReCallDate { get; set; }
+
+        public decimal AmountWithVAT { get; set; }
+
+        public DateTime EstDelivery { get; set; }
+
+        public DateTime? UploadToOpusTime { get; set; }
+
+        public string Tag { get; set; }
+
+        public string Envelope { get; set; }
+
+        public bool BreTag { get; set; }
+
+        public bool OfflineInsertTag { get; set; }
+
+        public string InsertTypeCode { get; set; }
+
+        public bool CustomStock { get; set; }
+
+        public bool Archived { get; set; }
+
+        public string InvoiceRef { get; set; }
+
+        /// <summary>
+        /// IDs of the document rules applied to this item.
+        /// </summary>
+        public IList<int> RuleIDs { get; set; }
+
+        /// <summary>
+        /// Minutes the item waits in the post tray; null uses no rule-set wait.
+        /// </summary>
+        public int? PostTrayWaitingTimeMin { get; set; }
+
+        public string CustomOuterName { get; set; }
+
+        public bool HasDRE { get; set; }
+
+        public bool IsEasyMailer { get; set; }
+
+        /// <summary>
+        /// MailmarkItemId generated by Opus
+        /// </summary>
+        public string MailmarkItemId { get; set; }
+
+        /// <summary>
+        /// Filesize in KB
+        /// </summary>
+        public double? FileSize
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// Set when the item was built from a data item; CreatedFromDataItem marks that origin.
+        /// </summary>
+        public int? DataItemId { get; set; }
+
+        public bool? CreatedFromDataItem { get; set; }
+    }
+}

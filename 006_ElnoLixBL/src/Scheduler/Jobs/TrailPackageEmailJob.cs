@@ -1,0 +1,97 @@
+using System;
+using System.Linq;
+using Elmah;
+using ElnoLix.BL.Loggers;
+using ElnoLix.BL.Managers;
+using ElnoLix.Utilities.Enums;
+using Quartz;
+
+namespace ElnoLix.BL.Scheduler.Jobs
+{
+    [DisallowConcurrentExecution]
+    public class TrailPackageEmailJob : IJob
+    {
+        private OrganisationManager organisationManager;
+        private CustomNotificationEmail customNotificationEmail;
+        private NLogLogger logger;
+        public TrailPackageEmailJob()
+        {
+            organisationManager = new OrganisationManager();
+            customNotificationEmail = new CustomNotificationEmail();
+            logger = new NLogLogger("joblog");
+        }
+        public void Execute(IJobExecutionContext context)
+        {
+            try
+            {
+                logger.LogInfo("start " + GetType().Name);
+                // Each threshold runs on its own; one failing organisation is logged and the rest
+                // still receive their email.
+                SendEmail(CustomNotificationEmailType.OneDaysLeft);
+                SendEmail(CustomNotificationEmailType.ThreeDaysLeft);
+                SendEmail(CustomNotificationEmailType.SevenDaysLeft);
+                logger.LogInfo("end " + GetType().Name);
+            }
+            catch (Exception ex)
+            {
+                Elmah.ErrorLog.GetDefault(null).Log(new Elmah.Error(ex));
+                logger.LogError(GetType().Name + " end with error - " + ex.Message);
+            }
+        }
+
+        private void SendEmail(CustomNotificationEmailType type)
+        {
+            switch (type)
+            {
+                case CustomNotificationEmailType.OneDaysLeft:
+                    // Only organisations whose trial has exactly this many days left are notified.
+                    var oneDayLeftOrgs = organisationManager.GetTrialOrganisations(1).ToList();
+                    foreach (var org in oneDayLeftOrgs)
+                    {
+                        try
+                        {
+                            customNotificationEmail.SendNotification(org, type);
+                        }
+                        catch (Exception ex)
+                        {
+                            Elmah.ErrorLog.GetDefault(null).Log(new Elmah.Error(ex));
+                            logger.LogError(GetType().Name + " end with error - " + ex.Message);
+                        }
+                    }
+                    break;
+                case CustomNotificationEmailType.ThreeDaysLeft:
+                    var threeDaysOrgs = organisationManager.GetTrialOrganisations(3).ToList();
+                    foreach (var org in threeDaysOrgs)
+                    {
+                        try
+                        {
+                            customNotificationEmail.SendNotification(org, type);
+                        }
+                        catch (Exception ex)
+                        {
+                            Elmah.ErrorLog.GetDefault(null).Log(new Elmah.Error(ex));
+                            logger.LogError(GetType().Name + " end with error - " + ex.Message);
+                        }
+                    }
+                    break;
+                case CustomNotificationEmailType.SevenDaysLeft:
+                    var sevenDaysOrgs = organisationManager.GetTrialOrganisations(7).ToList();
+                    foreach (var org in sevenDaysOrgs)
+                    {
+                        try
+                        {
+                            customNotificationEmail.SendNotification(org, type);
+                        }
+                        catch (Exception ex)
+                        {
+                            Elmah.ErrorLog.GetDefault(null).Log(new Elmah.Error(ex));
+                            logger.LogError(GetType().Name + " end with error - " + ex.Message);
+                        }
+                    }
+                    break;
+                default:
+                    break;
+            }
+        }
+    }
+}
