@@ -8,6 +8,9 @@ namespace ElnoLix.Utilities.Enums
     {
         Elnolix,
         Microsoft,
-        Google
+        Google,
+        None,
+        Credentials,
+        AzureAD
     }
 }

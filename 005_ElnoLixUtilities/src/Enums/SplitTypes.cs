@@ -38,6 +38,10 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("SMS")]
         [Display(Name = "SMS")]
-        SMS = 7
+        SMS = 7,
+
+        [Description("Merge and email")]
+        [Display(Name = "Merge and email")]
+        MergeAndEmail = 8
     }
 }
