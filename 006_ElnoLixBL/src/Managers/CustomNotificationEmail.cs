@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using ElnoLix.BL.Loggers;
 using ElnoLix.BL.Model;
-using ElnoLix.BL.Services;
 using ElnoLix.DL.Entities;
 using ElnoLix.Utilities.Enums;
 using ElnoLix.Utilities.Helper;

@@ -1,6 +1,5 @@
 using System.Configuration;
 using System.Data.Entity;
-using ElnoLix.BL.Managers.Addendums;
 using ElnoLix.BL.Managers.Contracts;
 using ElnoLix.DL;
 using ElnoLix.DL.Entities;

@@ -6,7 +6,7 @@ namespace ElnoLix.BL.Managers
     using DL.Entities;
     using Loggers;
     using Model;
-    using Utilities.Enums;
+    using ElnoLix.Utilities.Enums;
 
     /// <summary>
     /// Reads and edits stored email notification templates and lists the placeholder fields each

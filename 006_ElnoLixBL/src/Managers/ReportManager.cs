@@ -1,4 +1,3 @@
-using ElnoLix.BL.Helpers;
 using ElnoLix.BL.Loggers;
 using ElnoLix.BL.Managers.API;
 using ElnoLix.BL.Mapper;
@@ -6,7 +5,6 @@ using ElnoLix.BL.Model;
 using ElnoLix.DL;
 using ElnoLix.DL.Entities;
 using ElnoLix.Utilities;
-using ElnoLix.Utilities.Constants;
 using ElnoLix.Utilities.Enums;
 using ElnoLix.Utilities.Helper;
 using System;

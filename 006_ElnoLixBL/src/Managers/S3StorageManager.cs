@@ -6,7 +6,6 @@ using Amazon.S3.IO;
 using Amazon.S3.Model;
 using Amazon.S3.Transfer;
 using ElnoLix.BL.Loggers;
-using ElnoLix.BL.Localization;
 using ElnoLix.BL.Managers.Contracts;
 using ElnoLix.DL.Entities;
 using System;

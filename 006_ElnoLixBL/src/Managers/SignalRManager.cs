@@ -1,6 +1,5 @@
 using System.Data.Entity;
 using Microsoft.AspNet.SignalR.Client;
-using ElnoLix.BL.Resources.Strings;
 using ElnoLix.Utilities;
 
 namespace ElnoLix.BL.Managers

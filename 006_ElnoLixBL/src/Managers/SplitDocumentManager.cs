@@ -1,5 +1,4 @@
 using ElnoLix.BL.Loggers;
-using ElnoLix.BL.Resources.Strings;
 using ElnoLix.PDF;
 using System;
 using System.Collections.Generic;

@@ -1,13 +1,10 @@
 using AutoMapper;
 using Microsoft.AspNet.SignalR.Client;
-using ElnoLix.BL.Import;
 using ElnoLix.BL.Loggers;
 using ElnoLix.BL.Model;
-using ElnoLix.BL.Models;
 using ElnoLix.DL;
 using ElnoLix.DL.Entities;
 using ElnoLix.DL.Repositories;
-using ElnoLix.Utilities.Constants;
 using ElnoLix.Utilities.Enums;
 using ElnoLix.Utilities.Helper;
 using Stripe;
@@ -17,7 +14,6 @@ using System.Configuration;
 using System.Data.Entity;
 using System.Data.Entity.Core.Objects;
 using System.Linq;
-using ElnoLix.BL.Email;
 
 namespace ElnoLix.BL.Managers
 {

@@ -1,8 +1,6 @@
-using ElnoLix.BL.Model.API.Logging;
 using ElnoLix.DL;
 using ElnoLix.PDF;
 using ElnoLix.Utilities.Enums;
-using ElnoLix.Utilities.Response;
 using System.Linq;
 
 namespace ElnoLix.BL.Managers.API.Validation

@@ -1,4 +1,3 @@
-using ElnoLix.BL.Model.API.Logging;
 using ElnoLix.DL;
 using ElnoLix.PDF;
 using ElnoLix.Utilities.Enums;

@@ -1,0 +1,1 @@
+namespace ElnoLix.DL.Entities { }

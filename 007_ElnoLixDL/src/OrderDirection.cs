@@ -1,0 +1,8 @@
+namespace ElnoLix.DL
+{
+    public enum OrderDirection
+    {
+        Ascending,
+        Descending
+    }
+}

@@ -1,0 +1,1 @@
+namespace ElnoLix.PDF { public class X {} }
