@@ -311,7 +311,7 @@ namespace Elnolix.PdfDriver
                         if (!string.IsNullOrEmpty(postboxId))
                         {
                             uploadFileRequest.Add(new StringContent(postboxId), "PostboxId");
-                            uploadFileRequest.Add(new StringContent(((int)DocumentUploadMethod.Appinmsi).ToString()), "UploadMethod");
+                            uploadFileRequest.Add(new StringContent(((int)UploadMethodTypes.PostboxPrint).ToString()), "UploadMethod");
                         }
 
                         // The stream belongs to the content and is disposed with the multipart

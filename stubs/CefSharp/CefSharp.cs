@@ -77,9 +77,6 @@ namespace CefSharp.Wpf
 
         public void Reload() => Load(Address);
 
-        /// <summary>A page's console.log reaches the host through this.</summary>
-        public void RaiseConsoleMessage(string message) => ConsoleMessage?.Invoke(this, new ConsoleMessageEventArgs(message));
-
         IFrame IBrowser.MainFrame => this;
         string IFrame.Url => Address;
         bool IFrame.IsMain => true;

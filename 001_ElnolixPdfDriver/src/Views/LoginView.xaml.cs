@@ -1,11 +1,7 @@
 using Microsoft.Win32;
 using ElnoLix.CommonModels.Models;
 using ElnoLix.CommonModels.Results;
-using ElnoLix.CommonModels.ViewModel;
-using ElnoLix.Utilities.Cryptography;
 using ElnoLix.Utilities.Enums;
-using ElnoLix.Utilities.Helpers;
-using ElnoLix.Utilities.RequestServices;
 using Elnolix.PdfDriver.Common;
 using Elnolix.PdfDriver.ViewModels;
 using System;
