@@ -13,8 +13,6 @@ using ElnoLix.CommonModels.Results;
 using System.Net.Http.Headers;
 using ElnoLix.CommonModels.Extensions;
 using System.Windows.Forms;
-using CyneTro.Common;
-using ElnoLix.CommonModels.Common;
 
 namespace CyneTro.BL
 {

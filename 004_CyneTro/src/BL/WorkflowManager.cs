@@ -247,11 +247,11 @@ namespace CyneTro.BL
             };
         }
 
-        public ConfigurationModel GetConfigSettings()
+        public CyneTro.Models.ConfigurationModel GetConfigSettings()
         {
             var config = MemoryCacheProvider.Get<Configuration>("Configuration");
 
-            return new ConfigurationModel()
+            return new CyneTro.Models.ConfigurationModel()
             {
                 MaxNumberOfSheetDuplex = config.MaxNumberOfSheetDuplex,
                 MaxNumberOfSheetSimplex = config.MaxNumberOfSheetSimplex
@@ -577,7 +577,7 @@ namespace CyneTro.BL
             // copies it into the Invalid directory and leaves it out of the upload.
             if (IsDocumentAccepted(info.Extension) == false)
             {
-                processingFile.AppErrorType = ElnoLix.Utilities.Enums.ReasonTypes.InvalidFileFormat;
+                processingFile.AppErrorType = ElnoLix.Utilities.Enums.ReasonTypes.NotAcceptedDocumentType;
                 processingFile.Error = Errors.InvalidFileFormat;
                 processingFile.IsValid = false;
                 processingFile.FilePath = CopyToInvalid(info, documentPath);
@@ -588,7 +588,7 @@ namespace CyneTro.BL
 
             if (IsValidDocumentSize(info.Workflow.ServerData.SplitType, documentPath, out error) == false)
             {
-                processingFile.AppErrorType = ElnoLix.Utilities.Enums.ReasonTypes.InvalidFileSize;
+                processingFile.AppErrorType = ElnoLix.Utilities.Enums.ReasonTypes.NotAcceptedDocumentSize;
                 processingFile.Error = error;
                 processingFile.IsValid = false;
                 processingFile.FilePath = CopyToInvalid(info, documentPath);
@@ -802,7 +802,7 @@ namespace CyneTro.BL
         {
             error = string.Empty;
             var file = new FileInfo(path);
-            if (documentRecipientType == ElnoLix.Utilities.Enums.SplitTypes.OneRecipient)
+            if (documentRecipientType == ElnoLix.Utilities.Enums.SplitTypes.NoSplit)
             {
                 // 100 * 1024 * 1024 bytes. A file of exactly 104857600 bytes is rejected.
                 long size = 104857600;  // around 100M
@@ -858,13 +858,13 @@ namespace CyneTro.BL
         {
             switch (splitType)
             {
-                case ElnoLix.Utilities.Enums.SplitTypes.PageCount:
+                case ElnoLix.Utilities.Enums.SplitTypes.Page:
                     // A missing page count is shown as one page, so null gives "1 Pages", while an
                     // explicit 1 gives "Every page".
                     return splitPageCount == 1 ? "Every page" : $"{splitPageCount.GetValueOrDefault(1)} Pages";
                 case ElnoLix.Utilities.Enums.SplitTypes.Keyword:
                     return "Keyword";
-                case ElnoLix.Utilities.Enums.SplitTypes.OneRecipient:
+                case ElnoLix.Utilities.Enums.SplitTypes.NoSplit:
                 default:
                     return "(none)";
             }
@@ -874,13 +874,13 @@ namespace CyneTro.BL
         {
             switch (deliveryType)
             {
-                case ElnoLix.Utilities.Enums.PostageTypes.first:
+                case ElnoLix.Utilities.Enums.PostageTypes.FirstClass:
                     return "1st Class";
-                case ElnoLix.Utilities.Enums.PostageTypes.second:
+                case ElnoLix.Utilities.Enums.PostageTypes.SecondClass:
                     return "2nd Class";
-                case ElnoLix.Utilities.Enums.PostageTypes.priority:
+                case ElnoLix.Utilities.Enums.PostageTypes.Priority:
                     return "Priority";
-                case ElnoLix.Utilities.Enums.PostageTypes.eco:
+                case ElnoLix.Utilities.Enums.PostageTypes.Eco:
                     return "Eco";
                 // Unknown delivery types show as an empty cell rather than failing.
                 default:

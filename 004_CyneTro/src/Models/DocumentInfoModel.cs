@@ -1,6 +1,5 @@
 using System;
 using CyneTro.BL;
-using CyneTro.DAL;
 
 namespace CyneTro.Models
 {

@@ -1,5 +1,4 @@
 using ElnoLix.CommonModels.Results;
-using CyneTro.DAL;
 using System;
 
 namespace CyneTro.Models

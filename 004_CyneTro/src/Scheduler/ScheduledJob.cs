@@ -1,5 +1,4 @@
 using System.Security;
-using CyneTro.DAL;
 using CyneTro.Scheduler.Jobs;
 using Quartz;
 using Quartz.Impl;
@@ -15,10 +14,10 @@ namespace CyneTro.Scheduler
             ISchedulerFactory schedFact = new StdSchedulerFactory();
 
             // get a scheduler
-            IScheduler sched = schedFact.GetScheduler();
+            IScheduler sched = schedFact.GetScheduler().Result;
             // Jobs begin firing as soon as each ScheduleJob call below returns, because the
             // scheduler is already started.
-            sched.Start();
+            sched.Start().Wait();
 
 
             // The name and group together form the key, which must be unique within the scheduler.
@@ -101,12 +100,12 @@ namespace CyneTro.Scheduler
 
             // Each trigger's ForJob must name the job it is paired with here, or Quartz rejects
             // the pair.
-            sched.ScheduleJob(watchJob, watchJobTrigger);
-            sched.ScheduleJob(deleteJob, deleteJobTrigger);
-            sched.ScheduleJob(interruptionHandlingJob, interruptionHanlingJobTrigger);
-            sched.ScheduleJob(heartbeatJob, heartbeatTrigger);
-            sched.ScheduleJob(deleteLogsJob, deleteLogJobTrigger);
-            sched.ScheduleJob(tokenRefreshJob, tokenRefreshTrigger);
+            sched.ScheduleJob(watchJob, watchJobTrigger).Wait();
+            sched.ScheduleJob(deleteJob, deleteJobTrigger).Wait();
+            sched.ScheduleJob(interruptionHandlingJob, interruptionHanlingJobTrigger).Wait();
+            sched.ScheduleJob(heartbeatJob, heartbeatTrigger).Wait();
+            sched.ScheduleJob(deleteLogsJob, deleteLogJobTrigger).Wait();
+            sched.ScheduleJob(tokenRefreshJob, tokenRefreshTrigger).Wait();
 
         }
     }

@@ -51,25 +51,25 @@ namespace CyneTro.ViewModels
             // The record is saved first, and the folder is then made at the same path.
             var folderPath = PathHelper.GetFloderPath(CurrentUserEmail, Name);
 
-            WorkflowManager.Save(name: Name, splitPageCount: SplitNumber
+            WorkflowManager.Save(name: Name, splitCount: SplitNumber
                 , documentSideTypeId: DocumentSideTypeId, documentRecipientTypeId: DocumentRecipientTypeId,
                 deliveryTypeId: DeliveryTypeId, printTypeId: PrintTypeId, folderPath: folderPath, CurrentUserProfileId,
                 tag: Tag);
 
             string message;
-            FolderManager.CreateFolder(folderPath: folderPath, out message);
+            FolderManager.CreateFolder(path: folderPath, out message);
 
             // Putting the email in the link name keeps shortcuts of same-named folders from
             // different accounts apart on the desktop.
             var linkName = $"{Name} {CurrentUserEmail}";
             if (CreateShortCut)
             {
-                FolderManager.CreateShortCutOfFolderOnDesktop(folderPath: folderPath, linkName: linkName);
+                FolderManager.CreateShortCutOfFolderOnDesktop(path: folderPath, name: linkName);
             }
 
             if (OpenFolder)
             {
-                FolderManager.OpenFolder(folderPath: folderPath);
+                FolderManager.OpenFolder(path: folderPath);
             }
 
             var customizationManager = new CustomizationManager();

@@ -88,10 +88,10 @@ namespace CyneTro.ViewModels
                 // RenameFolder returns this exact text only when the old folder is missing. In
                 // that case the folder is made at the new path, so the saved record points at a
                 // folder that exists.
-                FolderManager.CreateFolder(folderPath: newNameFolderPath, out message);
+                FolderManager.CreateFolder(path: newNameFolderPath, out message);
             }
 
-            WorkflowManager.Edit(id: id, name: Name, splitPageCount: SplitNumber
+            WorkflowManager.Edit(id: id, name: Name, splitCount: SplitNumber
                 , documentSideTypeId: DocumentSideTypeId, documentRecipientTypeId: DocumentRecipientTypeId
                 , deliveryTypeId: DeliveryTypeId, printTypeId: PrintTypeId
                 , folderPath: newNameFolderPath, CurrentUserProfileId, tag: Tag);
@@ -99,18 +99,18 @@ namespace CyneTro.ViewModels
             var linkName = $"{Name} {CurrentUserEmail}";
             if (CreateShortCut)
             {
-                FolderManager.CreateShortCutOfFolderOnDesktop(folderPath:newNameFolderPath, linkName: linkName);
+                FolderManager.CreateShortCutOfFolderOnDesktop(path: newNameFolderPath, name: linkName);
             }
 
             if (OpenFolder)
             {
-                FolderManager.OpenFolder(folderPath: newNameFolderPath);
+                FolderManager.OpenFolder(path: newNameFolderPath);
             }
 
             var customizationManager = new CustomizationManager();
             // Moves the customization keys from the old folder name to the new one. This runs
             // after the record has been edited.
-            customizationManager.EditKeyValuesForOldPostboxFolder(newFolderName: Name, oldFolderName: oldName, identityCurrentUserEmail: Identity.CurrentUserEmail);
+            customizationManager.EditKeyValuesForOldPostboxFolder(newname: Name, oldname: oldName, email: Identity.CurrentUserEmail);
 
 
             this.BackToList();

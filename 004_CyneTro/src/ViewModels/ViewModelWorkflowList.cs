@@ -91,7 +91,7 @@ namespace CyneTro.ViewModels
             {
                 // Deletes the folder first, then the record, the shortcut and the customization
                 // keys, and finally reloads the list.
-                folderManager.DeleteFolder(folderPath: folderPath, message: out message);
+                folderManager.DeleteFolder(path: folderPath, error: out message);
 
                 workflowManager.Delete(CurrentUserProfileId, wfModel.Name);
                 workflowManager.DeleteShortcut(wfModel.Name, CurrentUserEmail);

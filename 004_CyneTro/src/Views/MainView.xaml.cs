@@ -1,5 +1,4 @@
 using log4net;
-using ElnoLix.CommonModels.Identity.Requests;
 using CyneTro.BL;
 using CyneTro.Loading;
 using CyneTro.Properties;

@@ -1,14 +1,5 @@
-using ElnoLix.LogManagement;
-using CyneTro.Controls;
-using CyneTro.Identity;
 using CyneTro.Loading;
-using CyneTro.Loading.Animations;
 using CyneTro.MemoryCacheProviders;
-using CyneTro.Models.Contents;
-using CyneTro.Models.Enums.Stores;
-using CyneTro.Models.Transactions;
-using CyneTro.Models.Workflow;
-using CyneTro.Services;
 using CyneTro.Utilities;
 using Quartz;
 using System;

@@ -1,5 +1,6 @@
 using Quartz;
 using System;
+using System.Threading.Tasks;
 using log4net;
 using CyneTro.BL;
 
@@ -19,7 +20,7 @@ namespace CyneTro.Scheduler.Jobs
         /// This method executes task in given time
         /// </summary>
         /// <param name="context"></param>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             // Errors are only logged, and the next scheduled run simply tries again.
             try
@@ -31,6 +32,7 @@ namespace CyneTro.Scheduler.Jobs
             {
                 logger.Error("Something went wrong when trying to delete old files.", ex);
             }
+            return Task.CompletedTask;
         }
     }
 }

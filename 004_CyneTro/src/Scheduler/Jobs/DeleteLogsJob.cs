@@ -4,6 +4,7 @@ using log4net.Config;
 using ElnoLix.Utilities.Logs;
 using Quartz;
 using System;
+using System.Threading.Tasks;
 using System.Linq;
 
 namespace CyneTro.Scheduler.Jobs
@@ -13,7 +14,7 @@ namespace CyneTro.Scheduler.Jobs
         public DeleteLogsJob() : base(typeof(DeleteLogsJob))
         {
         }
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -46,6 +47,7 @@ namespace CyneTro.Scheduler.Jobs
                 // The error is logged and swallowed so no exception reaches Quartz from this job.
                 logger.Error($"Something went wrong when trying to clean old log files.", ex);
             }
+            return Task.CompletedTask;
         }
     }
 }

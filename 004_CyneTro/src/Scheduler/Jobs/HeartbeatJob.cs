@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using CyneTro.BL;
 using Quartz;
 
@@ -20,7 +21,7 @@ namespace CyneTro.Scheduler.Jobs
         /// This method excutes task in given time
         /// </summary>
         /// <param name="context"></param>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -33,6 +34,7 @@ namespace CyneTro.Scheduler.Jobs
                 // after a failure.
                 logger.Error("Something went wrong when trying to ping.", ex);
             }
+            return Task.CompletedTask;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using CyneTro.BL;
 using Quartz;
 
@@ -21,7 +22,7 @@ namespace CyneTro.Scheduler.Jobs
         /// This method excutes task in given time
         /// </summary>
         /// <param name="context"></param>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -38,6 +39,7 @@ namespace CyneTro.Scheduler.Jobs
                 // from this id.
                 Setting.UnderProcessLeftBatchId = null;
             }
+            return Task.CompletedTask;
         }
     }
 }

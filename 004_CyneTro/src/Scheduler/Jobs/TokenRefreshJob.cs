@@ -1,6 +1,7 @@
 using CyneTro.BL;
 using Quartz;
 using System;
+using System.Threading.Tasks;
 
 namespace CyneTro.Scheduler.Jobs
 {
@@ -12,7 +13,7 @@ namespace CyneTro.Scheduler.Jobs
     {
         public TokenRefreshJob() : base(typeof(TokenRefreshJob)) { }
 
-        public async void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             try
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using CyneTro.BL;
 using Quartz;
 
@@ -22,7 +23,7 @@ namespace CyneTro.Scheduler.Jobs
         /// processed and sent over the postal api.
         /// </summary>
         /// <param name="context"></param>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -36,6 +37,7 @@ namespace CyneTro.Scheduler.Jobs
                 // job clears, so the next scan does not start from this id.
                 Setting.UnderProcessBatchId = null;
             }
+            return Task.CompletedTask;
         }
     }
 }
