@@ -8,6 +8,7 @@ namespace ElnoLix.Utilities.Enums
         [System.ComponentModel.Description("Top up")]
         TopUp = 1,
         [System.ComponentModel.Description("Credit")]
-        Credit = 2
+        Credit = 2,
+        Individual = 3
     }
 }

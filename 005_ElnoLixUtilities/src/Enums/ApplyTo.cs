@@ -17,7 +17,11 @@ namespace ElnoLix.Utilities.Enums
         Departments = 3,
         [System.ComponentModel.DataAnnotations.Display(Name = "Teams")]
         [System.ComponentModel.Description("Teams")]
-        Teams = 4
-
+        Teams = 4,
+        EntireOrganization = All,
+        Org = All,
+        SpecificUsers = Some,
+        Individual = Some,
+        Department = Departments
     }
 }

@@ -10,7 +10,8 @@ namespace ElnoLix.Utilities.Enums
         UploadFile = 1,
         [System.ComponentModel.DataAnnotations.Display(Name = "Use Text")]
         [System.ComponentModel.Description("Use Text")]
-        UseText = 2
-
+        UseText = 2,
+        PostAttachment = 3,
+        PostAttachmentList = 4
     }
 }

@@ -20,6 +20,9 @@ namespace ElnoLix.Utilities.Enums
         CutFinished = 11,
         FulfillStarted = 12,
         FulfillFinished = 13,
-        Failed = 14
+        Failed = 14,
+        Waiting = 15,
+        NoItemsFound = 16,
+        Processed = 17
     }
 }

@@ -10,6 +10,8 @@ namespace ElnoLix.Utilities.Enums
         [Description("1st Class"), Display(Name = "1st Class")]
         FirstClass = 1,
         [Description("2nd Class"), Display(Name = "2nd Class")]
-        SecondClass = 2
+        SecondClass = 2,
+        Print = 3,
+        DataCenter = 4
     }
 }

@@ -24,6 +24,11 @@ namespace ElnoLix.Utilities.Enums
         [Description("The split item is uploaded to S3")]
         UploadedToS3 = 5,
         [Description("The item could not be split")]
-        Failed = 6
+        Failed = 6,
+        SplitPending = NotStarted,
+        SplitStarted = SplitInProgress,
+        SplitProcessed = SplitCompleted,
+        Error = Failed,
+        SplitReceived = 7
     }
 }

@@ -27,5 +27,9 @@ namespace ElnoLix.Utilities.Enums
         [Display(Name = "PBID")]
         [Description("PBID")]
         PBID = 5,
+        ReferenceHash = 6,
+        ReferenceValue = 7,
+        Tag = 8,
+        User = 9
     }
 }

@@ -14,6 +14,8 @@ namespace ElnoLix.Utilities.Enums
 
         [Display(Name = "OR")]
         [Description("OR")]
-        OR = 2
+        OR = 2,
+        And = AND,
+        Or = OR
     }
 }

@@ -15,6 +15,9 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("Failed")]
         Failed = 3,
-
+        New = Pending,
+        Completed = Processed,
+        InProcessing = 4,
+        Recall = 5
     }
 }

@@ -14,6 +14,7 @@ namespace ElnoLix.Utilities.Enums
 
         [Display(Name = "Match Identifier")]
         [Description("Match Identifier")]
-        MatchIdentifier = 2
+        MatchIdentifier = 2,
+        SecondaryFirst = 3
     }
 }

@@ -21,6 +21,9 @@ namespace ElnoLix.Utilities.Enums
         Critical,
         [Colour("green")]
         [Description("Success")]
-        Success
+        Success,
+        Cost = 5,
+        TopUpBalance = 6,
+        Notification = Information
     }
 }

@@ -25,6 +25,7 @@ namespace ElnoLix.Utilities.Enums
         [Display(Name = "Charity Plus")]
         CharityPlus = 10,
         [Display(Name = "IP Freely")]
-        IPFreely = 11
+        IPFreely = 11,
+        Standard = 12
     }
 }

@@ -30,6 +30,7 @@ namespace ElnoLix.Utilities.Enums
         /// </summary>
         [Display(Name = "30 days")]
         [Description("30 days")]
-        ТhirtyDays = 5
+        ТhirtyDays = 5,
+        Monthly = 6
     }
 }

@@ -46,5 +46,21 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("For Approval")]
         ForApproval,
+        All = AllItems,
+        Fail = Failed,
+        Error = 12,
+        ErrorRoom = 13,
+        InProcess = 14,
+        ProcessComplete = 15,
+        QAComplete = 16,
+        RejectedInsufficientFunds = 17,
+        Submitted = 18,
+        UndeliverableAsAddressed = 19,
+        AwaitingPreviewApproval = 20,
+        Delivered = 21,
+        DropOffing = 22,
+        Validating = 23,
+        Validated = 24,
+        QualityCheckFailed = 25
     }
 }

@@ -14,6 +14,7 @@ namespace ElnoLix.Utilities.Enums
 
         [Display(Name = "Colour")]
         [Description("Colour")]
-        Color = 2
+        Color = 2,
+        Black = Mono
     }
 }

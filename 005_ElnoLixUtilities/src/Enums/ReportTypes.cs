@@ -18,5 +18,6 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("Email Item Report")]
         EmailItemReport = 11,
+        PostItemDaily = PostItemDailyAuto
     }
 }

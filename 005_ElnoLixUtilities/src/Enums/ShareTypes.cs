@@ -7,6 +7,10 @@ namespace ElnoLix.Utilities.Enums
     {
         NoShare = 1,
         ShareWithTeam,
-        ShareWithOrganization
+        ShareWithOrganization,
+        Group = ShareWithTeam,
+        Inbound = 4,
+        ShareCase = 5,
+        ShareInbound = 6
     }
 }

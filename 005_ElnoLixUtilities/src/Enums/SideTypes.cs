@@ -16,5 +16,7 @@ namespace ElnoLix.Utilities.Enums
         [Description("Double-sided")]
         [Display(Name = "Double-sided")]
         DoubleSided = 2,
+        Simplex = SingleSided,
+        Duplex = DoubleSided
     }
 }

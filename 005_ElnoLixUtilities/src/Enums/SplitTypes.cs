@@ -42,6 +42,9 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("Merge and email")]
         [Display(Name = "Merge and email")]
-        MergeAndEmail = 8
+        MergeAndEmail = 8,
+        BAU = NoSplit,
+        SpecificPage = Page,
+        DynamicBarcode = 9
     }
 }

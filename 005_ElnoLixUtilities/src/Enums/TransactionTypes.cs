@@ -29,6 +29,13 @@ namespace ElnoLix.Utilities.Enums
         /// The label reads Email charges while the name says EmailExpense.
         /// </summary>
         [Description("Email charges")]
-        EmailExpense = 7
+        EmailExpense = 7,
+        Topup = TopUp,
+        DeductBalance = Deduction,
+        UploadDocument = PostExpense,
+        AccountBalanceGiven = 8,
+        AccountBalanceTaken = 9,
+        Debit = 10,
+        Payment = 11
     }
 }

@@ -46,6 +46,11 @@ namespace ElnoLix.Utilities.Enums
         /// should not compare roles by size of value.
         /// </summary>
         [Description("Internal Administrator")]
-        InternalAdministrator = 12
+        InternalAdministrator = 12,
+        SystemAdmin = SystemAdministrator,
+        Admin = Administrator,
+        ReadOnlySystemAdmin = 13,
+        Auditor = 14,
+        Representative = 15
     }
 }

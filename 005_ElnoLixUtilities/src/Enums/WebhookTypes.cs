@@ -5,6 +5,7 @@ namespace ElnoLix.Utilities.Enums
     /// </summary>
     public enum WebhookTypes
     {
-        PostItem = 1
+        PostItem = 1,
+        PostItemProductionStatus = 2
     }
 }

@@ -1,0 +1,50 @@
+using System.ComponentModel;
+
+namespace ElnoLix.Utilities.Enums
+{
+    /// <summary>
+    /// Status of a document submission, in the order it passes through them: callers compare
+    /// with &lt;= and &gt;=, so the numbers keep this order.
+    /// </summary>
+    public enum DocumentSubmissionStatusTypes
+    {
+        Submitted = 1,
+        Received = 2,
+        Uploading = 3,
+        Uploaded = 4,
+        PreFlightProcessQueued = 5,
+        Initializing = 6,
+        PreFlightProcessingItems = 7,
+        Preflighting = 8,
+        PreflightingMerge = 9,
+        ProcessingMerge = 10,
+        PossibleMerge = 11,
+        Processing = 12,
+        PreflightedInfo = 13,
+        PreflightingCompleted = 14,
+        ProcessingItems = 15,
+        Processed = 16,
+        ProcessedSuccessfully = 17,
+        Cancelling = 18,
+        Cancelled = 19
+    }
+
+    /// <summary>
+    /// The same submission statuses under the names the post listings use.
+    /// </summary>
+    public enum DocumentSubmissionStatusType
+    {
+        ReceivedFromService = DocumentSubmissionStatusTypes.Submitted,
+        ReceivedFromSubmissionsApi = DocumentSubmissionStatusTypes.Received,
+        PROCESSING = DocumentSubmissionStatusTypes.Processing
+    }
+
+    /// <summary>
+    /// The submission statuses the split check waits on.
+    /// </summary>
+    public enum DocumentSubmissionStates
+    {
+        Splitting = DocumentSubmissionStatusTypes.Processing,
+        ProcessingCanceled = DocumentSubmissionStatusTypes.Cancelled
+    }
+}

@@ -1,0 +1,40 @@
+using System.ComponentModel;
+
+namespace ElnoLix.Utilities.Enums
+{
+    /// <summary>
+    /// Kind of document in a post batch (DocumentTypeId).
+    /// </summary>
+    public enum DocumentTypes
+    {
+        [Description("Postcard")]
+        Postcard = 1,
+        [Description("Tri-fold")]
+        TriFold = 2,
+        [Description("Letter")]
+        Letter = 3,
+        [Description("Mixed")]
+        Mixed = 4,
+        [Description("Email")]
+        Email = 5,
+        [Description("Text message")]
+        TextMessage = 6
+    }
+
+    /// <summary>
+    /// Notification type ids after those of <see cref="NotificationTypes"/>.
+    /// </summary>
+    public enum NotificationType
+    {
+        [Description("Cost")]
+        Cost = NotificationTypes.Cost
+    }
+
+    /// <summary>
+    /// Outcome of an address check.
+    /// </summary>
+    public enum AddressVerifyType
+    {
+        NoMatch = 1
+    }
+}
