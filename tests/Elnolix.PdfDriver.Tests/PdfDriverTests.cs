@@ -32,6 +32,8 @@ namespace Elnolix.PdfDriver.Tests
             // to find postbox.ini: running this assembly's empty Main makes it the entry assembly.
             if (Assembly.GetEntryAssembly() == null)
                 AppDomain.CurrentDomain.ExecuteAssembly(typeof(ApiFixture).Assembly.Location);
+            // token.txt lies under the user's name: a name of its own keeps it apart from CyneTro's tests.
+            Environment.SetEnvironmentVariable("USER", "pdfdriver-tests");
             ini = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "postbox.ini");
             Directory.CreateDirectory(Folder);
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -51,7 +53,7 @@ namespace Elnolix.PdfDriver.Tests
             Server.Dispose();
             Directory.Delete(Folder, true);
             File.Delete(ini);
-            File.Delete(TokenManager.TokenFilePath);
+            Directory.Delete(Path.GetDirectoryName(TokenManager.TokenFilePath), true);
         }
     }
 
