@@ -1,1 +1,0 @@
-namespace ElnoLix.PDF { public class X {} }
