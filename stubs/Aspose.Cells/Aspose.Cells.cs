@@ -18,7 +18,7 @@ namespace Aspose.Cells
             {
                 package = new ExcelPackage();
                 package.Workbook.Worksheets.Add(Path.GetFileNameWithoutExtension(fileName))
-                    .Cells["A1"].LoadFromText(File.ReadAllText(fileName), new ExcelTextFormat { TextQualifier = '"' });
+                    .Cells["A1"].LoadFromText(File.ReadAllText(fileName).Replace("\r\n", "\n").Replace("\n", "\r\n"), new ExcelTextFormat { TextQualifier = '"' });
             }
             else
             {
