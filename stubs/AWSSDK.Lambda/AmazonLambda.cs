@@ -71,14 +71,12 @@ namespace Amazon.Lambda.Model
         public string FunctionName { get; set; }
         public InvocationType InvocationType { get; set; }
         public string Payload { get; set; }
-        public string Qualifier { get; set; }
     }
 
     public class InvokeResponse
     {
         public int StatusCode { get; set; }
         public string ExecutedVersion { get; set; }
-        public string FunctionError { get; set; }
         public MemoryStream Payload { get; set; }
     }
 }

@@ -39,22 +39,15 @@ namespace Aspose.Cells
             this.sheets = sheets;
         }
 
-        public int Count => sheets.Count;
-
         public Worksheet this[int index] => sheets[index];
-
-        public Worksheet this[string name] => sheets.FirstOrDefault(s => s.Name == name);
     }
 
     public class Worksheet
     {
         internal Worksheet(ExcelWorksheet sheet)
         {
-            Name = sheet.Name;
             Cells = new Cells(sheet);
         }
-
-        public string Name { get; }
 
         public Cells Cells { get; }
     }
@@ -82,8 +75,6 @@ namespace Aspose.Cells
 
         /// <summary>Index of the last row holding a value, -1 for an empty sheet.</summary>
         public int MaxDataRow => Filled.Select(c => c.Start.Row - 1).DefaultIfEmpty(-1).Max();
-
-        public int MaxDataColumn => Filled.Select(c => c.Start.Column - 1).DefaultIfEmpty(-1).Max();
 
         public Cell this[int row, int column] => new Cell(sheet.Cells[row + 1, column + 1]);
 

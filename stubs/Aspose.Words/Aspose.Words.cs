@@ -41,7 +41,6 @@ namespace Aspose.Words
         public virtual NodeType NodeType => NodeType.Any;
         public CompositeNode ParentNode => Element.Parent == null ? null : new CompositeNode(Document, Element.Parent);
         public Node NextSibling => Wrap(Document, Element.NextSibling());
-        public Node PreviousSibling => Wrap(Document, Element.PreviousSibling());
 
         public virtual string GetText() => TextOf(Element);
 
@@ -80,12 +79,6 @@ namespace Aspose.Words
         public Node InsertAfter(Node newChild, Node refChild)
         {
             Element.InsertAfter(newChild.Element, refChild.Element);
-            return newChild;
-        }
-
-        public Node InsertBefore(Node newChild, Node refChild)
-        {
-            Element.InsertBefore(newChild.Element, refChild.Element);
             return newChild;
         }
     }
@@ -195,8 +188,6 @@ namespace Aspose.Words
         {
             this.document = document;
         }
-
-        public string Text => document.GetText();
 
         /// <summary>
         /// Replaces each occurrence of the text; a callback sees each match first and may replace it itself (Skip) or

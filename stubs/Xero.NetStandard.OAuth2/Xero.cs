@@ -50,12 +50,9 @@ namespace Xero.NetStandard.OAuth2.Models
 {
     public class Tenant
     {
-        public Guid id { get; set; }
         public Guid TenantId { get; set; }
         public string TenantType { get; set; }
         public string TenantName { get; set; }
-        public DateTime? CreatedDateUtc { get; set; }
-        public DateTime? UpdatedDateUtc { get; set; }
     }
 }
 
@@ -97,7 +94,7 @@ namespace Xero.NetStandard.OAuth2.Client
                     var id = Guid.NewGuid();
                     Connections[configuration.ClientId ?? ""] = new List<Tenant>
                     {
-                        new Tenant { id = Guid.NewGuid(), TenantId = id, TenantType = "ORGANISATION", TenantName = "Organisation " + id.ToString("N").Substring(0, 8), CreatedDateUtc = DateTime.UtcNow }
+                        new Tenant { TenantId = id, TenantType = "ORGANISATION", TenantName = "Organisation " + id.ToString("N").Substring(0, 8) }
                     };
                 }
             return Task.FromResult(NewToken());
@@ -264,7 +261,6 @@ namespace Xero.NetStandard.OAuth2.Model.Accounting
         public Guid? ContactID { get; set; }
         public string Name { get; set; }
         public string AccountNumber { get; set; }
-        public string EmailAddress { get; set; }
     }
 
     public class Contacts
