@@ -1,4 +1,4 @@
-using Glimpse.Core.Extensions;
+using ElnoLix.Utilities.Helper;
 using ElnoLix.DL.Entities;
 using ElnoLix.Utilities.Enums;
 using System.Collections.Generic;
