@@ -1,5 +1,6 @@
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
+using PdfSharp.Pdf.Advanced;
 using PdfSharp.Pdf.Content;
 using PdfSharp.Pdf.Content.Objects;
 using PdfSharp.Pdf.IO;
@@ -8,6 +9,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text;
 using ZXing;
 using static ElnoLix.PDF.Pdf;
 
@@ -41,9 +43,55 @@ namespace ElnoLix.PDF
         public bool Flatten(string path, out string error)
         {
             error = string.Empty;
-            // A document without form fields is flat already.
-            try { Edit(path, d => { if (d.Internals.Catalog.Elements.ContainsKey("/AcroForm")) d.Flatten(); }); return true; }
+            try { Edit(path, FlattenAnnotations); return true; }
             catch (Exception ex) { error = ex.Message; return false; }
+        }
+
+        /// <summary>
+        /// Draws each annotation's normal appearance (form fields' widgets among them) into its
+        /// page's content at the annotation's rectangle and removes the annotation; the form goes.
+        /// </summary>
+        private static void FlattenAnnotations(PdfDocument document)
+        {
+            foreach (var page in document.Pages)
+            {
+                var annotations = page.Elements.GetArray("/Annots");
+                if (annotations == null) continue;
+                var drawn = new StringBuilder();
+                var kept = new PdfArray(document);
+                foreach (var item in annotations.Elements)
+                {
+                    var annotation = (item is PdfReference reference ? reference.Value : item) as PdfDictionary;
+                    var appearance = Appearance(annotation);
+                    var rect = annotation?.Elements.GetArray("/Rect");
+                    if (appearance == null || rect == null) { kept.Elements.Add(item); continue; }
+                    if (appearance.Reference == null) document.Internals.AddObject(appearance);
+                    var box = appearance.Elements.GetArray("/BBox") ?? rect;
+                    double left = Math.Min(rect.Elements.GetReal(0), rect.Elements.GetReal(2)), bottom = Math.Min(rect.Elements.GetReal(1), rect.Elements.GetReal(3));
+                    double boxLeft = Math.Min(box.Elements.GetReal(0), box.Elements.GetReal(2)), boxBottom = Math.Min(box.Elements.GetReal(1), box.Elements.GetReal(3));
+                    double sx = Math.Abs(rect.Elements.GetReal(2) - rect.Elements.GetReal(0)) / Math.Max(1e-6, Math.Abs(box.Elements.GetReal(2) - box.Elements.GetReal(0)));
+                    double sy = Math.Abs(rect.Elements.GetReal(3) - rect.Elements.GetReal(1)) / Math.Max(1e-6, Math.Abs(box.Elements.GetReal(3) - box.Elements.GetReal(1)));
+                    var xobjects = page.Resources.Elements.GetDictionary("/XObject");
+                    if (xobjects == null) page.Resources.Elements["/XObject"] = xobjects = new PdfDictionary(document);
+                    var name = "/Flat" + appearance.Reference.ObjectNumber;
+                    xobjects.Elements[name] = appearance.Reference;
+                    drawn.Append(FormattableString.Invariant($"q {sx} 0 0 {sy} {left - boxLeft * sx} {bottom - boxBottom * sy} cm {name} Do Q\n"));
+                }
+                if (drawn.Length == 0) continue;
+                page.Elements["/Annots"] = kept;
+                var content = ContentReader.ReadContent(page).ToContent();
+                page.Contents.ReplaceContent(ContentReader.ReadContent(Encoding.ASCII.GetBytes("q\n").Concat(content).Concat(Encoding.ASCII.GetBytes("\nQ\n" + drawn)).ToArray()));
+            }
+            document.Internals.Catalog.Elements.Remove("/AcroForm");
+        }
+
+        /// <summary>The normal appearance stream; for a field with states (a check box) the one its /AS names.</summary>
+        private static PdfDictionary Appearance(PdfDictionary annotation)
+        {
+            var normal = annotation?.Elements.GetDictionary("/AP")?.Elements.GetDictionary("/N");
+            if (normal == null || normal.Stream != null) return normal;
+            var state = annotation.Elements.GetName("/AS");
+            return string.IsNullOrEmpty(state) ? null : normal.Elements.GetDictionary(state);
         }
 
         public bool ValidateDimension(string path, out string message)

@@ -199,11 +199,37 @@ namespace ElnoLix.PDF.Tests
         }
 
         [Fact]
-        public void FlatteningKeepsTheDocumentAndReportsAnUnreadableOne()
+        public void FormFieldsAreFlattenedIntoThePage()
         {
-            var path = Make("Form");
+            var path = Make((string)null);
+            using (var document = PdfSharp.Pdf.IO.PdfReader.Open(path, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify))
+            {
+                // A text field whose appearance shows its value in Helvetica.
+                PdfDictionary Dictionary(params (string Key, PdfItem Value)[] entries)
+                {
+                    var d = new PdfDictionary(document);
+                    foreach (var e in entries) d.Elements[e.Key] = e.Value;
+                    return d;
+                }
+                PdfArray Numbers(params int[] n) => new PdfArray(document, n.Select(i => (PdfItem)new PdfInteger(i)).ToArray());
+                var font = Dictionary(("/Type", new PdfName("/Font")), ("/Subtype", new PdfName("/Type1")), ("/BaseFont", new PdfName("/Helvetica")));
+                var appearance = Dictionary(("/Type", new PdfName("/XObject")), ("/Subtype", new PdfName("/Form")), ("/BBox", Numbers(0, 0, 200, 20)),
+                    ("/Resources", Dictionary(("/Font", Dictionary(("/Helv", font))))));
+                appearance.CreateStream(System.Text.Encoding.ASCII.GetBytes("BT /Helv 12 Tf 2 5 Td (FILLED VALUE) Tj ET"));
+                document.Internals.AddObject(appearance);
+                var field = Dictionary(("/Type", new PdfName("/Annot")), ("/Subtype", new PdfName("/Widget")), ("/FT", new PdfName("/Tx")), ("/T", new PdfString("name")),
+                    ("/Rect", Numbers(100, 700, 300, 720)), ("/AP", Dictionary(("/N", appearance.Reference))));
+                document.Internals.AddObject(field);
+                document.Pages[0].Elements["/Annots"] = new PdfArray(document, field.Reference);
+                document.Internals.Catalog.Elements["/AcroForm"] = Dictionary(("/Fields", new PdfArray(document, field.Reference)));
+                document.Save(path);
+            }
+            Assert.Equal(string.Empty, Text(path));
+
             Assert.True(pdf.Flatten(path, out var error));
-            Assert.Equal("Form", Text(path));
+            Assert.Equal("FILLED VALUE", pdf.GetBox(path, 1, 30, 40, 80, 15));
+            using (var read = UglyToad.PdfPig.PdfDocument.Open(path))
+                Assert.Empty(read.GetPage(1).ExperimentalAccess.GetAnnotations());
             File.WriteAllText(path, "not a pdf");
             Assert.False(pdf.Flatten(path, out error));
             Assert.NotEmpty(error);
