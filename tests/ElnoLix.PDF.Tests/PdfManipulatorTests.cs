@@ -75,6 +75,11 @@ namespace ElnoLix.PDF.Tests
 
             pdf.RepositionAddress(path, new List<string> { "Mr A Smith", "1 High Street" }, true, 10, 40, 100, 40, 15, 15, 90, 30, 20, 45, 80, 30, false);
             Assert.Equal("Mr A Smith\n1 High Street", pdf.GetBox(path, 1, 20, 45, 80, 30));
+
+            var coverLetter = Make((string)null);
+            Assert.True(pdf.CopyAddressArea(path, coverLetter, 20m, 45m, 30m, 80m, 10, 140, 100, 40, 20, 150, 30, 80));
+            Assert.Equal("Mr A Smith\n1 High Street", pdf.GetBox(coverLetter, 1, 15, 145, 90, 35));
+            Assert.False(pdf.CopyAddressArea(path, coverLetter, 100m, 200m, 30m, 80m, 10, 140, 100, 40, 20, 150, 30, 80));
         }
 
         [Fact]
