@@ -23,6 +23,6 @@ namespace ElnoLix.Utilities.Enums
         Failed = 14,
         Waiting = 15,
         NoItemsFound = 16,
-        Processed = 17
+        Processed = CreateFinished
     }
 }

@@ -39,6 +39,14 @@ namespace ElnoLix.Utilities.Enums
     public static class EnumExtensions
     {
         /// <summary>
+        /// The Description text of an enum value, or its name where it has none.
+        /// </summary>
+        public static string GetDescription(this System.Enum value)
+        {
+            return Helper.TypeHelper.ToDescription(value);
+        }
+
+        /// <summary>
         /// Names that are not listed, including new enum members, give an empty string, not an
         /// exception.
         /// </summary>
