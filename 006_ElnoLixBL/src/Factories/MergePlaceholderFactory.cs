@@ -2,7 +2,6 @@ using Aspose.Cells;
 using Aspose.Words;
 using ElnoLix.BL.Model;
 using ElnoLix.BL.Model.Contracts;
-using ElnoLix.DL.BusinessUnit;
 using ElnoLix.PDF;
 using System;
 using System.Collections.Generic;

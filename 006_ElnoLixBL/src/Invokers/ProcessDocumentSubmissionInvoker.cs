@@ -427,9 +427,9 @@ namespace ElnoLix.BL.Invokers
                 var documentRules = _documentSubmissionManager.DbContext.DocumentRules.AsNoTracking()
                     .Where(r => r.ProductCategoryId == (int)ProductCategories.EasyMail)
                     .Where(r => !r.IsDeleted)
-                    .Where(r => r.ApplyTo == (int)ApplyTo.EntireOrganization && r.OrganizationId == organizationId ||
-                                (r.ApplyTo == (int)ApplyTo.SpecificUsers && r.RuleUsers.Any(u => u.UserId == userId)) ||
-                                (r.ApplyTo == (int)ApplyTo.Department && r.OrganizationId == organizationId && department != null && department != "" && r.RuleDepartments.ToLower().Contains(department)))
+                    .Where(r => r.ApplyTo == ApplyTo.EntireOrganization && r.OrganizationId == organizationId ||
+                                (r.ApplyTo == ApplyTo.SpecificUsers && r.RuleUsers.Any(u => u.UserId == userId)) ||
+                                (r.ApplyTo == ApplyTo.Department && r.OrganizationId == organizationId && department != null && department != "" && r.RuleDepartments.ToLower().Contains(department)))
                     .ToList()
                     .Select(x => _mapper.GetMappedObject<DocumentRule, DocumentRuleModel>(x))
                     .ToList();

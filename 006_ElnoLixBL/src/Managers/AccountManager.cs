@@ -214,6 +214,24 @@ namespace ElnoLix.BL.Managers
         }
 
         /// <summary>
+        /// What each organisation was charged (with VAT) from <paramref name="from"/> up to
+        /// <paramref name="to"/>: its balance history rows for items and deductions.
+        /// </summary>
+        public List<MonthOrgSpentModel> CalculateSpend(DateTime from, DateTime to)
+        {
+            var chargeTypes = new[]
+            {
+                (int)TransactionTypes.PostExpense, (int)TransactionTypes.EmailExpense, (int)TransactionTypes.Deduction,
+                (int)TransactionTypes.Debit, (int)TransactionTypes.Payment
+            };
+            return DbContext.BalanceHistories
+                .Where(h => h.TransactionDate >= from && h.TransactionDate < to && h.OrganizationId != null && chargeTypes.Contains(h.TransactionTypeId))
+                .GroupBy(h => h.OrganizationId)
+                .Select(g => new MonthOrgSpentModel { OrgId = (int)g.Key, AmountWithVAT = g.Sum(h => h.TransactionAmount) })
+                .ToList();
+        }
+
+        /// <summary>
         /// A null month model counts as zero spending. The amounts compared include VAT.
         /// </summary>
         public void CalculateSpend(MonthOrgSpentModel spentLastTwoMonth, MonthOrgSpentModel spentLastMonth, out int? changes, out decimal lastTwoSpend, out decimal lastSpend)

@@ -1,3 +1,4 @@
+using ElnoLix.DL;
 using System;
 using ElnoLix.BL.Loggers;
 using ElnoLix.BL.Managers.Contracts;
@@ -21,8 +22,8 @@ namespace ElnoLix.BL.Managers
         /// Read when the manager is constructed. A missing or non-numeric setting makes
         /// construction throw.
         /// </summary>
-        private readonly int DailyCOPSOffsetInMinutes = int.Parse(ConfigurationManager.AppSettings["DailyCOPSOffsetInMinutes"]);
-        private readonly int FastrackCOPSOffsetInMinutes = int.Parse(ConfigurationManager.AppSettings["FastrackCOPSOffsetInMinutes"]);
+        private readonly int DailyCOPSOffsetInMinutes = int.Parse(System.Configuration.ConfigurationManager.AppSettings["DailyCOPSOffsetInMinutes"]);
+        private readonly int FastrackCOPSOffsetInMinutes = int.Parse(System.Configuration.ConfigurationManager.AppSettings["FastrackCOPSOffsetInMinutes"]);
 
         public BatchManager()
         {
@@ -232,6 +233,37 @@ namespace ElnoLix.BL.Managers
         public async Task<Batch> GetBatchByBatchCode(string batchCode)
         {
             return await DbContext.Batches.FirstOrDefaultAsync(x => x.BatchCode== batchCode);
+        }
+
+        /// <summary>
+        /// A page of the batches with their status name and their last change (when and by whom).
+        /// </summary>
+        public Paginator<BatchDetails> GetBatchesPaginated(int page, int numberOfItems, string orderBy, bool isAscending, Dictionary<string, object> filters)
+        {
+            var batches = DbContext.Batches.Select(b => new
+            {
+                Batch = b,
+                LastChange = DbContext.BatchHistories.Where(h => h.BatchId == b.Id).OrderByDescending(h => h.CreatedDate)
+                    .Select(h => new { h.CreatedDate, UserName = DbContext.UserProfiles.Where(u => u.Id == h.UpdatedByUserProfileId).Select(u => u.FirstName + " " + u.LastName).FirstOrDefault() })
+                    .FirstOrDefault()
+            }).ToList();
+
+            var query = batches.Select(x => new BatchDetails
+            {
+                BatchId = x.Batch.Id,
+                BatchReference = x.Batch.BatchCode,
+                Name = x.Batch.Name,
+                Status = ((BatchStatusTypes)x.Batch.StatusId).ToString(),
+                ManifestId = new int[0],
+                ManifestStatus = new string[0],
+                SubmittedDate = new DateTime[0],
+                CreatedDate = x.Batch.CreatedDate,
+                UpdatedDate = x.LastChange?.CreatedDate,
+                UpdatedBy = x.LastChange?.UserName
+            }).AsQueryable();
+
+            return new Paginator<BatchDetails>(DbContext, page, numberOfItems, orderBy ?? "CreatedDate",
+                isAscending ? OrderDirection.Ascending : OrderDirection.Descending, filters, null, query);
         }
     }
 }

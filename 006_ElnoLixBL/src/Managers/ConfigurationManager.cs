@@ -130,12 +130,12 @@ namespace ElnoLix.BL.Managers
             try
             {
             IScheduler scheduler = QuartzJobScheduler.Instance.SchedulerInstance;
-            ITrigger oldTrigger = scheduler.GetTrigger(new TriggerKey(trigger, group));
+            ITrigger oldTrigger = scheduler.GetTrigger(new TriggerKey(trigger, group)).GetAwaiter().GetResult();
             ITrigger newTrigger = GetNewTrigger(job, trigger, group, hours, minutes);               
 
             // The live scheduler is changed before the file, so if the file update fails the
             // running schedule and the file disagree until the next successful call.
-            scheduler.RescheduleJob(oldTrigger.Key, newTrigger);
+            scheduler.RescheduleJob(oldTrigger.Key, newTrigger).GetAwaiter().GetResult();
 
             //change in config xml
             XmlDocument doc = new XmlDocument();

@@ -16,18 +16,18 @@ namespace ElnoLix.BL.Managers
 {
     public class CustomNotificationEmail : Contracts.ICustomNotificationEmail
     {
-        private readonly string smptEmail = ConfigurationManager.AppSettings["smptEmail"];
-        private readonly string sender = ConfigurationManager.AppSettings["customNotificationsSender"];
-        private readonly int days = int.Parse(ConfigurationManager.AppSettings["customHUBNotificationValidityInDays"]);
-        private readonly string elnolixSite = ConfigurationManager.AppSettings["elnolix-site"];
-        private readonly string newAccfileDir = ConfigurationManager.AppSettings["NewAccountDocDir"];
-        private readonly string newAccfileName = ConfigurationManager.AppSettings["NewAccountDocName"];
-        private readonly string newAccGuideFileName = ConfigurationManager.AppSettings["NewAccGuideFileName"];
-        private readonly string environmentDomain = ConfigurationManager.AppSettings["EnvironmentDomain"];
-        private readonly string bccEmail = ConfigurationManager.AppSettings["BccEmail"];
-        private readonly string supportEmailDisplayName = ConfigurationManager.AppSettings["SupportEmailDisplayName"];
-        private readonly string hubEmailDisplayName = ConfigurationManager.AppSettings["HUBEmailDisplayName"];
-        private readonly string signInNotificationEmail = ConfigurationManager.AppSettings["SignInNotificationEmail"];
+        private readonly string smptEmail = System.Configuration.ConfigurationManager.AppSettings["smptEmail"];
+        private readonly string sender = System.Configuration.ConfigurationManager.AppSettings["customNotificationsSender"];
+        private readonly int days = int.Parse(System.Configuration.ConfigurationManager.AppSettings["customHUBNotificationValidityInDays"]);
+        private readonly string elnolixSite = System.Configuration.ConfigurationManager.AppSettings["elnolix-site"];
+        private readonly string newAccfileDir = System.Configuration.ConfigurationManager.AppSettings["NewAccountDocDir"];
+        private readonly string newAccfileName = System.Configuration.ConfigurationManager.AppSettings["NewAccountDocName"];
+        private readonly string newAccGuideFileName = System.Configuration.ConfigurationManager.AppSettings["NewAccGuideFileName"];
+        private readonly string environmentDomain = System.Configuration.ConfigurationManager.AppSettings["EnvironmentDomain"];
+        private readonly string bccEmail = System.Configuration.ConfigurationManager.AppSettings["BccEmail"];
+        private readonly string supportEmailDisplayName = System.Configuration.ConfigurationManager.AppSettings["SupportEmailDisplayName"];
+        private readonly string hubEmailDisplayName = System.Configuration.ConfigurationManager.AppSettings["HUBEmailDisplayName"];
+        private readonly string signInNotificationEmail = System.Configuration.ConfigurationManager.AppSettings["SignInNotificationEmail"];
 
         private EmailManager emailManager = new EmailManager();
         private UserProfileManager userManager = new UserProfileManager();

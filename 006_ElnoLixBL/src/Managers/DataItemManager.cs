@@ -18,9 +18,9 @@ namespace ElnoLix.BL.Managers
         private const int SupportRoleId = 4;
         private const int SuperSupportRoleId = 7;
 
-        private readonly string amazonBucketNameError = ConfigurationManager.AppSettings["AmazonBucketNameError"];
+        private readonly string amazonBucketNameError = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameError"];
         private readonly S3StorageManager s3StorageManager;
-        private static readonly string AmazonBucketName = ConfigurationManager.AppSettings["AmazonBucketName"];
+        private static readonly string AmazonBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketName"];
 
         public DataItemManager()
         {

@@ -16,7 +16,7 @@ namespace ElnoLix.BL.Managers
     /// </summary>
     public class DataItemShareManager : BaseManager, IDataItemShareManager
     {
-        private readonly string smptEmail = ConfigurationManager.AppSettings["smptEmail"];
+        private readonly string smptEmail = System.Configuration.ConfigurationManager.AppSettings["smptEmail"];
 
         private readonly MvcEmailManager mvcEmailManager;
         private readonly NLogLogger _logger;

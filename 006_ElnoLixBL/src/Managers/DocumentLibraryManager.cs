@@ -10,7 +10,7 @@ namespace ElnoLix.BL.Managers
 {
     public class DocumentLibraryManager : BaseManager
     {
-        private readonly string documentLibraryBucketName = ConfigurationManager.AppSettings["DocumentLibraryBucketName"];
+        private readonly string documentLibraryBucketName = System.Configuration.ConfigurationManager.AppSettings["DocumentLibraryBucketName"];
         private readonly string TemporaryFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "Temp");
 
         private readonly S3StorageManager s3StorageManager;

@@ -27,7 +27,7 @@ namespace ElnoLix.BL.Managers
         {
         }
 
-        private readonly string amazonBucketName = ConfigurationManager.AppSettings["AmazonBucketNameDocumentRuleFiles"];
+        private readonly string amazonBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameDocumentRuleFiles"];
         public DocumentRuleManager(UserProfileManager upManager, S3StorageManager s3StorageManager)
         {
             userProfileManager = upManager;
@@ -324,7 +324,6 @@ namespace ElnoLix.BL.Managers
                     Text = x.Name,
                     Value = x.Id.ToString(),
                     Selected = x.Id == selectedRuleType,
-                    Group = new SelectListGroup { Name = x.ProductCategory.Name }
                 }));
 
             return result.AsEnumerable();
@@ -363,7 +362,6 @@ namespace ElnoLix.BL.Managers
                     Text = x.Name,
                     Value = x.Id.ToString(),
                     Selected = x.Id == selectedTriggerType,
-                    Group = new SelectListGroup { Name = x.ProductCategory.Name }
                 }));
 
             return triggerList.AsEnumerable();

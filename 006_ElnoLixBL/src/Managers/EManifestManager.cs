@@ -21,12 +21,12 @@ namespace ElnoLix.BL.Managers
         /// Read once when the type loads. A missing or non-numeric setting makes int.Parse throw,
         /// and the class cannot be used at all.
         /// </summary>
-        private static readonly int PosterUploadParticipantId = int.Parse(ConfigurationManager.AppSettings["PosterUploadParticipantId"]);
-        private static readonly int PosterUploadSupplyChainId = int.Parse(ConfigurationManager.AppSettings["PosterUploadSupplyChainId"]);
-        private static readonly string SAPAccountNo = ConfigurationManager.AppSettings["SAPAccountNo"];
-        private static readonly string ManifestEmail = ConfigurationManager.AppSettings["ManifestEmail"];
-        private static readonly string customNotificationsSender = ConfigurationManager.AppSettings["customNotificationsSender"];
-        private static readonly string SlackWebhookUrl = ConfigurationManager.AppSettings["SlackWebhookUrl"];
+        private static readonly int PosterUploadParticipantId = int.Parse(System.Configuration.ConfigurationManager.AppSettings["PosterUploadParticipantId"]);
+        private static readonly int PosterUploadSupplyChainId = int.Parse(System.Configuration.ConfigurationManager.AppSettings["PosterUploadSupplyChainId"]);
+        private static readonly string SAPAccountNo = System.Configuration.ConfigurationManager.AppSettings["SAPAccountNo"];
+        private static readonly string ManifestEmail = System.Configuration.ConfigurationManager.AppSettings["ManifestEmail"];
+        private static readonly string customNotificationsSender = System.Configuration.ConfigurationManager.AppSettings["customNotificationsSender"];
+        private static readonly string SlackWebhookUrl = System.Configuration.ConfigurationManager.AppSettings["SlackWebhookUrl"];
         /// <summary>
         /// Carrier responses count as successful only when ResponseCode equals this value.
         /// </summary>

@@ -11,11 +11,11 @@ namespace ElnoLix.BL.Managers
         /// <summary>
         /// The setting keys are spelled "smpt"; the config file must use those exact names.
         /// </summary>
-        private readonly string smptUsername = ConfigurationManager.AppSettings["smptUsername"];
-        private readonly string smptEmail = ConfigurationManager.AppSettings["smptEmail"];
-        private readonly string smptPassword = ConfigurationManager.AppSettings["smptPassword"];
-        private readonly string smptPort = ConfigurationManager.AppSettings["smptPort"];
-        private readonly string smptHost = ConfigurationManager.AppSettings["smptHost"];
+        private readonly string smptUsername = System.Configuration.ConfigurationManager.AppSettings["smptUsername"];
+        private readonly string smptEmail = System.Configuration.ConfigurationManager.AppSettings["smptEmail"];
+        private readonly string smptPassword = System.Configuration.ConfigurationManager.AppSettings["smptPassword"];
+        private readonly string smptPort = System.Configuration.ConfigurationManager.AppSettings["smptPort"];
+        private readonly string smptHost = System.Configuration.ConfigurationManager.AppSettings["smptHost"];
 
         public EmailManager()
         {

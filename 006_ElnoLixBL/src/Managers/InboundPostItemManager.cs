@@ -1,3 +1,5 @@
+using ElnoLix.CommonModels.Models;
+using ElnoLix.DL;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data.Entity.Migrations;
@@ -50,15 +52,15 @@ namespace ElnoLix.BL.Managers
         }
 
         private readonly string TemporaryFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "Temp");
-        private readonly string amazonBucketInboundScanned = ConfigurationManager.AppSettings["AmazonBucketInboundScanned"];
-        private readonly string amazonBucketInbound = ConfigurationManager.AppSettings["AmazonBucketInbound"];
-        private readonly int notificationDays = Int32.Parse(ConfigurationManager.AppSettings["NotificationDays"]);
-        private readonly string smptEmail = ConfigurationManager.AppSettings["smptEmail"];
-        private readonly string sender = ConfigurationManager.AppSettings["customNotificationsSender"];
-        private readonly string environmentDomain = ConfigurationManager.AppSettings["EnvironmentDomain"];
-        private readonly double CaseHandlerEmailNotificationPeriod = Double.Parse(ConfigurationManager.AppSettings["CaseHandlerEmailNotificationPeriod"]);
-        private readonly double CaseHandlerEmailNotificationStartHour = Double.Parse(ConfigurationManager.AppSettings["CaseHandlerEmailNotificationStartHour"]);
-        private readonly double CaseHandlerEmailNotificationEndHour = Double.Parse(ConfigurationManager.AppSettings["CaseHandlerEmailNotificationEndHour"]);
+        private readonly string amazonBucketInboundScanned = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketInboundScanned"];
+        private readonly string amazonBucketInbound = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketInbound"];
+        private readonly int notificationDays = Int32.Parse(System.Configuration.ConfigurationManager.AppSettings["NotificationDays"]);
+        private readonly string smptEmail = System.Configuration.ConfigurationManager.AppSettings["smptEmail"];
+        private readonly string sender = System.Configuration.ConfigurationManager.AppSettings["customNotificationsSender"];
+        private readonly string environmentDomain = System.Configuration.ConfigurationManager.AppSettings["EnvironmentDomain"];
+        private readonly double CaseHandlerEmailNotificationPeriod = Double.Parse(System.Configuration.ConfigurationManager.AppSettings["CaseHandlerEmailNotificationPeriod"]);
+        private readonly double CaseHandlerEmailNotificationStartHour = Double.Parse(System.Configuration.ConfigurationManager.AppSettings["CaseHandlerEmailNotificationStartHour"]);
+        private readonly double CaseHandlerEmailNotificationEndHour = Double.Parse(System.Configuration.ConfigurationManager.AppSettings["CaseHandlerEmailNotificationEndHour"]);
         private NLogLogger logger;
 
         public InboundPostItemManager()
@@ -224,7 +226,7 @@ namespace ElnoLix.BL.Managers
                     {
                         OrganizationId = inboundItem.OrganizationId,
                         TransactionAmount = inboundItem.AmountWithVAT,
-                        TransactionTypeId = (int)Utilities.Enums.TransactionTypes.Credit,
+                        TransactionTypeId = (int)ElnoLix.Utilities.Enums.TransactionTypes.Credit,
                         TransactionDate = DateTime.UtcNow,
                         UserProfileId = organization.AdministratorUserProfile_Id,
                         Reason = "Delete inbound item " + inboundItem.UniqueNumberReference,
@@ -251,9 +253,9 @@ namespace ElnoLix.BL.Managers
             {
                 var _itemId = int.Parse(StringHelper.Base64Decode(itemId));
                 var inboundItem = DbContext.InboundPostItems.Find(_itemId);
-                if (inboundItem.StatusId == (int)Utilities.Enums.InboundStatusTypes.Error && inboundItem.OrganizationId.HasValue)
+                if (inboundItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error && inboundItem.OrganizationId.HasValue)
                 {
-                    inboundItem.StatusId = (int)Utilities.Enums.InboundStatusTypes.Received;
+                    inboundItem.StatusId = (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Received;
                     DbContext.Entry(inboundItem).State = System.Data.Entity.EntityState.Modified;
                     DbContext.SaveChanges();
 
@@ -388,11 +390,11 @@ namespace ElnoLix.BL.Managers
             var inboundPostItems = (from inboundPostItem in DbContext.InboundPostItems
                                     join share in DbContext.InboundPostItemShares on inboundPostItem.Id equals share.InboundPostItemId into inboundPostItemShare
                                     from share in inboundPostItemShare.DefaultIfEmpty()
-                                    where inboundPostItem.StatusId > (int)Utilities.Enums.InboundStatusTypes.Error
-                                    && (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= (int)Utilities.Enums.InboundSplitStatusTypes.SplitProcessed)
+                                    where inboundPostItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error
+                                    && (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitProcessed)
                                     where inboundPostItem.PostItemId != null
                                     && (share == null || !share.IsDeleted)
-                                    && (inboundPostItem.StatusId == (int)Utilities.Enums.InboundStatusTypes.Received || (share != null && !share.IsRead))
+                                    && (inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Received || (share != null && !share.IsRead))
                                     select inboundPostItem).Distinct().ToList();
             foreach (var inboundItem in inboundPostItems)
             {
@@ -664,7 +666,7 @@ namespace ElnoLix.BL.Managers
                         Title = "Insufficient funds",
                         Description = "There are insufficient funds to process your order. Please top up",
                         Dismissable = true,
-                        NotificationTypeId = (int)Utilities.Enums.NotificationTypes.TopUpBalance,
+                        NotificationTypeId = (int)ElnoLix.Utilities.Enums.NotificationTypes.TopUpBalance,
                         StartDate = DateTime.UtcNow,
                         ExpiryDate = DateTime.UtcNow.AddDays(notificationDays),
                         OrganizationId = organization.Id,
@@ -687,7 +689,7 @@ namespace ElnoLix.BL.Managers
                 {
                     OrganizationId = item.Post.OrganizationId,
                     TransactionDate = DateTime.UtcNow,
-                    TransactionTypeId = (int)Utilities.Enums.TransactionTypes.Debit,
+                    TransactionTypeId = (int)ElnoLix.Utilities.Enums.TransactionTypes.Debit,
                     TransactionAmount = itemPrice,
                     InboundItemId = item.Post.Id,
                     UserProfileId = userProfile.Id,
@@ -784,7 +786,7 @@ namespace ElnoLix.BL.Managers
         public IQueryable<InboundPostItemModel> GetOriginalRequests(DateTime? startDate, DateTime? endDate, int maxItemsDisplayed)
         {
             var query = DbContext.InboundPostItems
-                        .Where(inboundPostItem => (inboundPostItem.StatusId == (int)Utilities.Enums.InboundStatusTypes.OriginalRequested || inboundPostItem.StatusId == (int)Utilities.Enums.InboundStatusTypes.Retrieved) && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
+                        .Where(inboundPostItem => (inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.OriginalRequested || inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Retrieved) && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
                         .OrderBy(inboundPostItem => inboundPostItem.StatusId)
                         .ThenBy(inboundPostItem => inboundPostItem.OriginalRequestedDateTime);
             return ElnolixAutomapperWrapper.To<InboundPostItemModel>(query.Take(maxItemsDisplayed));
@@ -801,7 +803,7 @@ namespace ElnoLix.BL.Managers
         {
             var query =
             DbContext.InboundPostItems
-            .Where(inboundPostItem => inboundPostItem.StatusId > (int)Utilities.Enums.InboundStatusTypes.Error && inboundPostItem.IsSplitItem && (inboundPostItem.SplitStatusId == (int)Utilities.Enums.InboundSplitStatusTypes.SplitPending || inboundPostItem.SplitStatusId == (int)Utilities.Enums.InboundSplitStatusTypes.SplitStarted) && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
+            .Where(inboundPostItem => inboundPostItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error && inboundPostItem.IsSplitItem && (inboundPostItem.SplitStatusId == (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitPending || inboundPostItem.SplitStatusId == (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitStarted) && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
             .OrderBy(inboundPostItem => inboundPostItem.StatusId)
             .ThenBy(inboundPostItem => inboundPostItem.OriginalRequestedDateTime);
 
@@ -819,7 +821,7 @@ namespace ElnoLix.BL.Managers
         {
             var query =
             DbContext.InboundPostItems
-            .Where(inboundPostItem => inboundPostItem.StatusId == (int)Utilities.Enums.InboundStatusTypes.Error && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
+            .Where(inboundPostItem => inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
             .OrderBy(inboundPostItem => inboundPostItem.CreatedDate);
 
             return ElnolixAutomapperWrapper.To<InboundPostItemModel>(query.Take(maxItemsDisplayed));
@@ -1126,7 +1128,7 @@ namespace ElnoLix.BL.Managers
                 bool itemIsRead = false;
                 if (caseHandler.Permission.InboundPost == true)
                 {
-                    itemIsRead = inboundItem.StatusId > (int)Utilities.Enums.InboundStatusTypes.Received;
+                    itemIsRead = inboundItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Received;
                 }
                 else
                 {
@@ -1567,6 +1569,48 @@ namespace ElnoLix.BL.Managers
             }
             inboundItem.AmountWithVAT = CalculateTotalAmountWithVAT(inboundItem.Cost);
             DbContext.SaveChanges();
+        }
+
+        /// <summary>
+        /// A page of the organisation's received items (split items once their split is done),
+        /// newest first unless another order is asked for.
+        /// </summary>
+        public Paginator<InboundPostItemDetails> GetInboundItemsForOrganizationPaging(int organizationId, int page = 1, int numberOfItems = 10, string orderBy = null, bool IsAcsending = false, Dictionary<string, object> filters = null)
+        {
+            var items = DbContext.InboundPostItems.Where(x => x.OrganizationId == organizationId && x.StatusId > 1 && (!x.IsSplitItem || x.SplitStatusId >= 3));
+            return new Paginator<InboundPostItemDetails>(DbContext, page, numberOfItems, orderBy ?? "CreatedDate",
+                IsAcsending ? OrderDirection.Ascending : OrderDirection.Descending, filters, null, ToDetails(DbContext, items));
+        }
+
+        /// <summary>
+        /// The list view of inbound items, with the reader's name and the support share.
+        /// </summary>
+        internal static IQueryable<InboundPostItemDetails> ToDetails(ElnoLixContext db, IQueryable<InboundPostItem> items)
+        {
+            var now = DateTime.UtcNow;
+            return items.Select(x => new InboundPostItemDetails
+            {
+                Id = x.Id,
+                OrganizationId = x.OrganizationId,
+                UniqueNumberReference = x.UniqueNumberReference,
+                NumberOfPages = x.NumberOfPages,
+                ShortDescription = x.ShortDescription,
+                Notes = x.Notes,
+                DocumentFileName = x.DocumentFileName,
+                OriginalFileName = x.OriginalFileName,
+                IsRead = x.ReadByUserProfileId != null,
+                CreatedDate = x.CreatedDate,
+                ReadDateTime = x.ReadDateTime,
+                ReadByUserProfileId = x.ReadByUserProfileId,
+                Cost = x.Cost,
+                AmountWithVAT = x.AmountWithVAT,
+                Reference = x.Reference,
+                IsPaid = x.IsPaid,
+                ReadByUserFullName = db.UserProfiles.Where(u => u.Id == x.ReadByUserProfileId).Select(u => u.FirstName + " " + u.LastName).FirstOrDefault(),
+                Sender = x.Sender,
+                IsSharedWithSupport = x.ShareDetails != null && x.ShareDetails.EndDate > now,
+                SharedWithSupportEndDate = x.ShareDetails != null ? x.ShareDetails.EndDate : null
+            });
         }
     }
 }

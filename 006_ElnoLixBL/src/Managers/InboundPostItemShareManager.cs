@@ -1,3 +1,5 @@
+using ElnoLix.CommonModels.Models;
+using ElnoLix.DL;
 using ElnoLix.BL.Managers.Contracts;
 using ElnoLix.DL.Entities;
 using ElnoLix.BL.Mapper;
@@ -18,7 +20,7 @@ namespace ElnoLix.BL.Managers
 
         private EmailManager emailManager;
         private UserProfileManager userProfileManager;
-        private readonly string sender = ConfigurationManager.AppSettings["customNotificationsSender"];
+        private readonly string sender = System.Configuration.ConfigurationManager.AppSettings["customNotificationsSender"];
 
         public InboundPostItemShareManager()
         {
@@ -225,6 +227,30 @@ namespace ElnoLix.BL.Managers
 
 
             return postShares.To<InboundPostItemShareModel>();
+        }
+
+        /// <summary>
+        /// A page of the items shared with the user, as GetAllForUser lists them.
+        /// </summary>
+        public Paginator<InboundPostItemShareDetails> GetInboundItemsForUserPaging(Guid id, int page, int numberOfItems, string orderBy, bool isAcsending, Dictionary<string, object> filters = null, bool includeDeleted = false)
+        {
+            var shares = DbContext.InboundPostItemShares
+                .Where(x => x.SharedWithUserProfileId == id && x.IsDeleted == includeDeleted
+                            && x.InboundPostItem.StatusId > (int)InboundPostItemStatusEnum.Captured
+                            && (!x.InboundPostItem.IsSplitItem || x.InboundPostItem.SplitStatusId >= (int)InboundPostItemSplitStatusEnum.ReceiveCleansingPendingApproval));
+            var items = InboundPostItemManager.ToDetails(DbContext, shares.Select(x => x.InboundPostItem));
+            var query = shares.Join(items, s => s.InboundPostItemId, i => i.Id, (s, i) => new InboundPostItemShareDetails
+            {
+                Id = s.Id,
+                InboundPostItemId = s.InboundPostItemId,
+                InboundPostItem = i,
+                IsRead = s.IsRead,
+                ReadDateTime = s.ReadDateTime,
+                CreatedDate = s.CreatedDate,
+                IsDeleted = s.IsDeleted
+            });
+            return new Paginator<InboundPostItemShareDetails>(DbContext, page, numberOfItems, orderBy ?? "CreatedDate",
+                isAcsending ? OrderDirection.Ascending : OrderDirection.Descending, filters, null, query);
         }
     }
 }

@@ -5,10 +5,7 @@ using System.Linq;
 using System.Web;
 using AutoMapper.QueryableExtensions;
 using ElnoLix.BL.Loggers;
-using ElnoLix.CommonModels.AdminModels.Invoice;
-using ElnoLix.CommonModels.AdminModels.Invoice.DTO;
 using ElnoLix.DL.Entities;
-using ElnoLix.DL.Enums;
 using ElnoLix.Utilities.Enums;
 
 namespace ElnoLix.BL.Managers

@@ -24,7 +24,7 @@ namespace ElnoLix.BL.Managers
         private readonly NLogLogger _logger;
         private readonly DocumentSubmissionManager _documentSubmissionManager;
         private readonly S3StorageManager _s3StorageManager;
-        private readonly string AmazonMergeBucketName = ConfigurationManager
+        private readonly string AmazonMergeBucketName = System.Configuration.ConfigurationManager
            .AppSettings["AmazonMergeBucketName"];
         private readonly string FileProcessingRootFolder = "/tmp/";
         private readonly double MaxImageFileSizeMB = 1.5;

@@ -19,12 +19,12 @@ namespace ElnoLix.BL.Managers
         /// App settings are read once per instance at construction; a missing key leaves the field
         /// null and the MailAddress or Bcc.Add using it fails at send time.
         /// </summary>
-        readonly string smptEmail = ConfigurationManager.AppSettings["smptEmail"];
-        readonly string bccEmail = ConfigurationManager.AppSettings["BccEmail"];
-        readonly string customNotificationsSender = ConfigurationManager.AppSettings["customNotificationsSender"];
-        readonly string supportEmailDisplayName = ConfigurationManager.AppSettings["SupportEmailDisplayName"];
-        readonly string hubEmailDisplayName = ConfigurationManager.AppSettings["HUBEmailDisplayName"];
-        readonly string WhiteLabelDisplayName = ConfigurationManager.AppSettings["WhiteLabelDisplayName"];
+        readonly string smptEmail = System.Configuration.ConfigurationManager.AppSettings["smptEmail"];
+        readonly string bccEmail = System.Configuration.ConfigurationManager.AppSettings["BccEmail"];
+        readonly string customNotificationsSender = System.Configuration.ConfigurationManager.AppSettings["customNotificationsSender"];
+        readonly string supportEmailDisplayName = System.Configuration.ConfigurationManager.AppSettings["SupportEmailDisplayName"];
+        readonly string hubEmailDisplayName = System.Configuration.ConfigurationManager.AppSettings["HUBEmailDisplayName"];
+        readonly string WhiteLabelDisplayName = System.Configuration.ConfigurationManager.AppSettings["WhiteLabelDisplayName"];
 
         public MvcEmailManager()
         {

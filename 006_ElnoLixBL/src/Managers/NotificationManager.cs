@@ -127,6 +127,34 @@ namespace ElnoLix.BL.Managers
             return list.AsEnumerable();
         }
 
+        /// <summary>
+        /// The notifications the user sees now: started and not expired, for every organisation
+        /// (no mapping) or for his, for everyone or for him alone, and not dismissed by him.
+        /// </summary>
+        public IQueryable<NotificationModel> GetAllNotifications(int organizationId, System.Guid userProfileId)
+        {
+            var now = System.DateTime.UtcNow;
+            return DbContext.Notifications
+                .Where(n => n.StartDate <= now && n.ExpiryDate > now
+                            && (n.UserProfileId == null || n.UserProfileId == userProfileId)
+                            && (!DbContext.NotificationMappings.Any(m => m.NotificationId == n.Id)
+                                || DbContext.NotificationMappings.Any(m => m.NotificationId == n.Id && m.OrganizationId == organizationId))
+                            && !DbContext.NotificationDissmissHistories.Any(d => d.NotificationId == n.Id && d.UserProfileId == userProfileId))
+                .Select(n => new NotificationModel
+                {
+                    Id = n.Id,
+                    Title = n.Title,
+                    Description = n.Description,
+                    Dismissable = n.Dismissable,
+                    NotificationTypeId = n.NotificationTypeId,
+                    StartDate = n.StartDate,
+                    ExpiryDate = n.ExpiryDate,
+                    OrganizationId = organizationId,
+                    CreatedDate = n.CreatedDate,
+                    UserProfileId = n.UserProfileId
+                });
+        }
+
         public void CloseNotification(int notificationId, System.Guid userProfileId)
         {
             // Dismissal is recorded per user as a new history row; closing twice adds two rows.

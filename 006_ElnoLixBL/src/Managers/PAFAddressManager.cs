@@ -13,8 +13,8 @@ namespace ElnoLix.BL.Managers
 {
     public class PAFAddressManager
     {
-        private readonly string key = ConfigurationManager.AppSettings["LoqateCleanseAPIKey"];
-        private readonly string url = ConfigurationManager.AppSettings["LoqateCleanseAPIURL"];
+        private readonly string key = System.Configuration.ConfigurationManager.AppSettings["LoqateCleanseAPIKey"];
+        private readonly string url = System.Configuration.ConfigurationManager.AppSettings["LoqateCleanseAPIURL"];
 
         public ResultModel<T> Check<T>(List<string> lines)
         {

@@ -2,7 +2,6 @@ using AutoMapper;
 using ElnoLix.BL.Mapper;
 using ElnoLix.BL.Managers.Contracts;
 using ElnoLix.CommonModels.Models;
-using ElnoLix.DL.DbContext;
 using ElnoLix.DL.Entities;
 using Stripe;
 using System;
@@ -32,8 +31,8 @@ namespace ElnoLix.BL.Managers
         /// The Stripe key and notification lifetime are read when the object is built; a missing or
         /// non-numeric NotificationDays makes construction throw.
         /// </summary>
-        private readonly string StripeApiKey = ConfigurationManager.AppSettings["StripeApiKey"];
-        private readonly int notificationDays = int.Parse(ConfigurationManager.AppSettings["NotificationDays"]);
+        private readonly string StripeApiKey = System.Configuration.ConfigurationManager.AppSettings["StripeApiKey"];
+        private readonly int notificationDays = int.Parse(System.Configuration.ConfigurationManager.AppSettings["NotificationDays"]);
 
         public PaymentManager()
         {

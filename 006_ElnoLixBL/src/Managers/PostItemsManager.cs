@@ -14,7 +14,7 @@ namespace ElnoLix.BL.Managers
 	{
 		private MvcEmailManager emailManager;
 		private readonly NLogLogger logger;
-		private readonly string smptEmail = ConfigurationManager.AppSettings["smptEmail"];
+		private readonly string smptEmail = System.Configuration.ConfigurationManager.AppSettings["smptEmail"];
 		public PostItemsManager()
 		{
 			logger = new NLogLogger("post-items-manager");

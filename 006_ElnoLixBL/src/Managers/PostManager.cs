@@ -28,9 +28,9 @@ namespace ElnoLix.BL.Managers
         private PostItemStatusManager postItemStatusManager;
         private WebhooksManager webhooksManager;
 
-        private readonly string amazonBucketName = ConfigurationManager.AppSettings["AmazonBucketName"];
-        private readonly string amazonBucketNameError = ConfigurationManager.AppSettings["AmazonBucketNameError"];
-        private readonly string postItemsArchiveDays = ConfigurationManager.AppSettings["PostItemsArchiveDays"];
+        private readonly string amazonBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketName"];
+        private readonly string amazonBucketNameError = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameError"];
+        private readonly string postItemsArchiveDays = System.Configuration.ConfigurationManager.AppSettings["PostItemsArchiveDays"];
 
         public PostManager()
         {

@@ -23,8 +23,8 @@ namespace ElnoLix.BL.Managers
     {
         #region declarations
        
-        readonly string separator = ConfigurationManager.AppSettings["Separator"];
-        readonly string separator_nested_list = ConfigurationManager.AppSettings["SeparatorNestedList"];
+        readonly string separator = System.Configuration.ConfigurationManager.AppSettings["Separator"];
+        readonly string separator_nested_list = System.Configuration.ConfigurationManager.AppSettings["SeparatorNestedList"];
 
         private API.PostAPIManager postApiManager;
         private PostManager postManager;
@@ -98,6 +98,45 @@ namespace ElnoLix.BL.Managers
                         var line = GetRecordLine(itm);
                         w.WriteLine(line);
                     }
+                }
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// One line per item of the organisation created in [startDate, endDate), one column per
+        /// extracted field; a field whose values run over several lines gets a column per line.
+        /// </summary>
+        public string GenerateCustomDataReport(DateTime startDate, DateTime endDate, int organizationId)
+        {
+            var folder = FileHelper.GetFolderPath("Reports/CustomDataReports").FullName;
+            var path = System.IO.Path.Combine(folder, $@"{GetFormatedDate(DateTime.UtcNow)}_{organizationId}_CustomDataReport.csv");
+
+            var items = DbContext.PostItems.Where(x => x.PostBatch.UserProfile.OrganizationId == organizationId
+                                                       && x.CreatedDate >= startDate && x.CreatedDate < endDate);
+            var data = DbContext.PostItemExtractedData
+                .Join(items, x => x.PostItemId, x => (int?)x.Id, (data, item) => data)
+                .ToList()
+                .GroupBy(x => x.PostItemId)
+                .ToList();
+
+            var customFields = data.SelectMany(g => g).GroupBy(x => x.FieldName)
+                .Select(g => new ExtractedDataTotalViewModel
+                {
+                    FieldName = g.Key,
+                    NewLinesCount = g.Max(x => (x.Value ?? "").Split(new[] { "\n" }, StringSplitOptions.None).Length)
+                }).OrderBy(x => x.FieldName).ToList();
+            var newLinesAsColumns = customFields.Any(x => x.NewLinesCount > 1);
+
+            using (var w = new System.IO.StreamWriter(path))
+            {
+                var headLine = newLinesAsColumns
+                    ? customFields.SelectMany(f => Enumerable.Range(1, f.NewLinesCount).Select(i => f.NewLinesCount > 1 ? $"{f.FieldName} {i}" : f.FieldName))
+                    : customFields.Select(f => f.FieldName);
+                w.WriteLine(string.Join(separator, headLine));
+                foreach (var item in data)
+                {
+                    w.WriteLine(GetRecordLine(item, customFields, newLinesAsColumns));
                 }
             }
             return path;

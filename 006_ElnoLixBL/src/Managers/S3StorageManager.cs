@@ -29,16 +29,16 @@ namespace ElnoLix.BL.Managers
         private AmazonS3Client amazonS3Client;
         private NLogLogger logger;
         private EmailManager emailManager;
-        private readonly string amazonAccessKey = ConfigurationManager.AppSettings["AmazonAccessKey"];
-        private readonly string amazonSecretKey = ConfigurationManager.AppSettings["AmazonSecretKey"];
-        private readonly string smptEmail = ConfigurationManager.AppSettings["smptEmail"];
-        private readonly string supportEmail = ConfigurationManager.AppSettings["supportEmail"];
-        private readonly string amazonBucketNameError = ConfigurationManager.AppSettings["AmazonBucketNameError"];
-        private readonly string amazonSplitBucketName = ConfigurationManager.AppSettings["AmazonSplitBucketName"];
-        private readonly string AmazonMergeBucketName = ConfigurationManager.AppSettings["AmazonMergeBucketName"];
+        private readonly string amazonAccessKey = System.Configuration.ConfigurationManager.AppSettings["AmazonAccessKey"];
+        private readonly string amazonSecretKey = System.Configuration.ConfigurationManager.AppSettings["AmazonSecretKey"];
+        private readonly string smptEmail = System.Configuration.ConfigurationManager.AppSettings["smptEmail"];
+        private readonly string supportEmail = System.Configuration.ConfigurationManager.AppSettings["supportEmail"];
+        private readonly string amazonBucketNameError = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameError"];
+        private readonly string amazonSplitBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonSplitBucketName"];
+        private readonly string AmazonMergeBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonMergeBucketName"];
         private readonly string amazonSplitFolderPrefix = "batch-id-";
-        private readonly int SplitDocumentChunkSize = int.Parse(ConfigurationManager.AppSettings["SplitDocumentChunkSize"]);
-        private readonly string WhiteLabelDisplayName = ConfigurationManager.AppSettings["WhiteLabelDisplayName"];
+        private readonly int SplitDocumentChunkSize = int.Parse(System.Configuration.ConfigurationManager.AppSettings["SplitDocumentChunkSize"]);
+        private readonly string WhiteLabelDisplayName = System.Configuration.ConfigurationManager.AppSettings["WhiteLabelDisplayName"];
         private readonly string EnvironmentName = Environment.GetEnvironmentVariable("NETCORE_ENVIRONMENT");
         private readonly string SharedCredentialsFile = Environment.GetEnvironmentVariable("AWS_SHARED_CREDENTIALS_FILE");
 

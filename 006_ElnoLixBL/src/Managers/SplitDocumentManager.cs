@@ -27,8 +27,8 @@ namespace ElnoLix.BL.Managers
         private readonly S3StorageManager s3StorageManager;
 
         private static readonly int SplitDocumentChunkSize =
-            int.Parse(ConfigurationManager.AppSettings["SplitDocumentChunkSize"]);
-        private static readonly string AmazonSplitBucketName = ConfigurationManager.AppSettings["AmazonSplitBucketName"];
+            int.Parse(System.Configuration.ConfigurationManager.AppSettings["SplitDocumentChunkSize"]);
+        private static readonly string AmazonSplitBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonSplitBucketName"];
 
         public SplitDocumentManager()
         {

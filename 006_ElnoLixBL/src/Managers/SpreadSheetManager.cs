@@ -250,7 +250,7 @@ namespace ElnoLix.BL.Managers
             cells.Add(new RowCellModel { Order = cellOrder++, Value = item.Cost.ToString("#.##"), Format = numberFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = $"{ item.PostBatch.UserProfile.FirstName } { item.PostBatch.UserProfile.LastName}", Format = textFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = item.PostBatch.UserProfile.Email, Format = textFormat });
-            cells.Add(new RowCellModel { Order = cellOrder++, Value = ((Utilities.Enums.PostStatusTypes)item.StatusId).ToString(), Format = textFormat });
+            cells.Add(new RowCellModel { Order = cellOrder++, Value = ((ElnoLix.Utilities.Enums.PostStatusTypes)item.StatusId).ToString(), Format = textFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = item.GetPostageBillingReport(), Format = textFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = invoiceResult.InvoiceNumber, Format = textFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = item.Reference, Format = textFormat });
@@ -285,7 +285,7 @@ namespace ElnoLix.BL.Managers
             cells.Add(new RowCellModel { Order = 8, Value = item.Reference, Format = textFormat });
             cells.Add(new RowCellModel { Order = 9, Value = item.Cost.ToString(), Format = numberFormat });
             cells.Add(new RowCellModel { Order = 10, Value = $"{ item.PostItemPostBatch.UserProfile.FirstName } { item.PostItemPostBatch.UserProfile.LastName}", Format = textFormat });
-            cells.Add(new RowCellModel { Order = 11, Value = ((Utilities.Enums.PostStatusTypes)item.StatusId).ToString(), Format = textFormat });
+            cells.Add(new RowCellModel { Order = 11, Value = ((ElnoLix.Utilities.Enums.PostStatusTypes)item.StatusId).ToString(), Format = textFormat });
             cells.Add(new RowCellModel { Order = 12, Value = item.GetPostageBillingReport(), Format = textFormat });
 
 
@@ -298,10 +298,10 @@ namespace ElnoLix.BL.Managers
         /// </summary>
         private string GetPostageClass(PostItemBase item)
         {
-            if (item.DestinationCode == Utilities.Enums.DestinationCode.EU)
+            if (item.DestinationCode == ElnoLix.Utilities.Enums.DestinationCode.EU)
                 return "EUR";
 
-            if (item.DestinationCode == Utilities.Enums.DestinationCode.RoW)
+            if (item.DestinationCode == ElnoLix.Utilities.Enums.DestinationCode.RoW)
                 return "RoW";
 
             return item.PostItemPostBatch.IsFirstClass ? "1st" : "2nd";

@@ -4,7 +4,6 @@ using ElnoLix.BL.Loggers;
 using ElnoLix.BL.Model;
 using ElnoLix.DL;
 using ElnoLix.DL.Entities;
-using ElnoLix.DL.Repositories;
 using ElnoLix.Utilities.Enums;
 using ElnoLix.Utilities.Helper;
 using Stripe;
@@ -31,8 +30,8 @@ namespace ElnoLix.BL.Managers
         private readonly int sixPm = 18;
         private readonly int nineAm = 9;
         private readonly int batchQuantity = 100;
-        private readonly int PostTrayNotifHours = int.Parse(ConfigurationManager.AppSettings["PostTrayNotifHours"]);
-        private readonly int NotificationDays = int.Parse(ConfigurationManager.AppSettings["NotificationDays"]);
+        private readonly int PostTrayNotifHours = int.Parse(System.Configuration.ConfigurationManager.AppSettings["PostTrayNotifHours"]);
+        private readonly int NotificationDays = int.Parse(System.Configuration.ConfigurationManager.AppSettings["NotificationDays"]);
 
 
         public StatusManager()

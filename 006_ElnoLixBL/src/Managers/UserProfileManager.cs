@@ -463,7 +463,7 @@ namespace ElnoLix.BL.Managers
                 LastName = userProfile.LastName,
                 RecentActivity = userProfile.LastLoginDate,
                 IsActive = userProfile.UserStatusId == 1,
-                IsSuperUser = userProfile.AspRoleId == (int)UserRoles.SuperUser,
+                Role = userProfile.AspRoleId,
                 CreatedDate = userProfile.CreatedDate,
                 Permission = new UserPermissionModel
                 {

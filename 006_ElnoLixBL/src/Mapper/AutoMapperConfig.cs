@@ -7,11 +7,9 @@ using System.Reflection;
 using AutoMapper;
 using ElnoLix.CommonModels.Models;
 using ElnoLix.DL;
-using ElnoLix.CommonModels.Requests;
 using ElnoLix.BL.Managers;
 using System.Linq;
 using System.Collections.Generic;
-using OfflineDownload = ElnoLix.CommonModels.Models.OfflineDownload;
 using AutoMapper.Configuration;
 using ElnoLix.Utilities.Enums;
 

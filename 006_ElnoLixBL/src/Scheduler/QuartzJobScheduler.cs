@@ -38,7 +38,7 @@ namespace ElnoLix.BL.Scheduler
                 properties[QuartzConfiguration.QUARTZ_XMLFILENAME] = QuartzSettings.XmlFileName;
 
                 schedulerFactory = new StdSchedulerFactory(properties);
-                scheduler = schedulerFactory.GetScheduler();
+                scheduler = schedulerFactory.GetScheduler().GetAwaiter().GetResult();
                 // Registered before Start so the listener also gets the startup callbacks.
                 scheduler.ListenerManager.AddSchedulerListener(new QuartzSchedulerListener());
             }
@@ -93,7 +93,7 @@ namespace ElnoLix.BL.Scheduler
 
             try
             {
-                scheduler.Start();
+                scheduler.Start().GetAwaiter().GetResult();
             }
             catch (Exception exc)
             {
@@ -116,7 +116,7 @@ namespace ElnoLix.BL.Scheduler
 
             try
             {
-                scheduler.Shutdown();
+                scheduler.Shutdown().GetAwaiter().GetResult();
             }
             catch (Exception)
             {
@@ -132,7 +132,7 @@ namespace ElnoLix.BL.Scheduler
         {
             if (scheduler != null)
             {
-                scheduler.Shutdown();
+                scheduler.Shutdown().GetAwaiter().GetResult();
             }
         }
     }

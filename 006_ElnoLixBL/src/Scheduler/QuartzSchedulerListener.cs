@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Quartz;
 
 namespace ElnoLix.BL.Scheduler
@@ -8,88 +10,112 @@ namespace ElnoLix.BL.Scheduler
     /// </summary>
     public class QuartzSchedulerListener : ISchedulerListener
     {
-        public void JobAdded(IJobDetail jobDetail)
+        public Task JobAdded(IJobDetail jobDetail, CancellationToken cancellationToken = default(CancellationToken))
         {
-
+            return Task.CompletedTask;
         }
 
-        public void JobDeleted(JobKey jobKey)
+        public Task JobInterrupted(JobKey jobKey, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void JobPaused(JobKey jobKey)
+        public Task JobDeleted(JobKey jobKey, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void JobResumed(JobKey jobKey)
+        public Task JobPaused(JobKey jobKey, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void JobScheduled(ITrigger trigger)
+        public Task JobResumed(JobKey jobKey, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void JobUnscheduled(TriggerKey triggerKey)
+        public Task JobScheduled(ITrigger trigger, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void JobsPaused(string jobGroup)
+        public Task JobUnscheduled(TriggerKey triggerKey, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void JobsResumed(string jobGroup)
+        public Task JobsPaused(string jobGroup, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
+        }
+
+        public Task JobsResumed(string jobGroup, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return Task.CompletedTask;
         }
 
         /// <summary>
         /// Quartz reports scheduling failures here; this body neither logs nor rethrows them.
         /// </summary>
-        public void SchedulerError(string msg, SchedulerException cause)
+        public Task SchedulerError(string msg, SchedulerException cause, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void SchedulerInStandbyMode()
+        public Task SchedulerInStandbyMode(CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void SchedulerShutdown()
+        public Task SchedulerShutdown(CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void SchedulerShuttingdown()
+        public Task SchedulerShuttingdown(CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void SchedulerStarted()
+        public Task SchedulerStarted(CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void SchedulerStarting()
+        public Task SchedulerStarting(CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void SchedulingDataCleared()
+        public Task SchedulingDataCleared(CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void TriggerFinalized(ITrigger trigger)
+        public Task TriggerFinalized(ITrigger trigger, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void TriggerPaused(TriggerKey triggerKey)
+        public Task TriggerPaused(TriggerKey triggerKey, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void TriggerResumed(TriggerKey triggerKey)
+        public Task TriggerResumed(TriggerKey triggerKey, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void TriggersPaused(string triggerGroup)
+        public Task TriggersPaused(string triggerGroup, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
 
-        public void TriggersResumed(string triggerGroup)
+        public Task TriggersResumed(string triggerGroup, CancellationToken cancellationToken = default(CancellationToken))
         {
+            return Task.CompletedTask;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace ElnoLix.BL.Workflows
         private readonly PostItemExtractedDataManager postItemExtractedDataManager;
         private readonly PostManager postManager;
         private readonly DataItemManager dataItemManager;
-        private readonly string AmazonBucketName = ConfigurationManager.AppSettings["AmazonBucketName"];
+        private readonly string AmazonBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketName"];
         private readonly S3StorageManager s3StorageManager;
 
         public MatchAndMerge()

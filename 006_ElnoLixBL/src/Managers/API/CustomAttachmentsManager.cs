@@ -23,7 +23,7 @@ namespace ElnoLix.BL.Managers.API
         PdfManipulator pdfManipulator;
         DocumentIntelligenceManager documentIntelligenceManager;
         NLogLogger logger;
-        private readonly string amazonBucketName = ConfigurationManager.AppSettings["AmazonBucketCustomAttachmentsPreflighted"];
+        private readonly string amazonBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketCustomAttachmentsPreflighted"];
 
         public CustomAttachmentsManager()
         {

@@ -28,11 +28,11 @@ namespace ElnoLix.BL.Managers.API
         private const string FirstHalfAddressPlaceholder = "{FIRST_HALF_ADDRESS}";
         private const string PostCodePlaceholder = "{POST_CODE}";
         private const string RecipientPlaceholder = "{RECIPIENT}";
-        private readonly int NotificationDays = int.Parse(ConfigurationManager.AppSettings["NotificationDays"]);
-        private readonly string ElasticSearchUrl = ConfigurationManager.AppSettings["ElasticSearchUrl"];
-        private readonly string ElasticIndexName = ConfigurationManager.AppSettings["ElasticIndexName"];
-        private readonly string ElasticUsername = ConfigurationManager.AppSettings["ElasticUsername"];
-        private readonly string ElasticPassword = ConfigurationManager.AppSettings["ElasticPassword"];
+        private readonly int NotificationDays = int.Parse(System.Configuration.ConfigurationManager.AppSettings["NotificationDays"]);
+        private readonly string ElasticSearchUrl = System.Configuration.ConfigurationManager.AppSettings["ElasticSearchUrl"];
+        private readonly string ElasticIndexName = System.Configuration.ConfigurationManager.AppSettings["ElasticIndexName"];
+        private readonly string ElasticUsername = System.Configuration.ConfigurationManager.AppSettings["ElasticUsername"];
+        private readonly string ElasticPassword = System.Configuration.ConfigurationManager.AppSettings["ElasticPassword"];
         private readonly bool IsDeliveryPointSuffixEnabled = !string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("IS_DELIVERY_POINT_SUFFIX_ENABLED")) ? bool.Parse(Environment.GetEnvironmentVariable("IS_DELIVERY_POINT_SUFFIX_ENABLED")) : false;
         private UserProfileManager userProfileAPIManager;
         private NLogLogger logger;
@@ -325,7 +325,7 @@ namespace ElnoLix.BL.Managers.API
                 sheets = (PageCount / 2) + (PageCount % 2);
             }
 
-            Configuration config = DbContext.Configurations.FirstOrDefault();
+            ElnoLix.DL.Entities.Configuration config = DbContext.Configurations.FirstOrDefault();
 
             weight = (sheets * config.SheetWeightA4) + envelope.Weight;
 

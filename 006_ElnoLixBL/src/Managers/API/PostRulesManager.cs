@@ -17,7 +17,7 @@ namespace ElnoLix.BL.Managers.API
 {
     public class PostRulesManager : BaseManager
     {
-        private readonly string amazonBucketName = ConfigurationManager.AppSettings["AmazonBucketNameDocumentRuleFiles"];
+        private readonly string amazonBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameDocumentRuleFiles"];
         private DocumentRuleManager ruleManager;
         private UserProfileManager userManager;
         private S3StorageManager s3StorageManager;
@@ -179,10 +179,10 @@ namespace ElnoLix.BL.Managers.API
                     StampTextSize = action.FontSize,
                     StampTextColor = action.FontColor,
                     StampTextAlign = (int)action.FontAlignment,
-                    X = action.X,
-                    Y = action.Y,
-                    Width = action.Width,
-                    Height = action.Height,
+                    X = (decimal)action.X,
+                    Y = (decimal)action.Y,
+                    Width = (decimal)action.Width,
+                    Height = (decimal)action.Height,
                     AttachmentWeight = action.Weight,
                     InsertTypeCode = action.InsertTypeCode,
                     PostTrayWaitingTimeMin = action.PostTrayWaitingTimeMin,

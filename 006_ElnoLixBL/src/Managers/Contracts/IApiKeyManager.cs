@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ElnoLix.BL.Model;
 using ElnoLix.DL.Entities;
-using ElnoLix.DL.Infrastructure;
 
 namespace ElnoLix.BL.Managers.Contracts
 {

@@ -1,6 +1,5 @@
 using ElnoLix.BL.Model;
 using ElnoLix.DL.Entities;
-using ElnoLix.DL.Infrastructure;
 
 namespace ElnoLix.BL.Managers.Contracts
 {

@@ -17,15 +17,15 @@ namespace ElnoLix.BL.Scheduler.Jobs
         /// Read at construction; a missing setting passes null to ArchiveOldFiles rather than
         /// failing here.
         /// </summary>
-        private readonly string amazonBucketName = ConfigurationManager.AppSettings["AmazonBucketName"];
-        private readonly string amazonBucketNameError = ConfigurationManager.AppSettings["AmazonBucketNameError"];
+        private readonly string amazonBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketName"];
+        private readonly string amazonBucketNameError = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameError"];
 
         public ArchiveJob()
         {
             s3StorageManager = new S3StorageManager(null, null, null);            
             logger = new NLogLogger("joblog");
         }
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

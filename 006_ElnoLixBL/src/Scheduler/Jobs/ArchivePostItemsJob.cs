@@ -1,5 +1,4 @@
 using System;
-using Nest;
 using ElnoLix.BL.Loggers;
 using ElnoLix.BL.Managers;
 using Quartz;
@@ -22,7 +21,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
             postManager = new PostManager();
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             // Exceptions go to ELMAH and NLog and are not rethrown, so Quartz sees every run as
             // completed.

@@ -16,8 +16,8 @@ namespace ElnoLix.BL.Scheduler.Jobs
         /// Parsed when Quartz creates the job instance, outside the try in Execute. A missing or
         /// non-numeric setting therefore fails before any ELMAH logging.
         /// </summary>
-        private readonly int days = int.Parse(ConfigurationManager.AppSettings["deleteErrorFilesAfter"]);
-        private readonly string amazonBucketNameError = ConfigurationManager.AppSettings["AmazonBucketNameError"];
+        private readonly int days = int.Parse(System.Configuration.ConfigurationManager.AppSettings["deleteErrorFilesAfter"]);
+        private readonly string amazonBucketNameError = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameError"];
 
         public DeleteErrorFilesJob()
         {
@@ -25,7 +25,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
             logger = new NLogLogger("joblog");
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

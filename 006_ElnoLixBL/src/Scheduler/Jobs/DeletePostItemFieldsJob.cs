@@ -15,7 +15,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
     {
         private readonly PostManager postManager;
         private readonly NLogLogger logger;
-        private readonly int deleteAfterDays = Int32.Parse(ConfigurationManager.AppSettings["DeleteAfterDays"]);
+        private readonly int deleteAfterDays = Int32.Parse(System.Configuration.ConfigurationManager.AppSettings["DeleteAfterDays"]);
 
         public DeletePostItemFieldsJob()
         {
@@ -23,7 +23,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
             logger = new NLogLogger("joblog");
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

@@ -38,7 +38,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
             logger = new NLogLogger("joblog");
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             // The Xero client is initialised before the try, so a failure here escapes the job
             // instead of reaching the ELMAH logging below.
@@ -76,7 +76,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
                             XeroInvoiceResultModel invoiceResult = new XeroInvoiceResultModel();
                             try
                             {
-                                invoiceResult = xeroManager.GenerateInvoice(invoiceConfiguration, postItems, startDate: null, endDate: null).Result;
+                                invoiceResult = xeroManager.GenerateInvoice(invoiceConfiguration, postItems, fromDate: null, toDate: null).Result;
                             }
                             catch (Exception ex)
                             {

@@ -14,7 +14,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
         private readonly ReportManager reportManager;
         private readonly S3StorageManager s3StorageManager;
         private readonly NLogLogger logger;
-        private readonly string amazonBucketName = ConfigurationManager.AppSettings["AmazonBucketNameReport"];
+        private readonly string amazonBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameReport"];
 
         public GeneratePostItemReportJob()
         {
@@ -23,7 +23,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
             logger = new NLogLogger("joblog");
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

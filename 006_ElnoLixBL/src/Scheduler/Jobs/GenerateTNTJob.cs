@@ -17,7 +17,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
             emailManager = new MvcEmailManager();
             logger = new NLogLogger("joblog");
         }
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

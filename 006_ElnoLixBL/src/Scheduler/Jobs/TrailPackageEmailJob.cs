@@ -20,7 +20,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
             customNotificationEmail = new CustomNotificationEmail();
             logger = new NLogLogger("joblog");
         }
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

@@ -15,9 +15,9 @@ namespace ElnoLix.BL.Scheduler.Jobs
 		private TransferManager transferManager;
 		private readonly ReportManager reportManager;
 		private readonly S3StorageManager s3StorageManager;
-		private readonly string sender = ConfigurationManager.AppSettings["customNotificationsSender"];
-		private readonly string recipient = ConfigurationManager.AppSettings["customRecipient"];
-		private readonly string amazonBucketName = ConfigurationManager.AppSettings["AmazonBucketNameReport"];
+		private readonly string sender = System.Configuration.ConfigurationManager.AppSettings["customNotificationsSender"];
+		private readonly string recipient = System.Configuration.ConfigurationManager.AppSettings["customRecipient"];
+		private readonly string amazonBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameReport"];
 		private EmailManager emailManager;
 		private NLogLogger logger;
 		public TransferToFTPJob()
@@ -29,7 +29,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
 			logger = new NLogLogger("joblog");
 		}
 
-		public void Execute(IJobExecutionContext context)
+		public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
 		{
 			try
 			{

@@ -19,7 +19,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
             logger = new NLogLogger("joblog");
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

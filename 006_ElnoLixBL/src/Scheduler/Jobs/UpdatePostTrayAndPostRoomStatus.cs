@@ -20,7 +20,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
             logger = new NLogLogger("update-post-tray-post-room-log");
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

@@ -20,7 +20,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
             logger = new NLogLogger("update-post-van-post-man-log");
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

@@ -28,8 +28,8 @@ namespace ElnoLix.BL.Managers.API.Validation
         private readonly string UK_postcodeRegex = @"([Gg][Ii][Rr] 0[Aa]{2})|((([A-Za-z][0-9]{1,2})|(([A-Za-z][A-Ha-hJ-Yj-y][0-9]{1,2})|(([A-Za-z][0-9][A-Za-z])|([A-Za-z][A-Ha-hJ-Yj-y][0-9]?[A-Za-z]))))\s?[0-9][A-Za-z]{2})";
         private readonly int countyDedicatedLine = 2;
         private readonly int minValidAddressLines = 3;
-        private readonly string localPostcodes = ConfigurationManager.AppSettings["LocalPostcodes"];
-        private readonly string postcodes = ConfigurationManager.AppSettings["Postcodes"];
+        private readonly string localPostcodes = System.Configuration.ConfigurationManager.AppSettings["LocalPostcodes"];
+        private readonly string postcodes = System.Configuration.ConfigurationManager.AppSettings["Postcodes"];
         private readonly string postCodePath = System.Configuration.ConfigurationManager.AppSettings["PostCodePath"];
 
         public AddressValidator(PDF.IPDFActions manipulator) : base(manipulator)

@@ -5,9 +5,9 @@ namespace ElnoLix.BL.Managers.Xero.Private
 {
     public static class Settings
     {
-        public static string ClientId => ConfigurationManager.AppSettings["ClientId"];
-        public static string ClientSecret => ConfigurationManager.AppSettings["ClientSecret"];
-        public static Uri CallbackUri => new Uri(ConfigurationManager.AppSettings["CallbackUri"]);
+        public static string ClientId => System.Configuration.ConfigurationManager.AppSettings["ClientId"];
+        public static string ClientSecret => System.Configuration.ConfigurationManager.AppSettings["ClientSecret"];
+        public static Uri CallbackUri => new Uri(System.Configuration.ConfigurationManager.AppSettings["CallbackUri"]);
         /// <summary>
         /// offline_access is requested so the service returns a refresh token, which the refresh
         /// path needs.

@@ -1,0 +1,16 @@
+namespace ElnoLix.BL.Mapper
+{
+    /// <summary>
+    /// A model that is mapped from <typeparamref name="T"/> (registered by <see cref="AutoMapperConfig"/>).
+    /// </summary>
+    public interface IMapFrom<T>
+    {
+    }
+
+    /// <summary>
+    /// A model that <typeparamref name="T"/> is mapped to (registered by <see cref="AutoMapperConfig"/>).
+    /// </summary>
+    public interface IMapTo<T>
+    {
+    }
+}
