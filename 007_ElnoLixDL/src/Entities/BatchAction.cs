@@ -1,0 +1,7 @@
+namespace ElnoLix.DL.Entities
+{
+    public class BatchAction
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ElnoLix.DL.Entities
+{
+    public class ConsumerEmailDomain
+    {
+        public int Id { get; set; }
+        public string DomainName { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ElnoLix.DL.Entities
+{
+    public class EmailNotificationField
+    {
+        public int Id { get; set; }
+        public string Code { get; set; }
+    }
+}

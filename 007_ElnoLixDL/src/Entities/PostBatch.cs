@@ -1,0 +1,7 @@
+namespace ElnoLix.DL.Entities
+{
+    public class PostBatch : PostBatchBase
+    {
+
+    }
+}

@@ -1,0 +1,26 @@
+using System.ComponentModel.DataAnnotations.Schema;
+using ElnoLix.Utilities.Enums;
+
+namespace ElnoLix.DL.Entities
+{
+    public class PostItem : PostItemBase
+    {
+        public int PostBatchId { get; set; }
+        public virtual PostBatch PostBatch { get; set; }
+        public int? ProductionStatusId { get; set; }
+        public int? CurrentCogsId { get; set; }
+        public string Address { get; set; }
+        public string MailmarkItemId { get; set; }
+        public string DeliveryPointSuffix { get; set; }
+        [NotMapped]
+        public bool Archived => false;
+        public override PostBatchBase PostItemPostBatch => PostBatch;
+
+        public enum ItemStatus
+        {
+            Completed = (int)PostStatusTypes.Posted,
+            Error = (int)PostStatusTypes.Error,
+            ExternalError = (int)PostStatusTypes.Failed
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElnoLix.DL.Entities
+{
+    public class PostItemMailmarkDetail
+    {
+        public int Id { get; set; }
+        public int? PostItemId { get; set; }
+        public int? ArchivedPostItemId { get; set; }
+    }
+}
