@@ -3,11 +3,12 @@ using System.Linq;
 using ElnoLix.DL.Entities;
 using ElnoLix.Utilities.Enums;
 
-namespace ElnoLix.BL.Extensions
+namespace ElnoLix.BL
 {
     /// <summary>
     /// Who may see or act on items and postboxes: the poster, the organisation's administrator,
     /// the poster's super user, and members of the item's team postbox with the matching right.
+    /// Kept in ElnoLix.BL so that every manager finds these extensions.
     /// </summary>
     public static class EntityExtensions
     {
