@@ -1,3 +1,5 @@
+using System;
+
 namespace ElnoLix.DL.Entities
 {
     public class Cogs
@@ -16,5 +18,6 @@ namespace ElnoLix.DL.Entities
         public decimal From5000To9999 { get; set; }
         public decimal From10000To24999 { get; set; }
         public decimal From25000 { get; set; }
+        public DateTime CreatedDate { get; set; }
     }
 }

@@ -10,5 +10,6 @@ namespace ElnoLix.DL.Entities
         public string Class { get; set; }
         public bool IsDeleted { get; set; }
         public DateTime? UpdatedDate { get; set; }
+        public DateTime CreatedDate { get; set; }
     }
 }

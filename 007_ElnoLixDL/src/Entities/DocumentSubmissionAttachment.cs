@@ -11,5 +11,6 @@ namespace ElnoLix.DL.Entities
         public float OriginalFileSize { get; set; }
         public DateTime CreatedDate { get; set; }
         public DateTime? UpdatedDate { get; set; }
+        public string PreflightedFileName { get; set; }
     }
 }

@@ -13,5 +13,6 @@ namespace ElnoLix.DL.Entities
         public bool SendToPW { get; set; }
         public bool DisplayOnHUB { get; set; }
         public DateTime? UpdatedDate { get; set; }
+        public string Description { get; set; }
     }
 }

@@ -4,5 +4,6 @@ namespace ElnoLix.DL.Entities
     {
         public int Id { get; set; }
         public string Code { get; set; }
+        public string Description { get; set; }
     }
 }

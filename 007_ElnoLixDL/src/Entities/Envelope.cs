@@ -1,3 +1,5 @@
+using System;
+
 namespace ElnoLix.DL.Entities
 {
     public class Envelope
@@ -5,5 +7,10 @@ namespace ElnoLix.DL.Entities
         public int Id { get; set; }
         public string Name { get; set; }
         public int MaxSheets { get; set; }
+        public decimal Weight { get; set; }
+        public virtual AddressConfiguration AddressConfiguration { get; set; }
+        public virtual BarcodeConfiguration BarcodeConfiguration { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public DateTime? UpdatedDate { get; set; }
     }
 }

@@ -42,5 +42,7 @@ namespace ElnoLix.DL.Entities
         public virtual ICollection<DocumentRule> DocumentRules { get; set; }
         public DateTime CreatedDate { get; set; }
         public DateTime? UpdatedDate { get; set; }
+        [ForeignKey("ReadByUserProfileId")] public virtual UserProfile ReadByUserProfile { get; set; }
+        public virtual Organization Organization { get; set; }
     }
 }

@@ -16,5 +16,7 @@ namespace ElnoLix.DL.Entities
         public bool IsDeleted { get; set; }
         public int ShareType { get; set; }
         public DateTime CreatedDate { get; set; }
+        [ForeignKey("SharedByUserProfileId")] public virtual UserProfile SharedByUserProfile { get; set; }
+        public DateTime? UpdatedDate { get; set; }
     }
 }

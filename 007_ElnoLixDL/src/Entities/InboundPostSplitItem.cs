@@ -11,5 +11,6 @@ namespace ElnoLix.DL.Entities
         public int? InboundSplitDocumentTypeId { get; set; }
         public string DocumentName { get; set; }
         public DateTime CreatedDate { get; set; }
+        public int OrderNumber { get; set; }
     }
 }

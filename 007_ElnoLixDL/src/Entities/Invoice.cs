@@ -13,5 +13,7 @@ namespace ElnoLix.DL.Entities
         public int NumberOfItems { get; set; }
         public decimal Amount { get; set; }
         public DateTime CreatedDate { get; set; }
+        public virtual InvoiceConfiguration InvoiceConfiguration { get; set; }
+        public virtual Organization Organization { get; set; }
     }
 }

@@ -9,5 +9,6 @@ namespace ElnoLix.DL.Entities
         public InvoiceRuleTypes RuleTypeId { get; set; }
         public string Constraint { get; set; }
         public DateTime CreatedDate { get; set; }
+        public DateTime? UpdatedDate { get; set; }
     }
 }

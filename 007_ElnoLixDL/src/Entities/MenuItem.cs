@@ -4,5 +4,8 @@ namespace ElnoLix.DL.Entities
     {
         public int Id { get; set; }
         public int Order { get; set; }
+        public string Name { get; set; }
+        public string SiteMenuId { get; set; }
+        public string SiteMenuLink { get; set; }
     }
 }

@@ -13,5 +13,6 @@ namespace ElnoLix.DL.Entities
         public DateTime ExpiryDate { get; set; }
         public DateTime CreatedDate { get; set; }
         public Guid? UserProfileId { get; set; }
+        public DateTime? UpdatedDate { get; set; }
     }
 }

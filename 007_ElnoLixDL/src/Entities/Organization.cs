@@ -46,5 +46,10 @@ namespace ElnoLix.DL.Entities
         public int? AutoTopUpFailureType { get; set; }
         public DateTime? AutoTopUpFailureDate { get; set; }
         public virtual ICollection<SplitConfiguration> SplitConfigurations { get; set; }
+        public Guid? PictureId { get; set; }
+        public bool IsClearSendEnabled { get; set; }
+        public int HearingTypeId { get; set; }
+        public int SendPostTypeId { get; set; }
+        public DateTime? UpdatedDate { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace ElnoLix.DL.Entities
 {
     public class Package
@@ -10,5 +12,7 @@ namespace ElnoLix.DL.Entities
         public int PermissionId { get; set; }
         public virtual Permission Permission { get; set; }
         public string CustomisedForAccountNumber { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public DateTime? UpdatedDate { get; set; }
     }
 }

@@ -14,5 +14,6 @@ namespace ElnoLix.DL.Entities
         public bool? SecondClass { get; set; }
         public bool? InboundPost { get; set; }
         public bool? InternationalPost { get; set; }
+        public bool? PriceVisibility { get; set; }
     }
 }

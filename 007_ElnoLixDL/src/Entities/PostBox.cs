@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
 using ElnoLix.Utilities.Enums;
 
 namespace ElnoLix.DL.Entities
@@ -29,5 +30,6 @@ namespace ElnoLix.DL.Entities
         public bool DRE { get; set; }
         public bool IsEasyMailer { get; set; }
         public int? MailmergeTemplateId { get; set; }
+        [ForeignKey("MailmergeTemplateId")] public virtual DocumentLibrary MailmergeTemplate { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using ElnoLix.Utilities.Enums;
 
@@ -22,5 +23,10 @@ namespace ElnoLix.DL.Entities
             Error = (int)PostStatusTypes.Error,
             ExternalError = (int)PostStatusTypes.Failed
         }
+        public decimal EnvelopePrice { get; set; }
+        public double? FileSize { get; set; }
+        public double? DeliveryPointSuffixScore { get; set; }
+        public DateTime? UploadToOpusTime { get; set; }
+        public int? DataItemId { get; set; }
     }
 }

@@ -12,5 +12,6 @@ namespace ElnoLix.DL.Entities
         public string Value { get; set; }
         public int PageNumber { get; set; }
         public DateTime CreatedDate { get; set; }
+        public DateTime? UpdatedDate { get; set; }
     }
 }

@@ -8,5 +8,7 @@ namespace ElnoLix.DL.Entities
         public string JobID { get; set; }
         public int Quantity { get; set; }
         public DateTime? UpdatedDate { get; set; }
+        public int Order { get; set; }
+        public DateTime CreatedDate { get; set; }
     }
 }

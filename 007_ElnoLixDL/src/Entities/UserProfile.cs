@@ -35,5 +35,8 @@ namespace ElnoLix.DL.Entities
         public bool HideSplitInfoModal { get; set; }
         public DateTime? LastCaseHandlerNotificationSent { get; set; }
         public virtual NotificationConditions NotificationConditions { get; set; }
+        public int? TitleId { get; set; }
+        public string Position { get; set; }
+        public DateTime? UpdatedDate { get; set; }
     }
 }
