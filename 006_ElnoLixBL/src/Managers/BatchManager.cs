@@ -240,13 +240,16 @@ namespace ElnoLix.BL.Managers
         /// </summary>
         public Paginator<BatchDetails> GetBatchesPaginated(int page, int numberOfItems, string orderBy, bool isAscending, Dictionary<string, object> filters)
         {
-            var batches = DbContext.Batches.Select(b => new
+            // Read whole and joined in memory: the SQLite provider has no APPLY joins.
+            var changes = (from h in DbContext.BatchHistories
+                           join u in DbContext.UserProfiles on h.UpdatedByUserProfileId equals u.Id
+                           select new { h.BatchId, h.CreatedDate, UserName = u.FirstName + " " + u.LastName }).ToList()
+                .GroupBy(h => h.BatchId).ToDictionary(g => g.Key, g => g.OrderByDescending(h => h.CreatedDate).First());
+            var batches = DbContext.Batches.ToList().Select(b => new
             {
                 Batch = b,
-                LastChange = DbContext.BatchHistories.Where(h => h.BatchId == b.Id).OrderByDescending(h => h.CreatedDate)
-                    .Select(h => new { h.CreatedDate, UserName = DbContext.UserProfiles.Where(u => u.Id == h.UpdatedByUserProfileId).Select(u => u.FirstName + " " + u.LastName).FirstOrDefault() })
-                    .FirstOrDefault()
-            }).ToList();
+                LastChange = changes.TryGetValue(b.Id, out var change) ? change : null
+            });
 
             var query = batches.Select(x => new BatchDetails
             {

@@ -1588,29 +1588,33 @@ namespace ElnoLix.BL.Managers
         internal static IQueryable<InboundPostItemDetails> ToDetails(ElnoLixContext db, IQueryable<InboundPostItem> items)
         {
             var now = DateTime.UtcNow;
-            return items.Select(x => new InboundPostItemDetails
-            {
-                Id = x.Id,
-                OrganizationId = x.OrganizationId,
-                UniqueNumberReference = x.UniqueNumberReference,
-                NumberOfPages = x.NumberOfPages,
-                ShortDescription = x.ShortDescription,
-                Notes = x.Notes,
-                DocumentFileName = x.DocumentFileName,
-                OriginalFileName = x.OriginalFileName,
-                IsRead = x.ReadByUserProfileId != null,
-                CreatedDate = x.CreatedDate,
-                ReadDateTime = x.ReadDateTime,
-                ReadByUserProfileId = x.ReadByUserProfileId,
-                Cost = x.Cost,
-                AmountWithVAT = x.AmountWithVAT,
-                Reference = x.Reference,
-                IsPaid = x.IsPaid,
-                ReadByUserFullName = db.UserProfiles.Where(u => u.Id == x.ReadByUserProfileId).Select(u => u.FirstName + " " + u.LastName).FirstOrDefault(),
-                Sender = x.Sender,
-                IsSharedWithSupport = x.ShareDetails != null && x.ShareDetails.EndDate > now,
-                SharedWithSupportEndDate = x.ShareDetails != null ? x.ShareDetails.EndDate : null
-            });
+            // A left join for the reader's name: the SQLite provider has no APPLY joins.
+            return from x in items
+                   join u in db.UserProfiles on x.ReadByUserProfileId equals (Guid?)u.Id into readers
+                   from reader in readers.DefaultIfEmpty()
+                   select new InboundPostItemDetails
+                   {
+                       Id = x.Id,
+                       OrganizationId = x.OrganizationId,
+                       UniqueNumberReference = x.UniqueNumberReference,
+                       NumberOfPages = x.NumberOfPages,
+                       ShortDescription = x.ShortDescription,
+                       Notes = x.Notes,
+                       DocumentFileName = x.DocumentFileName,
+                       OriginalFileName = x.OriginalFileName,
+                       IsRead = x.ReadByUserProfileId != null,
+                       CreatedDate = x.CreatedDate,
+                       ReadDateTime = x.ReadDateTime,
+                       ReadByUserProfileId = x.ReadByUserProfileId,
+                       Cost = x.Cost,
+                       AmountWithVAT = x.AmountWithVAT,
+                       Reference = x.Reference,
+                       IsPaid = x.IsPaid,
+                       ReadByUserFullName = reader != null ? reader.FirstName + " " + reader.LastName : null,
+                       Sender = x.Sender,
+                       IsSharedWithSupport = x.ShareDetails != null && x.ShareDetails.EndDate > now,
+                       SharedWithSupportEndDate = x.ShareDetails != null ? x.ShareDetails.EndDate : null
+                   };
         }
     }
 }

@@ -17,31 +17,31 @@ namespace ElnoLix.BL.Managers
     {
         public Paginator<DocumentSubmissionDetails> GetDocumentSubmissionsForUser(UserProfile user, int page, int numberOfItems, string orderBy, bool isAcsending, Dictionary<string, object> filters = null)
         {
-            var query = GetDocumentSubmissionsForUser(user).Select(ds => new
-            {
-                Submission = ds,
-                Batch = DbContext.PostBatches.FirstOrDefault(pb => pb.DocumentSubmissionId == ds.Id),
-                Items = DbContext.PostItems.Where(pi => pi.PostBatch.DocumentSubmissionId == ds.Id)
-            }).Select(x => new DocumentSubmissionDetails
-            {
-                Id = x.Submission.Id,
-                CreatedDate = x.Submission.CreatedDate,
-                TypeId = x.Submission.TypeId,
-                StatusId = x.Submission.StatusId,
-                RecipientsCount = x.Submission.TotalItemsCount,
-                ProcessedItemsCount = x.Submission.ProcessedItemsCount,
-                RecipientName = x.Items.Select(pi => pi.Recipient).FirstOrDefault(),
-                FileName = x.Submission.DocumentName,
-                Reference = x.Items.Select(pi => pi.Reference).FirstOrDefault(),
-                IsColor = x.Batch.IsColour,
-                IsFirstClass = x.Batch.IsFirstClass,
-                ErrorsCount = x.Submission.ErrorsCount,
-                AverageItemProcessingTime = x.Submission.SingleItemTimeInMilliseconds,
-                Cost = x.Items.Sum(pi => (decimal?)pi.Cost) ?? 0,
-                SideType = x.Batch.IsSimplex ? SideTypes.SingleSided : SideTypes.DoubleSided,
-                IsSimplex = x.Batch.IsSimplex,
-                AttachmentsCount = x.Submission.DocumentSubmissionAttachments.Count()
-            });
+            // Left joins and aggregates only: the SQLite provider has no APPLY joins.
+            var query = from ds in GetDocumentSubmissionsForUser(user)
+                        join pb in DbContext.PostBatches on (int?)ds.Id equals pb.DocumentSubmissionId into batches
+                        from pb in batches.DefaultIfEmpty()
+                        let items = DbContext.PostItems.Where(pi => pi.PostBatchId == pb.Id)
+                        select new DocumentSubmissionDetails
+                        {
+                            Id = ds.Id,
+                            CreatedDate = ds.CreatedDate,
+                            TypeId = ds.TypeId,
+                            StatusId = ds.StatusId,
+                            RecipientsCount = ds.TotalItemsCount,
+                            ProcessedItemsCount = ds.ProcessedItemsCount,
+                            RecipientName = items.Max(pi => pi.Recipient),
+                            FileName = ds.DocumentName,
+                            Reference = items.Max(pi => pi.Reference),
+                            IsColor = pb.IsColour,
+                            IsFirstClass = pb.IsFirstClass,
+                            ErrorsCount = ds.ErrorsCount,
+                            AverageItemProcessingTime = ds.SingleItemTimeInMilliseconds,
+                            Cost = items.Sum(pi => (decimal?)pi.Cost) ?? 0,
+                            SideType = pb.IsSimplex ? SideTypes.SingleSided : SideTypes.DoubleSided,
+                            IsSimplex = pb.IsSimplex,
+                            AttachmentsCount = ds.DocumentSubmissionAttachments.Count()
+                        };
 
             return new Paginator<DocumentSubmissionDetails>(DbContext, page, numberOfItems, orderBy,
                 isAcsending ? OrderDirection.Ascending : OrderDirection.Descending, filters, null, query);

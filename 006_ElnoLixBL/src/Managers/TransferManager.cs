@@ -59,10 +59,11 @@ namespace ElnoLix.BL.Managers
             try
             {
                 var pending = GetAllItemsPendingBatching(false).ToList();
-                var groups = onlyFastTrack
-                    ? pending.WhereFastTracked().GroupBy(x => x.TransferFileName(false)).Select(g => new { Sorted = false, Items = g })
-                    : pending.WhereSorted().GroupBy(x => x.TransferFileName(true)).Select(g => new { Sorted = true, Items = g })
-                        .Concat(pending.WhereUnsorted().Concat(pending.WhereFastTracked()).GroupBy(x => x.TransferFileName(false)).Select(g => new { Sorted = false, Items = g }));
+                // Items that are not sorted go out unsorted (UNS) or fast-tracked (FAST), whatever their class.
+                var sorted = onlyFastTrack ? new List<PostItem>() : pending.WhereSorted().ToList();
+                var groups = sorted.GroupBy(x => x.TransferFileName(true)).Select(g => new { Sorted = true, Items = g })
+                    .Concat((onlyFastTrack ? pending.WhereFastTracked() : pending.Except(sorted))
+                        .GroupBy(x => x.TransferFileName(false)).Select(g => new { Sorted = false, Items = g }));
 
                 foreach (var group in groups.ToList())
                 {
