@@ -3,13 +3,9 @@ using ElnoLix.DL.Entities;
 
 namespace ElnoLix.DL
 {
-    public class ElnoLixContext : System.Data.Entity.DbContext
+    public class ElnoLixContext : DbContext
     {
         public ElnoLixContext() : base("name=ElnoLixContext")
-        {
-        }
-
-        public ElnoLixContext(string nameOrConnectionString) : base(nameOrConnectionString)
         {
         }
 
@@ -29,7 +25,6 @@ namespace ElnoLix.DL
                 .Map(m => m.ToTable("DocumentRuleInboundPostItems").MapLeftKey("InboundPostItem_Id").MapRightKey("DocumentRule_Id"));
         }
 
-        //SETS
         public DbSet<AccountCode> AccountCodes { get; set; }
         public DbSet<ArchivedPostBatch> ArchivedPostBatches { get; set; }
         public DbSet<ArchivedPostItem> ArchivedPostItems { get; set; }
