@@ -15,7 +15,8 @@ namespace ElnoLix.DL.Entities
         public bool ApplyDefaultQuantity { get; set; }
         public int Quantity { get; set; }
         public Guid CreatedByUserProfileId { get; set; }
-        [ForeignKey("CreatedByUserProfileId")] public virtual UserProfile CreatedByUserProfile { get; set; }
+        [ForeignKey("CreatedByUserProfileId")]
+        public virtual UserProfile CreatedByUserProfile { get; set; }
         public DateTime CreatedDate { get; set; }
     }
 }

@@ -16,7 +16,8 @@ namespace ElnoLix.DL.Entities
         public int? DocumentSubmissionId { get; set; }
         public virtual DocumentSubmission DocumentSubmission { get; set; }
         public Guid PostedByUserProfileId { get; set; }
-        [ForeignKey("PostedByUserProfileId")] public virtual UserProfile PostedByUserProfile { get; set; }
+        [ForeignKey("PostedByUserProfileId")]
+        public virtual UserProfile PostedByUserProfile { get; set; }
         public DataItemTypes DataItemType { get; set; }
         public MatchAndMergeTypes MatchAndMergeType { get; set; }
         public MatchAndMergeStatuses MatchAndMergeStatus { get; set; }

@@ -13,7 +13,8 @@ namespace ElnoLix.DL.Entities
         public Guid? PostBoxId { get; set; }
         public virtual PostBox PostBox { get; set; }
         public Guid PostedByUserProfileId { get; set; }
-        [ForeignKey("PostedByUserProfileId")] public virtual UserProfile PostedByUserProfile { get; set; }
+        [ForeignKey("PostedByUserProfileId")]
+        public virtual UserProfile PostedByUserProfile { get; set; }
         public Guid BatchIdFromClient { get; set; }
         public int ProcessedItemsCount { get; set; }
         public int ErrorsCount { get; set; }

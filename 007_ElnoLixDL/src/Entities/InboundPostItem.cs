@@ -30,19 +30,22 @@ namespace ElnoLix.DL.Entities
         public Guid? ReadByUserProfileId { get; set; }
         public DateTime? ReadDateTime { get; set; }
         public Guid? OriginalRequestedByUserProfileId { get; set; }
-        [ForeignKey("OriginalRequestedByUserProfileId")] public virtual UserProfile OriginalRequestedByUserProfile { get; set; }
+        [ForeignKey("OriginalRequestedByUserProfileId")]
+        public virtual UserProfile OriginalRequestedByUserProfile { get; set; }
         public DateTime? OriginalRequestedDateTime { get; set; }
         public Guid? OriginalRetrievedByUserProfileId { get; set; }
         public DateTime? OriginalRetrievedDateTime { get; set; }
         public Guid? SplitCompletedByUserProfileId { get; set; }
-        [ForeignKey("SplitCompletedByUserProfileId")] public virtual UserProfile SplitCompletedByUserProfile { get; set; }
+        [ForeignKey("SplitCompletedByUserProfileId")]
+        public virtual UserProfile SplitCompletedByUserProfile { get; set; }
         public DateTime? SplitStartDateTime { get; set; }
         public DateTime? SplitEndDateTime { get; set; }
         public virtual ShareDetails ShareDetails { get; set; }
         public virtual ICollection<DocumentRule> DocumentRules { get; set; }
         public DateTime CreatedDate { get; set; }
         public DateTime? UpdatedDate { get; set; }
-        [ForeignKey("ReadByUserProfileId")] public virtual UserProfile ReadByUserProfile { get; set; }
+        [ForeignKey("ReadByUserProfileId")]
+        public virtual UserProfile ReadByUserProfile { get; set; }
         public virtual Organization Organization { get; set; }
     }
 }

@@ -12,7 +12,8 @@ namespace ElnoLix.DL.Entities
         public Guid? PostBoxId { get; set; }
         public virtual PostBox PostBox { get; set; }
         public Guid PostedByUserProfileId { get; set; }
-        [ForeignKey("PostedByUserProfileId")] public virtual UserProfile UserProfile { get; set; }
+        [ForeignKey("PostedByUserProfileId")]
+        public virtual UserProfile UserProfile { get; set; }
         public bool IsFirstClass { get; set; }
         public bool IsSecondClass { get; set; }
         public bool IsMono { get; set; }

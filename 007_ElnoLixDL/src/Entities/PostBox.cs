@@ -30,6 +30,7 @@ namespace ElnoLix.DL.Entities
         public bool DRE { get; set; }
         public bool IsEasyMailer { get; set; }
         public int? MailmergeTemplateId { get; set; }
-        [ForeignKey("MailmergeTemplateId")] public virtual DocumentLibrary MailmergeTemplate { get; set; }
+        [ForeignKey("MailmergeTemplateId")]
+        public virtual DocumentLibrary MailmergeTemplate { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel.DataAnnotations.Schema;
 using ElnoLix.Utilities.Enums;
 
 namespace ElnoLix.DL.Entities
@@ -13,7 +12,6 @@ namespace ElnoLix.DL.Entities
         public string Address { get; set; }
         public string MailmarkItemId { get; set; }
         public string DeliveryPointSuffix { get; set; }
-        [NotMapped]
         public bool Archived => false;
         public override PostBatchBase PostItemPostBatch => PostBatch;
 

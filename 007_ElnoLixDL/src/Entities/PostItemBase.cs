@@ -14,7 +14,8 @@ namespace ElnoLix.DL.Entities
         public int? BatchStatusId { get; set; }
         public DateTime? BatchedDate { get; set; }
         public int? CurrentBatchId { get; set; }
-        [ForeignKey("CurrentBatchId")] public virtual Batch Batch { get; set; }
+        [ForeignKey("CurrentBatchId")]
+        public virtual Batch Batch { get; set; }
         public string PDFId { get; set; }
         public bool? PdfUpdated { get; set; }
         public decimal Cost { get; set; }
@@ -51,7 +52,8 @@ namespace ElnoLix.DL.Entities
         public DateTime? PostRoomDropOff { get; set; }
         public int? PostTrayWaitingTimeMin { get; set; }
         public Guid? RecalledByUserProfileId { get; set; }
-        [ForeignKey("RecalledByUserProfileId")] public virtual UserProfile RecalledByUserProfile { get; set; }
+        [ForeignKey("RecalledByUserProfileId")]
+        public virtual UserProfile RecalledByUserProfile { get; set; }
         public DateTime? ReCallDate { get; set; }
         public DateTime? ReturnDate { get; set; }
         public DateTime? RoyalMailHandoverDate { get; set; }
@@ -63,7 +65,6 @@ namespace ElnoLix.DL.Entities
         public virtual ICollection<DocumentRule> DocumentRules { get; set; }
         public virtual ICollection<PostItemExtractedData> ExtractedData { get; set; }
         public virtual ICollection<PostItemAttachment> Attachments { get; set; }
-        [NotMapped]
         public abstract PostBatchBase PostItemPostBatch { get; }
     }
 }

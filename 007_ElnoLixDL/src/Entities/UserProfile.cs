@@ -20,7 +20,8 @@ namespace ElnoLix.DL.Entities
         public int? PermissionId { get; set; }
         public virtual Permission Permission { get; set; }
         public Guid? DefaultPostboxId { get; set; }
-        [ForeignKey("DefaultPostboxId")] public virtual PostBox DefaultPostbox { get; set; }
+        [ForeignKey("DefaultPostboxId")]
+        public virtual PostBox DefaultPostbox { get; set; }
         public string Department { get; set; }
         public string CostCenter { get; set; }
         public string MobilePhone { get; set; }
