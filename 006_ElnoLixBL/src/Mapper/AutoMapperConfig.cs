@@ -45,6 +45,8 @@ namespace ElnoLix.BL.Mapper
                     cfg.CreateMap<NotificationModel, Notification>().ReverseMap();
                     cfg.CreateMap<ConfigurationModel, Configuration>().ReverseMap();
                     cfg.CreateMap<QuantityConfigModel, QuantityConfig>().ReverseMap();
+                    cfg.CreateMap<AddressModel, Address>().ReverseMap();
+                    cfg.CreateMap<AddressErrorModel, AddressError>().ReverseMap();
                     // The custom member setting follows ReverseMap, so it applies only to the
                     // rule-to-model direction. Mapping a model back to a rule uses the plain
                     // convention map.

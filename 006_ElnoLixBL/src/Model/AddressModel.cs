@@ -1,0 +1,6 @@
+namespace ElnoLix.BL.Model
+{
+    public class AddressModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace ElnoLix.DL.Entities
+{
+    public class Address
+    {
+    }
+}
