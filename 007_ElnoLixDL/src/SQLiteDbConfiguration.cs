@@ -25,6 +25,7 @@ namespace ElnoLix.DL
             SetProviderServices("System.Data.SQLite.EF6", services);
             SetProviderFactoryResolver(new FactoryResolver());
             SetDatabaseInitializer(new SchemaInitializer());
+            SQLiteDateFunctions.Register();
         }
 
         private class FactoryResolver : IDbProviderFactoryResolver

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.IO;
 using System.Linq;
 using ElnoLix.DL;
@@ -47,6 +48,9 @@ namespace ElnoLix.DL.Tests
                 Assert.True(item.PostItemPostBatch.IsFirstClass);
                 Assert.Equal("ann@acme.test", item.PostBatch.UserProfile.Email);
                 Assert.Equal("Acme", item.PostBatch.UserProfile.Organization.Name);
+                // Queries use EF's date functions, which SQLite itself lacks.
+                Assert.Equal(1, db.PostItems.Count(x => DbFunctions.AddDays(x.CreatedDate, 1) > DateTime.UtcNow
+                    && DbFunctions.TruncateTime(x.CreatedDate) <= DateTime.UtcNow));
             }
         }
 
