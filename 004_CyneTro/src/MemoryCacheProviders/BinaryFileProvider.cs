@@ -27,6 +27,7 @@ namespace CyneTro.MemoryCacheProviders
         {
             if (!File.Exists(_filePath))
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(_filePath));
                 // Create a new empty file
                 SaveAllAsync(new List<T>()).Wait();
             }
