@@ -5,7 +5,8 @@
 //     reset per test; Bucket(name) makes a bucket, Put / Keys write and list, S3 is a client;
 //   - an empty mail folder that the SMTP sink (stubs/SmtpSink, on smptPort, its certificate trusted) writes to:
 //     Mails() gives the stored messages;
-//   - data helpers AddOrganisation / AddUser / AddPostbox / AddPostItem (saved at once, extra fields through `set`);
+//   - data helpers AddOrganisation / AddUser / AddPostbox / AddPostItem / AddConfiguration (saved at once, extra fields
+//     through `set`; Save(entity) for any other);
 //   - Execute(job, data) runs a Quartz job through its own Execute with a context whose merged job data is `data`.
 // Settings are the host's (006_ElnoLixBL/host/App.config); SetAppSetting(key, value) changes one for the rest of the run.
 // Tests run one at a time (the database folder is the AppDomain's DataDirectory).
@@ -47,6 +48,9 @@ namespace ElnoLix.BL.Tests
 
         static BlTest()
         {
+            // Under Mono, System.Web's first encoding call (HttpUtility, used by the mail and tracking managers) looks its
+            // encoder up in the web configuration and swaps the process's config system, emptying appSettings: set it first.
+            System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
             int port;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -160,6 +164,17 @@ namespace ElnoLix.BL.Tests
 
         protected PostBox AddPostbox(UserProfile user, string name = "Inbox", Action<PostBox> set = null) =>
             Save(new PostBox { Id = Guid.NewGuid(), Name = name, UserProfileId = user.Id }, set);
+
+        /// <summary>The platform's configuration row: holidays long past, a document-integrity barcode zone.</summary>
+        protected Configuration AddConfiguration(Action<Configuration> set = null) =>
+            Save(new Configuration
+            {
+                Holiday1 = new DateTime(2000, 1, 1), Holiday2 = new DateTime(2000, 1, 1), Holiday3 = new DateTime(2000, 1, 1), Holiday4 = new DateTime(2000, 1, 1),
+                Holiday5 = new DateTime(2000, 1, 1), Holiday6 = new DateTime(2000, 1, 1), Holiday7 = new DateTime(2000, 1, 1), Holiday8 = new DateTime(2000, 1, 1),
+                EarlyCutOffTime = new TimeSpan(12, 0, 0), MidCutOffTime = new TimeSpan(14, 0, 0), LateCutOffTime = new TimeSpan(16, 0, 0), VAT = 20,
+                TNTMail = "tnt@carrier.test", CreatedDate = DateTime.UtcNow,
+                DocumentIntegrityBarcodeConfig = new BarcodeConfiguration { BarcodeX = 10, BarcodeY = 10, BarcodeWidth = 100, BarcodeHeight = 40, CreatedDate = DateTime.UtcNow }
+            }, set);
 
         /// <summary>A post item in a batch of its own, posted by the user (first class, mono, simplex).</summary>
         protected PostItem AddPostItem(UserProfile user, PostStatusTypes status = PostStatusTypes.Posted, Action<PostItem> set = null, PostBox postbox = null) =>
