@@ -32,7 +32,10 @@ namespace ElnoLix.BL.Mapper
             {
                 ElnolixAutomapperWrapper.Initialize(cfg =>
                 {
-                    cfg.CreateMap<UserProfileModel, UserProfile>().ReverseMap();
+                    // The role number becomes text by a concatenation: in a query projection the SQLite
+                    // provider leaves out the cast that ToString() asks for.
+                    cfg.CreateMap<UserProfileModel, UserProfile>().ReverseMap()
+                        .ForMember(x => x.AspRoleId, opt => opt.MapFrom(x => x.AspRoleId.ToString() + ""));
                     cfg.CreateMap<PermissionModel, Permission>().ReverseMap();
                     cfg.CreateMap<PostItemModel, PostItem>().ReverseMap();
                     cfg.CreateMap<PostItemModel, DataItem>().ReverseMap();
