@@ -5,6 +5,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure;
 using System.Linq;
 using Z.EntityFramework.Extensions;
 
@@ -31,7 +33,23 @@ public static class DbContextBulkExtensions
         if (list.Count == 0)
             return;
         foreach (var entity in list)
-            context.Entry((object)entity).State = state;
+        {
+            try
+            {
+                context.Entry((object)entity).State = state;
+            }
+            catch (InvalidOperationException) when (state != EntityState.Added)
+            {
+                // Like the real bulk operations, an entity that another context tracks is written too: through its row here.
+                var workspace = ((IObjectContextAdapter)context).ObjectContext.MetadataWorkspace;
+                var keys = workspace.GetItems<EntityType>(DataSpace.OSpace).Single(t => t.FullName == typeof(T).FullName).KeyMembers;
+                var row = context.Set<T>().Find(keys.Select(k => typeof(T).GetProperty(k.Name).GetValue(entity)).ToArray());
+                if (state == EntityState.Deleted)
+                    context.Set<T>().Remove(row);
+                else
+                    context.Entry(row).CurrentValues.SetValues(entity);
+            }
+        }
         context.SaveChanges();
     }
 }

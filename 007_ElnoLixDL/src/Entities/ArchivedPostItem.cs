@@ -7,7 +7,8 @@ namespace ElnoLix.DL.Entities
         public int PostBatchId { get; set; }
         [ForeignKey("PostBatchId")]
         public virtual ArchivedPostBatch ArchivedPostBatch { get; set; }
-        public bool Archived => true;
+        // Stored, so that queries (the mappings' projections) can read it; always true.
+        public bool Archived { get => true; private set { } }
         public override PostBatchBase PostItemPostBatch => ArchivedPostBatch;
     }
 }

@@ -12,7 +12,8 @@ namespace ElnoLix.DL.Entities
         public string Address { get; set; }
         public string MailmarkItemId { get; set; }
         public string DeliveryPointSuffix { get; set; }
-        public bool Archived => false;
+        // Stored, so that queries (the mappings' projections) can read it; always false.
+        public bool Archived { get => false; private set { } }
         public override PostBatchBase PostItemPostBatch => PostBatch;
 
         public enum ItemStatus

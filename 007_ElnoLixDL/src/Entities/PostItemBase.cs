@@ -25,7 +25,7 @@ namespace ElnoLix.DL.Entities
         public decimal EnclosurePrice { get; set; }
         public decimal FastTrackPrice { get; set; }
         public decimal? FailDocumentFee { get; set; }
-        public int Weight { get; set; }
+        public decimal Weight { get; set; }
         public string Envelope { get; set; }
         public int? PageCount { get; set; }
         public int? OriginalPageCount { get; set; }

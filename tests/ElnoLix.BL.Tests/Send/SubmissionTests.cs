@@ -1,0 +1,151 @@
+using System;
+using System.Linq;
+using Amazon.Lambda;
+using Amazon.StepFunctions;
+using ElnoLix.BL.Invokers;
+using ElnoLix.BL.Managers;
+using ElnoLix.BL.Model;
+using ElnoLix.DL.Entities;
+using ElnoLix.Utilities.Enums;
+using Xunit;
+
+namespace ElnoLix.BL.Tests.Send
+{
+    public class SubmissionTests : SendTest
+    {
+        static SubmissionTests() => Set("AmazonLambdaWaitingTimeInSeconds", "1");
+
+        private DocumentSubmission Submission(UserProfile user, PostTypes type, DocumentSubmissionStatusTypes status, PostBatch batch = null, Action<DocumentSubmission> set = null) =>
+            Save(new DocumentSubmission
+            {
+                TypeId = (int)type, StatusId = (int)status, DocumentName = "letters.pdf", PostedByUserProfileId = user.Id,
+                BatchIdFromClient = batch?.BatchIdFromClient ?? Guid.NewGuid(), CreatedDate = DateTime.UtcNow, UpdatedDate = DateTime.UtcNow
+            }, s => { if (batch != null) batch.DocumentSubmission = s; set?.Invoke(s); });
+
+        private PostBatch Batch(UserProfile user) =>
+            Save(new PostBatch { BatchIdFromClient = Guid.NewGuid(), PostedByUserProfileId = user.Id, SubmittedDate = DateTime.UtcNow, IsFirstClass = true, IsMono = true, IsSimplex = true, OriginalFileId = "orig.pdf" });
+
+        [Fact]
+        public void CreateLinksTheBatchAndNumbersTheAttachments()
+        {
+            var user = Poster();
+            var batch = Batch(user);
+            var model = new DocumentSubmissionModel
+            {
+                TypeId = (int)PostTypes.Regular, DocumentName = "letter.pdf", BatchIdFromClient = batch.BatchIdFromClient.ToString(),
+                PostedByUserProfile = new UserProfileModel { Id = user.Id }, OriginalFileSize = 2.5, PreflightedFileName = "pre.pdf"
+            };
+
+            var created = new DocumentSubmissionManager().Create(model, batch.Id, new[] { "b.pdf", "a.pdf" }, DocumentSubmissionStatusTypes.PreflightedInfo);
+
+            Assert.Equal(created.Id, Db.PostBatches.AsNoTracking().Single().DocumentSubmissionId);
+            Assert.Equal(2.5, created.PreflightedFileSize);
+            Assert.Equal(new[] { "b.pdf", "a.pdf" }, Db.DocumentSubmissionAttachments.OrderBy(a => a.OrderNumber).Select(a => a.FileName));
+        }
+
+        [Fact]
+        public void InvokerSendsRegularSubmissionsToLambdaAndWaitsForTheFirstItem()
+        {
+            var user = Poster();
+            var batch = Batch(user);
+            var submission = Submission(user, PostTypes.Regular, DocumentSubmissionStatusTypes.Received, batch);
+            while (AmazonLambdaClient.Invocations.TryDequeue(out _)) { }
+            var invoker = new ProcessDocumentSubmissionInvoker();
+
+            invoker.Invoke();
+
+            Assert.Equal((int)DocumentSubmissionStatusTypes.Processing, Db.DocumentSubmissions.AsNoTracking().Single().StatusId);
+            for (int i = 0; i < 50 && AmazonLambdaClient.Invocations.IsEmpty; i++) System.Threading.Thread.Sleep(100);
+            Assert.True(AmazonLambdaClient.Invocations.TryDequeue(out var request));
+            Assert.Equal("ProcessDocumentSubmission", request.FunctionName);
+            Assert.Contains(submission.Id.ToString(), request.Payload);
+
+            // The function fails the file; once the wait (1 s here) is spent on a submission still Received, the error is answered.
+            // (Processed items are read through a projection that SQLite's EF provider can't run: a number read as text.)
+            Db.Database.ExecuteSqlCommand("UPDATE DocumentSubmissions SET StatusId = @p0", (int)DocumentSubmissionStatusTypes.Received);
+            new DocumentSubmissionManager().AddDocumentSubmissionError(submission.Id, "Invalid page dimensions", 0, 0);
+
+            var result = invoker.WaitForResult(submission.Id);
+
+            Assert.Equal(417, result.StatusCode);
+            Assert.Equal("Invalid page dimensions", Assert.Single(result.Response.FileErrors).Reason);
+        }
+
+        [Fact]
+        public void InvokerStartsAMergeWithinThePackageLimitAndCancelStopsIt()
+        {
+            // A finished merge holds none of the one slot; a running one does. Ids far above other tests' ones: Cancel's
+            // background passes outlive the test.
+            var user = Poster();
+            var busy = Poster(accountNumber: "AC2", email: "bob@busy.test");
+            Db.Database.ExecuteSqlCommand("INSERT INTO DocumentSubmissions (Id, TypeId, StatusId, PostedByUserProfileId, BatchIdFromClient, ProcessedItemsCount, ErrorsCount, SingleItemTimeInMilliseconds, CreatedFromDataItem, CreatedDate) VALUES (90000, 3, @p3, @p0, @p1, 0, 0, 0, 0, @p2)", user.Id.ToString(), Guid.NewGuid().ToString(), DateTime.UtcNow, (int)DocumentSubmissionStatusTypes.Processed);
+            Submission(busy, PostTypes.Merge, DocumentSubmissionStatusTypes.ProcessingItems);
+            var first = Submission(user, PostTypes.Merge, DocumentSubmissionStatusTypes.PossibleMerge, Batch(user));
+            var second = Submission(busy, PostTypes.Merge, DocumentSubmissionStatusTypes.PossibleMerge, Batch(busy));
+
+            new ProcessDocumentSubmissionInvoker().Invoke();
+
+            var statuses = Db.DocumentSubmissions.AsNoTracking().ToDictionary(s => s.Id);
+            Assert.Equal((int)DocumentSubmissionStatusTypes.PreflightingCompleted, statuses[first.Id].StatusId);
+            Assert.Equal((int)DocumentSubmissionStatusTypes.PossibleMerge, statuses[second.Id].StatusId);
+            var execution = AmazonStepFunctionsClient.Executions[statuses[first.Id].ExecutionArn];
+            Assert.Contains("orig.pdf", execution.Input);
+            var waiting = new ProcessDocumentSubmissionInvoker().WaitForResult(second.Id);
+            Assert.Equal(201, waiting.StatusCode);
+            Assert.Empty(waiting.Response.ProcessedItems);
+
+            new DocumentSubmissionManager().Cancel(first.Id, user.Id);
+
+            Assert.Equal("ABORTED", execution.Status);
+            Assert.Equal((int)DocumentSubmissionStatusTypes.Cancelling, Db.DocumentSubmissions.AsNoTracking().Single(s => s.Id == first.Id).StatusId);
+        }
+
+        [Fact]
+        public void MoveItemsSendsErrorsToTheErrorRoomAndBucketAndTheRestToThePostTray()
+        {
+            Bucket("AmazonBucketName");
+            Bucket("AmazonBucketNameError");
+            var user = Poster();
+            var batch = Batch(user);
+            var submission = Submission(user, PostTypes.Split, DocumentSubmissionStatusTypes.Processed, batch);
+            Action<PostItem> inBatch = i => { i.PostBatch = null; i.PostBatchId = batch.Id; };
+            var good = AddPostItem(user, PostStatusTypes.ProcessComplete, i => { inBatch(i); i.PDFId = "good.pdf"; });
+            var bad = AddPostItem(user, PostStatusTypes.ProcessComplete, i => { inBatch(i); i.PDFId = "bad.pdf"; i.DocumentErrorTypeId = (int)ReasonTypes.Dimension; });
+            var busy = AddPostItem(user, PostStatusTypes.InProcess, i => { inBatch(i); i.PDFId = "busy.pdf"; });
+            Put("AmazonBucketName", "bad.pdf", new byte[] { 1 });
+            var manager = new DocumentSubmissionManager();
+
+            manager.MoveItems(manager.GetById(submission.Id), false, Setting("AmazonBucketName"), Setting("AmazonBucketNameError"));
+
+            var statuses = Db.PostItems.AsNoTracking().ToDictionary(i => i.Id, i => (PostStatusTypes)i.StatusId);
+            Assert.Equal(PostStatusTypes.PostTray, statuses[good.Id]);
+            Assert.Equal(PostStatusTypes.ErrorRoom, statuses[bad.Id]);
+            Assert.Equal(PostStatusTypes.InProcess, statuses[busy.Id]);
+            Assert.Equal(new[] { "bad.pdf" }, Keys("AmazonBucketNameError"));
+            Assert.Empty(Keys("AmazonBucketName"));
+        }
+
+        [Fact]
+        public void RestartRequeuesStuckPreflightsAndSendsItemsWithoutAPdfToTheErrorRoom()
+        {
+            var user = Poster();
+            var stuck = Submission(user, PostTypes.Regular, DocumentSubmissionStatusTypes.PreFlightProcessingItems);
+            var fresh = Submission(user, PostTypes.Regular, DocumentSubmissionStatusTypes.PreFlightProcessingItems);
+            var starting = Submission(user, PostTypes.Regular, DocumentSubmissionStatusTypes.Initializing);
+            var batch = Batch(user);
+            var owner = Submission(user, PostTypes.Regular, DocumentSubmissionStatusTypes.Processed, batch);
+            var empty = AddPostItem(user, PostStatusTypes.PostTray, i => { i.PostBatch = null; i.PostBatchId = batch.Id; });
+            Db.Database.ExecuteSqlCommand("UPDATE DocumentSubmissions SET UpdatedDate = @p0, CreatedDate = @p0, TotalItemsCount = 4 WHERE Id IN (@p1, @p2)", DateTime.UtcNow.AddMinutes(-10), stuck.Id, starting.Id);
+
+            new DocumentSubmissionManager().RestartDocumentSubmissions();
+
+            var statuses = Db.DocumentSubmissions.AsNoTracking().ToDictionary(s => s.Id);
+            Assert.Equal((int)DocumentSubmissionStatusTypes.PreFlightProcessQueued, statuses[stuck.Id].StatusId);
+            Assert.Null(statuses[stuck.Id].TotalItemsCount);
+            Assert.Equal((int)DocumentSubmissionStatusTypes.PreFlightProcessingItems, statuses[fresh.Id].StatusId);
+            Assert.Equal((int)DocumentSubmissionStatusTypes.ProcessingItems, statuses[starting.Id].StatusId);
+            Assert.Equal((int)DocumentSubmissionStatusTypes.PreFlightProcessQueued, statuses[owner.Id].StatusId);
+            Assert.Equal((int)PostStatusTypes.ErrorRoom, Db.PostItems.AsNoTracking().Single(i => i.Id == empty.Id).StatusId);
+        }
+    }
+}
