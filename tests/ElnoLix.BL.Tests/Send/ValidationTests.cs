@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ElnoLix.BL.Managers;
+using ElnoLix.BL.Managers.API;
+using ElnoLix.BL.Model;
+using ElnoLix.DL.Entities;
+using ElnoLix.Utilities.Enums;
+using Xunit;
+
+namespace ElnoLix.BL.Tests.Send
+{
+    /// <summary>A posted document checked and split (PostValidationManager, Validation/*, SplitDocumentManager).</summary>
+    public class ValidationTests : SendTest
+    {
+        private PostItemProcessInfo Info(string path, Action<PostItemProcessInfo> set = null)
+        {
+            var user = Poster();
+            var batch = Save(new PostBatch { BatchIdFromClient = Guid.NewGuid(), PostedByUserProfileId = user.Id, SubmittedDate = DateTime.UtcNow, IsSimplex = true, IsMono = true, IsFirstClass = true });
+            var submission = Save(new DocumentSubmission { TypeId = (int)PostTypes.Split, StatusId = (int)DocumentSubmissionStatusTypes.Processing, PostedByUserProfileId = user.Id, BatchIdFromClient = batch.BatchIdFromClient, CreatedDate = DateTime.UtcNow });
+            var info = new PostItemProcessInfo
+            {
+                FilePath = path, FileName = Path.GetFileName(path), OriginalFileName = "letters.pdf", BatchId = batch.Id, SplitPath = "split-" + batch.Id,
+                DocumentSubmission = new DocumentSubmissionManager().GetById(submission.Id), InternationalPost = false,
+                Envelope = new EnvelopeModel { AddressConfiguration = new AddressConfigurationModel { WatchZoneX = 15, WatchZoneY = 15, WatchZoneWidth = 100, WatchZoneHeight = 40 } }
+            };
+            set?.Invoke(info);
+            return info;
+        }
+
+        private static string[] Pieces(int count)
+        {
+            for (int i = 0; i < 100 && Keys("AmazonSplitBucketName").Count < count; i++) Thread.Sleep(100);
+            return Keys("AmazonSplitBucketName").OrderBy(k => k).ToArray();
+        }
+
+        [Fact]
+        public void APostedDocumentIsTaggedFlattenedAndSplitByPageIntoS3Pieces()
+        {
+            Bucket("AmazonSplitBucketName");
+            var path = Pdf("a", "b", "c", "d", "e", "f");
+            var info = Info(path, i => { i.IsSplittedByPage = true; i.SplitPageCount = 2; });
+
+            var status = new PostValidationManager().ProcessPostDocument(info);
+
+            Assert.False(status.HasError);
+            Assert.Equal("letters.pdf", Pdfs.GetPdfMetadata(path, "Keywords"));
+            Assert.Equal(3, Db.DocumentSubmissions.AsNoTracking().Single().TotalItemsCount);
+            var name = Path.GetFileNameWithoutExtension(path);
+            Assert.Equal(new[] { 1, 3, 5 }.Select(p => $"{info.SplitPath}/{name}_{p:00000000}_{p + 1:00000000}.pdf"), Pieces(3));
+        }
+
+        [Fact]
+        public void ADocumentIsSplitWhereTheKeywordStandsInTheWatchZone()
+        {
+            Bucket("AmazonSplitBucketName");
+            var path = Pdf("Dear Ann INVOICE", "page two", "Dear Bob INVOICE", "INVOICE out of the zone");
+            var info = Info(path, i => { i.IsSplitByKeyword = true; i.SplitKeyword = "INVOICE"; i.PageCount = 4; i.SplitConfiguration = new SplitConfiguration { WatchZoneX = 15, WatchZoneY = 15, WatchZoneWidth = 100, WatchZoneHeight = 20 }; });
+            Pdfs.DeleteTextFromPage(path, 4, "INVOICE out of the zone", 15, 15, 100, 20, true);
+            Pdfs.AddText(path, 4, "INVOICE out of the zone", "Arial", 10, 0, "#000000", 20m, 200m, false);
+
+            var status = new PostValidationManager().ProcessPostDocument(info);
+
+            Assert.False(status.HasError);
+            Assert.Equal(2, Db.DocumentSubmissions.AsNoTracking().Single().TotalItemsCount);
+            var name = Path.GetFileNameWithoutExtension(path);
+            Assert.Equal(new[] { $"{info.SplitPath}/{name}_00000001_00000002.pdf", $"{info.SplitPath}/{name}_00000003_00000004.pdf" }, Pieces(2));
+        }
+
+        [Fact]
+        public void ASplitCountThatLeavesPagesOverIsRejectedBeforeAnythingIsSplit()
+        {
+            Bucket("AmazonSplitBucketName");
+            var info = Info(Pdf("a", "b", "c"), i => { i.IsSplittedByPage = true; i.SplitPageCount = 2; });
+
+            var status = new PostValidationManager().ProcessPostDocument(info);
+
+            Assert.Equal((int)ReasonTypes.Splitability, status.Error.ErrorCode);
+            Assert.Null(Db.DocumentSubmissions.AsNoTracking().Single().TotalItemsCount);
+            Assert.Empty(Keys("AmazonSplitBucketName"));
+        }
+
+        [Fact]
+        public void AnItemsAddressIsReadLookedUpAndSortedAndTakenOffThePage()
+        {
+            Config();
+            Save(new Sorta { OutCode = "LS1", SSC = "ABCDE" });
+            using (var postcodes = new Http((request, body) => request == "GET /postcodes/LS1%201AA"
+                ? "{\"status\":200,\"result\":{\"postcode\":\"LS1 1AA\",\"incode\":\"1AA\",\"outcode\":\"LS1\"}}" : "{\"status\":404,\"error\":\"Postcode not found\"}"))
+            {
+                Set("LocalPostcodes", postcodes.Url);
+                Set("Postcodes", postcodes.Url);
+                Set("PostCodePath", "postcodes/{0}");
+                var path = Pdf("Mr A Smith\n1 High Street\n12/03/2024\nLeeds\nLS1 1AA");
+                var info = Info(path);
+
+                var status = new PostValidationManager().ValidateItem(info);
+
+                Assert.False(status.HasError);
+                var address = info.PostItemAddressInfo;
+                Assert.Equal("Mr A Smith", address.Recipient);
+                Assert.Equal("1 High Street" + Environment.NewLine + "Leeds" + Environment.NewLine + "LS1 1AA" + Environment.NewLine, address.Address);
+                Assert.Equal(DestinationCode.Local, address.DestinationCode);
+                Assert.Equal("LS1", address.PostCode.Outcode);
+                Assert.Equal(("ABC", "DE"), (address.SSCResidue, address.SSCDirect));
+                Assert.True(string.IsNullOrWhiteSpace(Text(path)));
+            }
+        }
+
+        [Theory]
+        [InlineData("Mme Claire Dubois\n3 Rue Royale\nParis\nFrance", 16, "International postage not allowed")]
+        [InlineData("Mr A Smith\nLS1 1AA", 10, "Invalid number of address lines")]
+        [InlineData(null, 10, "An address cannot be found in the correct area")]
+        public void AnAddressThatCannotBeSentIsRefusedWithItsReason(string address, int code, string reason)
+        {
+            Config();
+            Save(new Country { Name = "France", Code = "FR", Class = "EUR" });
+
+            var status = new PostValidationManager().ValidateItem(Info(Pdf(address)));
+
+            Assert.Equal(code, status.Error.ErrorCode);
+            Assert.Equal(reason, status.Error.ErrorDescription);
+        }
+
+        [Fact]
+        public void TooManySheetsOrAPageThatIsNotA4FailTheItem()
+        {
+            Config(c => c.MaxNumberOfSheetSimplex = 2);
+            var manager = new PostValidationManager();
+
+            Assert.Equal((int)ReasonTypes.Splitability, manager.ValidateItem(Info(Pdf("a", "b", "c"))).Error.ErrorCode);
+            var letter = Path.Combine(Root, Guid.NewGuid() + ".pdf");
+            using (var document = new PdfSharp.Pdf.PdfDocument())
+            {
+                var page = document.AddPage();
+                page.Width = PdfSharp.Drawing.XUnit.FromPoint(612);
+                page.Height = PdfSharp.Drawing.XUnit.FromPoint(792);
+                document.Save(letter);
+            }
+            Assert.Equal((int)ReasonTypes.Dimension, manager.ValidateItem(Info(letter)).Error.ErrorCode);
+        }
+    }
+}
