@@ -13,7 +13,7 @@ namespace ElnoLix.Utilities.Enums
         OriginalRequested = InboundPostStatusTypes.OriginalRequested,
         Retrieved = InboundPostStatusTypes.OriginalRetrieved,
         [Description("Error")]
-        Error = 7
+        Error = InboundPostStatusTypes.AwaitingApproval
     }
 
     /// <summary>

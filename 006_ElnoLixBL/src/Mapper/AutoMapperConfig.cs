@@ -99,7 +99,10 @@ namespace ElnoLix.BL.Mapper
                         .ForMember(x => x.PostLinkAccount, opt => opt.MapFrom(x => x.PostItem != null ? x.PostItem.PostBatch.UserProfile.Organization.AccountNumber : x.ArchivedPostItem != null ? x.ArchivedPostItem.ArchivedPostBatch.UserProfile.Organization.AccountNumber : "Unidentified"))
                         .ForMember(x => x.IsSharedWithSupport, opt => opt.MapFrom(x => x.ShareDetails != null && x.ShareDetails.EndDate > DateTime.UtcNow));
                     cfg.CreateMap<InboundPostItemShareModel, InboundPostItemShare>().ReverseMap();
-                    cfg.CreateMap<InboundPostSplitItemModel, InboundPostSplitItem>().ReverseMap();
+                    cfg.CreateMap<InboundPostSplitItemModel, InboundPostSplitItem>()
+                        .ForMember(x => x.InboundSplitDocumentTypeId, opt => opt.MapFrom(x => x.DocumentTypeId))
+                        .ReverseMap()
+                        .ForMember(x => x.DocumentTypeId, opt => opt.MapFrom(x => x.InboundSplitDocumentTypeId));
                     cfg.CreateMap<InboundSplitDocumentTypeModel, InboundSplitDocumentType>().ReverseMap();
                     cfg.CreateMap<DataCollectionFieldValue, DataCollectionFieldValueModel>()
                         .ForMember(x => x.Name, opt => opt.MapFrom(x => x.DataCollectionField.Name))

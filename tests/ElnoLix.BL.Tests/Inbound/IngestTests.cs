@@ -57,6 +57,7 @@ namespace ElnoLix.BL.Tests.Inbound
             var item = Read(db => db.InboundPostItems.Single());
             Assert.Equal(((int?)organisation.Id, (int)InboundStatusTypes.Error, false), (item.OrganizationId, item.StatusId, item.IsPaid));
             Assert.Equal(item.Id, manager.GetExceptions(null, null, 10).Single().Id);
+            Assert.Empty(manager.GetAllForOrganization(organisation.Id));
             Assert.False(Read(db => db.BalanceHistories.Any(b => b.InboundItemId == item.Id)));
 
             new InboundPostItemManager().Approve(new[] { Enc(item.Id) });
