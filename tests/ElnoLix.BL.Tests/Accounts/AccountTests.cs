@@ -66,6 +66,28 @@ namespace ElnoLix.BL.Tests.Accounts
         }
 
         [Fact]
+        public void AnOrganisationsDetailsAdministratorAndPackageAreEdited()
+        {
+            var package = AddPackage(PackageTypes.Basic);
+            var organisation = AddOrganisation(set: o => { o.AccountTypeId = 2; o.IsPricingVisible = true; });
+            var admin = AddUser(organisation);
+            var manager = new OrganisationManager();
+
+            manager.UpdateOrganizationDetails(organisation.Id, new OrganizationDetailsModel { Name = "Acme Ltd", City = "Leeds", WebSite = "acme.test" });
+            manager.UpdateAddress(organisation.Id, new OrganizationAddressModel { Address1 = "1 High St", PostCode = "LS1 1AA" });
+            manager.SetAdministratorUser(organisation.Id, admin);
+            manager.SetPackage(organisation.Id, package.Id);
+
+            var again = new OrganisationManager();
+            var stored = again.GetOrganisationByAdministrator(admin.Id);
+            Assert.Equal(("Acme Ltd", "1 High St", (string)null, "LS1 1AA", "acme.test"), (stored.Name, stored.Address1, stored.City, stored.PostCode, stored.WebSite));
+            Assert.Equal("Basic", again.GetOrganisationPackage(organisation.Id).Name);
+            Assert.True(again.GetIsPricingVisible(admin.Id));
+            Assert.Equal(2, again.GetOrganisationType(admin.Id));
+            Assert.Equal((int)AccountTypes.Individual, again.GetOrganisationType(Guid.NewGuid()));
+        }
+
+        [Fact]
         public void ChangingTheAccountStatusSetsEveryUsersStatus()
         {
             var organisation = AddOrganisation(set: o => o.AccountStatusId = (int)AccountStatusTypes.Active);

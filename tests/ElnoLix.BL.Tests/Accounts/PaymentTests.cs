@@ -148,6 +148,20 @@ namespace ElnoLix.BL.Tests.Accounts
         }
 
         [Fact]
+        public void SavingAutoTopUpSettingsClearsAnEarlierFailure()
+        {
+            var organisation = AddAutoTopUpAccount(5m);
+            Pointed(new PaymentManager()).TryAutoTopUp(organisation.Id);
+            var admin = Read(db => db.UserProfiles.Single());
+
+            new OrganisationManager().UpdateAutoTopUpDetails(admin, true, 30m, 150m, "pm_2");
+
+            var stored = Read(db => db.Organizations.Find(organisation.Id));
+            Assert.Equal((false, (int?)0, (DateTime?)null), (stored.AutoTopUpFailed, stored.AutoTopUpFailureType, stored.AutoTopUpFailureDate));
+            Assert.Equal((30m, 150m, "pm_2", (Guid?)admin.Id), (stored.AutoTopUpLowerLimit, stored.AutoTopUpUpperLimit, stored.PaymentMethodId, stored.AutoTopUpAgreementUserProfileId));
+        }
+
+        [Fact]
         public void ChargingAnAccountTopsItUpFirst()
         {
             var organisation = AddAutoTopUpAccount(5m);
