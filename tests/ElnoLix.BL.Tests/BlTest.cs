@@ -1,7 +1,7 @@
 // Shared fixture of the BL tests. How to use it: derive the test class from BlTest. xunit makes one instance per test,
 // and each gets
 //   - a fresh SQLite database: Db is a context on it, and managers made in the test (new XManager()) use the same file;
-//   - an empty S3: moto_server runs on a free 127.0.0.1 port for the whole run (AWS_ENDPOINT_URL points at it) and is
+//   - an empty S3: moto_server runs (with TLS) on a free 127.0.0.1 port for the whole run (AWS_ENDPOINT_URL points at it) and is
 //     reset per test; Bucket(name) makes a bucket, Put / Keys write and list, S3 is a client;
 //   - an empty mail folder that the SMTP sink (stubs/SmtpSink, on smptPort, its certificate trusted) writes to:
 //     Mails() gives the stored messages;
@@ -51,13 +51,20 @@ namespace ElnoLix.BL.Tests
             // Under Mono, System.Web's first encoding call (HttpUtility, used by the mail and tracking managers) looks its
             // encoder up in the web configuration and swaps the process's config system, emptying appSettings: set it first.
             System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
-            int port;
+            ClientConfiguration = ConfigSystemField.GetValue(null);
+            Sink = new SmtpSink.SmtpSink(MailFolder);
+            SetAppSetting("smptPort", Sink.Port.ToString());
+            // moto_server runs with TLS (the SDK makes https presigned URLs whatever the endpoint): trust it and the sink.
+            var sinkCertificate = Sink.Certificate.GetCertHashString();
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None
+                || (sender as HttpWebRequest)?.RequestUri.IsLoopback == true || certificate?.GetCertHashString() == sinkCertificate;
+
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            MotoUrl = "http://127.0.0.1:" + port;
-            Moto = Process.Start(new ProcessStartInfo("moto_server", "-H 127.0.0.1 -p " + port) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            MotoUrl = "https://127.0.0.1:" + port;
+            Moto = Process.Start(new ProcessStartInfo("moto_server", "-H 127.0.0.1 -s -p " + port) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             Moto.OutputDataReceived += (s, e) => { };
             Moto.ErrorDataReceived += (s, e) => { };
             Moto.BeginOutputReadLine();
@@ -71,20 +78,19 @@ namespace ElnoLix.BL.Tests
                 catch (WebException) when (i < 150) { Thread.Sleep(200); }
             }
 
-            Sink = new SmtpSink.SmtpSink(MailFolder);
-            SetAppSetting("smptPort", Sink.Port.ToString());
-            var sinkCertificate = Sink.Certificate.GetCertHashString();
-            ServicePointManager.ServerCertificateValidationCallback = (s, certificate, chain, errors) =>
-                errors == System.Net.Security.SslPolicyErrors.None || certificate?.GetCertHashString() == sinkCertificate;
-
             Directory.CreateDirectory(Template);
             AppDomain.CurrentDomain.SetData("DataDirectory", Template);
             using (var db = new ElnoLixContext())
                 db.Database.Initialize(true);
         }
 
+        // Membership (billing report passwords) swaps the config system the same way: each test starts on the client one.
+        private static readonly FieldInfo ConfigSystemField = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly object ClientConfiguration;
+
         protected BlTest()
         {
+            ConfigSystemField.SetValue(null, ClientConfiguration);
             var folder = Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString("N"))).FullName;
             File.Copy(Path.Combine(Template, "ElnoLix.db"), Path.Combine(folder, "ElnoLix.db"));
             AppDomain.CurrentDomain.SetData("DataDirectory", folder);
@@ -166,8 +172,8 @@ namespace ElnoLix.BL.Tests
             Save(new PostBox { Id = Guid.NewGuid(), Name = name, UserProfileId = user.Id }, set);
 
         /// <summary>The platform's configuration row: holidays long past, a document-integrity barcode zone.</summary>
-        protected Configuration AddConfiguration(Action<Configuration> set = null) =>
-            Save(new Configuration
+        protected ElnoLix.DL.Entities.Configuration AddConfiguration(Action<ElnoLix.DL.Entities.Configuration> set = null) =>
+            Save(new ElnoLix.DL.Entities.Configuration
             {
                 Holiday1 = new DateTime(2000, 1, 1), Holiday2 = new DateTime(2000, 1, 1), Holiday3 = new DateTime(2000, 1, 1), Holiday4 = new DateTime(2000, 1, 1),
                 Holiday5 = new DateTime(2000, 1, 1), Holiday6 = new DateTime(2000, 1, 1), Holiday7 = new DateTime(2000, 1, 1), Holiday8 = new DateTime(2000, 1, 1),
