@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
+using ElnoLix.BL.Managers;
+using ElnoLix.BL.RoyalMail;
+using ElnoLix.DL.Entities;
+using ElnoLix.Utilities.Enums;
+using Xunit;
+
+namespace ElnoLix.BL.Tests.Billing
+{
+    public class CarrierTests : BillingTest
+    {
+        private static readonly List<string> SlackMessages = new List<string>();
+        private readonly global::RoyalMail.eManifest.Server eManifest = new global::RoyalMail.eManifest.Server(FreePort());
+
+        static CarrierTests()
+        {
+            // A webhook receiver stands where Slack's incoming webhook would be.
+            var slack = new HttpListener();
+            var url = $"http://127.0.0.1:{FreePort()}/slack/";
+            slack.Prefixes.Add(url);
+            slack.Start();
+            SetAppSetting("SlackWebhookUrl", url);
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    var context = slack.GetContext();
+                    lock (SlackMessages)
+                        SlackMessages.Add(new StreamReader(context.Request.InputStream).ReadToEnd());
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public CarrierTests()
+        {
+            eManifest.Start();
+            lock (SlackMessages)
+                SlackMessages.Clear();
+            AddConfiguration();
+            Save(new RoyalMailManifestStatus { Id = 1, Name = "Created" });
+            Save(new RoyalMailManifestStatus { Id = 2, Name = "Confirmed" });
+        }
+
+        public override void Dispose()
+        {
+            eManifest.Dispose();
+            base.Dispose();
+        }
+
+        private static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private EManifestManager Manager() => new EManifestManager(new PosterUploadClient(new BasicHttpBinding(), new EndpointAddress(eManifest.Url)),
+            new PostItemBatchManager(), new RoyalMailManifestManager(), new PostItemStatusManager(), new EmailManager());
+
+        private PostItem Fulfilled(UserProfile sender, string id, bool firstClass, string envelope, int weight, DestinationCode destination = DestinationCode.Local) =>
+            AddItem(sender, "URN" + id, PostStatusTypes.PostVan, i =>
+            {
+                i.ProductionStatusId = (int)ProductionStatusTypes.Fulfilled; i.MailmarkItemId = id; i.PostCode = "LS1 4AP"; i.DeliveryPointSuffix = "1A";
+                i.PostBatch.IsFirstClass = firstClass; i.PostBatch.IsSecondClass = !firstClass; i.Envelope = envelope; i.Weight = weight; i.DestinationCode = destination;
+            });
+
+        private static bool IsWorkingDay(EManifestManager manager) => manager.IsWorkingDay(manager.Holidays, DateTime.UtcNow);
+
+        private List<string> Slack() { lock (SlackMessages) return SlackMessages.ToList(); }
+
+        [Fact]
+        public async Task ADayOfItemsTheManifestLeavesOutIsConfirmedEmptyAndReported()
+        {
+            var sender = AddSender();
+            Fulfilled(sender, "101", firstClass: false, "C5", 80);
+            Fulfilled(sender, "102", firstClass: true, "C4", 200, DestinationCode.International);
+            AddItem(sender, "PRINTED", set: i => i.ProductionStatusId = (int)ProductionStatusTypes.Printed);
+            var manager = Manager();
+
+            await manager.UploadDailyManifest();
+
+            if (!IsWorkingDay(manager))
+            {
+                Assert.Empty(eManifest.Manifests);
+                return;
+            }
+            var manifest = Assert.Single(eManifest.Manifests.Values);
+            Assert.True(manifest.Confirmed);
+            Assert.Empty(manifest.Batches);
+            var stored = Db.RoyalMailManifests.AsNoTracking().Single();
+            Assert.Equal(manifest.ManifestId, stored.ManifestId);
+            Assert.Equal(2, stored.StatusId);
+            var mail = Assert.Single(Mails());
+            Assert.Contains("Subject: eManifest successfully submitted.", mail);
+            Assert.Contains("Fulfilled items: <b>2</b>. Manifest items: <b>0</b>. International items: <b>1</b>.", mail);
+            Assert.Contains(":tada:", Assert.Single(Slack()));
+            Assert.Equal(new[] { (int?)ProductionStatusTypes.HandedOver, (int?)ProductionStatusTypes.HandedOver, (int?)ProductionStatusTypes.Printed },
+                Db.PostItems.AsNoTracking().OrderBy(p => p.Id).Select(p => p.ProductionStatusId));
+        }
+
+        [Fact]
+        public async Task EligibleItemsGoToTheCarrierInBatchesByClassAndFormatAndAFailedStepIsReported()
+        {
+            var sender = AddSender();
+            Fulfilled(sender, "201", firstClass: true, "C5", 60);   // 1st class letter: EBR, format 1
+            Fulfilled(sender, "202", firstClass: true, "C5", 150);  // over 100 g: EBR large letter
+            Fulfilled(sender, "203", firstClass: false, "C4", 90);  // EBS large letter
+            var manager = Manager();
+
+            await manager.UploadDailyManifest();
+
+            if (!IsWorkingDay(manager))
+                return;
+            var manifest = Assert.Single(eManifest.Manifests.Values);
+            var batch = manifest.Batches.First();
+            Assert.True(batch.Submitted);
+            var item = Assert.Single(batch.Items);
+            Assert.Equal(new[] { "201", "EBR", "1", "1", "60", "LS1 4AP", "1A" }, new[] { "EIBItemId", "Product", "Format", "Class", "Weight", "PostCode", "DPS" }
+                .Select(n => (string)item.Element(item.Name.Namespace + n)));
+            Assert.Equal(1, Db.RoyalMailManifestBatches.Count());
+            // The batch's items are linked to it by SQL Server's own parameter type, which SQLite refuses: the step fails
+            // three times, the manifest stays unconfirmed, the failure is mailed and posted, and the items are handed over.
+            Assert.False(manifest.Confirmed);
+            var mail = Assert.Single(Mails());
+            Assert.Contains("Subject: eManifest submission error", mail);
+            Assert.Contains("<b>Successful submitted items:</b> 1", mail);
+            Assert.Contains("<b>Pending items:</b> 2", mail);
+            Assert.Contains("<b>Error:</b> Specified cast is not valid.", mail);
+            Assert.Contains("*Step:* SubmitBatch", Assert.Single(Slack()));
+            Assert.All(Db.PostItems.AsNoTracking().ToList(), p => Assert.Equal((int)ProductionStatusTypes.HandedOver, p.ProductionStatusId));
+        }
+    }
+}
