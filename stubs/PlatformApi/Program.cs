@@ -93,18 +93,22 @@ namespace PlatformApi
         public void Start()
         {
             listener.Start();
-            new Thread(() =>
+            listener.BeginGetContext(OnContext, null);
+        }
+
+        private void OnContext(IAsyncResult result)
+        {
+            HttpListenerContext context;
+            try
             {
-                while (listener.IsListening)
-                {
-                    try
-                    {
-                        var context = listener.GetContext();
-                        ThreadPool.QueueUserWorkItem(_ => Handle(context));
-                    }
-                    catch (Exception) { }
-                }
-            }) { IsBackground = true }.Start();
+                context = listener.EndGetContext(result);
+                listener.BeginGetContext(OnContext, null);
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            Handle(context);
         }
 
         public void Dispose()
@@ -269,6 +273,7 @@ namespace PlatformApi
 
         private static void Write(HttpListenerContext context, int status, string contentType, byte[] body)
         {
+            context.Response.KeepAlive = false;
             context.Response.StatusCode = status;
             context.Response.ContentType = contentType;
             context.Response.ContentLength64 = body.Length;
