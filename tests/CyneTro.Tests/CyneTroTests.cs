@@ -31,7 +31,7 @@ namespace CyneTro.Tests
     /// CyneTro's managers and jobs against the platform API stand-in, started per test on a free
     /// 127.0.0.1 port that postbox.ini (beside the entry assembly) hands to Setting.Server. The data
     /// directory is Mono's CommonApplicationData (/usr/share/Postbox): the tests use a user folder and
-    /// a token.txt (USER) of their own there.
+    /// a token.txt (USER, set in test.runsettings) of their own there.
     /// </summary>
     public class CyneTroTests : IDisposable
     {
@@ -47,7 +47,6 @@ namespace CyneTro.Tests
 
         static CyneTroTests()
         {
-            Environment.SetEnvironmentVariable("USER", "cynetro-tests");
             // Mono's test host has no entry assembly, which Setting needs to find postbox.ini.
             if (Assembly.GetEntryAssembly() == null)
                 AppDomain.CurrentDomain.ExecuteAssembly(typeof(CyneTroTests).Assembly.Location);
