@@ -54,6 +54,7 @@ namespace ElnoLix.BL.Tests.Accounts
             var organisation = AddAccount(0m);
             var manager = Pointed(new PaymentManager());
 
+            Assert.Throws<InvalidOperationException>(() => manager.InitiateCardSetup(999));
             Assert.EndsWith("_secret", manager.InitiateCardSetup(organisation.Id));
             manager.InitiateCardSetup(organisation.Id);
             var customer = Read(db => db.Organizations.Find(organisation.Id).StripeCustomerId);
