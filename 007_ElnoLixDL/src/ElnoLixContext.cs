@@ -1,4 +1,6 @@
+using System;
 using System.Data.Entity;
+using System.Linq;
 using ElnoLix.DL.Entities;
 
 namespace ElnoLix.DL
@@ -23,6 +25,21 @@ namespace ElnoLix.DL
                 .Map(m => m.ToTable("DocumentRuleArchivedPostItems").MapLeftKey("ArchivedPostItem_Id").MapRightKey("DocumentRule_Id"));
             modelBuilder.Entity<InboundPostItem>().HasMany(p => p.DocumentRules).WithMany()
                 .Map(m => m.ToTable("DocumentRuleInboundPostItems").MapLeftKey("InboundPostItem_Id").MapRightKey("DocumentRule_Id"));
+        }
+
+        /// <summary>
+        /// The database stamps a new row's CreatedDate (the BL adds inbound items, shares and split
+        /// pieces without one): a row added without it gets the time it is saved.
+        /// </summary>
+        public override int SaveChanges()
+        {
+            foreach (var entry in ChangeTracker.Entries().Where(e => e.State == EntityState.Added))
+            {
+                var created = entry.Entity.GetType().GetProperty("CreatedDate");
+                if (created?.PropertyType == typeof(DateTime) && (DateTime)created.GetValue(entry.Entity) == default(DateTime))
+                    created.SetValue(entry.Entity, DateTime.UtcNow);
+            }
+            return base.SaveChanges();
         }
 
         public DbSet<AccountCode> AccountCodes { get; set; }

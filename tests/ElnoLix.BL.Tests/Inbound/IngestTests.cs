@@ -41,6 +41,9 @@ namespace ElnoLix.BL.Tests.Inbound
             var share = Read(db => db.InboundPostItemShares.Single());
             Assert.Equal((split.Id, caseHandler.Id, (int)ShareTypes.ShareCase), (share.InboundPostItemId, share.SharedWithUserProfileId, share.ShareType));
             Assert.Contains(Mails(), m => m.Contains("To: case@ac1.test") && m.Contains("Subject: Receive item has been shared with you"));
+            var admin = Db.UserProfiles.Find(organisation.AdministratorUserProfile_Id);
+            new InboundPostItemManager().MarkAsRead(letter.Id, admin);
+            Assert.Empty(new InboundPostItemManager().RequestOriginals(new[] { Enc(letter.Id) }, admin)); // received today, not 60 days ago
         }
     
 
