@@ -75,17 +75,20 @@ namespace ElnoLix.BL.Tests.Inbound
         }
 
         /// <summary>The account's receive rule "split and upload to S3" for scans whose file name contains `nameContains`, with the customer's bucket.</summary>
-        protected DocumentRule AddSplitRule(Organization organisation, string nameContains = "_split", string bucket = "customer-bucket")
+        protected DocumentRule AddSplitRule(Organization organisation, string nameContains = "_split", string bucket = "customer-bucket") =>
+            AddReceiveRule(organisation, LogicalOperators.AND, (int)RuleTypes.SplitAndUploadToS3, bucket, (ConditionOperatorType.Contains, nameContains));
+
+        /// <summary>A receive rule of the account: conditions on the original file name (trigger 2), one action.</summary>
+        protected DocumentRule AddReceiveRule(Organization organisation, LogicalOperators logical, int ruleType, string bucket, params (ConditionOperatorType Operator, string Text)[] conditions)
         {
             while (Db.Triggers.Count() < 2) Save(new Trigger { Name = "Original filename", CreatedDate = DateTime.UtcNow }); // trigger 2: original filename
             return Save(new DocumentRule
             {
-                RuleCode = "SPLIT", OrganizationId = organisation.Id, ProductCategoryId = (int)ProductCategories.ReceiveFile, ApplyTo = ApplyTo.Org,
-                LogicalOperator = LogicalOperators.And, CreatedDate = DateTime.UtcNow,
-                TriggerConditions = new List<TriggerCondition> { new TriggerCondition { TriggerId = 2, OperatorId = (int)ConditionOperatorType.Contains, Text = nameContains, CreatedDate = DateTime.UtcNow } },
+                RuleCode = "R", OrganizationId = organisation.Id, ProductCategoryId = (int)ProductCategories.ReceiveFile, ApplyTo = ApplyTo.All, LogicalOperator = logical,
+                TriggerConditions = conditions.Select(c => new TriggerCondition { TriggerId = 2, OperatorId = (int)c.Operator, Text = c.Text }).ToList(),
                 Actions = new List<RuleAction> { new RuleAction
                 {
-                    RuleTypeId = (int)RuleTypes.SplitAndUploadToS3, DocumentRuleType = new DocumentRuleType { Name = "Split and upload to S3" }, CreatedDate = DateTime.UtcNow,
+                    RuleTypeId = ruleType, DocumentRuleType = new DocumentRuleType { Name = "Split and upload to S3" },
                     AWSAccessKey = "customer", AWSSecretKey = "secret", AWSRegion = "eu-west-1", S3BucketAddress = bucket
                 } }
             });

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ElnoLix.BL.Managers;
+using ElnoLix.BL.Managers.API;
 using ElnoLix.Utilities.Enums;
 using Xunit;
 
@@ -31,13 +32,13 @@ namespace ElnoLix.BL.Tests.Inbound
             var items = Read(db => db.InboundPostItems.Include("DocumentRules").OrderBy(i => i.Id).ToList());
             Assert.Equal(items.Select(i => i.DocumentFileName).OrderBy(k => k), Keys("AmazonBucketInbound").OrderBy(k => k));
             var split = items.Single(i => i.OriginalFileName == "AC1_split.pdf");
-            Assert.Equal((organisation.Id, (int)InboundStatusTypes.Received, true, (int)InboundSplitStatusTypes.SplitPending, sent.Id),
+            Assert.Equal((organisation.Id, (int)InboundStatusTypes.Received, true, (int)InboundSplitStatusTypes.NotStarted, sent.Id),
                 (split.OrganizationId.Value, split.StatusId, split.IsSplitItem, split.SplitStatusId, split.PostItemId.Value));
             Assert.Equal((3, 1.5m, 1.8m, true, "Mr Sender", "CASE-7"), (split.NumberOfPages, split.Cost, split.AmountWithVAT, split.IsPaid, split.Sender, split.Reference));
             Assert.Equal(new[] { rule.Id }, split.DocumentRules.Select(r => r.Id));
             var letter = items.Single(i => i.OriginalFileName == "AC1_letter.pdf");
             Assert.Equal((false, 2, 1.2m, true, null), (letter.IsSplitItem, letter.NumberOfPages, letter.AmountWithVAT, letter.IsPaid, letter.PostItemId));
-            Assert.Equal(new[] { 1.2m, 1.8m }, Read(db => db.BalanceHistories.Where(b => b.TransactionTypeId == (int)TransactionTypes.UploadDocument).OrderBy(b => b.TransactionAmount).Select(b => b.TransactionAmount).ToList()));
+            Assert.Equal(new[] { 1.2m, 1.8m }, Read(db => db.BalanceHistories.Where(b => b.TransactionTypeId == (int)TransactionTypes.PostExpense).OrderBy(b => b.TransactionAmount).Select(b => b.TransactionAmount).ToList()));
             var share = Read(db => db.InboundPostItemShares.Single());
             Assert.Equal((split.Id, caseHandler.Id, (int)ShareTypes.ShareCase), (share.InboundPostItemId, share.SharedWithUserProfileId, share.ShareType));
             Assert.Contains(Mails(), m => m.Contains("To: case@ac1.test") && m.Contains("Subject: Receive item has been shared with you"));
@@ -99,6 +100,28 @@ namespace ElnoLix.BL.Tests.Inbound
             Assert.Equal(((int?)organisation.Id, true, (int)InboundStatusTypes.Received, 2m, 2.4m, true), (item.OrganizationId, item.IsDRE, item.StatusId, item.Cost, item.AmountWithVAT, item.IsPaid));
             var share = Read(db => db.InboundPostItemShares.Single());
             Assert.Equal((sender.Id, (int)ShareTypes.ShareInbound), (share.SharedWithUserProfileId, share.ShareType));
+        }
+    
+
+        [Fact]
+        public void ReceiveRulesMatchOnAllOrAnyOfTheirConditionsAndOnlyTheAccountsLiveSplitRuleSplits()
+        {
+            var organisation = AddAccount("AC1");
+            var all = AddReceiveRule(organisation, LogicalOperators.AND, (int)RuleTypes.SplitAndUploadToS3, "b", (ConditionOperatorType.Contains, "_split"), (ConditionOperatorType.NotContains, "draft"));
+            var any = AddReceiveRule(organisation, LogicalOperators.OR, 1, "b", (ConditionOperatorType.Equal, "other.pdf"), (ConditionOperatorType.Contains, "AC1"));
+            AddReceiveRule(organisation, LogicalOperators.AND, (int)RuleTypes.SplitAndUploadToS3, "b", (ConditionOperatorType.Contains, "_split"), (ConditionOperatorType.Equal, "other.pdf"));
+            Db.DocumentRules.Find(AddSplitRule(organisation).Id).IsDeleted = true;
+            AddSplitRule(AddAccount("AC2"));
+            Db.DocumentRules.Find(AddSplitRule(organisation).Id).ProductCategoryId = (int)ProductCategories.PostalAddressFile;
+            Db.SaveChanges();
+
+            var split = new InboundPostRulesManager().ProcessRules("AC1_split.pdf", organisation.Id);
+            var draft = new InboundPostRulesManager().ProcessRules("AC1_split_draft.pdf", organisation.Id);
+
+            Assert.Equal(new[] { all.Id, any.Id }, split.RuleIds);
+            Assert.True(split.IsSplitItem);
+            Assert.Equal(new[] { any.Id }, draft.RuleIds);
+            Assert.False(draft.IsSplitItem);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace ElnoLix.BL.Tests.Inbound
             var admin = Admin(organisation);
             var item = AddInbound(organisation);
             AddInbound(organisation, i => i.StatusId = (int)InboundPostStatusTypes.AwaitingApproval);
-            AddInbound(organisation, i => { i.IsSplitItem = true; i.SplitStatusId = (int)InboundSplitStatusTypes.SplitPending; });
+            AddInbound(organisation, i => { i.IsSplitItem = true; i.SplitStatusId = (int)InboundSplitStatusTypes.NotStarted; });
             var outsider = Admin(AddAccount("AC2"));
             var manager = new InboundPostItemManager();
 
@@ -48,7 +48,7 @@ namespace ElnoLix.BL.Tests.Inbound
         {
             var organisation = AddAccount("AC1");
             var item = AddInbound(organisation, i => { i.IsPaid = true; i.AmountWithVAT = 3.6m; });
-            Save(new BalanceHistory { OrganizationId = organisation.Id, InboundItemId = item.Id, TransactionTypeId = (int)TransactionTypes.UploadDocument, TransactionAmount = 3.6m, TransactionDate = DateTime.UtcNow });
+            Save(new BalanceHistory { OrganizationId = organisation.Id, InboundItemId = item.Id, TransactionTypeId = (int)TransactionTypes.PostExpense, TransactionAmount = 3.6m, TransactionDate = DateTime.UtcNow });
             Save(new InboundPostItemShare { InboundPostItemId = item.Id, SharedWithUserProfileId = AddMember(organisation, "b@ac1.test").Id, SharedByUserProfileId = organisation.AdministratorUserProfile_Id });
 
             new InboundPostItemManager().Delete(new[] { Enc(item.Id) });

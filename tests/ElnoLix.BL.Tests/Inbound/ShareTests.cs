@@ -34,8 +34,11 @@ namespace ElnoLix.BL.Tests.Inbound
             var shares = new InboundPostItemShareManager();
             Assert.Equal("Ann Lee<br />Ann Lee", shares.GetSharedUsersDisplay(item.Id));
             Assert.Equal(1, shares.GetUnreadCountForUser(ann.Id));
+            Assert.Equal(item.Id, shares.GetInboundItemsForUserPaging(ann.Id, 1, 10, null, false).Items.Single().InboundPostItemId);
             shares.MarkAsRead(shares.GetAllForUser(ann.Id).Single().Id);
             Assert.Equal(0, new InboundPostItemManager().GetItemOrShareUnreadCountForOrganization(organisation.Id, ann.Id, false));
+            Assert.Equal("", new InboundPostItemManager().MarkAsUnread(new[] { Enc(item.Id) }, ann.Id));
+            Assert.Equal(1, new InboundPostItemShareManager().GetUnreadCountForUser(ann.Id));
             Assert.True(new InboundPostItemManager().HasInboundOrSharedAccess(Db.UserProfiles.Find(ann.Id)));
 
             new InboundPostItemShareManager().ShareUnshareWithUsers(item.Id, new[] { bob.Id }, admin);

@@ -27,7 +27,7 @@ namespace ElnoLix.BL.Tests.Inbound
             Put("AmazonBucketInbound", key, Scan(null, 4));
             return AddInbound(organisation, i =>
             {
-                i.IsSplitItem = true; i.SplitStatusId = (int)InboundSplitStatusTypes.SplitPending; i.NumberOfPages = 4; i.Reference = "CASE/7"; i.DocumentFileName = key;
+                i.IsSplitItem = true; i.SplitStatusId = (int)InboundSplitStatusTypes.NotStarted; i.NumberOfPages = 4; i.Reference = "CASE/7"; i.DocumentFileName = key;
                 i.DocumentRules = rule == null ? new List<DocumentRule>() : new List<DocumentRule> { Db.DocumentRules.Find(rule.Id) };
                 set?.Invoke(i);
             });
@@ -62,12 +62,20 @@ namespace ElnoLix.BL.Tests.Inbound
             new InboundPostItemsSplitManager().UpdateSplitDocumentName(Read(db => db.InboundPostSplitItems.Single(s => s.InboundSplitDocumentTypeId == null).Id), "Letter");
             Assert.Equal(new[] { "Bank Statement" }, splits.GetDocumentTypes().Select(t => t.Name));
 
-            new InboundPostItemManager().UpdateSplitStatus(item.Id, InboundSplitStatusTypes.SplitReceived, organisation.AdministratorUserProfile_Id);
+            var manager = new InboundPostItemManager();
+            Assert.Equal(new[] { item.Id }, manager.GetSplitItems(null, null, 10).Select(i => i.Id));
+            manager.UpdateSplitStartAndEndDateTime(item.Id, new DateTime(2026, 1, 1), null);
+            manager.UpdateSplitStartAndEndDateTime(item.Id, new DateTime(2026, 1, 2), new DateTime(2026, 1, 3));
+            Assert.Equal((new DateTime(2026, 1, 1), new DateTime(2026, 1, 3)), Read(db => db.InboundPostItems.Where(i => i.Id == item.Id).ToList().Select(i => (i.SplitStartDateTime.Value, i.SplitEndDateTime.Value)).Single()));
+
+            manager.UpdateSplitStatus(item.Id, InboundSplitStatusTypes.SplitReceived, organisation.AdministratorUserProfile_Id);
             new InboundPostItemManager().CheckForSplits();
 
             Assert.Equal(new[] { "CASE_7-Bank_Statement-1.pdf", "CASE_7-Letter-1.pdf" }, Keys("customer-bucket").OrderBy(k => k));
             Assert.Equal(new[] { 2, 2 }, Keys("customer-bucket").Select(k => Pages("customer-bucket", k)));
-            Assert.Equal((int)InboundSplitStatusTypes.SplitProcessed, Read(db => db.InboundPostItems.Find(item.Id).SplitStatusId));
+            Assert.Equal((int)InboundSplitStatusTypes.SplitCompleted, Read(db => db.InboundPostItems.Find(item.Id).SplitStatusId));
+            Assert.Empty(new InboundPostItemManager().GetSplitItems(null, null, 10));
+            Assert.Equal(new[] { item.Id }, new InboundPostItemManager().GetAllForOrganization(organisation.Id).Select(i => i.Id));
             Assert.Contains(Mails(), m => m.Contains("To: admin@AC1.test") && m.Contains("Subject: Unknown documents have been received") && m.Contains("Start page: 3, End page: 4"));
         }
 
@@ -82,7 +90,7 @@ namespace ElnoLix.BL.Tests.Inbound
 
             new InboundPostItemManager().CheckForSplits();
 
-            Assert.Equal(new[] { (int)InboundSplitStatusTypes.Error, (int)InboundSplitStatusTypes.SplitReceived }, Read(db => db.InboundPostItems.OrderBy(i => i.Id).Select(i => i.SplitStatusId).ToList()));
+            Assert.Equal(new[] { (int)InboundSplitStatusTypes.Failed, (int)InboundSplitStatusTypes.SplitReceived }, Read(db => db.InboundPostItems.OrderBy(i => i.Id).Select(i => i.SplitStatusId).ToList()));
             Assert.Empty(Keys("customer-bucket"));
         }
     }
