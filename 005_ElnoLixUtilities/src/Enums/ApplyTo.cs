@@ -18,10 +18,5 @@ namespace ElnoLix.Utilities.Enums
         [System.ComponentModel.DataAnnotations.Display(Name = "Teams")]
         [System.ComponentModel.Description("Teams")]
         Teams = 4,
-        EntireOrganization = All,
-        Org = All,
-        SpecificUsers = Some,
-        Individual = Some,
-        Department = Departments
     }
 }

@@ -11,7 +11,5 @@ namespace ElnoLix.Utilities.Enums
         InsufficientFunds = 2,
         [System.ComponentModel.Description("Unknown")]
         Unknown = 3,
-        AuthRequired = AuthenticationRequired,
-        Other = Unknown
     }
 }

@@ -23,6 +23,5 @@ namespace ElnoLix.Utilities.Enums
         Failed = 14,
         Waiting = 15,
         NoItemsFound = 16,
-        Processed = CreateFinished
     }
 }

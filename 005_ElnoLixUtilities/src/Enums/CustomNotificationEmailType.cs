@@ -75,18 +75,11 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("Welcome to Elnolix")]
         SSOUserFirstSignIn = 21,
-        PasswordReset = ResetPassword,
-        LowBalance = BalanceWarning,
-        OneDaysLeft = TrialEnding1Day,
-        ThreeDaysLeft = TrialEnding3Days,
-        SevenDaysLeft = TrialEnding7Days,
-        FirstDocumentPosted = FirstItemSent,
-        FirstDocumentCouldntBeSubmitted = FirstItemFails,
-        SignInNotification = UserFirstSignIn,
         MainSuperUserCreated = 22,
         LowCreditReminder = 23,
         NoTopUpNotification = 24,
         TopUpNotification = 25,
-        PostTrayInsufficientFunds = 26
+        PostTrayInsufficientFunds = 26,
+        SignInNotification = 27
     }
 }

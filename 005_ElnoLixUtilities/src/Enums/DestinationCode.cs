@@ -3,9 +3,7 @@ using System.ComponentModel;
 namespace ElnoLix.Utilities.Enums
 {
     /// <summary>
-    /// Where an item goes. The business logic reads one destination under several names (the
-    /// address check, pricing, invoicing and the carrier exports each use their own), so those
-    /// names share the value of the destination they stand for.
+    /// Where an item goes.
     /// </summary>
     public enum DestinationCode
     {
@@ -30,29 +28,6 @@ namespace ElnoLix.Utilities.Enums
         [Description("Post Room")]
         Room = 10,
         [Description("Postman")]
-        Man = 11,
-
-        [Description("UK")]
-        LOCAL = Local,
-        [Description("UK")]
-        NationalUnSorted = Local,
-        [Description("Europe")]
-        EU = Eu,
-        [Description("Europe")]
-        EUR = Eu,
-        [Description("Europe")]
-        Europe = Eu,
-        [Description("Europe")]
-        EuropeInternational = Eu,
-        [Description("Rest of the World")]
-        RoW = International,
-        [Description("Rest of the World")]
-        ROW = International,
-        [Description("Rest of the World")]
-        RestOfWorld = International,
-        [Description("Rest of the World")]
-        RestOfTheWorld = International,
-        [Description("Rest of the World")]
-        WorldwideInternational = International
+        Man = 11
     }
 }

@@ -25,10 +25,6 @@ namespace ElnoLix.Utilities.Enums
         UploadedToS3 = 5,
         [Description("The item could not be split")]
         Failed = 6,
-        SplitPending = NotStarted,
-        SplitStarted = SplitInProgress,
-        SplitProcessed = SplitCompleted,
-        Error = Failed,
         SplitReceived = 7
     }
 }

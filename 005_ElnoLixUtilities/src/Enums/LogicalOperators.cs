@@ -15,7 +15,5 @@ namespace ElnoLix.Utilities.Enums
         [Display(Name = "OR")]
         [Description("OR")]
         OR = 2,
-        And = AND,
-        Or = OR
     }
 }

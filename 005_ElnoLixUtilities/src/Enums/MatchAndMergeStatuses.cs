@@ -15,8 +15,6 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("Failed")]
         Failed = 3,
-        New = Pending,
-        Completed = Processed,
         InProcessing = 4,
         Recall = 5
     }

@@ -24,6 +24,5 @@ namespace ElnoLix.Utilities.Enums
         Success,
         Cost = 5,
         TopUpBalance = 6,
-        Notification = Information
     }
 }

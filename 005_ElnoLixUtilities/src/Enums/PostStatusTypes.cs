@@ -46,8 +46,6 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("For Approval")]
         ForApproval,
-        All = AllItems,
-        Fail = Failed,
         Error = 12,
         ErrorRoom = 13,
         InProcess = 14,

@@ -15,6 +15,5 @@ namespace ElnoLix.Utilities.Enums
         [Display(Name = "Colour")]
         [Description("Colour")]
         Color = 2,
-        Black = Mono
     }
 }

@@ -145,15 +145,11 @@ namespace ElnoLix.Utilities.Enums
         [Description("Enforced failure due to missing PAF address match")]
         EnforcedFailureDueToMissingPafAddressMatch = 51,
         PdfDocumentWriteError = 52,
-        Dimension = DimensionViolation,
         Flatten = 53,
         Splitability = 54,
         InvalidDocument = 55,
-        CustomAttachmentIsPasswordProtected = PasswordProtectedPDFAttachment,
         OrganizationRuleOrderDataExtraction = 56,
         TopupMessageGeneralWrongStatus = 57,
-        NoFundsAvailable = InsufficientFunds,
-        RejectedInsufficientFunds = InsufficientBalance,
         PostageRepaymentRequired = 58
     }
 }

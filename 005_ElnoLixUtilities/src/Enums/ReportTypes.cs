@@ -18,6 +18,5 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("Email Item Report")]
         EmailItemReport = 11,
-        PostItemDaily = PostItemDailyAuto
     }
 }

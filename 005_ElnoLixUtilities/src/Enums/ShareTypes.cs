@@ -8,7 +8,6 @@ namespace ElnoLix.Utilities.Enums
         NoShare = 1,
         ShareWithTeam,
         ShareWithOrganization,
-        Group = ShareWithTeam,
         Inbound = 4,
         ShareCase = 5,
         ShareInbound = 6

@@ -16,7 +16,5 @@ namespace ElnoLix.Utilities.Enums
         [Description("Double-sided")]
         [Display(Name = "Double-sided")]
         DoubleSided = 2,
-        Simplex = SingleSided,
-        Duplex = DoubleSided
     }
 }

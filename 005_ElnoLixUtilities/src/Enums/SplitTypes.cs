@@ -43,8 +43,6 @@ namespace ElnoLix.Utilities.Enums
         [Description("Merge and email")]
         [Display(Name = "Merge and email")]
         MergeAndEmail = 8,
-        BAU = NoSplit,
-        SpecificPage = Page,
         DynamicBarcode = 9
     }
 }

@@ -30,9 +30,6 @@ namespace ElnoLix.Utilities.Enums
         /// </summary>
         [Description("Email charges")]
         EmailExpense = 7,
-        Topup = TopUp,
-        DeductBalance = Deduction,
-        UploadDocument = PostExpense,
         AccountBalanceGiven = 8,
         AccountBalanceTaken = 9,
         Debit = 10,

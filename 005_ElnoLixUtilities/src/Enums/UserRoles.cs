@@ -47,8 +47,6 @@ namespace ElnoLix.Utilities.Enums
         /// </summary>
         [Description("Internal Administrator")]
         InternalAdministrator = 12,
-        SystemAdmin = SystemAdministrator,
-        Admin = Administrator,
         ReadOnlySystemAdmin = 13,
         Auditor = 14,
         Representative = 15

@@ -103,11 +103,11 @@ namespace ElnoLix.BL.Extensions
             string classCode = item.PostItemPostBatch.IsFirstClass ? "1st Class Postage" : "2nd Class Postage";
 
             // International destinations override the first or second class text.
-            if (item.DestinationCode == DestinationCode.EuropeInternational)
+            if (item.DestinationCode == DestinationCode.Eu)
             {
                 classCode = "International Postage(Europe)";
             }
-            if (item.DestinationCode == DestinationCode.WorldwideInternational)
+            if (item.DestinationCode == DestinationCode.International)
             {
                 classCode = "International Postage(RoW)";
             }
@@ -185,7 +185,7 @@ namespace ElnoLix.BL.Extensions
         /// </summary>
         public static string InvoicePostDescription(this PostItem item)
         {
-            string classCode = item.DestinationCode == DestinationCode.EuropeInternational || item.DestinationCode == DestinationCode.WorldwideInternational ? (item.DestinationCode == DestinationCode.EuropeInternational ? "EUR " : "ROW ") : (item.PostBatch.IsFirstClass ? "1st " : "2nd ");
+            string classCode = item.DestinationCode == DestinationCode.Eu || item.DestinationCode == DestinationCode.International ? (item.DestinationCode == DestinationCode.Eu ? "EUR " : "ROW ") : (item.PostBatch.IsFirstClass ? "1st " : "2nd ");
             string fastTrack = item.IsFastTracked ? "FT " : string.Empty;
             string offline = item.OfflineInsertTag ? "OFF " : string.Empty;
             string brew = item.BreTag ? "BRE " : string.Empty;
@@ -208,7 +208,7 @@ namespace ElnoLix.BL.Extensions
         {
             return items.Where(x => !x.IsFastTracked)
                         .Where(x => (x.PostBatch.IsDuplex && x.PageCount <= 20) || (x.PostBatch.IsSimplex && x.PageCount <= 10))
-                        .Where(x => !x.PostBatch.IsFirstClass && !string.IsNullOrEmpty(x.SSCResidue) && x.DestinationCode == DestinationCode.NationalUnSorted && !x.BreTag && !x.OfflineInsertTag && !x.CustomStock);
+                        .Where(x => !x.PostBatch.IsFirstClass && !string.IsNullOrEmpty(x.SSCResidue) && x.DestinationCode == DestinationCode.Local && !x.BreTag && !x.OfflineInsertTag && !x.CustomStock);
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace ElnoLix.BL.Extensions
         {
             return items.Where(x => !x.IsFastTracked)
                         .Where(x => ((x.PostBatch.IsDuplex && x.PageCount > 20) || (x.PostBatch.IsSimplex && x.PageCount > 10))
-                        || (!x.PostBatch.IsFirstClass && !string.IsNullOrEmpty(x.SSCResidue) && x.DestinationCode == DestinationCode.NationalUnSorted && !x.BreTag && !x.OfflineInsertTag && x.CustomStock));
+                        || (!x.PostBatch.IsFirstClass && !string.IsNullOrEmpty(x.SSCResidue) && x.DestinationCode == DestinationCode.Local && !x.BreTag && !x.OfflineInsertTag && x.CustomStock));
         }
 
         /// <summary>
@@ -229,13 +229,13 @@ namespace ElnoLix.BL.Extensions
         public static IEnumerable<PostItem> ReprintsWhereSorted(this IEnumerable<PostItem> items)
         {
             return items.Where(x => ((x.PostBatch.IsDuplex && x.PageCount <= 20) || (x.PostBatch.IsSimplex && x.PageCount <= 10))
-                                        && (!x.PostBatch.IsFirstClass && !string.IsNullOrEmpty(x.SSCResidue) && x.DestinationCode == DestinationCode.NationalUnSorted && !x.BreTag && !x.OfflineInsertTag && !x.CustomStock));
+                                        && (!x.PostBatch.IsFirstClass && !string.IsNullOrEmpty(x.SSCResidue) && x.DestinationCode == DestinationCode.Local && !x.BreTag && !x.OfflineInsertTag && !x.CustomStock));
         }
 
         public static IEnumerable<PostItem> ReprintsWhereUnsorted(this IEnumerable<PostItem> items)
         {
             return items.Where(x => ((x.PostBatch.IsDuplex && x.PageCount > 20) || (x.PostBatch.IsSimplex && x.PageCount > 10))
-                        || (!x.PostBatch.IsFirstClass && !string.IsNullOrEmpty(x.SSCResidue) && x.DestinationCode == DestinationCode.NationalUnSorted && !x.BreTag && !x.OfflineInsertTag && x.CustomStock));
+                        || (!x.PostBatch.IsFirstClass && !string.IsNullOrEmpty(x.SSCResidue) && x.DestinationCode == DestinationCode.Local && !x.BreTag && !x.OfflineInsertTag && x.CustomStock));
         }
 
         public static IEnumerable<PostItem> WhereFastTracked(this IEnumerable<PostItem> items)
@@ -261,7 +261,7 @@ namespace ElnoLix.BL.Extensions
         /// </summary>
         private static string GetPostType(PostItem item, string postClass)
         {
-            if (item.DestinationCode == DestinationCode.EuropeInternational || item.DestinationCode == DestinationCode.WorldwideInternational)
+            if (item.DestinationCode == DestinationCode.Eu || item.DestinationCode == DestinationCode.International)
             {
                 return item.DestinationCode.ToDescription();
             }

@@ -427,9 +427,9 @@ namespace ElnoLix.BL.Invokers
                 var documentRules = _documentSubmissionManager.DbContext.DocumentRules.AsNoTracking()
                     .Where(r => r.ProductCategoryId == (int)ProductCategories.EasyMail)
                     .Where(r => !r.IsDeleted)
-                    .Where(r => r.ApplyTo == ApplyTo.EntireOrganization && r.OrganizationId == organizationId ||
-                                (r.ApplyTo == ApplyTo.SpecificUsers && r.RuleUsers.Any(u => u.UserId == userId)) ||
-                                (r.ApplyTo == ApplyTo.Department && r.OrganizationId == organizationId && department != null && department != "" && r.RuleDepartments.ToLower().Contains(department)))
+                    .Where(r => r.ApplyTo == ApplyTo.All && r.OrganizationId == organizationId ||
+                                (r.ApplyTo == ApplyTo.Some && r.RuleUsers.Any(u => u.UserId == userId)) ||
+                                (r.ApplyTo == ApplyTo.Departments && r.OrganizationId == organizationId && department != null && department != "" && r.RuleDepartments.ToLower().Contains(department)))
                     .ToList()
                     .Select(x => _mapper.GetMappedObject<DocumentRule, DocumentRuleModel>(x))
                     .ToList();
@@ -437,7 +437,7 @@ namespace ElnoLix.BL.Invokers
                 // The database query matches department names by substring. This second filter
                 // requires an exact match in the mapped list, so a department "sales" does not
                 // match a rule for "presales".
-                documentRules = documentRules.Where(r => r.ApplyTo != ApplyTo.Department || (r.ApplyTo == ApplyTo.Department && r.RuleDepartments.Select(x => x.ToLower()).Contains(department))).ToList();
+                documentRules = documentRules.Where(r => r.ApplyTo != ApplyTo.Departments || (r.ApplyTo == ApplyTo.Departments && r.RuleDepartments.Select(x => x.ToLower()).Contains(department))).ToList();
 
                 var parameters = new ProcessMergeSumbissionParameters
                 {

@@ -277,7 +277,7 @@ namespace ElnoLix.BL.Managers
             var chargeSuccess = CanChargeAccount(organizationId, item.AmountWithVAT);
             if (chargeSuccess)
             {
-                AddHistoryRecord(item, TransactionTypes.UploadDocument);
+                AddHistoryRecord(item, TransactionTypes.PostExpense);
                 DbContext.SaveChanges();
             }
 

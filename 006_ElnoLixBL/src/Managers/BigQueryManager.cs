@@ -395,7 +395,7 @@ namespace ElnoLix.BL.Managers
 
             // Weight bands are in grams with inclusive upper bounds; a EUR item over 760 falls
             // through and returns null.
-            if (destinationCode == Enums.DestinationCode.EUR)
+            if (destinationCode == Enums.DestinationCode.Eu)
             {
                 if (weight <= 20)
                 {
@@ -419,7 +419,7 @@ namespace ElnoLix.BL.Managers
                 }
 
             }
-            else if (destinationCode == Enums.DestinationCode.ROW)
+            else if (destinationCode == Enums.DestinationCode.International)
             {
                 if (weight <= 20)
                 {
@@ -446,7 +446,7 @@ namespace ElnoLix.BL.Managers
                     return cogs.RoWLL500To760g.Value;
                 }
             }
-            else if (destinationCode == Enums.DestinationCode.LOCAL || destinationCode == Enums.DestinationCode.UKV || destinationCode == null)
+            else if (destinationCode == Enums.DestinationCode.Local || destinationCode == Enums.DestinationCode.UKV || destinationCode == null)
             {
                 // Up to 100g the C5 envelope picks the letter rate and any other the large-letter
                 // rate; above 100g only large-letter rates exist, and over 750 returns null.
@@ -705,7 +705,7 @@ namespace ElnoLix.BL.Managers
             {
                 return "1st";
             }
-            else if (!firstClass && destinationCode.HasValue && (destinationCode.Value == Enums.DestinationCode.EUR || destinationCode.Value == Enums.DestinationCode.ROW))
+            else if (!firstClass && destinationCode.HasValue && (destinationCode.Value == Enums.DestinationCode.Eu || destinationCode.Value == Enums.DestinationCode.International))
             {
                 return "INT";
             }
@@ -792,15 +792,15 @@ namespace ElnoLix.BL.Managers
             {
                 return null;
             }
-            else if (destinationCode.Value == Enums.DestinationCode.LOCAL)
+            else if (destinationCode.Value == Enums.DestinationCode.Local)
             {
                 return "LOC";
             }
-            else if (destinationCode.Value == Enums.DestinationCode.EUR)
+            else if (destinationCode.Value == Enums.DestinationCode.Eu)
             {
                 return "EUR";
             }
-            else if (destinationCode.Value == Enums.DestinationCode.ROW)
+            else if (destinationCode.Value == Enums.DestinationCode.International)
             {
                 return "ROW";
             }

@@ -58,7 +58,7 @@ namespace ElnoLix.BL.Managers
                 mailMessage.IsBodyHtml = true;
                 mailMessage.Body = body;
 
-                if(type == CustomNotificationEmailType.PasswordReset || type == CustomNotificationEmailType.LowCreditReminder)
+                if(type == CustomNotificationEmailType.ResetPassword || type == CustomNotificationEmailType.LowCreditReminder)
                 {
                     string fileDirPathNewAcc = Path.Combine(Environment.CurrentDirectory, this.newAccfileDir, this.newAccfileName);
 
@@ -304,7 +304,7 @@ namespace ElnoLix.BL.Managers
                 }
             }
 
-            if (type == CustomNotificationEmailType.PasswordReset || type == CustomNotificationEmailType.LowCreditReminder)
+            if (type == CustomNotificationEmailType.ResetPassword || type == CustomNotificationEmailType.LowCreditReminder)
             {
                 userProfileId = user.Id;
             }

@@ -85,7 +85,7 @@ namespace ElnoLix.BL.Managers
         public Paginator<DataItem> GetDataItemsPaginated(UserProfile userProfile, bool tempPermissions, int page, int numberOfItems,  string orderBy, 
             bool isAcsending, Dictionary<string, object> filters = null)
         {
-            MatchAndMergeStatuses status = MatchAndMergeStatuses.Completed;
+            MatchAndMergeStatuses status = MatchAndMergeStatuses.Processed;
             if (filters != null && filters.ContainsKey("MatchAndMergeStatus"))
             {
                 status = (MatchAndMergeStatuses)Convert.ToInt32(filters["MatchAndMergeStatus"]);
@@ -134,7 +134,7 @@ namespace ElnoLix.BL.Managers
         /// </summary>
         /// <param name="user"></param>
         /// <returns>All DataItems by user and his/hers organization.</returns> 
-        public IEnumerable<DataItem> GetAllDataItemsByUser(UserProfile user, MatchAndMergeStatuses status=MatchAndMergeStatuses.Completed)
+        public IEnumerable<DataItem> GetAllDataItemsByUser(UserProfile user, MatchAndMergeStatuses status=MatchAndMergeStatuses.Processed)
         {
             if (user.AspRoleId == SupportRoleId || user.AspRoleId == SuperSupportRoleId)
             {
@@ -163,7 +163,7 @@ namespace ElnoLix.BL.Managers
             IQueryable<DataItem> ownedItems = DbContext.DataItems.Where(pi => pi.PostBatch.PostedByUserProfileId == userId && pi.MatchAndMergeStatus == status);
             IQueryable<DataItem> teamItems = DbContext.DataItems.Where(pi => pi.PostBatch.PostBox.IsTeamBox
                 && pi.PostBatch.PostBox.Teams.Any(t => t.Team.TeamMembers.Any(m => m.UserProfileId == userId && m.Permission.ViewItems))
-                && pi.MatchAndMergeStatus == MatchAndMergeStatuses.Completed);
+                && pi.MatchAndMergeStatus == MatchAndMergeStatuses.Processed);
             return ownedItems.Union(teamItems);
         }
 

@@ -75,9 +75,9 @@ namespace ElnoLix.BL.Managers
                 .Where(r => !r.IsDeleted)
 
                 .Where(r =>
-                (r.ApplyTo == ApplyTo.Org && r.OrganizationId == organizationId) ||
-                (r.ApplyTo == ApplyTo.Individual && r.RuleUsers.Any(u => u.UserId == userId)) ||
-                (r.ApplyTo == ApplyTo.Department && r.OrganizationId == organizationId && department != null && department != "" && r.RuleDepartments.ToLower().Contains(department)))
+                (r.ApplyTo == ApplyTo.All && r.OrganizationId == organizationId) ||
+                (r.ApplyTo == ApplyTo.Some && r.RuleUsers.Any(u => u.UserId == userId)) ||
+                (r.ApplyTo == ApplyTo.Departments && r.OrganizationId == organizationId && department != null && department != "" && r.RuleDepartments.ToLower().Contains(department)))
 
                 .ToList().Select(x => Mapper.GetMappedObject<DocumentRule, DocumentRuleModel>(x))
                 .ToList();
@@ -86,7 +86,7 @@ namespace ElnoLix.BL.Managers
                 // text, so "sales" would also match "wholesales"; this pass keeps a department
                 // rule only when the mapped list holds the user's department exactly, lower-cased
                 // on both sides.
-                rules = rules.Where(r => r.ApplyTo != ApplyTo.Department || (r.ApplyTo == ApplyTo.Department && r.RuleDepartments.Select(x => x.ToLower()).Contains(department))).ToList();
+                rules = rules.Where(r => r.ApplyTo != ApplyTo.Departments || (r.ApplyTo == ApplyTo.Departments && r.RuleDepartments.Select(x => x.ToLower()).Contains(department))).ToList();
                 memCache.Add(cacheKey, rules, DateTimeOffset.UtcNow.AddHours(12));
             }
 
@@ -105,7 +105,7 @@ namespace ElnoLix.BL.Managers
                 .Where(r => !r.IsDeleted)
 
                 .Where(r =>
-                r.ApplyTo == ApplyTo.Org && r.OrganizationId == organizationId)
+                r.ApplyTo == ApplyTo.All && r.OrganizationId == organizationId)
                 .ToList()
                 .Select(x => Mapper.GetMappedObject<DocumentRule, DocumentRuleModel>(x)).ToList();
             return rules;

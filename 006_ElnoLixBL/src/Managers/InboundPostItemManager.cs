@@ -365,7 +365,7 @@ namespace ElnoLix.BL.Managers
                         StartSplit(inboundSplit);
 
                         // Update the inbound post item line after the split is done.
-                        inboundSplit.SplitStatusId = (int)InboundSplitStatusTypes.SplitProcessed;
+                        inboundSplit.SplitStatusId = (int)InboundSplitStatusTypes.SplitCompleted;
                         DbContext.SaveChanges();
                     }
                     catch (Exception exception)
@@ -373,7 +373,7 @@ namespace ElnoLix.BL.Managers
                         logger.LogError("Error during Inbound Split - " + inboundSplit.UniqueNumberReference, exception);
 
                         // Error while creating splits.
-                        inboundSplit.SplitStatusId = (int)InboundSplitStatusTypes.Error;
+                        inboundSplit.SplitStatusId = (int)InboundSplitStatusTypes.Failed;
                         DbContext.SaveChanges();
                     }
                 }
@@ -391,7 +391,7 @@ namespace ElnoLix.BL.Managers
                                     join share in DbContext.InboundPostItemShares on inboundPostItem.Id equals share.InboundPostItemId into inboundPostItemShare
                                     from share in inboundPostItemShare.DefaultIfEmpty()
                                     where inboundPostItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error
-                                    && (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitProcessed)
+                                    && (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitCompleted)
                                     where inboundPostItem.PostItemId != null
                                     && (share == null || !share.IsDeleted)
                                     && (inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Received || (share != null && !share.IsRead))
@@ -803,7 +803,7 @@ namespace ElnoLix.BL.Managers
         {
             var query =
             DbContext.InboundPostItems
-            .Where(inboundPostItem => inboundPostItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error && inboundPostItem.IsSplitItem && (inboundPostItem.SplitStatusId == (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitPending || inboundPostItem.SplitStatusId == (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitStarted) && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
+            .Where(inboundPostItem => inboundPostItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error && inboundPostItem.IsSplitItem && (inboundPostItem.SplitStatusId == (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.NotStarted || inboundPostItem.SplitStatusId == (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitInProgress) && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
             .OrderBy(inboundPostItem => inboundPostItem.StatusId)
             .ThenBy(inboundPostItem => inboundPostItem.OriginalRequestedDateTime);
 
@@ -938,7 +938,7 @@ namespace ElnoLix.BL.Managers
                 newInboundItem.IsSplitItem = rulesResult.IsSplitItem;
                 if (rulesResult.IsSplitItem)
                 {
-                    newInboundItem.SplitStatusId = (int)InboundSplitStatusTypes.SplitPending;
+                    newInboundItem.SplitStatusId = (int)InboundSplitStatusTypes.NotStarted;
                 }
 
                 newInboundItem.DocumentRules = rulesResult.RuleIds.Select(ruleId => DbContext.DocumentRules.First(d => d.Id == ruleId)).ToList();

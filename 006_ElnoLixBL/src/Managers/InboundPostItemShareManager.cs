@@ -52,7 +52,7 @@ namespace ElnoLix.BL.Managers
         /// </summary>
         /// <param name="inboundItemId"></param>
         /// <param name="shareWithUserIds"></param>
-        public void ShareUnshareWithUsers(int inboundItemId, Guid[] shareWithUserIds, UserProfileModel shareByUserProfile, ShareTypes shareType = ShareTypes.Group)
+        public void ShareUnshareWithUsers(int inboundItemId, Guid[] shareWithUserIds, UserProfileModel shareByUserProfile, ShareTypes shareType = ShareTypes.ShareWithTeam)
         {
 
             var inboundItem = DbContext.InboundPostItems.Find(inboundItemId);

@@ -199,7 +199,7 @@ namespace ElnoLix.BL.Managers
             var organization = GetOrganisationById(organisationId);
 
             var lastTopUpAmount = DbContext.BalanceHistories
-                .Where(b => b.UserProfile.OrganizationId == organisationId && b.TransactionTypeId == (int)TransactionTypes.Topup)
+                .Where(b => b.UserProfile.OrganizationId == organisationId && b.TransactionTypeId == (int)TransactionTypes.TopUp)
                 .OrderByDescending(b => b.TransactionDate).FirstOrDefault();
 
             if (lastTopUpAmount != null)
@@ -222,7 +222,7 @@ namespace ElnoLix.BL.Managers
                 TransactionAmount = amount,
                 UserProfileId = userId,
                 TransactionDate = DateTime.UtcNow,
-                TransactionTypeId = (int)TransactionTypes.Topup,
+                TransactionTypeId = (int)TransactionTypes.TopUp,
                 Reason = reason,
                 OrganizationId = organisationId
             };
@@ -238,7 +238,7 @@ namespace ElnoLix.BL.Managers
         /// </summary>
         public bool IsFirstTopUp(Guid userId)
         {
-            var topUps = DbContext.BalanceHistories.Where(b => b.UserProfileId == userId && b.TransactionTypeId == (int)TransactionTypes.Topup).ToList();
+            var topUps = DbContext.BalanceHistories.Where(b => b.UserProfileId == userId && b.TransactionTypeId == (int)TransactionTypes.TopUp).ToList();
             return topUps.Count() == 1;
         }
 

@@ -296,7 +296,7 @@ namespace ElnoLix.BL.Managers
                 // which blocks further auto top ups until it is cleared.
                 case "authentication_error":
                 case "card_error":
-                    organisationManager.UpdateOrganizationAutoTopupFailed(organizationId, AutoTopUpFailureTypes.AuthRequired);
+                    organisationManager.UpdateOrganizationAutoTopupFailed(organizationId, AutoTopUpFailureTypes.AuthenticationRequired);
 
                     // authentication required
                     notification = new NotificationModel
@@ -340,7 +340,7 @@ namespace ElnoLix.BL.Managers
                 default:
                     // Other is also retried after 24 hours, on the same rule as insufficient
                     // funds.
-                    organisationManager.UpdateOrganizationAutoTopupFailed(organizationId, AutoTopUpFailureTypes.Other);
+                    organisationManager.UpdateOrganizationAutoTopupFailed(organizationId, AutoTopUpFailureTypes.Unknown);
 
                     // other error
                     notification = new NotificationModel
@@ -418,9 +418,9 @@ namespace ElnoLix.BL.Managers
             return !organization.IsAutoTopUpEnabled || // not enabled
                     balance >= organization.AutoTopUpLowerLimit || // balance alright
                     organization.AutoTopUpFailed && ( // auto top up failed...
-                        organization.AutoTopUpFailureType == (int)AutoTopUpFailureTypes.AuthRequired || // ...because auth required/...
+                        organization.AutoTopUpFailureType == (int)AutoTopUpFailureTypes.AuthenticationRequired || // ...because auth required/...
                         ((organization.AutoTopUpFailureType == (int)AutoTopUpFailureTypes.InsufficientFunds || // ...insufficient fund/...
-                        organization.AutoTopUpFailureType == (int)AutoTopUpFailureTypes.Other) && // or other error...
+                        organization.AutoTopUpFailureType == (int)AutoTopUpFailureTypes.Unknown) && // or other error...
                         organization.AutoTopUpFailureDate > DateTime.UtcNow.AddDays(-1)) // and still within the 24 hours, don't do anything
                     );
         }

@@ -26,7 +26,7 @@ namespace ElnoLix.BL.Managers
 		{
 			postBox.Id = Guid.NewGuid();
 			postBox.UserProfileId = UserProfileId;
-			if (postBox.splitType != SplitTypes.SpecificPage)
+			if (postBox.splitType != SplitTypes.Page)
 				postBox.Page = null;
 			if (postBox.splitType != SplitTypes.DynamicBarcode)
 			{
@@ -53,7 +53,7 @@ namespace ElnoLix.BL.Managers
 			{
 				posboxToUpdate.Name = postBox.Name;
 				posboxToUpdate.splitType = postBox.splitType;
-				if (postBox.splitType != SplitTypes.SpecificPage)
+				if (postBox.splitType != SplitTypes.Page)
 					posboxToUpdate.Page = null;
 				else
 					posboxToUpdate.Page = postBox.Page;
@@ -174,9 +174,9 @@ namespace ElnoLix.BL.Managers
 			{
 				searchValue = searchValue.ToLower();
 				predicate = predicate.Or(p =>p.Name.ToLower().Contains(searchValue));
-				if (TypeHelper.ToDescription(SplitTypes.BAU).ToLower().Contains(searchValue))
+				if (TypeHelper.ToDescription(SplitTypes.NoSplit).ToLower().Contains(searchValue))
 				{
-					predicate = predicate.Or(p => p.splitType == SplitTypes.BAU);
+					predicate = predicate.Or(p => p.splitType == SplitTypes.NoSplit);
 				}
 
 				if (TypeHelper.ToDescription(SplitTypes.DynamicBarcode).ToLower().Contains(searchValue))
@@ -184,14 +184,14 @@ namespace ElnoLix.BL.Managers
 					predicate = predicate.Or(p => p.splitType == SplitTypes.DynamicBarcode);
 				}
 
-				if (TypeHelper.ToDescription(SplitTypes.SpecificPage).ToLower().Contains(searchValue))
+				if (TypeHelper.ToDescription(SplitTypes.Page).ToLower().Contains(searchValue))
 				{
-					predicate = predicate.Or(p => p.splitType == SplitTypes.SpecificPage);
+					predicate = predicate.Or(p => p.splitType == SplitTypes.Page);
 				}
 
-				if (TypeHelper.ToDescription(PrintColorTypes.Black).ToLower().Contains(searchValue))
+				if (TypeHelper.ToDescription(PrintColorTypes.Mono).ToLower().Contains(searchValue))
 				{
-					predicate = predicate.Or(p => p.colorType == PrintColorTypes.Black);
+					predicate = predicate.Or(p => p.colorType == PrintColorTypes.Mono);
 				}
 
 				if (TypeHelper.ToDescription(PrintColorTypes.Color).ToLower().Contains(searchValue))
@@ -199,14 +199,14 @@ namespace ElnoLix.BL.Managers
 					predicate = predicate.Or(p => p.colorType == PrintColorTypes.Color);
 				}
 
-				if (TypeHelper.ToDescription(SideTypes.Duplex).ToLower().Contains(searchValue))
+				if (TypeHelper.ToDescription(SideTypes.DoubleSided).ToLower().Contains(searchValue))
 				{
-					predicate = predicate.Or(p => p.sideType == SideTypes.Duplex);
+					predicate = predicate.Or(p => p.sideType == SideTypes.DoubleSided);
 				}
 
-				if (TypeHelper.ToDescription(SideTypes.Simplex).ToLower().Contains(searchValue))
+				if (TypeHelper.ToDescription(SideTypes.SingleSided).ToLower().Contains(searchValue))
 				{
-					predicate = predicate.Or(p => p.sideType == SideTypes.Simplex);
+					predicate = predicate.Or(p => p.sideType == SideTypes.SingleSided);
 				}
 
 				if (TypeHelper.ToDescription(DeliveryTypes.DataCenter).ToLower().Contains(searchValue))

@@ -95,7 +95,7 @@ namespace ElnoLix.BL.Managers
         private static IList<PostItemGraphicsModel> ToGraphics(IQueryable<PostItem> items, DateTime startDate, DateTime endDate, PostStatusTypes status)
         {
             return items.Where(pi => pi.CreatedDate >= startDate && pi.CreatedDate < endDate
-                                     && (status == PostStatusTypes.All || pi.StatusId == (int)status))
+                                     && (status == PostStatusTypes.AllItems || pi.StatusId == (int)status))
                 .Select(pi => new PostItemGraphicsModel { CreatedDate = pi.CreatedDate, IsFirstClass = pi.PostBatch.IsFirstClass, Cost = pi.Cost })
                 .ToList();
         }

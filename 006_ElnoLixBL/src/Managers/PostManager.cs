@@ -59,7 +59,7 @@ namespace ElnoLix.BL.Managers
             {
                 return Enumerable.Empty<PostItem>().AsQueryable();
             }
-            if (status == PostStatusTypes.All)
+            if (status == PostStatusTypes.AllItems)
             {
                 return GetAllPostItemsByUser(user, getAll);
             }
@@ -67,7 +67,7 @@ namespace ElnoLix.BL.Managers
             var archivePackageAllowedDays = user.Organization.Package.PackageSpec.ArchiveLengthDays;
             var archieveDate = DateTime.UtcNow.AddDays(-archivePackageAllowedDays);
 
-            if (user.AspRoleId == (int) UserRoles.SystemAdmin || user.AspRoleId == (int) UserRoles.ReadOnlySystemAdmin)
+            if (user.AspRoleId == (int) UserRoles.SystemAdministrator || user.AspRoleId == (int) UserRoles.ReadOnlySystemAdmin)
             {
                 return GetAllPostItemsByUser(user, getAll).WhereInStatus(status);
             }
@@ -80,7 +80,7 @@ namespace ElnoLix.BL.Managers
             {
                 return Enumerable.Empty<ArchivedPostItem>().AsQueryable();
             }
-            if (status == PostStatusTypes.All)
+            if (status == PostStatusTypes.AllItems)
             {
                 return GetArchivedAllPostItemsByUser(user, getAll);
             }
@@ -88,7 +88,7 @@ namespace ElnoLix.BL.Managers
             var archivePackageAllowedDays = user.Organization.Package.PackageSpec.ArchiveLengthDays;
             var archieveDate = DateTime.UtcNow.AddDays(-archivePackageAllowedDays);
 
-            if (user.AspRoleId == (int)UserRoles.SystemAdmin || user.AspRoleId == (int)UserRoles.ReadOnlySystemAdmin)
+            if (user.AspRoleId == (int)UserRoles.SystemAdministrator || user.AspRoleId == (int)UserRoles.ReadOnlySystemAdmin)
             {
                 return GetArchivedAllPostItemsByUser(user, getAll).WhereInStatus(status);
             }
@@ -97,7 +97,7 @@ namespace ElnoLix.BL.Managers
 
         public IQueryable<PostItem> GetAllPostItemsByUser(UserProfile user, bool getAll = false)
         {
-            if (getAll || user.AspRoleId == (int) UserRoles.SystemAdmin || user.AspRoleId == (int) UserRoles.ReadOnlySystemAdmin)
+            if (getAll || user.AspRoleId == (int) UserRoles.SystemAdministrator || user.AspRoleId == (int) UserRoles.ReadOnlySystemAdmin)
             {
                 return DbContext.PostItems;
             }
@@ -114,7 +114,7 @@ namespace ElnoLix.BL.Managers
 
         public IQueryable<ArchivedPostItem> GetArchivedAllPostItemsByUser(UserProfile user, bool getAll = false)
         {
-            if (getAll || user.AspRoleId == (int)UserRoles.SystemAdmin || user.AspRoleId == (int)UserRoles.ReadOnlySystemAdmin)
+            if (getAll || user.AspRoleId == (int)UserRoles.SystemAdministrator || user.AspRoleId == (int)UserRoles.ReadOnlySystemAdmin)
             {
                 return DbContext.ArchivedPostItems;
             }
@@ -131,7 +131,7 @@ namespace ElnoLix.BL.Managers
 
         public IQueryable<PostItem> GetSharedPostItemsByStatus(PostStatusTypes status)
         {
-            if (status == PostStatusTypes.All)
+            if (status == PostStatusTypes.AllItems)
             {
                 return GetSharedPostItems();
             }
@@ -288,7 +288,7 @@ namespace ElnoLix.BL.Managers
 
         public IList<PostItemGraphicsModel> GetAllPostItemsByUser(UserProfile user, DateTime startDate, DateTime endDate, PostStatusTypes status, bool getAll = false)
         {
-            if (getAll || user.AspRoleId == (int)UserRoles.SystemAdmin)
+            if (getAll || user.AspRoleId == (int)UserRoles.SystemAdministrator)
             {
                 return GetPostItemsForSystemAdmin(startDate, endDate, status);
             }
@@ -425,12 +425,12 @@ namespace ElnoLix.BL.Managers
             bool IsUrnNullOrWhiteSpace = string.IsNullOrWhiteSpace(urn);
             IEnumerable<PostItemBase> postItems = DbContext.PostItems.Where(post => post.CreatedDate >= startDate && post.CreatedDate <= endDate
                                             && (!accountId.HasValue || post.PostBatch.UserProfile.OrganizationId == accountId)
-                                            && (post.StatusId == (int)status || (int)status == (int)PostStatusTypes.All)
+                                            && (post.StatusId == (int)status || (int)status == (int)PostStatusTypes.AllItems)
                                             && (!userId.HasValue || post.PostBatch.UserProfile.Id == userId)
                                             && (IsUrnNullOrWhiteSpace || post.UniqueNumberReference == urn));
             IEnumerable<PostItemBase> archivedPostItems = DbContext.ArchivedPostItems.Where(post => post.CreatedDate >= startDate && post.CreatedDate <= endDate
                                             && (!accountId.HasValue || post.ArchivedPostBatch.UserProfile.OrganizationId == accountId)
-                                            && (post.StatusId == (int)status || (int)status == (int)PostStatusTypes.All)
+                                            && (post.StatusId == (int)status || (int)status == (int)PostStatusTypes.AllItems)
                                             && (!userId.HasValue || post.ArchivedPostBatch.UserProfile.Id == userId)
                                             && (IsUrnNullOrWhiteSpace || post.UniqueNumberReference == urn));
 
@@ -450,7 +450,7 @@ namespace ElnoLix.BL.Managers
             var archieveDate = DateTime.UtcNow.AddDays(-archivePackageAllowedDays);
 
             IQueryable<PostItem> items;
-            if (user.AspRoleId == (int) UserRoles.SystemAdmin || user.AspRoleId == (int) UserRoles.ReadOnlySystemAdmin)
+            if (user.AspRoleId == (int) UserRoles.SystemAdministrator || user.AspRoleId == (int) UserRoles.ReadOnlySystemAdmin)
             {
                 items = GetAllPostItemsByUser(user);
             }
@@ -689,7 +689,7 @@ namespace ElnoLix.BL.Managers
         public bool CanViewPdf(UserProfile user, bool canViewSharedPDF, string pdfKey, out string email)
         {
             email = string.Empty;
-            if (user.AspRoleId == (int) UserRoles.SystemAdmin)
+            if (user.AspRoleId == (int) UserRoles.SystemAdministrator)
             {
                 return true;
             }
@@ -1114,7 +1114,7 @@ namespace ElnoLix.BL.Managers
             {
                 return Enumerable.Empty<DocumentSubmission>().AsQueryable();
             }
-            else if (user.AspRoleId == (int) UserRoles.SystemAdmin || user.AspRoleId == (int)UserRoles.ReadOnlySystemAdmin)
+            else if (user.AspRoleId == (int) UserRoles.SystemAdministrator || user.AspRoleId == (int)UserRoles.ReadOnlySystemAdmin)
             {
                 return DbContext.DocumentSubmissions;
             }

@@ -298,10 +298,10 @@ namespace ElnoLix.BL.Managers
         /// </summary>
         private string GetPostageClass(PostItemBase item)
         {
-            if (item.DestinationCode == ElnoLix.Utilities.Enums.DestinationCode.EU)
+            if (item.DestinationCode == ElnoLix.Utilities.Enums.DestinationCode.Eu)
                 return "EUR";
 
-            if (item.DestinationCode == ElnoLix.Utilities.Enums.DestinationCode.RoW)
+            if (item.DestinationCode == ElnoLix.Utilities.Enums.DestinationCode.International)
                 return "RoW";
 
             return item.PostItemPostBatch.IsFirstClass ? "1st" : "2nd";

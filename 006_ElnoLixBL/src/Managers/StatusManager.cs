@@ -126,7 +126,7 @@ namespace ElnoLix.BL.Managers
 
                     var sumPayed = itemsToUpdate.Sum(x => x.AmountWithVAT);
 
-                    AddHistoryRecord(itemsToUpdate, TransactionTypes.DeductBalance);
+                    AddHistoryRecord(itemsToUpdate, TransactionTypes.Deduction);
 
                     NotifyLowBalance(org);
 
@@ -143,7 +143,7 @@ namespace ElnoLix.BL.Managers
                 {
                     if (itemsToMove.Any())
                     {
-                        var errorMessage = TypeHelper.ToDescription(ReasonTypes.NoFundsAvailable);
+                        var errorMessage = TypeHelper.ToDescription(ReasonTypes.InsufficientFunds);
                         var dt = DateTime.UtcNow;
 
                         foreach (var itemNoSufficientFunds in itemsToMove)
@@ -170,7 +170,7 @@ namespace ElnoLix.BL.Managers
                                 Title = "Insufficient funds",
                                 Description = "There are insufficient funds to process your order. Please top up",
                                 Dismissable = true,
-                                NotificationTypeId = (int)NotificationTypes.Notification,
+                                NotificationTypeId = (int)NotificationTypes.Information,
                                 StartDate = DateTime.UtcNow,
 
                                 ExpiryDate = DateTime.UtcNow.AddDays(NotificationDays),
@@ -249,7 +249,7 @@ namespace ElnoLix.BL.Managers
                     try
                     {
                         logger.LogInfo($"Low balance email notification sending.... {organization.Id}, {organization.Name} ({organization.AccountNumber})");
-                        customNotificationEmail.SendNotification(organization, CustomNotificationEmailType.LowBalance);
+                        customNotificationEmail.SendNotification(organization, CustomNotificationEmailType.BalanceWarning);
                     }
                     catch (Exception ex)
                     {
@@ -405,7 +405,7 @@ namespace ElnoLix.BL.Managers
                                 webhooksRequest.Add(webhookRequestItem);
                             }
 
-                            AddHistoryRecord(db, mappedItem, TransactionTypes.DeductBalance);
+                            AddHistoryRecord(db, mappedItem, TransactionTypes.Deduction);
 
                             NotifyLowBalance(organization);
 
@@ -419,7 +419,7 @@ namespace ElnoLix.BL.Managers
                             if (mappedItem.CreatedDate < fromDate)
                             {
                                 mappedItem = (PostItem)postItemStatusManager.SetPostItemStatus(db, item, PostStatusTypes.RejectedInsufficientFunds, organizationId);
-                                mappedItem.Error = TypeHelper.ToDescription(ReasonTypes.RejectedInsufficientFunds);
+                                mappedItem.Error = TypeHelper.ToDescription(ReasonTypes.InsufficientBalance);
 
                                 AddPostHistory(db, mappedItem.Id, PostStatusTypes.RejectedInsufficientFunds);
 
@@ -427,7 +427,7 @@ namespace ElnoLix.BL.Managers
                             }
                             else
                             {
-                                mappedItem.Error = TypeHelper.ToDescription(ReasonTypes.NoFundsAvailable);
+                                mappedItem.Error = TypeHelper.ToDescription(ReasonTypes.InsufficientFunds);
                                 mappedItem.UpdatedDate = DateTime.UtcNow;
 
                                 NotifyLowBalance(organization);
@@ -493,7 +493,7 @@ namespace ElnoLix.BL.Managers
                 using (var db = new ElnoLixContext())
                 {
                     var items = db.PostItems
-                              .Where(pi => pi.StatusId == (int)PostStatusTypes.PostVan && pi.BatchStatusId == (int)BatchStatusTypes.Processed)
+                              .Where(pi => pi.StatusId == (int)PostStatusTypes.PostVan && pi.BatchStatusId == (int)PostItemBatchStatusTypes.Batched)
                               .Where(i => i.PostBatch.IsFirstClass && ((i.CreatedDate < prevWorkingDay && i.PostBatch.UserProfile.Organization.Package.PackageSpec.CutOffTimeType == (int)cutOffTimeType)
                                                                         || (i.IsFastTracked && i.CreatedDate < prevFastTrackDay))
                                       || i.PostBatch.IsSecondClass && ((i.CreatedDate < prevTwoWorkingDays && i.PostBatch.UserProfile.Organization.Package.PackageSpec.CutOffTimeType == (int)cutOffTimeType)
@@ -539,7 +539,7 @@ namespace ElnoLix.BL.Managers
                 {
                     var items = db.PostItems
                               .Where(pi => pi.StatusId == (int)PostStatusTypes.PostRoom)
-                              .Where(x => x.BatchStatusId == (int)BatchStatusTypes.Processed && (
+                              .Where(x => x.BatchStatusId == (int)PostItemBatchStatusTypes.Batched && (
                                 x.PostBatch.UserProfile.Organization.Package.PackageSpec.CutOffTimeType == (int)cutOffTimeType && x.CreatedDate < cutOffTime
                                     || x.IsFastTracked && x.CreatedDate < fastTrackCutOffTime))
                               .Take(batchQuantity).ToList();

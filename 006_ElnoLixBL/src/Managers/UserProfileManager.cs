@@ -210,7 +210,7 @@ namespace ElnoLix.BL.Managers
         /// <returns>Queryable result.</returns>
         public IQueryable<UserProfile> GetAdministratorUsers(int? organisationId)
         {
-            var result = DbContext.UserProfiles.Where(u => u.UserStatusId != (int)UserStatus.Deleted && u.AspRoleId == (int)UserRoles.Admin && u.OrganizationId == organisationId);
+            var result = DbContext.UserProfiles.Where(u => u.UserStatusId != (int)UserStatus.Deleted && u.AspRoleId == (int)UserRoles.Administrator && u.OrganizationId == organisationId);
             return result;
         }
 
@@ -262,7 +262,7 @@ namespace ElnoLix.BL.Managers
             {
                 return GetAllUsersBySuperUser(user.Id, user.OrganizationId);
             }
-            else if (user.AspRoleId == (int)UserRoles.Admin)
+            else if (user.AspRoleId == (int)UserRoles.Administrator)
             {
                 return GetAllUsersByAdministrator(user.OrganizationId);
             }

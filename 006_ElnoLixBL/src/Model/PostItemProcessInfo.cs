@@ -56,7 +56,7 @@ namespace ElnoLix.BL.Model
         /// True only for Europe or RestOfTheWorld; false when the address info or its destination
         /// code is missing.
         /// </summary>
-        public bool IsInternationalPostage => this.PostItemAddressInfo?.DestinationCode == DestinationCode.Europe || this.PostItemAddressInfo?.DestinationCode == DestinationCode.RestOfTheWorld;
+        public bool IsInternationalPostage => this.PostItemAddressInfo?.DestinationCode == DestinationCode.Eu || this.PostItemAddressInfo?.DestinationCode == DestinationCode.International;
 
         // This property is used just in BL in manual change of source address
         // It is mandatory to have special property which can avoid address change because of selecting bypassing post tray

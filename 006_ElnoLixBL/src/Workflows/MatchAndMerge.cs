@@ -69,7 +69,7 @@ namespace ElnoLix.BL.Workflows
                     OriginalFileName = settings.OriginalFileName,
                     PDFId = fileName,
                     MatchAndMergeType = MatchAndMergeTypes.SecondaryFirst,
-                    MatchAndMergeStatus = MatchAndMergeStatuses.New,
+                    MatchAndMergeStatus = MatchAndMergeStatuses.Pending,
                     DataItemType = hasNoLinkedPrimaryDocument ? DataItemTypes.SecondaryWithoutPrimary : DataItemTypes.Primary,
                     CreatedDate = DateTime.UtcNow,
                     PostedByUserProfileId = settings.PostBatch.PostedByUserProfileId,

@@ -198,7 +198,7 @@ namespace ElnoLix.BL.Tests.Accounts
             Assert.False(manager.ChargeAccount(organisation.Id, new InboundPostItem { Id = 7, OrganizationId = organisation.Id, AmountWithVAT = 10m }));
             Assert.True(manager.ChargeAccount(organisation.Id, new InboundPostItem { Id = 8, OrganizationId = organisation.Id, AmountWithVAT = 9.99m }));
 
-            var charge = Read(db => db.BalanceHistories.Single(h => h.TransactionTypeId == (int)TransactionTypes.UploadDocument));
+            var charge = Read(db => db.BalanceHistories.Single(h => h.TransactionTypeId == (int)TransactionTypes.PostExpense));
             Assert.Equal((8, 9.99m), (charge.InboundItemId, charge.TransactionAmount));
             Assert.Equal(0.01m, new BalanceManager().GetOrganisationBalance(organisation.Id));
         }

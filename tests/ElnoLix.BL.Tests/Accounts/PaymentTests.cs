@@ -119,7 +119,7 @@ namespace ElnoLix.BL.Tests.Accounts
             manager.TryAutoTopUp(organisation.Id);
 
             var stored = Read(db => db.Organizations.Find(organisation.Id));
-            Assert.Equal((true, (int?)AutoTopUpFailureTypes.AuthRequired), (stored.AutoTopUpFailed, stored.AutoTopUpFailureType));
+            Assert.Equal((true, (int?)AutoTopUpFailureTypes.AuthenticationRequired), (stored.AutoTopUpFailed, stored.AutoTopUpFailureType));
             Assert.Equal(5m, new BalanceManager().GetOrganisationBalance(organisation.Id));
             Assert.Equal(new[] { "Auto top up failed" }, NotificationTitles());
             Assert.Single(manager.GetAuthenticationRequiredPaymentIntents(organisation.Id));
@@ -175,10 +175,10 @@ namespace ElnoLix.BL.Tests.Accounts
 
         private void AddLowBalanceTemplate() => Save(new EmailNotification
         {
-            NotificationType = CustomNotificationEmailType.LowBalance, Content = "[account-name] is running low: [account-balance]", DisplayOnHUB = true, HUBContent = "Low balance"
+            NotificationType = CustomNotificationEmailType.BalanceWarning, Content = "[account-name] is running low: [account-balance]", DisplayOnHUB = true, HUBContent = "Low balance"
         }, n => Save(new EmailNotificationType
         {
-            Type = CustomNotificationEmailType.LowBalance,
+            Type = CustomNotificationEmailType.BalanceWarning,
             EmailNotificationFields = new[] { new EmailNotificationField { Code = "[account-name]" }, new EmailNotificationField { Code = "[account-balance]" } }
         }));
 

@@ -76,7 +76,7 @@ namespace ElnoLix.BL.Tests.Accounts
         public void APostboxKeepsOnlyTheFieldsOfItsSplitTypeAndIsSeenByItsTeams()
         {
             var manager = new PostBoxManager();
-            var id = manager.Save(ann.Id, new PostBox { Name = "Letters", splitType = SplitTypes.BAU, Page = 3, Keyword = "Dear", X = 1 });
+            var id = manager.Save(ann.Id, new PostBox { Name = "Letters", splitType = SplitTypes.NoSplit, Page = 3, Keyword = "Dear", X = 1 });
             var stored = new PostBoxManager().GetActivePostbox(ann.Id, "LETTERS");
             Assert.Equal((id, (int?)null, (string)null, (float?)null), (stored.Id, stored.Page, stored.Keyword, stored.X));
 
@@ -97,7 +97,7 @@ namespace ElnoLix.BL.Tests.Accounts
             var stored = new PostBoxManager().GetPostBoxById(postbox.Id);
             Assert.Equal(("INV", (float?)10, (int?)null), (stored.Keyword, stored.X, stored.Page));
 
-            new PostBoxManager().Update(new PostBox { Id = postbox.Id, Name = "Paged", splitType = SplitTypes.SpecificPage, Keyword = "INV", Page = 2 }, bob.Id);
+            new PostBoxManager().Update(new PostBox { Id = postbox.Id, Name = "Paged", splitType = SplitTypes.Page, Keyword = "INV", Page = 2 }, bob.Id);
             stored = new PostBoxManager().GetPostBoxById(postbox.Id);
             Assert.Equal(((string)null, (int?)2, (Guid?)bob.Id), (stored.Keyword, stored.Page, stored.UserProfileId));
         }

@@ -65,7 +65,7 @@ namespace ElnoLix.BL.Tests.Billing
             var item = AddItem(AddSender(), "BQ1", set: i =>
             {
                 i.CreatedDate = day.AddHours(9); i.BatchedDate = day.AddHours(10); i.BatchStatusId = 3;
-                i.Cost = 2m; i.DestinationCode = DestinationCode.LOCAL; i.PageCount = 2; i.Weight = 50;
+                i.Cost = 2m; i.DestinationCode = DestinationCode.Local; i.PageCount = 2; i.Weight = 50;
             });
             Save(new PostItemExtractedData { PostItemId = item.Id, FieldName = "Ref", Value = "12", CreatedDate = day });
             Save(new CurrentCogs { CreatedDate = day.AddHours(11), PaperStandard = .1m, PrintingBlack = .05m, C5Envelope = .02m, C4Envelope = .04m, DRE = 1, BRE = 1, FirstClass0To100g = .8m });

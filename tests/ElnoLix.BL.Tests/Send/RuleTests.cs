@@ -43,7 +43,7 @@ namespace ElnoLix.BL.Tests.Send
 
         private DocumentRule Rule(LogicalOperators logical, TriggerCondition[] conditions, params RuleAction[] actions) => Save(new DocumentRule
         {
-            RuleCode = "R" + Guid.NewGuid().ToString("N").Substring(0, 4), OrganizationId = user.OrganizationId, ApplyTo = ApplyTo.Org, ProductCategoryId = (int)ProductCategories.PostalAddressFile,
+            RuleCode = "R" + Guid.NewGuid().ToString("N").Substring(0, 4), OrganizationId = user.OrganizationId, ApplyTo = ApplyTo.All, ProductCategoryId = (int)ProductCategories.PostalAddressFile,
             LogicalOperator = logical, TriggerConditions = conditions.ToList(), Actions = actions.ToList(), CreatedDate = DateTime.UtcNow
         });
 
@@ -222,7 +222,7 @@ namespace ElnoLix.BL.Tests.Send
 
             Assert.True(result.IsForMatchAndMerging);
             var dataItem = Db.DataItems.AsNoTracking().Single();
-            Assert.Equal((DataItemTypes.SecondaryWithoutPrimary, MatchAndMergeStatuses.New, batch.Id), (dataItem.DataItemType, dataItem.MatchAndMergeStatus, dataItem.PostBatchId));
+            Assert.Equal((DataItemTypes.SecondaryWithoutPrimary, MatchAndMergeStatuses.Pending, batch.Id), (dataItem.DataItemType, dataItem.MatchAndMergeStatus, dataItem.PostBatchId));
             Assert.Equal(new[] { dataItem.PDFId }, Keys("AmazonBucketName"));
         }
     }

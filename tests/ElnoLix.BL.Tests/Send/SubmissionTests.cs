@@ -110,7 +110,7 @@ namespace ElnoLix.BL.Tests.Send
             var submission = Submission(user, PostTypes.Split, DocumentSubmissionStatusTypes.Processed, batch);
             Action<PostItem> inBatch = i => { i.PostBatch = null; i.PostBatchId = batch.Id; };
             var good = AddPostItem(user, PostStatusTypes.ProcessComplete, i => { inBatch(i); i.PDFId = "good.pdf"; });
-            var bad = AddPostItem(user, PostStatusTypes.ProcessComplete, i => { inBatch(i); i.PDFId = "bad.pdf"; i.DocumentErrorTypeId = (int)ReasonTypes.Dimension; });
+            var bad = AddPostItem(user, PostStatusTypes.ProcessComplete, i => { inBatch(i); i.PDFId = "bad.pdf"; i.DocumentErrorTypeId = (int)ReasonTypes.DimensionViolation; });
             var busy = AddPostItem(user, PostStatusTypes.InProcess, i => { inBatch(i); i.PDFId = "busy.pdf"; });
             Put("AmazonBucketName", "bad.pdf", new byte[] { 1 });
             var manager = new DocumentSubmissionManager();

@@ -138,7 +138,7 @@ namespace ElnoLix.BL.Tests.Send
                 page.Height = PdfSharp.Drawing.XUnit.FromPoint(792);
                 document.Save(letter);
             }
-            Assert.Equal((int)ReasonTypes.Dimension, manager.ValidateItem(Info(letter)).Error.ErrorCode);
+            Assert.Equal((int)ReasonTypes.DimensionViolation, manager.ValidateItem(Info(letter)).Error.ErrorCode);
         }
     }
 }

@@ -84,7 +84,7 @@ namespace ElnoLix.BL.Managers.API
                 // Check if custom attachment is password protected.
                 if (documentIntelligenceManager.IsPasswordProtected(attachmentFile))
                 {
-                    reason = ReasonTypes.CustomAttachmentIsPasswordProtected;
+                    reason = ReasonTypes.PasswordProtectedPDFAttachment;
 
                     // For each document in customAttachmentList, check if it is password protected.
                     // Create a filename:FilePath custom object, filter only isPasswordProtected documents and get the indices

@@ -55,12 +55,12 @@ namespace ElnoLix.BL.Managers.API
             foreach (var rule in rules)
             {
                 //and-1, or-2
-                bool isAndOperator = rule.LogicalOperator == LogicalOperators.And;
-                bool isOrOperator = rule.LogicalOperator == LogicalOperators.Or;
+                bool isAndOperator = rule.LogicalOperator == LogicalOperators.AND;
+                bool isOrOperator = rule.LogicalOperator == LogicalOperators.OR;
 
                 // This start value only matters when a rule has no conditions: an And rule then
                 // matches and any other rule does not.
-                bool flag = rule.LogicalOperator == LogicalOperators.And;
+                bool flag = rule.LogicalOperator == LogicalOperators.AND;
 
                 //get the initial flag value depending on operation
                 //if 1

@@ -196,7 +196,7 @@ namespace ElnoLix.BL.Managers.API
                 DbContext.Entry(post).State = EntityState.Modified;
                 DbContext.SaveChanges();
 
-                AddPostHistory(post.Id, PostStatusTypes.Fail);
+                AddPostHistory(post.Id, PostStatusTypes.Failed);
             }
         }
 
@@ -241,7 +241,7 @@ namespace ElnoLix.BL.Managers.API
                 {
                     var email = new CustomNotificationEmail();
 
-                    email.SendNotification(post, CustomNotificationEmailType.FirstDocumentCouldntBeSubmitted);
+                    email.SendNotification(post, CustomNotificationEmailType.FirstItemFails);
                     notify.FirstItemFail = true;
                     DbContext.SaveChanges();
                 }
@@ -525,7 +525,7 @@ namespace ElnoLix.BL.Managers.API
             if (!notify.FistItemSend)
             {
                 var email = new CustomNotificationEmail();
-                email.SendNotification(item, CustomNotificationEmailType.FirstDocumentPosted);
+                email.SendNotification(item, CustomNotificationEmailType.FirstItemSent);
                 notify.FistItemSend = true;
                 DbContext.SaveChanges();
                 DbContext.Entry(notify).Reload();
@@ -916,7 +916,7 @@ namespace ElnoLix.BL.Managers.API
         /// </summary>
         private decimal CalculatePostagePrice(decimal weight, DestinationCode? destinationCode, PostBatch preference, PackageSpecModel package)
         {
-            if (destinationCode == DestinationCode.Europe)
+            if (destinationCode == DestinationCode.Eu)
             {
                 if (weight <= 20) return package.PostToEurope11to20gPrice;
                 if (weight <= 100) return package.PostToEurope21to100gPrice;
@@ -927,7 +927,7 @@ namespace ElnoLix.BL.Managers.API
                 throw new InvalidOperationException($"Weight {weight} is not supported.");
             }
 
-            if (destinationCode == DestinationCode.RestOfWorld)
+            if (destinationCode == DestinationCode.International)
             {
                 if (weight <= 20) return package.PostToRestOfWorld11to20gPrice;
                 if (weight <= 100) return package.PostToRestOfWorld21to100gPrice;

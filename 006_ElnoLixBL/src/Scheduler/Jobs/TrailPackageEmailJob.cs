@@ -27,9 +27,9 @@ namespace ElnoLix.BL.Scheduler.Jobs
                 logger.LogInfo("start " + GetType().Name);
                 // Each threshold runs on its own; one failing organisation is logged and the rest
                 // still receive their email.
-                SendEmail(CustomNotificationEmailType.OneDaysLeft);
-                SendEmail(CustomNotificationEmailType.ThreeDaysLeft);
-                SendEmail(CustomNotificationEmailType.SevenDaysLeft);
+                SendEmail(CustomNotificationEmailType.TrialEnding1Day);
+                SendEmail(CustomNotificationEmailType.TrialEnding3Days);
+                SendEmail(CustomNotificationEmailType.TrialEnding7Days);
                 logger.LogInfo("end " + GetType().Name);
             }
             catch (Exception ex)
@@ -43,7 +43,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
         {
             switch (type)
             {
-                case CustomNotificationEmailType.OneDaysLeft:
+                case CustomNotificationEmailType.TrialEnding1Day:
                     // Only organisations whose trial has exactly this many days left are notified.
                     var oneDayLeftOrgs = organisationManager.GetTrialOrganisations(1).ToList();
                     foreach (var org in oneDayLeftOrgs)
@@ -59,7 +59,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
                         }
                     }
                     break;
-                case CustomNotificationEmailType.ThreeDaysLeft:
+                case CustomNotificationEmailType.TrialEnding3Days:
                     var threeDaysOrgs = organisationManager.GetTrialOrganisations(3).ToList();
                     foreach (var org in threeDaysOrgs)
                     {
@@ -74,7 +74,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
                         }
                     }
                     break;
-                case CustomNotificationEmailType.SevenDaysLeft:
+                case CustomNotificationEmailType.TrialEnding7Days:
                     var sevenDaysOrgs = organisationManager.GetTrialOrganisations(7).ToList();
                     foreach (var org in sevenDaysOrgs)
                     {

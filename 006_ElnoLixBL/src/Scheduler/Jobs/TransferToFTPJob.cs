@@ -45,7 +45,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
                 transferManager.AutomaticBatch(onlyFastTrack);
                 var endDate = DateTime.UtcNow;
 
-                var lastReport = this.reportManager.GetLastReportByType(ReportTypes.PostItemDaily);
+                var lastReport = this.reportManager.GetLastReportByType(ReportTypes.PostItemDailyAuto);
                 // The report continues from where the last daily report ended, or covers the last
                 // day when none exists.
                 var startDate = lastReport?.EndDate ?? endDate.AddDays(-1);
@@ -58,7 +58,7 @@ namespace ElnoLix.BL.Scheduler.Jobs
                     // record is stored either way.
                     if (s3StorageManager.Store(filePath, Path.GetFileName(filePath), amazonBucketName))
                         File.Delete(filePath);
-                    this.reportManager.StoreReportDetails(Path.GetFileName(filePath), ReportTypes.PostItemDaily,
+                    this.reportManager.StoreReportDetails(Path.GetFileName(filePath), ReportTypes.PostItemDailyAuto,
                         startDate, endDate);
                     logger.LogInfo("end generating post item daily report");
                 }

@@ -21,7 +21,7 @@ namespace ElnoLix.BL.Managers.API.Validation
 
             if(!pdfManipulator.ValidateDimension(documentInfo.FilePath, out string message))
             {
-                error.ErrorCode = (int)ReasonTypes.Dimension;
+                error.ErrorCode = (int)ReasonTypes.DimensionViolation;
                 error.ErrorDescription = message;
                 return error;
             }
