@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Net;
 using ElnoLix.DL;
 using ElnoLix.DL.Entities;
 using ElnoLix.PDF;
@@ -16,23 +15,7 @@ namespace ElnoLix.BL.Tests.Inbound
     /// <summary>Accounts, users and received items for the inbound tests; VAT is 20% and support shares last 60 minutes.</summary>
     public abstract class InboundTest : BlTest
     {
-        /// <summary>
-        /// S3 presigned links are https (the SDK's default); moto_server here speaks plain http, so links to it are
-        /// fetched over http (the signature covers the host, not the scheme).
-        /// </summary>
-        static InboundTest()
-        {
-            var endpoint = Root != null ? Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL") : null;
-            if (endpoint != null && endpoint.StartsWith("http://"))
-                WebRequest.RegisterPrefix("https://" + endpoint.Substring(7), new PlainHttp());
-        }
-
-        private class PlainHttp : IWebRequestCreate
-        {
-            public WebRequest Create(Uri uri) => WebRequest.CreateHttp("http" + uri.AbsoluteUri.Substring(5));
-        }
-
-        protected InboundTest() => Save(new Configuration { VAT = 20m, ShareInterval = 60 });
+        protected InboundTest() => AddConfiguration(c => c.ShareInterval = 60);
 
         protected static T Read<T>(Func<ElnoLixContext, T> read)
         {
@@ -62,7 +45,7 @@ namespace ElnoLix.BL.Tests.Inbound
         protected InboundPostItem AddInbound(Organization organisation, Action<InboundPostItem> set = null) =>
             Save(new InboundPostItem
             {
-                OrganizationId = organisation?.Id, StatusId = (int)InboundStatusTypes.Received, UniqueNumberReference = "IN" + Guid.NewGuid().ToString("N").Substring(0, 8),
+                OrganizationId = organisation?.Id, StatusId = (int)InboundPostStatusTypes.Received, UniqueNumberReference = "IN" + Guid.NewGuid().ToString("N").Substring(0, 8),
                 NumberOfPages = 2, Cost = 1m, AmountWithVAT = 1.2m, CreatedDate = DateTime.UtcNow, DocumentFileName = Guid.NewGuid() + ".pdf"
             }, set);
 
@@ -76,7 +59,7 @@ namespace ElnoLix.BL.Tests.Inbound
 
         /// <summary>The account's receive rule "split and upload to S3" for scans whose file name contains `nameContains`, with the customer's bucket.</summary>
         protected DocumentRule AddSplitRule(Organization organisation, string nameContains = "_split", string bucket = "customer-bucket") =>
-            AddReceiveRule(organisation, LogicalOperators.AND, (int)RuleTypes.SplitAndUploadToS3, bucket, (ConditionOperatorType.Contains, nameContains));
+            AddReceiveRule(organisation, LogicalOperators.AND, (int)RuleTypes.SplitAndUploadToS3, bucket, (OperatorsType.TextContains, nameContains));
 
         /// <summary>A receive rule of the account: conditions on the original file name (trigger 2), one action.</summary>
         protected DocumentRule AddReceiveRule(Organization organisation, LogicalOperators logical, int ruleType, string bucket, params (ConditionOperatorType Operator, string Text)[] conditions)
@@ -84,7 +67,7 @@ namespace ElnoLix.BL.Tests.Inbound
             while (Db.Triggers.Count() < 2) Save(new Trigger { Name = "Original filename", CreatedDate = DateTime.UtcNow }); // trigger 2: original filename
             return Save(new DocumentRule
             {
-                RuleCode = "R", OrganizationId = organisation.Id, ProductCategoryId = (int)ProductCategories.ReceiveFile, ApplyTo = ApplyTo.All, LogicalOperator = logical,
+                RuleCode = "R", OrganizationId = organisation.Id, ProductCategoryId = (int)ProductCategoryTypes.Receive, ApplyTo = ApplyTo.All, LogicalOperator = logical,
                 TriggerConditions = conditions.Select(c => new TriggerCondition { TriggerId = 2, OperatorId = (int)c.Operator, Text = c.Text }).ToList(),
                 Actions = new List<RuleAction> { new RuleAction
                 {

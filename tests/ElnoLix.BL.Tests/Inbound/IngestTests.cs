@@ -32,7 +32,7 @@ namespace ElnoLix.BL.Tests.Inbound
             var items = Read(db => db.InboundPostItems.Include("DocumentRules").OrderBy(i => i.Id).ToList());
             Assert.Equal(items.Select(i => i.DocumentFileName).OrderBy(k => k), Keys("AmazonBucketInbound").OrderBy(k => k));
             var split = items.Single(i => i.OriginalFileName == "AC1_split.pdf");
-            Assert.Equal((organisation.Id, (int)InboundStatusTypes.Received, true, (int)InboundSplitStatusTypes.NotStarted, sent.Id),
+            Assert.Equal((organisation.Id, (int)InboundPostStatusTypes.Received, true, (int)InboundSplitStatusTypes.NotStarted, sent.Id),
                 (split.OrganizationId.Value, split.StatusId, split.IsSplitItem, split.SplitStatusId, split.PostItemId.Value));
             Assert.Equal((3, 1.5m, 1.8m, true, "Mr Sender", "CASE-7"), (split.NumberOfPages, split.Cost, split.AmountWithVAT, split.IsPaid, split.Sender, split.Reference));
             Assert.Equal(new[] { rule.Id }, split.DocumentRules.Select(r => r.Id));
@@ -59,7 +59,7 @@ namespace ElnoLix.BL.Tests.Inbound
             manager.CheckForNewPost();
 
             var item = Read(db => db.InboundPostItems.Single());
-            Assert.Equal(((int?)organisation.Id, (int)InboundStatusTypes.Error, false), (item.OrganizationId, item.StatusId, item.IsPaid));
+            Assert.Equal(((int?)organisation.Id, (int)InboundPostStatusTypes.AwaitingApproval, false), (item.OrganizationId, item.StatusId, item.IsPaid));
             Assert.Equal(item.Id, manager.GetExceptions(null, null, 10).Single().Id);
             Assert.Empty(manager.GetAllForOrganization(organisation.Id));
             Assert.False(Read(db => db.BalanceHistories.Any(b => b.InboundItemId == item.Id)));
@@ -67,7 +67,7 @@ namespace ElnoLix.BL.Tests.Inbound
             new InboundPostItemManager().Approve(new[] { Enc(item.Id) });
 
             item = Read(db => db.InboundPostItems.Single());
-            Assert.Equal(((int)InboundStatusTypes.Received, true), (item.StatusId, item.IsPaid));
+            Assert.Equal(((int)InboundPostStatusTypes.Received, true), (item.StatusId, item.IsPaid));
             Assert.Equal(1.2m, Read(db => db.BalanceHistories.Single(b => b.InboundItemId == item.Id).TransactionAmount));
         }
 
@@ -83,7 +83,7 @@ namespace ElnoLix.BL.Tests.Inbound
 
             Assert.Equal(new[] { "error/ZZ9_scan_Invalid-Account.pdf", "error/scan_Invalid-PDF-Filename.pdf" }, Keys("AmazonBucketInboundScanned").OrderBy(k => k, StringComparer.Ordinal));
             var dre = Read(db => db.InboundPostItems.Single());
-            Assert.Equal(("A9999999_scan.pdf", (int?)null, true, (int)InboundStatusTypes.Error, 0m), (dre.OriginalFileName, dre.OrganizationId, dre.IsDRE, dre.StatusId, dre.Cost));
+            Assert.Equal(("A9999999_scan.pdf", (int?)null, true, (int)InboundPostStatusTypes.AwaitingApproval, 0m), (dre.OriginalFileName, dre.OrganizationId, dre.IsDRE, dre.StatusId, dre.Cost));
         }
 
         [Fact]
@@ -97,7 +97,7 @@ namespace ElnoLix.BL.Tests.Inbound
             new InboundPostItemManager().CheckForNewPost();
 
             var item = Read(db => db.InboundPostItems.Single());
-            Assert.Equal(((int?)organisation.Id, true, (int)InboundStatusTypes.Received, 2m, 2.4m, true), (item.OrganizationId, item.IsDRE, item.StatusId, item.Cost, item.AmountWithVAT, item.IsPaid));
+            Assert.Equal(((int?)organisation.Id, true, (int)InboundPostStatusTypes.Received, 2m, 2.4m, true), (item.OrganizationId, item.IsDRE, item.StatusId, item.Cost, item.AmountWithVAT, item.IsPaid));
             var share = Read(db => db.InboundPostItemShares.Single());
             Assert.Equal((sender.Id, (int)ShareTypes.ShareInbound), (share.SharedWithUserProfileId, share.ShareType));
         }
@@ -107,12 +107,12 @@ namespace ElnoLix.BL.Tests.Inbound
         public void ReceiveRulesMatchOnAllOrAnyOfTheirConditionsAndOnlyTheAccountsLiveSplitRuleSplits()
         {
             var organisation = AddAccount("AC1");
-            var all = AddReceiveRule(organisation, LogicalOperators.AND, (int)RuleTypes.SplitAndUploadToS3, "b", (ConditionOperatorType.Contains, "_split"), (ConditionOperatorType.NotContains, "draft"));
-            var any = AddReceiveRule(organisation, LogicalOperators.OR, 1, "b", (ConditionOperatorType.Equal, "other.pdf"), (ConditionOperatorType.Contains, "AC1"));
-            AddReceiveRule(organisation, LogicalOperators.AND, (int)RuleTypes.SplitAndUploadToS3, "b", (ConditionOperatorType.Contains, "_split"), (ConditionOperatorType.Equal, "other.pdf"));
+            var all = AddReceiveRule(organisation, LogicalOperators.AND, (int)RuleTypes.SplitAndUploadToS3, "b", (OperatorsType.TextContains, "_split"), (OperatorsType.TextDoesNotContain, "draft"));
+            var any = AddReceiveRule(organisation, LogicalOperators.OR, 1, "b", (OperatorsType.Equals, "other.pdf"), (OperatorsType.TextContains, "AC1"));
+            AddReceiveRule(organisation, LogicalOperators.AND, (int)RuleTypes.SplitAndUploadToS3, "b", (OperatorsType.TextContains, "_split"), (OperatorsType.Equals, "other.pdf"));
             Db.DocumentRules.Find(AddSplitRule(organisation).Id).IsDeleted = true;
             AddSplitRule(AddAccount("AC2"));
-            Db.DocumentRules.Find(AddSplitRule(organisation).Id).ProductCategoryId = (int)ProductCategories.PostalAddressFile;
+            Db.DocumentRules.Find(AddSplitRule(organisation).Id).ProductCategoryId = (int)ProductCategoryTypes.Send;
             Db.SaveChanges();
 
             var split = new InboundPostRulesManager().ProcessRules("AC1_split.pdf", organisation.Id);

@@ -31,7 +31,7 @@ namespace ElnoLix.BL.Tests.Inbound
             manager.MarkAsRead(item.UniqueNumberReference, admin);
 
             Assert.Equal(0, manager.GetItemOrShareUnreadCountForOrganization(organisation.Id, admin.Id, true));
-            Assert.Equal(((int)InboundStatusTypes.Read, (Guid?)admin.Id), Read(db => db.InboundPostItems.Where(i => i.Id == item.Id).Select(i => new { i.StatusId, i.ReadByUserProfileId }).ToList().Select(i => (i.StatusId, i.ReadByUserProfileId)).Single()));
+            Assert.Equal(((int)InboundPostStatusTypes.Read, (Guid?)admin.Id), Read(db => db.InboundPostItems.Where(i => i.Id == item.Id).Select(i => new { i.StatusId, i.ReadByUserProfileId }).ToList().Select(i => (i.StatusId, i.ReadByUserProfileId)).Single()));
             Assert.Equal("", new InboundPostItemManager().MarkAsUnread(new[] { Enc(item.Id) }, admin.Id));
             Assert.Equal(1, new InboundPostItemManager().GetUnreadCountForOrganization(organisation.Id));
 
@@ -63,7 +63,7 @@ namespace ElnoLix.BL.Tests.Inbound
         {
             var organisation = AddAccount("AC1");
             var sent = AddSendItem(AddMember(organisation, "clerk@ac1.test"));
-            var item = AddInbound(null, i => { i.StatusId = (int)InboundStatusTypes.Error; i.IsDRE = true; i.NumberOfPages = 4; i.Cost = 0m; });
+            var item = AddInbound(null, i => { i.StatusId = (int)InboundPostStatusTypes.AwaitingApproval; i.IsDRE = true; i.NumberOfPages = 4; i.Cost = 0m; });
             var manager = new InboundPostItemManager();
 
             manager.AssignInboundItem(item.Id, false, null, sent.UniqueNumberReference);

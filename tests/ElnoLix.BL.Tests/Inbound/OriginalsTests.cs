@@ -16,7 +16,7 @@ namespace ElnoLix.BL.Tests.Inbound
 
         private InboundPostItem AddRead(Organization organisation, Action<InboundPostItem> set = null) => AddInbound(organisation, i =>
         {
-            i.StatusId = (int)InboundStatusTypes.Read; i.ReadByUserProfileId = organisation.AdministratorUserProfile_Id; set?.Invoke(i);
+            i.StatusId = (int)InboundPostStatusTypes.Read; i.ReadByUserProfileId = organisation.AdministratorUserProfile_Id; set?.Invoke(i);
         });
 
         [Fact]
@@ -29,7 +29,7 @@ namespace ElnoLix.BL.Tests.Inbound
             Assert.Empty(new InboundPostItemManager().RequestOriginals(new[] { Enc(item.Id) }, admin));
 
             var stored = Read(db => db.InboundPostItems.Find(item.Id));
-            Assert.Equal(((int)InboundStatusTypes.OriginalRequested, (Guid?)admin.Id, 6m, 7.2m), (stored.StatusId, stored.OriginalRequestedByUserProfileId, stored.Cost, stored.AmountWithVAT));
+            Assert.Equal(((int)InboundPostStatusTypes.OriginalRequested, (Guid?)admin.Id, 6m, 7.2m), (stored.StatusId, stored.OriginalRequestedByUserProfileId, stored.Cost, stored.AmountWithVAT));
             var debit = Read(db => db.BalanceHistories.Single(b => b.InboundItemId == item.Id));
             Assert.Equal(((int)TransactionTypes.Debit, 6m, "Original item requested."), (debit.TransactionTypeId, debit.TransactionAmount, debit.Reason));
             Assert.Equal(new[] { item.Id }, new InboundPostItemManager().GetOriginalRequests(null, null, 10).Select(i => i.Id));
@@ -37,7 +37,7 @@ namespace ElnoLix.BL.Tests.Inbound
 
             Assert.Empty(new InboundPostItemManager().MarkAsRetrieved(new[] { Enc(item.Id) }, admin));
 
-            Assert.Equal((int)InboundStatusTypes.Retrieved, Read(db => db.InboundPostItems.Find(item.Id).StatusId));
+            Assert.Equal((int)InboundPostStatusTypes.OriginalRetrieved, Read(db => db.InboundPostItems.Find(item.Id).StatusId));
             var mail = Mails().Single();
             Assert.Contains("To: admin@AC1.test", mail);
             Assert.Contains("Subject: Original file has been retrieved", mail);
@@ -63,7 +63,7 @@ namespace ElnoLix.BL.Tests.Inbound
                 Assert.Contains("6.00", warnings[1]);
             }
             Assert.Equal(new[] { "Auto top up failed", "Insufficient funds" }, Read(db => db.Notifications.Select(n => n.Title).OrderBy(t => t).ToList()));
-            Assert.Equal((int)InboundStatusTypes.Read, Read(db => db.InboundPostItems.Find(item.Id).StatusId));
+            Assert.Equal((int)InboundPostStatusTypes.Read, Read(db => db.InboundPostItems.Find(item.Id).StatusId));
             Assert.Equal(2m, new BalanceManager().GetOrganisationBalance(organisation.Id));
         }
 
@@ -82,7 +82,7 @@ namespace ElnoLix.BL.Tests.Inbound
             var messages = new InboundPostItemManager().RequestOriginals(new[] { Enc(unread.Id), Enc(old.Id), Enc(shared.Id) }, user);
 
             Assert.StartsWith("We could not request all selected items.", messages.Single());
-            Assert.Equal(new[] { shared.Id }, Read(db => db.InboundPostItems.Where(i => i.StatusId == (int)InboundStatusTypes.OriginalRequested).Select(i => i.Id).ToList()));
+            Assert.Equal(new[] { shared.Id }, Read(db => db.InboundPostItems.Where(i => i.StatusId == (int)InboundPostStatusTypes.OriginalRequested).Select(i => i.Id).ToList()));
         }
     }
 }

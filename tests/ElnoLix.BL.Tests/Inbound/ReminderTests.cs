@@ -19,9 +19,9 @@ namespace ElnoLix.BL.Tests.Inbound
             var dora = AddMember(organisation, "dora@ac1.test");
             AddMember(organisation, "eve@ac1.test", inbound: true);
             AddInbound(organisation, i => i.PostItemId = AddSendItem(clerk, ("Case Handler", "carl@ac1.test")).Id);
-            var shared = AddInbound(organisation, i => { i.StatusId = (int)InboundStatusTypes.Read; i.PostItemId = AddSendItem(clerk, ("Case Handler", "dora@ac1.test")).Id; });
+            var shared = AddInbound(organisation, i => { i.StatusId = (int)InboundPostStatusTypes.Read; i.PostItemId = AddSendItem(clerk, ("Case Handler", "dora@ac1.test")).Id; });
             Save(new InboundPostItemShare { InboundPostItemId = shared.Id, SharedWithUserProfileId = dora.Id, SharedByUserProfileId = organisation.AdministratorUserProfile_Id });
-            AddInbound(organisation, i => { i.StatusId = (int)InboundStatusTypes.Read; i.PostItemId = AddSendItem(clerk, ("Case Handler", "eve@ac1.test")).Id; });
+            AddInbound(organisation, i => { i.StatusId = (int)InboundPostStatusTypes.Read; i.PostItemId = AddSendItem(clerk, ("Case Handler", "eve@ac1.test")).Id; });
             var (start, end) = (Setting("CaseHandlerEmailNotificationStartHour"), Setting("CaseHandlerEmailNotificationEndHour"));
             SetAppSetting("CaseHandlerEmailNotificationStartHour", "-1");
             SetAppSetting("CaseHandlerEmailNotificationEndHour", "24");
