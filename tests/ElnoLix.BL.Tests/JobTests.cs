@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using ElnoLix.BL.Scheduler.Jobs;
 using ElnoLix.DL.Entities;
 using ElnoLix.Utilities.Enums;
+using ElnoLix.Utilities.Helper;
 using Xunit;
 
 namespace ElnoLix.BL.Tests
@@ -31,6 +32,15 @@ namespace ElnoLix.BL.Tests
             };
             set?.Invoke(o);
         });
+
+        private static bool WorkingDay(DateTime day) => day.DayOfWeek != DayOfWeek.Saturday && day.DayOfWeek != DayOfWeek.Sunday;
+
+        private static string Text(string bucket, string key)
+        {
+            using (var s3 = S3)
+            using (var response = s3.GetObjectAsync(Setting(bucket), key).GetAwaiter().GetResult())
+                return new System.IO.StreamReader(response.ResponseStream).ReadToEnd();
+        }
 
         private string PdfIdOf(PostItem item) => Db.PostItems.AsNoTracking().Single(i => i.Id == item.Id).PDFId;
 
@@ -133,17 +143,192 @@ namespace ElnoLix.BL.Tests
         [Fact]
         public async Task TrailPackageEmailJobMailsTheUsersOfTrialsEndingInOneThreeOrSevenDays()
         {
-            Save(new EmailNotification { NotificationType = CustomNotificationEmailType.ThreeDaysLeft, Content = "The trial of [account-name] ends soon." });
-            Save(new EmailNotificationType { Type = CustomNotificationEmailType.ThreeDaysLeft, EmailNotificationFields = new[] { new EmailNotificationField { Code = "[account-name]" } } });
+            Save(new EmailNotification { NotificationType = CustomNotificationEmailType.TrialEnding3Days, Content = "The trial of [account-name] ends soon." });
+            Save(new EmailNotificationType { Type = CustomNotificationEmailType.TrialEnding3Days, EmailNotificationFields = new[] { new EmailNotificationField { Code = "[account-name]" } } });
             var organisation = AddOrganisation(set: o => { o.Trial = true; o.EndTrial = DateTime.UtcNow.AddDays(3); });
-            AddUser(organisation, "ann@acme.test", u => u.UserStatusId = (int)UserStatus.Active);
-            AddUser(AddOrganisation("AC2", o => { o.Trial = true; o.EndTrial = DateTime.UtcNow.AddDays(4); }), "bob@other.test", u => u.UserStatusId = (int)UserStatus.Active);
+            AddUser(organisation, "ann@acme.test", u => u.UserStatusId = (int)UserStatusTypes.Active);
+            AddUser(AddOrganisation("AC2", o => { o.Trial = true; o.EndTrial = DateTime.UtcNow.AddDays(4); }), "bob@other.test", u => u.UserStatusId = (int)UserStatusTypes.Active);
 
             await Execute(new TrailPackageEmailJob());
 
             var mail = Assert.Single(Mails());
             Assert.Contains("To: ann@acme.test", mail);
             Assert.Contains("The trial of Org AC1 ends soon.", mail);
+        }
+    
+        [Fact]
+        public async Task GenerateInvoicesJobInvoicesTheConfigurationsItemsAtXeroAndMailsTheReportAndItsPassword()
+        {
+            await new Managers.Xero.XeroManager().GetXeroToken("code", "accounting", null);
+            Save(new TaxType { Name = "20% (VAT on Income)", IsActive = true, XeroTaxType = "OUTPUT2" });
+            Save(new BrandingTheme { Name = "Standard", IsActive = true, XeroID = Guid.NewGuid().ToString() });
+            var organisation = AddOrganisation();
+            var user = AddUser(organisation);
+            var configuration = Save(new InvoiceConfiguration
+            {
+                OrganizationId = organisation.Id, Frequency = Frequencies.OneWeek, PaymentTerms = PaymentTerms.Monthly, AccountCode = "200",
+                TaxType = "20% (VAT on Income)", BrandingTheme = "Standard", Email = "billing@acme.test", NextInvoiceDate = DateTime.UtcNow.Date,
+                Rules = new[] { new InvoiceRule { RuleTypeId = InvoiceRuleTypes.Tag, Constraint = "INV", CreatedDate = DateTime.UtcNow } }, CreatedDate = DateTime.UtcNow
+            });
+            var invoiced = AddPostItem(user, PostStatusTypes.Processing, i => { i.Tag = "INV-1"; i.Cost = 0.85m; i.PageCount = 1; });
+            var other = AddPostItem(user, PostStatusTypes.Processing, i => i.Tag = "OTHER");
+
+            await Execute(new GenerateInvoicesJob());
+
+            var references = Db.PostItems.AsNoTracking().ToDictionary(i => i.Id, i => i.InvoiceRef);
+            Assert.StartsWith("PW-INV-AUTO", references[invoiced.Id]);
+            Assert.Null(references[other.Id]);
+            Assert.Equal(DateTime.UtcNow.Date.AddDays(7 * (int)Frequencies.OneWeek), Db.InvoiceConfigurations.AsNoTracking().Single().NextInvoiceDate);
+            var mails = Mails();
+            Assert.Equal(2, mails.Count);
+            Assert.Contains("Subject: " + references[invoiced.Id] + " - Invoice Report", mails[0]);
+            Assert.Contains("Subject: " + references[invoiced.Id] + " - Report Password (CONFIDENTIAL)", mails[1]);
+        }
+
+        [Fact]
+        public async Task GeneratePostItemReportJobUploadsTheDaysBatchedItemsToTheReportBucket()
+        {
+            Bucket("AmazonBucketNameReport");
+            var user = AddUser(AddOrganisation());
+            var item = AddPostItem(user, PostStatusTypes.PostRoom, i => { i.BatchStatusId = (int)PostItemBatchStatusTypes.Batched; i.BatchedDate = DateTime.UtcNow.Date.AddHours(-3); });
+            AddPostItem(user, PostStatusTypes.PostRoom, i => { i.BatchStatusId = (int)PostItemBatchStatusTypes.Batched; i.BatchedDate = DateTime.UtcNow.Date.AddDays(-2); });
+            foreach (var id in Db.PostItems.Select(i => i.Id).ToList())
+                Save(new PostStatusHistory { PostItemId = id, StatusId = (int)PostStatusTypes.QAComplete, CreatedDate = DateTime.UtcNow });
+
+            await Execute(new GeneratePostItemReportJob());
+
+            var key = Assert.Single(Keys("AmazonBucketNameReport"));
+            Assert.EndsWith("_DailyPostItemReport.txt", key);
+            var lines = Text("AmazonBucketNameReport", key).Trim().Split('\n');
+            Assert.Equal(2, lines.Length);
+            Assert.StartsWith("\"" + item.UniqueNumberReference + "\",", lines[1]);
+        }
+
+        [Fact]
+        public async Task GenerateTNTJobWritesTodaysRecordsToTheManifestAndMailsItOnWorkingDays()
+        {
+            AddConfiguration();
+            Save(new TNTRecord { CollectionDate = DateTime.UtcNow, BoxCode = "B1", SSC = "123", ItemQuantity = 3, Weight = 0.3m });
+            Save(new TNTRecord { CollectionDate = DateTime.UtcNow, BoxCode = "B1", SSC = "123", ItemQuantity = 2, Weight = 0.2m });
+            Save(new TNTRecord { CollectionDate = DateTime.UtcNow.AddDays(-1), BoxCode = "B2", SSC = "456", ItemQuantity = 9, Weight = 0.9m });
+
+            await Execute(new GenerateTNTJob());
+
+            if (!WorkingDay(DateTime.UtcNow))
+            {
+                Assert.Empty(Mails());
+                return;
+            }
+            var mail = Assert.Single(Mails());
+            Assert.Contains("To: tnt@carrier.test", mail);
+            var manifest = System.IO.Directory.GetFiles(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Whistl", DateTime.UtcNow.ToString("yyyy")), "*.tnt").Single();
+            Assert.Contains(System.IO.Path.GetFileName(manifest), mail);
+            var lines = System.IO.File.ReadAllLines(manifest);
+            Assert.Equal(2, lines.Length);
+            Assert.Contains("\"123\"", lines[1]);
+            Assert.Contains("\"5\"", lines[1]);
+        }
+
+        [Fact]
+        public async Task GenerateWhistlXLSXJobFillsThePrenoteFormFromTheTemplateAndMailsItOnWorkingDays()
+        {
+            AddConfiguration();
+
+            await Execute(new GenerateWhistlXLSXJob());
+
+            if (!WorkingDay(DateTime.UtcNow))
+            {
+                Assert.Empty(Mails());
+                return;
+            }
+            var mail = Assert.Single(Mails());
+            Assert.Contains("To: tnt@carrier.test", mail);
+            var form = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Whistl", $"{DateTime.UtcNow:yyyy_MM_dd}_24hr Notification Form.xlsx");
+            using (var package = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(form)))
+            {
+                var sheet = package.Workbook.Worksheets["Whistl UK Notification"];
+                Assert.Equal("Elnolix", sheet.Cells["E5"].Text);
+                Assert.Equal(DateTime.UtcNow.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture), sheet.Cells["E7"].Text);
+                Assert.Equal("LOC" + DateTime.UtcNow.ToString("yyMMdd"), sheet.Cells["O27"].Text);
+            }
+        }
+
+        [Fact]
+        public async Task TransferToFTPJobBatchesFastTrackedItemsAndStoresTheDailyReportOnWorkingDays()
+        {
+            Bucket("AmazonBucketNameTransfer");
+            Bucket("AmazonBucketNameReport");
+            AddConfiguration();
+            var user = AddUser(AddOrganisation());
+            var fast = AddPostItem(user, PostStatusTypes.PostRoom, i => { i.PDFId = "fast.pdf"; i.IsFastTracked = true; i.BatchStatusId = (int)PostItemBatchStatusTypes.NotStarted; });
+            var slow = AddPostItem(user, PostStatusTypes.PostRoom, i => { i.PDFId = "slow.pdf"; i.BatchStatusId = (int)PostItemBatchStatusTypes.NotStarted; });
+
+            await Execute(new TransferToFTPJob(), new System.Collections.Generic.Dictionary<string, object> { { "onlyFastTrack", "true" } });
+
+            var batched = Db.PostItems.AsNoTracking().Where(i => i.BatchStatusId == (int)PostItemBatchStatusTypes.Batched).Select(i => i.Id).ToList();
+            if (!WorkingDay(DateTime.UtcNow))
+            {
+                Assert.Empty(batched);
+                return;
+            }
+            Assert.Equal(new[] { fast.Id }, batched);
+            var transferFile = Assert.Single(Keys("AmazonBucketNameTransfer"));
+            Assert.Contains("_FAST", transferFile);
+            Assert.Contains(fast.UniqueNumberReference + ",fast.pdf", Text("AmazonBucketNameTransfer", transferFile));
+            var report = Db.Reports.AsNoTracking().Single();
+            Assert.Equal(new[] { report.Name }, Keys("AmazonBucketNameReport"));
+            Assert.Equal(ReportTypes.PostItemDailyAuto, report.Type);
+        }
+
+        [Fact]
+        public async Task UpdateOrganizationSpentJobStoresTheSpendOfTheLastTwoMonthsAndItsChange()
+        {
+            var organisation = AddOrganisation();
+            var thisMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1);
+            Save(new BalanceHistory { OrganizationId = organisation.Id, TransactionTypeId = (int)TransactionTypes.PostExpense, TransactionAmount = 200m, TransactionDate = thisMonth.AddMonths(-2).AddDays(3) });
+            Save(new BalanceHistory { OrganizationId = organisation.Id, TransactionTypeId = (int)TransactionTypes.PostExpense, TransactionAmount = 150m, TransactionDate = thisMonth.AddMonths(-1).AddDays(3) });
+            Save(new BalanceHistory { OrganizationId = organisation.Id, TransactionTypeId = (int)TransactionTypes.PostExpense, TransactionAmount = 999m, TransactionDate = thisMonth.AddHours(1) });
+
+            await Execute(new UpdateOrganizationSpentJob());
+
+            var spent = Db.Organizations.AsNoTracking().Single();
+            Assert.Equal(new { LastTwoMonthSpent = 200m, LastMonthSpent = 150m, ChangePercentage = (int?)-25 },
+                new { spent.LastTwoMonthSpent, spent.LastMonthSpent, spent.ChangePercentage });
+        }
+
+        [Fact]
+        public async Task UpdatePostTrayAndPostRoomStatusMovesTrayItemsTheBalanceCoversToThePostRoom()
+        {
+            AddConfiguration(c => { c.DefaultPostTrayWaitingMin = 30; c.PostTrayMaxDaysHeld = 20; });
+            var organisation = AddOrganisation();
+            var user = AddUser(organisation);
+            Save(new BalanceHistory { OrganizationId = organisation.Id, TransactionTypeId = (int)TransactionTypes.TopUp, TransactionAmount = 5m, TransactionDate = DateTime.UtcNow.AddDays(-1) });
+            var first = AddPostItem(user, PostStatusTypes.PostTray, i => { i.AmountWithVAT = 3m; i.CreatedDate = DateTime.UtcNow.AddHours(-2); });
+            var second = AddPostItem(user, PostStatusTypes.PostTray, i => { i.AmountWithVAT = 3m; i.CreatedDate = DateTime.UtcNow.AddHours(-1); });
+            var waiting = AddPostItem(user, PostStatusTypes.PostTray, i => i.AmountWithVAT = 1m);
+
+            await Execute(new UpdatePostTrayAndPostRoomStatus());
+
+            var items = Db.PostItems.AsNoTracking().ToDictionary(i => i.Id);
+            Assert.Equal((int)PostStatusTypes.PostRoom, items[first.Id].StatusId);
+            Assert.Equal((int)PostStatusTypes.PostTray, items[second.Id].StatusId);
+            Assert.Equal(ReasonTypes.InsufficientFunds.ToDescription(), items[second.Id].Error);
+            Assert.Equal((int)PostStatusTypes.PostTray, items[waiting.Id].StatusId);
+        }
+
+        [Fact]
+        public async Task UpdatePostVanAndPostManStatusMovesVanItemsPastTheirCutOffToThePostMan()
+        {
+            AddConfiguration();
+            var organisation = AddOrganisationWithPackage(set: o => o.Package.PackageSpec.CutOffTimeType = (int)CutOffTimeTypes.Early);
+            var item = AddPostItem(AddUser(organisation), PostStatusTypes.PostVan, i => { i.BatchStatusId = (int)PostItemBatchStatusTypes.Batched; i.CreatedDate = DateTime.UtcNow.AddDays(-10); });
+
+            await Execute(new UpdatePostVanAndPostManStatus());
+
+            // Vans leave from 09:00 local time; the post man delivers on working days from 18:00.
+            var now = DateTime.Now;
+            var expected = now.Hour < 9 ? PostStatusTypes.PostVan : WorkingDay(now) && now.Hour >= 18 ? PostStatusTypes.Delivered : PostStatusTypes.PostMan;
+            Assert.Equal((int)expected, Db.PostItems.AsNoTracking().Single().StatusId);
         }
     }
 }
