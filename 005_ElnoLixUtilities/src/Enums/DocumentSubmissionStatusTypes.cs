@@ -31,23 +31,4 @@ namespace ElnoLix.Utilities.Enums
         ProcessedSuccessfully = 19,
         PossibleMerge = 20
     }
-
-    /// <summary>
-    /// The same submission statuses under the names the post listings use.
-    /// </summary>
-    public enum DocumentSubmissionStatusType
-    {
-        ReceivedFromService = DocumentSubmissionStatusTypes.Submitted,
-        ReceivedFromSubmissionsApi = DocumentSubmissionStatusTypes.Received,
-        PROCESSING = DocumentSubmissionStatusTypes.Processing
-    }
-
-    /// <summary>
-    /// The submission statuses the split check waits on.
-    /// </summary>
-    public enum DocumentSubmissionStates
-    {
-        Splitting = DocumentSubmissionStatusTypes.Processing,
-        ProcessingCanceled = DocumentSubmissionStatusTypes.Cancelled
-    }
 }

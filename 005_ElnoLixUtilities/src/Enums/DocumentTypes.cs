@@ -22,15 +22,6 @@ namespace ElnoLix.Utilities.Enums
     }
 
     /// <summary>
-    /// Notification type ids after those of <see cref="NotificationTypes"/>.
-    /// </summary>
-    public enum NotificationType
-    {
-        [Description("Cost")]
-        Cost = NotificationTypes.Cost
-    }
-
-    /// <summary>
     /// Outcome of an address check.
     /// </summary>
     public enum AddressVerifyType

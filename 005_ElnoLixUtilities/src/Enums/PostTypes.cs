@@ -11,14 +11,4 @@ namespace ElnoLix.Utilities.Enums
         Split = 2,
         Merge = 3
     }
-
-    /// <summary>
-    /// The submission kinds under the name the managers use.
-    /// </summary>
-    public enum DocumentSubmissionTypes
-    {
-        Regular = PostTypes.Regular,
-        Split = PostTypes.Split,
-        Merge = PostTypes.Merge
-    }
 }

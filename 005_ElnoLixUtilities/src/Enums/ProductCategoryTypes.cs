@@ -6,6 +6,7 @@ namespace ElnoLix.Utilities.Enums
     public enum ProductCategoryTypes
     {
         Send = 1,
-        Receive = 2
+        Receive = 2,
+        EasyMail = 3
     }
 }

@@ -425,7 +425,7 @@ namespace ElnoLix.BL.Invokers
                 var userId = documentSubmission.PostedByUserProfile.Id;
                 var organizationId = documentSubmission.PostedByUserProfile.OrganizationId;
                 var documentRules = _documentSubmissionManager.DbContext.DocumentRules.AsNoTracking()
-                    .Where(r => r.ProductCategoryId == (int)ProductCategories.EasyMail)
+                    .Where(r => r.ProductCategoryId == (int)ProductCategoryTypes.EasyMail)
                     .Where(r => !r.IsDeleted)
                     .Where(r => r.ApplyTo == ApplyTo.All && r.OrganizationId == organizationId ||
                                 (r.ApplyTo == ApplyTo.Some && r.RuleUsers.Any(u => u.UserId == userId)) ||

@@ -71,7 +71,7 @@ namespace ElnoLix.BL.Managers
                 rules = DbContext.DocumentRules.AsNoTracking()
 
                 //This second "Where" is for test purposes
-                .Where(r => r.ProductCategoryId == (int)ProductCategories.PostalAddressFile)
+                .Where(r => r.ProductCategoryId == (int)ProductCategoryTypes.Send)
                 .Where(r => !r.IsDeleted)
 
                 .Where(r =>
@@ -101,7 +101,7 @@ namespace ElnoLix.BL.Managers
             List<DocumentRuleModel> rules = DbContext.DocumentRules.AsNoTracking()
 
                 //This second "Where" is for test purposes
-                .Where(r => r.ProductCategoryId == (int)ProductCategories.ReceiveFile)
+                .Where(r => r.ProductCategoryId == (int)ProductCategoryTypes.Receive)
                 .Where(r => !r.IsDeleted)
 
                 .Where(r =>

@@ -987,7 +987,7 @@ namespace ElnoLix.BL.Managers
         {
             // Counts merge submissions whose status is from PreFlightProcessQueued up to but not
             // including Cancelled. This relies on the numeric order of the status values.
-            return this.DbContext.DocumentSubmissions.Where( x => x.TypeId == ( int ) DocumentSubmissionTypes.Merge &&
+            return this.DbContext.DocumentSubmissions.Where( x => x.TypeId == ( int ) PostTypes.Merge &&
                                                                   x.StatusId >= ( int ) DocumentSubmissionStatusTypes.PreFlightProcessQueued &&
                                                                   x.StatusId < ( int ) DocumentSubmissionStatusTypes.Cancelled ).Count( x => x.PostedByUserProfile.OrganizationId == organizationId );
         }

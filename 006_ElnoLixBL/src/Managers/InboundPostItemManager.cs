@@ -253,9 +253,9 @@ namespace ElnoLix.BL.Managers
             {
                 var _itemId = int.Parse(StringHelper.Base64Decode(itemId));
                 var inboundItem = DbContext.InboundPostItems.Find(_itemId);
-                if (inboundItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error && inboundItem.OrganizationId.HasValue)
+                if (inboundItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundPostStatusTypes.AwaitingApproval && inboundItem.OrganizationId.HasValue)
                 {
-                    inboundItem.StatusId = (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Received;
+                    inboundItem.StatusId = (int)ElnoLix.Utilities.Enums.InboundPostStatusTypes.Received;
                     DbContext.Entry(inboundItem).State = System.Data.Entity.EntityState.Modified;
                     DbContext.SaveChanges();
 
@@ -279,13 +279,13 @@ namespace ElnoLix.BL.Managers
             {
                 var postId = int.Parse(StringHelper.Base64Decode(id));
                 return DbContext.InboundPostItems.Find(postId);
-            }).Where(item => item.StatusId == (int)InboundStatusTypes.Read && item.OrganizationId == organisationId).Where(item => item != null).ToList();
+            }).Where(item => item.StatusId == (int)InboundPostStatusTypes.Read && item.OrganizationId == organisationId).Where(item => item != null).ToList();
 
             if (postItems.Any())
             {
                 foreach (var postItem in postItems)
                 {
-                    postItem.StatusId = (int)InboundStatusTypes.Received;
+                    postItem.StatusId = (int)InboundPostStatusTypes.Received;
                     postItem.ReadByUserProfileId = null;
                 }
             }
@@ -390,11 +390,11 @@ namespace ElnoLix.BL.Managers
             var inboundPostItems = (from inboundPostItem in DbContext.InboundPostItems
                                     join share in DbContext.InboundPostItemShares on inboundPostItem.Id equals share.InboundPostItemId into inboundPostItemShare
                                     from share in inboundPostItemShare.DefaultIfEmpty()
-                                    where inboundPostItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error
+                                    where inboundPostItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundPostStatusTypes.AwaitingApproval
                                     && (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitCompleted)
                                     where inboundPostItem.PostItemId != null
                                     && (share == null || !share.IsDeleted)
-                                    && (inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Received || (share != null && !share.IsRead))
+                                    && (inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundPostStatusTypes.Received || (share != null && !share.IsRead))
                                     select inboundPostItem).Distinct().ToList();
             foreach (var inboundItem in inboundPostItems)
             {
@@ -630,7 +630,7 @@ namespace ElnoLix.BL.Managers
                 var shares = DbContext.InboundPostItemShares.Where(x => x.InboundPostItemId == postId);
                 return new { Post = item, Shares = shares };
             }).Where(item => item.Post.OrganizationId == userProfile.OrganizationId)
-            .Where(item => item.Post.StatusId < (int)InboundStatusTypes.OriginalRequested && (item.Post.StatusId == (int)InboundStatusTypes.Read && item.Post.ReadByUserProfileId == userProfile.Id || item.Shares.Any(x => x.SharedWithUserProfileId == userProfile.Id && x.IsRead)))
+            .Where(item => item.Post.StatusId < (int)InboundPostStatusTypes.OriginalRequested && (item.Post.StatusId == (int)InboundPostStatusTypes.Read && item.Post.ReadByUserProfileId == userProfile.Id || item.Shares.Any(x => x.SharedWithUserProfileId == userProfile.Id && x.IsRead)))
             .ToList();
 
             if (!items.Any())
@@ -705,7 +705,7 @@ namespace ElnoLix.BL.Managers
             var originalRequested = DateTime.UtcNow;
             foreach (var post in items.Select(x => x.Post))
             {
-                post.StatusId = (int)InboundStatusTypes.OriginalRequested;
+                post.StatusId = (int)InboundPostStatusTypes.OriginalRequested;
                 post.OriginalRequestedByUserProfileId = userProfile.Id;
                 post.OriginalRequestedDateTime = originalRequested;
                 post.Cost += organization.Package.PackageSpec.InboundRequestOriginalPrice;
@@ -732,7 +732,7 @@ namespace ElnoLix.BL.Managers
             {
                 var postId = int.Parse(StringHelper.Base64Decode(id));
                 return DbContext.InboundPostItems.Find(postId);
-            }).Where(item => item.StatusId == (int)InboundStatusTypes.OriginalRequested)
+            }).Where(item => item.StatusId == (int)InboundPostStatusTypes.OriginalRequested)
             .ToList();
 
             if (!items.Any())
@@ -743,7 +743,7 @@ namespace ElnoLix.BL.Managers
             var currentDate = DateTime.UtcNow;
             foreach (var item in items)
             {
-                item.StatusId = (int)InboundStatusTypes.Retrieved;
+                item.StatusId = (int)InboundPostStatusTypes.OriginalRetrieved;
                 item.UpdatedDate = currentDate;
                 item.OriginalRetrievedByUserProfileId = userProfile.Id;
                 item.OriginalRetrievedDateTime = currentDate;
@@ -786,7 +786,7 @@ namespace ElnoLix.BL.Managers
         public IQueryable<InboundPostItemModel> GetOriginalRequests(DateTime? startDate, DateTime? endDate, int maxItemsDisplayed)
         {
             var query = DbContext.InboundPostItems
-                        .Where(inboundPostItem => (inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.OriginalRequested || inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Retrieved) && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
+                        .Where(inboundPostItem => (inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundPostStatusTypes.OriginalRequested || inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundPostStatusTypes.OriginalRetrieved) && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
                         .OrderBy(inboundPostItem => inboundPostItem.StatusId)
                         .ThenBy(inboundPostItem => inboundPostItem.OriginalRequestedDateTime);
             return ElnolixAutomapperWrapper.To<InboundPostItemModel>(query.Take(maxItemsDisplayed));
@@ -803,7 +803,7 @@ namespace ElnoLix.BL.Managers
         {
             var query =
             DbContext.InboundPostItems
-            .Where(inboundPostItem => inboundPostItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error && inboundPostItem.IsSplitItem && (inboundPostItem.SplitStatusId == (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.NotStarted || inboundPostItem.SplitStatusId == (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitInProgress) && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
+            .Where(inboundPostItem => inboundPostItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundPostStatusTypes.AwaitingApproval && inboundPostItem.IsSplitItem && (inboundPostItem.SplitStatusId == (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.NotStarted || inboundPostItem.SplitStatusId == (int)ElnoLix.Utilities.Enums.InboundSplitStatusTypes.SplitInProgress) && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
             .OrderBy(inboundPostItem => inboundPostItem.StatusId)
             .ThenBy(inboundPostItem => inboundPostItem.OriginalRequestedDateTime);
 
@@ -821,7 +821,7 @@ namespace ElnoLix.BL.Managers
         {
             var query =
             DbContext.InboundPostItems
-            .Where(inboundPostItem => inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Error && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
+            .Where(inboundPostItem => inboundPostItem.StatusId == (int)ElnoLix.Utilities.Enums.InboundPostStatusTypes.AwaitingApproval && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
             .OrderBy(inboundPostItem => inboundPostItem.CreatedDate);
 
             return ElnolixAutomapperWrapper.To<InboundPostItemModel>(query.Take(maxItemsDisplayed));
@@ -955,17 +955,17 @@ namespace ElnoLix.BL.Managers
                 var inboundOrganisationId = postItem == null ? (int?)archivePostItem?.ArchivedPostBatch.UserProfile.OrganizationId : postItem.PostBatch.UserProfile.OrganizationId;
                 if (newInboundItem.OrganizationId != inboundOrganisationId)
                 {
-                    newInboundItem.StatusId = (int)InboundStatusTypes.Error; // Created the inbound with an invalid PostLink™
+                    newInboundItem.StatusId = (int)InboundPostStatusTypes.AwaitingApproval; // Created the inbound with an invalid PostLink™
                 }
             }
             else if (isDRE)
             {
-                newInboundItem.StatusId = (int)InboundStatusTypes.Error; // Could not link the item with a PostLink™
+                newInboundItem.StatusId = (int)InboundPostStatusTypes.AwaitingApproval; // Could not link the item with a PostLink™
             }
 
             var newInboundItemId = CreateInboundPostItem(newInboundItem);
 
-            if (newInboundItem.StatusId != (int)InboundStatusTypes.Error)
+            if (newInboundItem.StatusId != (int)InboundPostStatusTypes.AwaitingApproval)
             {
                 var inboundPostItem = DbContext.InboundPostItems.Find(newInboundItemId);
                 InboundPostItemApproved(inboundPostItem);
@@ -1128,7 +1128,7 @@ namespace ElnoLix.BL.Managers
                 bool itemIsRead = false;
                 if (caseHandler.Permission.InboundPost == true)
                 {
-                    itemIsRead = inboundItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundStatusTypes.Received;
+                    itemIsRead = inboundItem.StatusId > (int)ElnoLix.Utilities.Enums.InboundPostStatusTypes.Received;
                 }
                 else
                 {
@@ -1176,7 +1176,7 @@ namespace ElnoLix.BL.Managers
             var inboundItem = new InboundPostItem();
             inboundItem.DocumentFileName = pdfId;
             inboundItem.OrganizationId = org?.Id;
-            inboundItem.StatusId = (int)InboundStatusTypes.Received;
+            inboundItem.StatusId = (int)InboundPostStatusTypes.Received;
             inboundItem.OriginalFileName = originalFileName;
 
             inboundItem.PostItemId = postItemId;

@@ -40,8 +40,8 @@ namespace ElnoLix.BL.Managers
             var query = DbContext.InboundPostItemShares
                 .Where(inboundPostItemShare => inboundPostItemShare.SharedWithUserProfileId == userId
                                 && inboundPostItemShare.IsRead != true && inboundPostItemShare.IsDeleted != true
-                                && inboundPostItemShare.InboundPostItem.StatusId > (int)InboundPostItemStatusEnum.Captured
-                                && (!inboundPostItemShare.InboundPostItem.IsSplitItem || inboundPostItemShare.InboundPostItem.SplitStatusId >= (int)InboundPostItemSplitStatusEnum.ReceiveCleansingPendingApproval))
+                                && inboundPostItemShare.InboundPostItem.StatusId > (int)InboundPostStatusTypes.AwaitingApproval
+                                && (!inboundPostItemShare.InboundPostItem.IsSplitItem || inboundPostItemShare.InboundPostItem.SplitStatusId >= (int)InboundSplitStatusTypes.SplitCompleted))
                 .ToList().Count();
 
             return query;
@@ -210,9 +210,9 @@ namespace ElnoLix.BL.Managers
         {
             var postShares = DbContext.InboundPostItemShares
                             .Where(inboundPostItemShare => inboundPostItemShare.SharedWithUserProfileId == shareWithUserId
-                                  && inboundPostItemShare.InboundPostItem.StatusId > (int)InboundPostItemStatusEnum.Captured
+                                  && inboundPostItemShare.InboundPostItem.StatusId > (int)InboundPostStatusTypes.AwaitingApproval
                                   && inboundPostItemShare.IsDeleted == includeDeleted
-                                  && (!inboundPostItemShare.InboundPostItem.IsSplitItem || inboundPostItemShare.InboundPostItem.SplitStatusId >= (int)InboundPostItemSplitStatusEnum.ReceiveCleansingPendingApproval))
+                                  && (!inboundPostItemShare.InboundPostItem.IsSplitItem || inboundPostItemShare.InboundPostItem.SplitStatusId >= (int)InboundSplitStatusTypes.SplitCompleted))
                             .OrderByDescending(inboundPostItemShare => inboundPostItemShare.CreatedDate);
 
 
@@ -236,8 +236,8 @@ namespace ElnoLix.BL.Managers
         {
             var shares = DbContext.InboundPostItemShares
                 .Where(x => x.SharedWithUserProfileId == id && x.IsDeleted == includeDeleted
-                            && x.InboundPostItem.StatusId > (int)InboundPostItemStatusEnum.Captured
-                            && (!x.InboundPostItem.IsSplitItem || x.InboundPostItem.SplitStatusId >= (int)InboundPostItemSplitStatusEnum.ReceiveCleansingPendingApproval));
+                            && x.InboundPostItem.StatusId > (int)InboundPostStatusTypes.AwaitingApproval
+                            && (!x.InboundPostItem.IsSplitItem || x.InboundPostItem.SplitStatusId >= (int)InboundSplitStatusTypes.SplitCompleted));
             var items = InboundPostItemManager.ToDetails(DbContext, shares.Select(x => x.InboundPostItem));
             var query = shares.Join(items, s => s.InboundPostItemId, i => i.Id, (s, i) => new InboundPostItemShareDetails
             {

@@ -101,7 +101,7 @@ namespace ElnoLix.BL.Managers
             // background task.
             var webhookSubscription = DbContext.WebhookSubscriptions
                 .FirstOrDefault(x => x.OrganizationId == (int) organizationId &&
-                                     x.StatusId == (int) WebhookStatusTypes.Active &&
+                                     x.StatusId == (int) WebhookSubscriptionStatusTypes.OK &&
                                      x.WebhookTypeId == (int) WebhookTypes.PostItemProductionStatus);
             
             // Without an active production-status subscription no requests are queued.
@@ -113,7 +113,7 @@ namespace ElnoLix.BL.Managers
                     requests.Add(new WebhookPostItemRequest
                     {
                         WebhookSubscriptionId = webhookSubscription.Id,
-                        StatusId = (int) WebhookRequestStatusTypes.Requested,
+                        StatusId = (int) WebhookRequestTypes.Pending,
                         Retries = 0,
                         PostItemId = item.Id
                     });

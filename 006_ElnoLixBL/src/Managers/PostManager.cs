@@ -175,8 +175,8 @@ namespace ElnoLix.BL.Managers
         public IQueryable<DocumentSubmissionModel> GetProcessingDocumentSubmissions(UserProfile userProfile)
         {
             var allDocumentSubmissionsForUser = GetDocumentSubmissionsForUser(userProfile)
-                .Where(x => x.StatusId == (int) DocumentSubmissionStatusType.PROCESSING || x.StatusId == (int) DocumentSubmissionStatusType.ReceivedFromSubmissionsApi ||
-                x.StatusId == (int)DocumentSubmissionStatusType.ReceivedFromService);
+                .Where(x => x.StatusId == (int) DocumentSubmissionStatusTypes.Processing || x.StatusId == (int) DocumentSubmissionStatusTypes.Received ||
+                x.StatusId == (int)DocumentSubmissionStatusTypes.Submitted);
 
             var processingDocumentSubmissionsWhichWaitsForItemsToFinishProcessing = allDocumentSubmissionsForUser.Where(x => x.TotalItemsCount != x.ProcessedItemsCount + x.ErrorsCount);
 
@@ -1129,7 +1129,7 @@ namespace ElnoLix.BL.Managers
             return GetDocumentSubmissionsForRegularUser(user.Id);
         }
 
-        private IQueryable<DocumentSubmission> GetDocumentSubmissionsForUserByType(UserProfile user, DocumentSubmissionTypes type)
+        private IQueryable<DocumentSubmission> GetDocumentSubmissionsForUserByType(UserProfile user, PostTypes type)
         {
             var result = GetDocumentSubmissionsForUser(user).Where(x => x.TypeId == (int)type);
             return result;

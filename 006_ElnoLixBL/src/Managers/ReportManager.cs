@@ -59,7 +59,7 @@ namespace ElnoLix.BL.Managers
                 (post, history) => new { post, history }
                 )
                 .Where(h => (StatusId == 0 || h.post.StatusId == StatusId)
-                && h.post.BatchStatusId == (int)BatchStatuses.Complete
+                && h.post.BatchStatusId == (int)PostItemBatchStatusTypes.Batched
                 && h.post.BatchedDate >= startDate && h.post.BatchedDate < endDate);
 
             var result = data.Select(h => new DailyPostItemCSVModel
@@ -464,7 +464,7 @@ namespace ElnoLix.BL.Managers
             var archiveDate = DateTime.UtcNow.AddDays(-archiveLengthDays);
 
             postItems = postManager.GetPostItemsByUserAndStatus(currentUserProfile, status, false)
-            .Where(x => currentUserProfile.AspRoleId == (int)Roles.SuperAdmin || x.CreatedDate > archiveDate)
+            .Where(x => currentUserProfile.AspRoleId == (int)UserRoles.SystemAdministrator || x.CreatedDate > archiveDate)
             .Where(x => x.CreatedDate >= startDate && x.CreatedDate < endDate).OrderByDescending(x => x.CreatedDate).ToList();
                
             var csvModels = postItems.To<List<PostTableCSVModel>>();
@@ -473,7 +473,7 @@ namespace ElnoLix.BL.Managers
             {
                
                 var archivedposts = postManager.GetArchivedPostItemsByUserAndStatus(currentUserProfile, status, false)
-                .Where(x => currentUserProfile.AspRoleId == (int)Roles.SuperAdmin || x.CreatedDate > archiveDate)
+                .Where(x => currentUserProfile.AspRoleId == (int)UserRoles.SystemAdministrator || x.CreatedDate > archiveDate)
                 .Where(x => x.CreatedDate >= startDate && x.CreatedDate < endDate).OrderByDescending(x => x.CreatedDate).ToList();
 
                 

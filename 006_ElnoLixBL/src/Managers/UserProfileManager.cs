@@ -172,7 +172,7 @@ namespace ElnoLix.BL.Managers
         /// <returns></returns>
         public IQueryable<UserProfile> GetAllLinkedUsers(Guid? userId)
         {
-            var result = DbContext.UserProfiles.Where(u => u.SuperUserId == userId && u.UserStatusId != (int)UserStatus.Deleted);
+            var result = DbContext.UserProfiles.Where(u => u.SuperUserId == userId && u.UserStatusId != (int)UserStatusTypes.Deleted);
             return result;
         }
 
@@ -183,7 +183,7 @@ namespace ElnoLix.BL.Managers
         /// <returns></returns>
         public IQueryable<UserProfile> GetAllActiveUsersByOrganisation(int organisationId)
         {
-            var result = DbContext.UserProfiles.Where(u => u.OrganizationId == organisationId && u.UserStatusId == (int)UserStatus.Active);
+            var result = DbContext.UserProfiles.Where(u => u.OrganizationId == organisationId && u.UserStatusId == (int)UserStatusTypes.Active);
             return result;
         }
 
@@ -210,7 +210,7 @@ namespace ElnoLix.BL.Managers
         /// <returns>Queryable result.</returns>
         public IQueryable<UserProfile> GetAdministratorUsers(int? organisationId)
         {
-            var result = DbContext.UserProfiles.Where(u => u.UserStatusId != (int)UserStatus.Deleted && u.AspRoleId == (int)UserRoles.Administrator && u.OrganizationId == organisationId);
+            var result = DbContext.UserProfiles.Where(u => u.UserStatusId != (int)UserStatusTypes.Deleted && u.AspRoleId == (int)UserRoles.Administrator && u.OrganizationId == organisationId);
             return result;
         }
 
@@ -247,7 +247,7 @@ namespace ElnoLix.BL.Managers
         /// <returns>Queryable set of users.</returns>
         public IQueryable<UserProfile> GetAllUsers()
         {
-            var result = DbContext.UserProfiles.Where(u => u.UserStatusId != (int)UserStatus.Deleted);
+            var result = DbContext.UserProfiles.Where(u => u.UserStatusId != (int)UserStatusTypes.Deleted);
             return result;
         }
 
@@ -395,7 +395,7 @@ namespace ElnoLix.BL.Managers
 
         private IQueryable<UserProfile> GetAllUsersBySuperUser(Guid? userId, int organizationId)
         {
-            var result = DbContext.UserProfiles.Where(u => (u.Id == userId || ((u.SuperUserId == userId || u.OrganizationId == organizationId) && u.AspRoleId != 2)) && u.UserStatusId != (int)UserStatus.Deleted);
+            var result = DbContext.UserProfiles.Where(u => (u.Id == userId || ((u.SuperUserId == userId || u.OrganizationId == organizationId) && u.AspRoleId != 2)) && u.UserStatusId != (int)UserStatusTypes.Deleted);
             return result;
         }
 

@@ -17,7 +17,7 @@ namespace ElnoLix.BL.Managers
         public WebhookPostItemRequest CreateWebhookRequest(ElnoLixContext db, PostItemBase item, PostStatusTypes status, int organizationId)
         {
             var subscription = db.WebhookSubscriptions.FirstOrDefault(x => x.OrganizationId == organizationId &&
-                x.StatusId == (int)WebhookStatusTypes.Active && x.WebhookTypeId == (int)WebhookTypes.PostItem);
+                x.StatusId == (int)WebhookSubscriptionStatusTypes.OK && x.WebhookTypeId == (int)WebhookTypes.PostItem);
             if (subscription == null)
             {
                 return null;
@@ -26,7 +26,7 @@ namespace ElnoLix.BL.Managers
             return new WebhookPostItemRequest
             {
                 WebhookSubscriptionId = subscription.Id,
-                StatusId = (int)WebhookRequestStatusTypes.Requested,
+                StatusId = (int)WebhookRequestTypes.Pending,
                 Retries = 0,
                 PostItemId = item.Id
             };

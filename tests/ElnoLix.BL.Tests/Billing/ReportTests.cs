@@ -18,7 +18,7 @@ namespace ElnoLix.BL.Tests.Billing
             var sender = AddSender();
             void Add(string urn, PostStatusTypes status, DateTime batched, int qaRows)
             {
-                var item = AddItem(sender, urn, status, i => { i.BatchedDate = batched; i.BatchStatusId = (int)BatchStatuses.Complete; });
+                var item = AddItem(sender, urn, status, i => { i.BatchedDate = batched; i.BatchStatusId = (int)PostItemBatchStatusTypes.Batched; });
                 for (int n = 0; n < qaRows; n++)
                     Save(new PostStatusHistory { PostItemId = item.Id, StatusId = (int)PostStatusTypes.QAComplete, CreatedDate = batched });
             }

@@ -62,7 +62,7 @@ namespace ElnoLix.BL.Tests.Inbound
             AddReceiveRule(organisation, LogicalOperators.AND, (int)RuleTypes.SplitAndUploadToS3, bucket, (OperatorsType.TextContains, nameContains));
 
         /// <summary>A receive rule of the account: conditions on the original file name (trigger 2), one action.</summary>
-        protected DocumentRule AddReceiveRule(Organization organisation, LogicalOperators logical, int ruleType, string bucket, params (ConditionOperatorType Operator, string Text)[] conditions)
+        protected DocumentRule AddReceiveRule(Organization organisation, LogicalOperators logical, int ruleType, string bucket, params (OperatorsType Operator, string Text)[] conditions)
         {
             while (Db.Triggers.Count() < 2) Save(new Trigger { Name = "Original filename", CreatedDate = DateTime.UtcNow }); // trigger 2: original filename
             return Save(new DocumentRule

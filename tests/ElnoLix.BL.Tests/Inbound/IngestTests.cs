@@ -46,7 +46,6 @@ namespace ElnoLix.BL.Tests.Inbound
             new InboundPostItemManager().MarkAsRead(letter.Id, admin);
             Assert.Empty(new InboundPostItemManager().RequestOriginals(new[] { Enc(letter.Id) }, admin)); // received today, not 60 days ago
         }
-    
 
         [Fact]
         public void AScanLinkedToAnotherAccountsSendItemWaitsUnchargedAsAnExceptionUntilApproved()
@@ -101,7 +100,6 @@ namespace ElnoLix.BL.Tests.Inbound
             var share = Read(db => db.InboundPostItemShares.Single());
             Assert.Equal((sender.Id, (int)ShareTypes.ShareInbound), (share.SharedWithUserProfileId, share.ShareType));
         }
-    
 
         [Fact]
         public void ReceiveRulesMatchOnAllOrAnyOfTheirConditionsAndOnlyTheAccountsLiveSplitRuleSplits()

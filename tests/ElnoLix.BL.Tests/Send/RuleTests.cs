@@ -34,7 +34,7 @@ namespace ElnoLix.BL.Tests.Send
             return action;
         }
 
-        private static TriggerCondition When(int trigger, ConditionOperatorType op, string text, Action<TriggerCondition> set = null)
+        private static TriggerCondition When(int trigger, OperatorsType op, string text, Action<TriggerCondition> set = null)
         {
             var condition = new TriggerCondition { TriggerId = trigger, OperatorId = (int)op, Text = text, CreatedDate = DateTime.UtcNow };
             set?.Invoke(condition);
@@ -43,7 +43,7 @@ namespace ElnoLix.BL.Tests.Send
 
         private DocumentRule Rule(LogicalOperators logical, TriggerCondition[] conditions, params RuleAction[] actions) => Save(new DocumentRule
         {
-            RuleCode = "R" + Guid.NewGuid().ToString("N").Substring(0, 4), OrganizationId = user.OrganizationId, ApplyTo = ApplyTo.All, ProductCategoryId = (int)ProductCategories.PostalAddressFile,
+            RuleCode = "R" + Guid.NewGuid().ToString("N").Substring(0, 4), OrganizationId = user.OrganizationId, ApplyTo = ApplyTo.All, ProductCategoryId = (int)ProductCategoryTypes.Send,
             LogicalOperator = logical, TriggerConditions = conditions.ToList(), Actions = actions.ToList(), CreatedDate = DateTime.UtcNow
         });
 
@@ -67,11 +67,11 @@ namespace ElnoLix.BL.Tests.Send
             Poster();
             Bucket("AmazonBucketNameDocumentRuleFiles");
             Put("AmazonBucketNameDocumentRuleFiles", "terms.pdf", File.ReadAllBytes(Pdf("Terms and conditions")));
-            var applied = Rule(LogicalOperators.AND, new[] { When(1, ConditionOperatorType.Equal, "PB1"), When(2, ConditionOperatorType.Contains, "invoice") },
+            var applied = Rule(LogicalOperators.AND, new[] { When(1, OperatorsType.Equals, "PB1"), When(2, OperatorsType.TextContains, "invoice") },
                 Action(RuleTypes.AddText, a => { a.Text = "Paid dd/MM/yyyy"; a.Font = "Arial"; a.FontSize = 10; a.FontColor = "#000000"; a.X = 20; a.Y = 250; }),
                 Action(RuleTypes.SetPostageToSecondClass), Action(RuleTypes.SetPrintingToTwoSided), Action(RuleTypes.SetPrintToColour),
                 Action(RuleTypes.AddAttachmentAfterLastPage, a => a.AttachmentName = "terms.pdf"));
-            Rule(LogicalOperators.AND, new[] { When(1, ConditionOperatorType.Equal, "PB1"), When(2, ConditionOperatorType.Contains, "receipt") }, Action(RuleTypes.SetPostageToFirstClass));
+            Rule(LogicalOperators.AND, new[] { When(1, OperatorsType.Equals, "PB1"), When(2, OperatorsType.TextContains, "receipt") }, Action(RuleTypes.SetPostageToFirstClass));
             var path = Pdf("Invoice 1", "page two");
 
             var result = Run<PreProcessingRuleBase>(path);
@@ -86,20 +86,20 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Theory]
-        [InlineData(1, ConditionOperatorType.NotEqual, "PB1", null, false)]
-        [InlineData(1, ConditionOperatorType.Contains, "B", null, true)]
-        [InlineData(2, ConditionOperatorType.NotContains, "invoice", null, false)]
-        [InlineData(3, ConditionOperatorType.GreaterThan, "2000-01-01", null, true)]
-        [InlineData(3, ConditionOperatorType.Equal, "not a date", null, false)]
-        [InlineData(4, ConditionOperatorType.GreaterThanEqual, "00:00:00", null, true)]
-        [InlineData(5, ConditionOperatorType.Equal, "Quarterly report", null, true)]
-        [InlineData(6, ConditionOperatorType.Contains, "Acc", null, true)]
-        [InlineData(7, ConditionOperatorType.NotEqual, "Ann Lee", null, false)]
-        [InlineData(8, ConditionOperatorType.Contains, "ACME", 2, true)]
-        [InlineData(8, ConditionOperatorType.Contains, "ACME", 1, false)]
-        [InlineData(8, ConditionOperatorType.Contains, "ACME", 3, false)]
-        [InlineData(9, ConditionOperatorType.Equal, "PB1", null, false)]
-        public void EachTriggerCheckDecidesWhetherTheRuleRuns(int trigger, ConditionOperatorType op, string text, int? page, bool runs)
+        [InlineData(1, OperatorsType.IsNotEqualTo, "PB1", null, false)]
+        [InlineData(1, OperatorsType.TextContains, "B", null, true)]
+        [InlineData(2, OperatorsType.TextDoesNotContain, "invoice", null, false)]
+        [InlineData(3, OperatorsType.IsGreaterThan, "2000-01-01", null, true)]
+        [InlineData(3, OperatorsType.Equals, "not a date", null, false)]
+        [InlineData(4, OperatorsType.IsGreaterThanOrEqualTo, "00:00:00", null, true)]
+        [InlineData(5, OperatorsType.Equals, "Quarterly report", null, true)]
+        [InlineData(6, OperatorsType.TextContains, "Acc", null, true)]
+        [InlineData(7, OperatorsType.IsNotEqualTo, "Ann Lee", null, false)]
+        [InlineData(8, OperatorsType.TextContains, "ACME", 2, true)]
+        [InlineData(8, OperatorsType.TextContains, "ACME", 1, false)]
+        [InlineData(8, OperatorsType.TextContains, "ACME", 3, false)]
+        [InlineData(9, OperatorsType.Equals, "PB1", null, false)]
+        public void EachTriggerCheckDecidesWhetherTheRuleRuns(int trigger, OperatorsType op, string text, int? page, bool runs)
         {
             Poster();
             var path = Pdf("Dear customer", "ACME Ltd");
@@ -115,7 +115,7 @@ namespace ElnoLix.BL.Tests.Send
         public void AnOrRuleNeedsOneTriggerAndItemsMadeFromDataItemsGetNoRules()
         {
             Poster();
-            Rule(LogicalOperators.OR, new[] { When(1, ConditionOperatorType.Equal, "PB9"), When(2, ConditionOperatorType.Contains, "march") }, Action(RuleTypes.SetPrintToColour));
+            Rule(LogicalOperators.OR, new[] { When(1, OperatorsType.Equals, "PB9"), When(2, OperatorsType.TextContains, "march") }, Action(RuleTypes.SetPrintToColour));
             var path = Pdf("a");
 
             Assert.True(Run<PreProcessingRuleBase>(path).Color);
@@ -126,7 +126,7 @@ namespace ElnoLix.BL.Tests.Send
         public void FlagRulesSetTheirTagsAndZonesAndTheEnvelopeTakesTheZones()
         {
             Poster(duplex: true);
-            Rule(LogicalOperators.AND, new[] { When(1, ConditionOperatorType.Equal, "PB1") },
+            Rule(LogicalOperators.AND, new[] { When(1, OperatorsType.Equals, "PB1") },
                 Action(RuleTypes.SetWatchzone, a => { a.X = 1; a.Y = 2; a.Width = 3; a.Height = 4; }), Action(RuleTypes.SetWhitezone, a => { a.X = 5; a.Y = 6; a.Width = 7; a.Height = 8; }),
                 Action(RuleTypes.SetPrintToBlack), Action(RuleTypes.SetPrintingToOneSided), Action(RuleTypes.SetPostageToFirstClass), Action(RuleTypes.SetBypassPostTray),
                 Action(RuleTypes.TagBRE, a => { a.Weight = 4; a.InsertTypeCode = "BRE1"; }), Action(RuleTypes.TagOfflineInsert, a => { a.Weight = 6; a.InsertTypeCode = "INS2"; }),
@@ -152,7 +152,7 @@ namespace ElnoLix.BL.Tests.Send
             Bucket("AmazonBucketNameDocumentRuleFiles");
             Put("AmazonBucketNameDocumentRuleFiles", "head.pdf", File.ReadAllBytes(Pdf("LETTERHEAD")));
             Put("AmazonBucketNameDocumentRuleFiles", "annex.pdf", File.ReadAllBytes(Pdf("Annex")));
-            Rule(LogicalOperators.AND, new[] { When(1, ConditionOperatorType.Equal, "PB1") },
+            Rule(LogicalOperators.AND, new[] { When(1, OperatorsType.Equals, "PB1") },
                 Action(RuleTypes.AddLetterheadWatermarkEeveryFrontFacingSide, a => a.AttachmentName = "head.pdf"), Action(RuleTypes.AddAttachmentOnNewSheet, a => a.AttachmentName = "annex.pdf"));
             var path = Pdf(null, null, null);
 
@@ -170,7 +170,7 @@ namespace ElnoLix.BL.Tests.Send
             Bucket("AmazonBucketNameDocumentRuleFiles");
             Put("AmazonBucketNameDocumentRuleFiles", "AC1/annex.pdf", File.ReadAllBytes(Pdf("Annex A")));
             Put("AmazonBucketNameDocumentRuleFiles", "AC1/other.pdf", File.ReadAllBytes(Pdf("Other")));
-            Rule(LogicalOperators.AND, new[] { When(1, ConditionOperatorType.Equal, "PB1") },
+            Rule(LogicalOperators.AND, new[] { When(1, OperatorsType.Equals, "PB1") },
                 Action(RuleTypes.AddAttachmentAfterLastPage, a => { a.AttachmentAction = AttachmentActionTypes.PostAttachmentList; a.X = 15; a.Y = 15; a.Width = 100; a.Height = 20; }));
             var path = Pdf("Enclosed: annex.pdf");
 
@@ -190,7 +190,7 @@ namespace ElnoLix.BL.Tests.Send
             var item = AddPostItem(user, PostStatusTypes.Validating, i => { i.PostBatch = null; i.PostBatchId = batch.Id; i.Cost = 2; });
             Db.PostBatches.Find(batch.Id).IsSplittedByPage = true;
             Db.SaveChanges();
-            Rule(LogicalOperators.AND, new[] { When(1, ConditionOperatorType.Equal, "PB1") },
+            Rule(LogicalOperators.AND, new[] { When(1, OperatorsType.Equals, "PB1") },
                 Action(RuleTypes.ExtractCustomData, a => { a.CustomFieldName = "Order"; a.X = 15; a.Y = 15; a.Width = 100; a.Height = 20; }),
                 Action(RuleTypes.FailDocument), Action(RuleTypes.SetPrintToColour));
 
@@ -212,7 +212,7 @@ namespace ElnoLix.BL.Tests.Send
             Poster();
             Bucket("AmazonBucketName");
             var submission = Save(new DocumentSubmission { TypeId = 1, StatusId = (int)DocumentSubmissionStatusTypes.Processing, PostedByUserProfileId = user.Id, BatchIdFromClient = batch.BatchIdFromClient, CreatedDate = DateTime.UtcNow });
-            Rule(LogicalOperators.AND, new[] { When(1, ConditionOperatorType.Equal, "PB1") }, Action(RuleTypes.MatchAndMerge, a =>
+            Rule(LogicalOperators.AND, new[] { When(1, OperatorsType.Equals, "PB1") }, Action(RuleTypes.MatchAndMerge, a =>
             {
                 a.MatchAndMergeType = MatchAndMergeTypes.SecondaryFirst; a.Text = "NO PRIMARY"; a.PageSecondaryDocumentIdentifier = "1";
                 a.SecondoryDocumentIdentfierX = 15; a.SecondoryDocumentIdentfierY = 15; a.SecondoryDocumentIdentfierWidth = 100; a.SecondoryDocumentIdentfierHeight = 20;

@@ -703,7 +703,7 @@ namespace ElnoLix.BL.Managers.API
                         Title = "Insufficient funds",
                         Description = "There are insufficient funds to process your order. Please top up",
                         Dismissable = true,
-                        NotificationTypeId = (int)NotificationType.Cost,
+                        NotificationTypeId = (int)NotificationTypes.Cost,
                         StartDate = DateTime.UtcNow,
                         ExpiryDate = DateTime.UtcNow.AddDays(NotificationDays),
                         OrganizationId = organisation.Id,

@@ -199,14 +199,14 @@ namespace ElnoLix.BL.Managers.API.Validation
                 var submission = this.documentSubmissionManager.GetById(documentSubmissionId);
                 // Polls the stored status every 200 ms while it stays Splitting. Cancellation is
                 // acted on only once the status has left Splitting.
-                while (submission.StatusId == (int)DocumentSubmissionStates.Splitting)
+                while (submission.StatusId == (int)DocumentSubmissionStatusTypes.Processing)
                 {
                     Thread.Sleep(delay);
                     submission = this.documentSubmissionManager.GetById(documentSubmissionId);
                 }
 
                 // Any other final status ends the watcher without touching the split manager.
-                if (submission.StatusId == (int)DocumentSubmissionStates.ProcessingCanceled)
+                if (submission.StatusId == (int)DocumentSubmissionStatusTypes.Cancelled)
                 {
                     this.splitDocumentManager.Cancel();
                 }

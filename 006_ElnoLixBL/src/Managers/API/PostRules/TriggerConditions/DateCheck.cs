@@ -30,17 +30,17 @@ namespace ElnoLix.BL.Managers.API.PostRules.TriggerConditions
             // example, with text "2020-03-01 18:00", Equal holds for the whole UTC day of 1 March.
             switch (triggerCondition.OperatorId)
             {
-                case (int)ConditionOperatorType.Equal:
+                case (int)OperatorsType.Equals:
                     return DateTime.UtcNow.Date == date.Date;
-                case (int)ConditionOperatorType.NotEqual:
+                case (int)OperatorsType.IsNotEqualTo:
                     return DateTime.UtcNow.Date != date.Date;
-                case (int)ConditionOperatorType.GreaterThan:
+                case (int)OperatorsType.IsGreaterThan:
                     return DateTime.UtcNow.Date > date.Date;
-                case (int)ConditionOperatorType.GreaterThanEqual:
+                case (int)OperatorsType.IsGreaterThanOrEqualTo:
                     return DateTime.UtcNow.Date >= date.Date;
-                case (int)ConditionOperatorType.LessThan:
+                case (int)OperatorsType.IsLessThan:
                     return DateTime.UtcNow.Date < date.Date;
-                case (int)ConditionOperatorType.LessThanEqual:
+                case (int)OperatorsType.IsLessThanOrEqualTo:
                     return DateTime.UtcNow.Date <= date.Date;
                 default:
                     return false;

@@ -48,14 +48,14 @@ namespace ElnoLix.BL.Managers.API.PostRules.TriggerConditions
 
             switch (triggerCondition.OperatorId)
             {
-                case (int)ConditionOperatorType.Equal:
+                case (int)OperatorsType.Equals:
                     // Ordinal, case-sensitive comparison against the condition text.
                     return triggerCondition.Text == value;
-                case (int)ConditionOperatorType.NotEqual:
+                case (int)OperatorsType.IsNotEqualTo:
                     return triggerCondition.Text != value;
-                case (int)ConditionOperatorType.Contains:
+                case (int)OperatorsType.TextContains:
                     return value.Contains(triggerCondition.Text);
-                case (int)ConditionOperatorType.NotContains:
+                case (int)OperatorsType.TextDoesNotContain:
                     return !value.Contains(triggerCondition.Text);
                 default:
                     return false;

@@ -26,15 +26,15 @@ namespace ElnoLix.BL.Managers.API.PostRules.TriggerConditions
             // Equal and NotEqual compare with string ==, which accepts null on either side.
             switch (triggerCondition.OperatorId)
             {
-                case (int)ConditionOperatorType.Equal:
+                case (int)OperatorsType.Equals:
                     return triggerCondition.Text == info.OriginalFileName;
-                case (int)ConditionOperatorType.NotEqual:
+                case (int)OperatorsType.IsNotEqualTo:
                     return triggerCondition.Text != info.OriginalFileName;
-                case (int)ConditionOperatorType.Contains:
+                case (int)OperatorsType.TextContains:
                     // Contains and NotContains call into OriginalFileName, so both need a non-null
                     // file name.
                     return info.OriginalFileName.Contains(triggerCondition.Text);
-                case (int)ConditionOperatorType.NotContains:
+                case (int)OperatorsType.TextDoesNotContain:
                     return !info.OriginalFileName.Contains(triggerCondition.Text);
                 default:
                     return false;

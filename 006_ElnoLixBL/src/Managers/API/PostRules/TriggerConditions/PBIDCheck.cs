@@ -25,11 +25,11 @@ namespace ElnoLix.BL.Managers.API.PostRules.TriggerConditions
             // Tag is compared exactly as stored, and string == accepts a null Tag.
             switch (triggerCondition.OperatorId)
             {
-                case (int)ConditionOperatorType.Equal:
+                case (int)OperatorsType.Equals:
                     return triggerCondition.Text == info.Tag;
-                case (int)ConditionOperatorType.NotEqual:
+                case (int)OperatorsType.IsNotEqualTo:
                     return triggerCondition.Text != info.Tag;
-                case (int)ConditionOperatorType.Contains:
+                case (int)OperatorsType.TextContains:
                     // A null Tag never contains anything. No NotContains case exists, so that
                     // operator falls to the default of false.
                     return info.Tag == null ? false : info.Tag.Contains(triggerCondition.Text);

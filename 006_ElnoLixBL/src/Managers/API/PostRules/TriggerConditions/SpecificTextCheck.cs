@@ -76,13 +76,13 @@ namespace ElnoLix.BL.Managers.API.PostRules.TriggerConditions
 
             switch (triggerCondition.OperatorId)
             {
-                case (int)ConditionOperatorType.Equal:
+                case (int)OperatorsType.Equals:
                     return triggerCondition.Text == result;
-                case (int)ConditionOperatorType.NotEqual:
+                case (int)OperatorsType.IsNotEqualTo:
                     return triggerCondition.Text != result;
-                case (int)ConditionOperatorType.Contains:
+                case (int)OperatorsType.TextContains:
                     return result.Contains(triggerCondition.Text);
-                case (int)ConditionOperatorType.NotContains:
+                case (int)OperatorsType.TextDoesNotContain:
                     return !result.Contains(triggerCondition.Text);
                 default:
                     return false;

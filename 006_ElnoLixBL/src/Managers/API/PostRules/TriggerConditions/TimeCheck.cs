@@ -30,17 +30,17 @@ namespace ElnoLix.BL.Managers.API.PostRules.TriggerConditions
             // Compared with the current UTC time of day, which carries sub-second ticks.
             switch (triggerCondition.OperatorId)
             {
-                case (int)ConditionOperatorType.Equal:
+                case (int)OperatorsType.Equals:
                     return DateTime.UtcNow.TimeOfDay == time;
-                case (int)ConditionOperatorType.NotEqual:
+                case (int)OperatorsType.IsNotEqualTo:
                     return DateTime.UtcNow.TimeOfDay != time;
-                case (int)ConditionOperatorType.GreaterThan:
+                case (int)OperatorsType.IsGreaterThan:
                     return DateTime.UtcNow.TimeOfDay > time;
-                case (int)ConditionOperatorType.GreaterThanEqual:
+                case (int)OperatorsType.IsGreaterThanOrEqualTo:
                     return DateTime.UtcNow.TimeOfDay >= time;
-                case (int)ConditionOperatorType.LessThan:
+                case (int)OperatorsType.IsLessThan:
                     return DateTime.UtcNow.TimeOfDay < time;
-                case (int)ConditionOperatorType.LessThanEqual:
+                case (int)OperatorsType.IsLessThanOrEqualTo:
                     return DateTime.UtcNow.TimeOfDay <= time;
                 default:
                     return false;
