@@ -1,7 +1,7 @@
 // Stands in for the SMTP server the business logic mails through (EmailManager: SmtpClient with EnableSsl): a sink on
 // 127.0.0.1 that answers EHLO, STARTTLS (with a self-signed certificate it makes), AUTH (any credentials) and
 // MAIL/RCPT/DATA, and stores each message as an .eml file in the folder it is given.
-// Run: mono SmtpSink.exe <folder> [port]; it stops on Ctrl+C or at the end of its input.
+// Run: mono SmtpSink.exe <folder> [port] (port 2525 unless given); it runs until Ctrl+C or kill.
 using System;
 using System.IO;
 using System.Net;
@@ -132,7 +132,6 @@ namespace SmtpSink
             {
                 var stopped = new ManualResetEventSlim();
                 Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stopped.Set(); };
-                new Thread(() => { while (Console.In.ReadLine() != null) { } stopped.Set(); }) { IsBackground = true }.Start();
                 Console.WriteLine("SMTP sink on 127.0.0.1:" + sink.Port + ", storing mails in " + sink.folder);
                 stopped.Wait();
             }
