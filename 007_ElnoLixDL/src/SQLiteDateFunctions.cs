@@ -7,8 +7,8 @@ namespace ElnoLix.DL
     /// <summary>
     /// EF's canonical date functions that queries use (TruncateTime, AddDays, AddMinutes): the
     /// SQLite engine has none of them, so they are registered for every connection. Dates arrive
-    /// as the provider's ISO 8601 text and go back the same way, keeping their kind (a UTC date
-    /// keeps its "Z", so it still equals a UTC parameter).
+    /// as the provider's ISO 8601 text and go back as UTC with its "Z", so they equal a UTC parameter:
+    /// a date without a zone (the SQL-side DateTime.UtcNow, STRFTIME's text) is taken as UTC.
     /// </summary>
     public static class SQLiteDateFunctions
     {
@@ -21,7 +21,7 @@ namespace ElnoLix.DL
 
         private static object Apply(object date, Func<DateTime, DateTime> change) =>
             date is DBNull || date == null ? (object)DBNull.Value
-                : change(date is DateTime d ? d : DateTime.Parse(Convert.ToString(date, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
+                : change(date is DateTime d ? d : DateTime.Parse(Convert.ToString(date, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal));
 
         [SQLiteFunction(Name = "TruncateTime", Arguments = 1, FuncType = FunctionType.Scalar)]
         private class TruncateTime : SQLiteFunction

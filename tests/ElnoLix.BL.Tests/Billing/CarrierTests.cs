@@ -140,5 +140,47 @@ namespace ElnoLix.BL.Tests.Billing
             Assert.Contains("*Step:* SubmitBatch", Assert.Single(Slack()));
             Assert.All(Db.PostItems.AsNoTracking().ToList(), p => Assert.Equal((int)ProductionStatusTypes.HandedOver, p.ProductionStatusId));
         }
+
+        [Fact]
+        public void TntManifestHasOneBagLinePerBoxAndSscOfTodayInSscOrder()
+        {
+            var today = DateTime.UtcNow;
+            Save(new SSCSegment { SSC = "12", WhistlDepotSegment = "LS" });
+            Save(new TNTRecord { CollectionDate = today, BoxCode = "B1", SSC = "34", ItemQuantity = 2, Weight = 200 });
+            Save(new TNTRecord { CollectionDate = today, BoxCode = "B1", SSC = "12", ItemQuantity = 3, Weight = 90 });
+            Save(new TNTRecord { CollectionDate = today, BoxCode = "B1", SSC = "12", ItemQuantity = 1, Weight = 30 });
+            Save(new TNTRecord { CollectionDate = today.AddDays(-1), BoxCode = "B9", SSC = "56", ItemQuantity = 9, Weight = 9 });
+
+            Assert.True(new WhistlManager().GenerateTNTFile(out var fileName));
+
+            var lines = File.ReadAllLines(fileName).Select(l => l.Trim('"').Split(new[] { "\",\"" }, StringSplitOptions.None)).ToList();
+            Assert.Equal(3, lines.Count);
+            var bag = Path.GetFileNameWithoutExtension(fileName);
+            Assert.Equal(new[] { "12", "LS", "Y", "   120", "4", bag + "000001" }, new[] { 1, 2, 4, 6, 7, 11 }.Select(c => lines[1][c]));
+            Assert.Equal(new[] { "34", "", "N", "   200", "2", bag + "000002" }, new[] { 1, 2, 4, 6, 7, 11 }.Select(c => lines[2][c]));
+        }
+
+        [Fact]
+        public void PrenoteFormEstimatesTodaysBagsFromTheSameWeekdayLastWeek()
+        {
+            var lastWeek = DateTime.UtcNow.AddDays(-7);
+            while (lastWeek.DayOfWeek == DayOfWeek.Saturday || lastWeek.DayOfWeek == DayOfWeek.Sunday)
+                lastWeek = lastWeek.AddDays(-7);
+            Save(new TNTRecord { CollectionDate = lastWeek, BoxCode = "B1", SSC = "12", ItemQuantity = 400, Weight = 9000 });
+            Save(new TNTRecord { CollectionDate = lastWeek, BoxCode = "B2", SSC = "34", ItemQuantity = 50, Weight = 900 });
+            Save(new TNTRecord { CollectionDate = lastWeek.AddDays(-1), BoxCode = "B3", SSC = "56", ItemQuantity = 900, Weight = 9 });
+
+            Assert.True(new WhistlManager().GeneratePrenoteFile(out var fileName));
+
+            using (var package = new OfficeOpenXml.ExcelPackage(new FileInfo(fileName)))
+            {
+                var sheet = package.Workbook.Worksheets["Whistl UK Notification"];
+                Assert.Equal("Elnolix", sheet.Cells["E5"].Text);
+                Assert.Equal(DateTime.UtcNow.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture), sheet.Cells["E7"].Text);
+                Assert.Equal("450", sheet.Cells["H27"].Text);
+                Assert.Equal("3", sheet.Cells["I27"].Text);
+                Assert.EndsWith("000003", sheet.Cells["G27"].Text);
+            }
+        }
     }
 }
