@@ -91,5 +91,97 @@ namespace ElnoLix.BL.Tests.Billing
             }
             Assert.False(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BillingReports", invoice.Number + ".xlsx")));
         }
+
+        [Fact]
+        public void EachOrganisationKeepsOneDefaultConfigurationAndTheNextInvoiceDateFallsOnTheInvoiceDay()
+        {
+            var sender = AddSender();
+            var invoices = new InvoiceManager();
+            var first = Configure(sender);
+            var second = Configure(sender, isDefault: true, new InvoiceRule { RuleTypeId = InvoiceRuleTypes.Tag, Constraint = "a" });
+            var other = Configure(AddSender("A2601002"));
+            bool IsDefault(InvoiceConfiguration c) => Db.InvoiceConfigurations.AsNoTracking().Single(x => x.Id == c.Id).Default;
+            Assert.Equal(new[] { false, true, true }, new[] { first, second, other }.Select(IsDefault));
+
+            second.Rules = new List<InvoiceRule> { new InvoiceRule { RuleTypeId = InvoiceRuleTypes.User, Constraint = "ann lee" } };
+            invoices.UpdateInvoiceConfiguration(second);
+            Assert.Equal(InvoiceRuleTypes.User, Db.InvoiceConfigurations.AsNoTracking().Include(c => c.Rules).Single(c => c.Id == second.Id).Rules.Single().RuleTypeId);
+
+            new InvoiceManager().DeleteInvoiceConfiguration(second.Id);
+            Assert.Equal(new[] { true, true }, new[] { first, other }.Select(IsDefault));
+            Assert.Equal(new[] { first.Id }, new InvoiceManager().GetActiveInvoiceConfigurations(sender.OrganizationId).Select(c => c.Id));
+
+            var wednesday = new DateTime(2026, 3, 4, 9, 30, 0);
+            Assert.Equal(new DateTime(2026, 3, 9, 9, 30, 0), invoices.GetNextInvoiceDate(wednesday, DayOfWeek.Monday, 1));
+            Assert.Equal(wednesday, invoices.GetNextInvoiceDate(wednesday, DayOfWeek.Wednesday, 2));
+            Assert.Equal(wednesday.AddDays(1), invoices.GetNextInvoiceDate(wednesday, DayOfWeek.Monday, 0));
+        }
+
+        [Fact]
+        public async Task ASecondInvoiceOfTheDayTakesTheNextNumber()
+        {
+            await ConnectXero();
+            var first = AddSender();
+            var second = AddSender("A2601002");
+            AddItem(first, "ONE", PostStatusTypes.PostMan);
+            AddItem(second, "TWO", PostStatusTypes.PostMan);
+            var from = DateTime.UtcNow.AddDays(-1);
+
+            var one = await new GeneralInvoiceManager().ManualCreateInvoice(Configure(first).Id, from, DateTime.UtcNow);
+            var two = await new GeneralInvoiceManager().ManualCreateInvoice(Configure(second).Id, from, DateTime.UtcNow);
+
+            Assert.Equal(new[] { "-001", "-002" }, new[] { one, two }.Select(id => Db.Invoices.Single(i => i.Id == id).Number.Substring(19)));
+        }
+
+        [Fact]
+        public async Task NoBillableItemOrAFailureAtXeroLeavesNoInvoiceBehind()
+        {
+            await ConnectXero();
+            var sender = AddSender();
+            var configuration = Configure(sender);
+            Assert.Null(await new GeneralInvoiceManager().ManualCreateInvoice(configuration.Id, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow));
+
+            AddItem(sender, "ITEM", PostStatusTypes.PostMan);
+            Save(new DL.Entities.BrandingTheme { Name = "Retired", IsActive = true }); // not in Xero
+            configuration.BrandingTheme = "Retired";
+            new InvoiceManager().UpdateInvoiceConfiguration(configuration);
+            Assert.Null(await new GeneralInvoiceManager().ManualCreateInvoice(configuration.Id, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow));
+
+            Assert.Empty(Db.Invoices);
+            Assert.Null(Db.PostItems.AsNoTracking().Single().InvoiceRef);
+            Assert.Empty(Mails());
+        }
+
+        [Fact]
+        public async Task AnExpiredXeroTokenIsRefreshedOnceAndARefusedRefreshAsksForANewSignIn()
+        {
+            var xero = new XeroManager();
+            await xero.InitializeXeroClient();
+            Assert.True(xero.LoginNeeded);
+
+            await ConnectXero();
+            var settings = Db.XeroSettings.Single();
+            var token = Newtonsoft.Json.Linq.JObject.Parse(settings.SerializedToken);
+            token["ExpiresAtUtc"] = DateTime.UtcNow.AddMinutes(-1);
+            settings.SerializedToken = token.ToString();
+            Db.SaveChanges();
+
+            xero = new XeroManager();
+            await xero.InitializeXeroClient();
+            Assert.False(xero.LoginNeeded);
+            var refreshed = Db.XeroSettings.AsNoTracking().Single();
+            Assert.NotEqual(token["AccessToken"].ToString(), Newtonsoft.Json.Linq.JObject.Parse(refreshed.SerializedToken)["AccessToken"].ToString());
+
+            // The old refresh token was used up: the same expired token again is refused.
+            Db.XeroSettings.Remove(Db.XeroSettings.Single());
+            Db.XeroSettings.Add(new XeroSettings { ClientId = Setting("ClientId"), SerializedToken = token.ToString() });
+            Db.SaveChanges();
+            xero = new XeroManager();
+            await xero.InitializeXeroClient();
+            Assert.True(xero.LoginNeeded);
+            Assert.Empty(Db.XeroSettings.AsNoTracking());
+            var result = await xero.GenerateInvoice(Db.InvoiceConfigurations.FirstOrDefault() ?? Configure(AddSender()), new List<PostItem>());
+            Assert.Equal("Xero Login needed", result.Error);
+        }
     }
 }
