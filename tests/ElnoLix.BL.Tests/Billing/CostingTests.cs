@@ -87,5 +87,27 @@ namespace ElnoLix.BL.Tests.Billing
             Assert.Equal(2, lines.Length);
             Assert.Equal("BQ1", (string)JObject.Parse(lines[1])["UniqueNumberReference"]);
         }
+
+        [Fact]
+        public void AnalyticsAlsoTakeItemsUpdatedInTheWindowAndArchivedOnes()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-1);
+            var sender = AddSender();
+            AddItem(sender, "NEW", set: i => i.CreatedDate = day.AddHours(1));
+            AddItem(sender, "UPDATED", set: i => { i.CreatedDate = day.AddDays(-3); i.UpdatedDate = day.AddHours(2); });
+            AddItem(sender, "UNTOUCHED", set: i => i.CreatedDate = day.AddDays(-3));
+            Save(new ArchivedPostItem
+            {
+                UniqueNumberReference = "ARCH", StatusId = (int)PostStatusTypes.Posted, CreatedDate = day.AddHours(3),
+                ArchivedPostBatch = new ArchivedPostBatch { BatchIdFromClient = Guid.NewGuid(), PostedByUserProfileId = sender.Id, SubmittedDate = day }
+            });
+            var analytics = new BigQueryManager();
+
+            var rows = analytics.GetPostItemBigQueryModels(day, day.AddDays(1), updatedItemsIncluded: true, includeArchived: true);
+
+            Assert.Equal(new[] { "ARCH", "NEW", "UPDATED" }, rows.Select(r => r.UniqueNumberReference).OrderBy(u => u));
+            Assert.Equal(new[] { "UPDATED" }, analytics.UpdatedPostItemsURNs);
+            Assert.Null(rows.Single(r => r.UniqueNumberReference == "NEW").COGS_Total); // not batched: no cost of goods
+        }
     }
 }

@@ -183,5 +183,35 @@ namespace ElnoLix.BL.Tests.Billing
             var result = await xero.GenerateInvoice(Db.InvoiceConfigurations.FirstOrDefault() ?? Configure(AddSender()), new List<PostItem>());
             Assert.Equal("Xero Login needed", result.Error);
         }
+
+        [Fact]
+        public void AnInvoicesItemsAreFoundLiveOrArchivedAndListedInTheOlderReport()
+        {
+            var sender = AddSender();
+            var live = AddItem(sender, "LIVE");
+            var archived = Save(new ArchivedPostItem
+            {
+                UniqueNumberReference = "ARCH", StatusId = (int)PostStatusTypes.Posted, CreatedDate = DateTime.UtcNow.AddDays(-200), Cost = 2.5m,
+                ArchivedPostBatch = new ArchivedPostBatch { BatchIdFromClient = Guid.NewGuid(), PostedByUserProfileId = sender.Id, IsColour = true, SubmittedDate = DateTime.UtcNow }
+            });
+            var invoices = new InvoiceManager();
+            var invoice = new DL.Entities.Invoice { InvoiceConfigurationId = Configure(sender).Id, OrganizationId = sender.OrganizationId, Number = "INV-7", InvoiceDate = DateTime.UtcNow, DueDate = DateTime.UtcNow };
+            invoices.CreateInvoice(invoice);
+            invoices.AddInvoicePostItems(new List<InvoicePostItem> { new InvoicePostItem { InvoiceId = invoice.Id, PostItemId = live.Id }, new InvoicePostItem { InvoiceId = invoice.Id, ArchivedPostItemId = archived.Id } });
+
+            var items = invoices.GetPostItemsForInvoiceId(invoice.Id).ToList();
+            Assert.Equal(new[] { "ARCH", "LIVE" }, items.Select(p => p.UniqueNumberReference).OrderBy(u => u));
+            Assert.Equal(new[] { "ARCH", "LIVE" }, new GeneralInvoiceManager().GetPostItemsForInvoiceId(invoice.Id).Select(p => p.UniqueNumberReference).OrderBy(u => u));
+            Assert.Equal("INV-7", invoices.GetAllInvoicesForToday().Single().Number);
+
+            var path = new SpreadSheetManager().GenerateOldExcelReport("INV-7", "Acme", items.OrderBy(p => p.UniqueNumberReference).ToList(), "secret");
+            using (var package = new ExcelPackage(new FileInfo(path), "secret"))
+            {
+                var sheet = package.Workbook.Worksheets["Billing Report"];
+                Assert.Equal(new object[] { "Acme", "URN", "ARCH", "LIVE" }, new object[] { sheet.Cells[1, 1].Value, sheet.Cells[2, 1].Value, sheet.Cells[3, 1].Value, sheet.Cells[4, 1].Value });
+                Assert.Equal(new object[] { "2nd", "Colour", 2.5 }, new[] { 5, 6, 9 }.Select(c => sheet.Cells[3, c].Value));
+                Assert.Equal(new object[] { "1st", "Black", 1.2 }, new[] { 5, 6, 9 }.Select(c => sheet.Cells[4, c].Value));
+            }
+        }
     }
 }
