@@ -30,7 +30,7 @@ namespace ElnoLix.BL.Managers
             string fileName = string.Format("Items_{0}", DateTime.Now.Date).Remove(15).Replace("/", "");
             // WriteAllLines overwrites, so a second batch on the same day replaces the earlier
             // file. An empty list writes an empty file.
-            File.WriteAllLines(path + "\\" + fileName + ".json", content);
+            File.WriteAllLines(Path.Combine(path, fileName + ".json"), content);
             return fileName;
         }
     }

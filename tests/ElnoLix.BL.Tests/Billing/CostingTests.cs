@@ -83,7 +83,7 @@ namespace ElnoLix.BL.Tests.Billing
 
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bq-" + Guid.NewGuid())).FullName;
             var name = new JsonManager().GenerateJsonFromPostItems(new[] { model, model }.ToList(), folder);
-            var lines = File.ReadAllLines(folder + "\\" + name + ".json");
+            var lines = File.ReadAllLines(Path.Combine(folder, name + ".json"));
             Assert.Equal(2, lines.Length);
             Assert.Equal("BQ1", (string)JObject.Parse(lines[1])["UniqueNumberReference"]);
         }
