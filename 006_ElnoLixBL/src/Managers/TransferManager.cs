@@ -99,6 +99,8 @@ namespace ElnoLix.BL.Managers
         /// </summary>
         public void GroupByTransferFileNameAndTransmit(IEnumerable<PostItem> items, Batch batch)
         {
+            // A batch another manager loaded (manual batching) is saved through this context's own copy.
+            batch = DbContext.Batches.Find(batch.Id) ?? batch;
             batch.IsBatching = true;
             batch.StatusId = (int)BatchStatusTypes.TransferStarted;
             if (string.IsNullOrEmpty(batch.BatchCode))
