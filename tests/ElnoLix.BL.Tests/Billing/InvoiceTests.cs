@@ -173,7 +173,8 @@ namespace ElnoLix.BL.Tests.Billing
             Assert.NotEqual(token["AccessToken"].ToString(), Newtonsoft.Json.Linq.JObject.Parse(refreshed.SerializedToken)["AccessToken"].ToString());
 
             // The old refresh token was used up: the same expired token again is refused.
-            Db.XeroSettings.Remove(Db.XeroSettings.Single());
+            xero.XeroLogout();
+            Assert.Empty(Db.XeroSettings.AsNoTracking());
             Db.XeroSettings.Add(new XeroSettings { ClientId = Setting("ClientId"), SerializedToken = token.ToString() });
             Db.SaveChanges();
             xero = new XeroManager();
