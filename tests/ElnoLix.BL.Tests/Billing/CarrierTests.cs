@@ -142,6 +142,25 @@ namespace ElnoLix.BL.Tests.Billing
         }
 
         [Fact]
+        public async Task WhenTheCarrierCantBeReachedTheFailureIsReportedAndTheItemsWaitFulfilled()
+        {
+            Fulfilled(AddSender(), "301", firstClass: true, "C5", 60);
+            var manager = Manager();
+            eManifest.Dispose();
+
+            await manager.UploadDailyManifest();
+
+            if (!IsWorkingDay(manager))
+                return;
+            Assert.Empty(Db.RoyalMailManifests);
+            var mail = Assert.Single(Mails());
+            Assert.Contains("<b>eManifestId:</b> N/A.", mail);
+            Assert.Contains("<b>Step:</b> CreateManifest", mail);
+            Assert.Contains(":boom:", Assert.Single(Slack()));
+            Assert.Equal((int)ProductionStatusTypes.Fulfilled, Db.PostItems.AsNoTracking().Single().ProductionStatusId);
+        }
+
+        [Fact]
         public void TntManifestHasOneBagLinePerBoxAndSscOfTodayInSscOrder()
         {
             var today = DateTime.UtcNow;
