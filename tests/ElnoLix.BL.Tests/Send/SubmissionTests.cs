@@ -97,6 +97,9 @@ namespace ElnoLix.BL.Tests.Send
             new DocumentSubmissionManager().Cancel(first.Id, user.Id);
 
             Assert.Equal("ABORTED", execution.Status);
+            var late = new DocumentSubmissionManager().GetById(first.Id);
+            late.StatusId = (int)DocumentSubmissionStatusTypes.Processed;
+            new DocumentSubmissionManager().Update(late);
             Assert.Equal((int)DocumentSubmissionStatusTypes.Cancelling, Db.DocumentSubmissions.AsNoTracking().Single(s => s.Id == first.Id).StatusId);
         }
 
@@ -123,6 +126,26 @@ namespace ElnoLix.BL.Tests.Send
             Assert.Equal(PostStatusTypes.InProcess, statuses[busy.Id]);
             Assert.Equal(new[] { "bad.pdf" }, Keys("AmazonBucketNameError"));
             Assert.Empty(Keys("AmazonBucketName"));
+        }
+
+        [Fact]
+        public void BypassingTheTrayChargesTheItemsTheBalanceCoversAndLeavesTheRestInTheTray()
+        {
+            var user = Poster();
+            var batch = Batch(user);
+            var submission = Submission(user, PostTypes.Split, DocumentSubmissionStatusTypes.Processed, batch);
+            Save(new BalanceHistory { OrganizationId = user.OrganizationId, TransactionTypeId = (int)TransactionTypes.TopUp, TransactionAmount = 2, TransactionDate = DateTime.UtcNow });
+            var covered = AddPostItem(user, PostStatusTypes.ProcessComplete, i => { i.PostBatch = null; i.PostBatchId = batch.Id; i.PDFId = "a.pdf"; i.AmountWithVAT = 1.2m; });
+            var uncovered = AddPostItem(user, PostStatusTypes.ProcessComplete, i => { i.PostBatch = null; i.PostBatchId = batch.Id; i.PDFId = "b.pdf"; i.AmountWithVAT = 1.5m; });
+            var manager = new DocumentSubmissionManager();
+
+            manager.MoveItems(manager.GetById(submission.Id), true, Setting("AmazonBucketName"), Setting("AmazonBucketNameError"));
+
+            var items = Db.PostItems.AsNoTracking().ToDictionary(i => i.Id);
+            Assert.Equal(((int)PostStatusTypes.PostRoom, (int)PostStatusTypes.PostTray), (items[covered.Id].StatusId, items[uncovered.Id].StatusId));
+            Assert.Equal(ReasonTypes.InsufficientFunds.GetDescription(), items[uncovered.Id].Error);
+            Assert.Equal(1.2m, Db.BalanceHistories.AsNoTracking().Single(h => h.TransactionTypeId == (int)TransactionTypes.Deduction && h.PostItemId == covered.Id).TransactionAmount);
+            Assert.Equal("Insufficient funds", Db.Notifications.AsNoTracking().Single().Title);
         }
 
         [Fact]
