@@ -1,11 +1,9 @@
 // Helpers of the send-pipeline tests (issue 10) on top of BlTest: a poster with a priced package, the global
-// configuration row, PDFs made with ElnoLix.PDF, appSettings changed under Mono, and a tiny HTTP stand-in on 127.0.0.1.
+// configuration row, PDFs made with ElnoLix.PDF, and a tiny HTTP stand-in on 127.0.0.1.
 using System;
-using ConfigurationManager = System.Configuration.ConfigurationManager;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using ElnoLix.DL.Entities;
@@ -18,16 +16,6 @@ namespace ElnoLix.BL.Tests.Send
     public abstract class SendTest : BlTest
     {
         protected static readonly PdfManipulator Pdfs = new PdfManipulator();
-
-        /// <summary>Mono builds AppSettings afresh from the loaded configuration on every read: change it there.</summary>
-        protected static void Set(string key, string value)
-        {
-            var flags = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
-            var system = typeof(ConfigurationManager).GetField("configSystem", flags).GetValue(null);
-            var settings = ((System.Configuration.Configuration)system.GetType().GetProperty("Configuration", flags).GetValue(system)).AppSettings.Settings;
-            settings.Remove(key);
-            settings.Add(key, value);
-        }
 
         /// <summary>A user allowed everything, in an organisation on a package whose prices `spec` sets.</summary>
         protected UserProfile Poster(Action<PackageSpec> spec = null, string accountNumber = "AC1", string email = "ann@acme.test")

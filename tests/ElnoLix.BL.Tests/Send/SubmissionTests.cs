@@ -13,7 +13,7 @@ namespace ElnoLix.BL.Tests.Send
 {
     public class SubmissionTests : SendTest
     {
-        static SubmissionTests() => Set("AmazonLambdaWaitingTimeInSeconds", "1");
+        static SubmissionTests() => SetAppSetting("AmazonLambdaWaitingTimeInSeconds", "1");
 
         private DocumentSubmission Submission(UserProfile user, PostTypes type, DocumentSubmissionStatusTypes status, PostBatch batch = null, Action<DocumentSubmission> set = null) =>
             Save(new DocumentSubmission

@@ -89,9 +89,9 @@ namespace ElnoLix.BL.Tests.Send
             using (var postcodes = new Http((request, body) => request == "GET /postcodes/LS1%201AA"
                 ? "{\"status\":200,\"result\":{\"postcode\":\"LS1 1AA\",\"incode\":\"1AA\",\"outcode\":\"LS1\"}}" : "{\"status\":404,\"error\":\"Postcode not found\"}"))
             {
-                Set("LocalPostcodes", postcodes.Url);
-                Set("Postcodes", postcodes.Url);
-                Set("PostCodePath", "postcodes/{0}");
+                SetAppSetting("LocalPostcodes", postcodes.Url);
+                SetAppSetting("Postcodes", postcodes.Url);
+                SetAppSetting("PostCodePath", "postcodes/{0}");
                 var path = Pdf("Mr A Smith\n1 High Street\n12/03/2024\nLeeds\nLS1 1AA");
                 var info = Info(path);
 
