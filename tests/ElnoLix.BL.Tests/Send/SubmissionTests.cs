@@ -7,6 +7,7 @@ using ElnoLix.BL.Managers;
 using ElnoLix.BL.Model;
 using ElnoLix.DL.Entities;
 using ElnoLix.Utilities.Enums;
+using ElnoLix.Utilities.Helper;
 using Xunit;
 
 namespace ElnoLix.BL.Tests.Send
@@ -41,6 +42,26 @@ namespace ElnoLix.BL.Tests.Send
             Assert.Equal(created.Id, Db.PostBatches.AsNoTracking().Single().DocumentSubmissionId);
             Assert.Equal(2.5, created.PreflightedFileSize);
             Assert.Equal(new[] { "b.pdf", "a.pdf" }, Db.DocumentSubmissionAttachments.OrderBy(a => a.OrderNumber).Select(a => a.FileName));
+        }
+
+        [Fact]
+        public void ADataItemIsResubmittedWithACopyOfItsBatchAndItsItemsAreFoundInThePostRoom()
+        {
+            var user = Poster();
+            var batch = Batch(user);
+            batch.IsColour = true;
+            var original = Submission(user, PostTypes.Merge, DocumentSubmissionStatusTypes.Processed, batch);
+            var dataItem = Save(new DataItem { URN = "D1", PDFId = "d1.pdf", PostBatchId = batch.Id, DocumentSubmissionId = original.Id, PostedByUserProfileId = user.Id, CreatedDate = DateTime.UtcNow });
+            var manager = new DocumentSubmissionManager();
+
+            var created = manager.CreateDocumentSubmissionByDataItem(manager.DbContext.DataItems.Find(dataItem.Id));
+
+            var copy = Db.PostBatches.AsNoTracking().Single(b => b.DocumentSubmissionId == created.Id);
+            Assert.Equal((true, dataItem.Id, "letters.pdf"), (created.CreatedFromDataItem, created.DataItemId.Value, created.DocumentName));
+            Assert.Equal((created.BatchIdFromClient, "d1.pdf", true, user.Id), (copy.BatchIdFromClient, copy.OriginalFileId, copy.IsColour, copy.PostedByUserProfileId));
+            AddPostItem(user, PostStatusTypes.PostRoom, i => { i.PostBatch = null; i.PostBatchId = copy.Id; i.PDFId = "x.pdf"; });
+            Assert.True(manager.HasItemsInPostRoom(StringHelper.Base64Encode(created.Id.ToString())));
+            Assert.False(manager.HasItemsInPostRoom(StringHelper.Base64Encode(original.Id.ToString())));
         }
 
         [Fact]
