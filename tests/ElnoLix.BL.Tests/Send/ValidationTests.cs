@@ -91,7 +91,6 @@ namespace ElnoLix.BL.Tests.Send
             {
                 SetAppSetting("LocalPostcodes", postcodes.Url);
                 SetAppSetting("Postcodes", postcodes.Url);
-                SetAppSetting("PostCodePath", "postcodes/{0}");
                 var path = Pdf("Mr A Smith\n1 High Street\n12/03/2024\nLeeds\nLS1 1AA");
                 var info = Info(path);
 
