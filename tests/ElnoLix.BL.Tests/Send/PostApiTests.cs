@@ -95,6 +95,39 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Fact]
+        public void DeliveryPointSuffixIsTheBestAddressHitAboveTheThreshold()
+        {
+            string search = null;
+            using (var elastic = new Http((request, body) =>
+            {
+                if (request == "GET /") return "{\"version\":{\"number\":\"7.10.2\",\"build_flavor\":\"default\"},\"tagline\":\"You Know, for Search\"}";
+                search = request + " " + body;
+                return "{\"took\":1,\"timed_out\":false,\"hits\":{\"max_score\":3.5,\"hits\":[{\"_index\":\"paf\",\"_id\":\"2\",\"_score\":1.0,\"_source\":{\"DeliveryPointSuffix\":\"2B\"}},{\"_index\":\"paf\",\"_id\":\"1\",\"_score\":3.5,\"_source\":{\"DeliveryPointSuffix\":\"1A\"}}]}}";
+            }))
+            {
+                SetAppSetting("ElasticSearchUrl", elastic.Url);
+                var configuration = Save(new InternalConfiguration { PAFQuery = "{\"query\":{\"match\":{\"address\":\"{FULL_ADDRESS}|{BUILDING_NUMBER}|{POST_CODE}\"}}}", PAFThresholdMin = 2 });
+                var item = new PostItemModel { Address = "Flat 2, \"The Mill\"\n14 High Street\nLeeds LS11AA", PostCode = "LS11AA", Recipient = "A Smith" };
+                Environment.SetEnvironmentVariable("IS_DELIVERY_POINT_SUFFIX_ENABLED", "true");
+                try
+                {
+                    Assert.Equal("1A", new PostAPIManager().GetDeliveryPointSuffix(item, false).DeliveryPointSuffix);
+                    Assert.Equal("POST /paf/_search {\"query\":{\"match\":{\"address\":\"Flat 2 The Mill 14 High Street Leeds LS11AA|2|LS1 1AA\"}}}", search);
+                    configuration.PAFThresholdMin = 5;
+                    Db.SaveChanges();
+                    var low = new PostAPIManager().GetDeliveryPointSuffix(item, false);
+                    Assert.Equal(("9Z", (double?)3.5), (low.DeliveryPointSuffix, low.Score));
+                    Assert.Equal("XY11", new PostAPIManager().GetDeliveryPointSuffix(item, true).DeliveryPointSuffix);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("IS_DELIVERY_POINT_SUFFIX_ENABLED", null);
+                }
+                Assert.Equal("9Z", new PostAPIManager().GetDeliveryPointSuffix(item, false).DeliveryPointSuffix);
+            }
+        }
+
+        [Fact]
         public void CustomAttachmentsFromS3AreAppendedOnFrontSidesUnlessPasswordProtected()
         {
             var user = Priced();

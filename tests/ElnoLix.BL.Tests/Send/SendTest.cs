@@ -66,22 +66,23 @@ namespace ElnoLix.BL.Tests.Send
                 probe.Stop();
                 listener.Prefixes.Add(Url);
                 listener.Start();
-                new Thread(() =>
+                // Accepted asynchronously: a thread blocked in GetContext crashes Mono when the test domain unloads.
+                AsyncCallback accept = null;
+                accept = result =>
                 {
-                    while (listener.IsListening)
+                    try
                     {
-                        try
-                        {
-                            var context = listener.GetContext();
-                            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                            var bytes = Encoding.UTF8.GetBytes(answer(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery, body) ?? "");
-                            context.Response.ContentType = "application/json";
-                            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                            context.Response.Close();
-                        }
-                        catch (Exception) { }
+                        var context = listener.EndGetContext(result);
+                        listener.BeginGetContext(accept, null);
+                        string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        var bytes = Encoding.UTF8.GetBytes(answer(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery, body) ?? "");
+                        context.Response.ContentType = "application/json";
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
                     }
-                }) { IsBackground = true }.Start();
+                    catch (Exception) { }
+                };
+                listener.BeginGetContext(accept, null);
             }
 
             public string Url { get; }
