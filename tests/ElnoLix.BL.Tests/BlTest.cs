@@ -59,10 +59,7 @@ namespace ElnoLix.BL.Tests
             ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None
                 || (sender as HttpWebRequest)?.RequestUri.IsLoopback == true || certificate?.GetCertHashString() == sinkCertificate;
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreePort();
             MotoUrl = "https://127.0.0.1:" + port;
             Moto = Process.Start(new ProcessStartInfo("moto_server", "-H 127.0.0.1 -s -p " + port) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             Moto.OutputDataReceived += (s, e) => { };
@@ -152,6 +149,16 @@ namespace ElnoLix.BL.Tests
         }
 
         /// <summary>The messages the SMTP sink stored, oldest first, as their raw text.</summary>
+        /// <summary>A port on 127.0.0.1 that is free now.</summary>
+        protected static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         protected static List<string> Mails() => Directory.GetFiles(MailFolder, "*.eml").OrderBy(f => f).Select(File.ReadAllText).ToList();
 
         protected T Save<T>(T entity, Action<T> set = null) where T : class

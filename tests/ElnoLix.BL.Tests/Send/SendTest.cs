@@ -60,10 +60,7 @@ namespace ElnoLix.BL.Tests.Send
 
             public Http(Func<string, string, string> answer)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-                probe.Stop();
+                Url = "http://127.0.0.1:" + FreePort() + "/";
                 listener.Prefixes.Add(Url);
                 listener.Start();
                 // Accepted asynchronously: a thread blocked in GetContext crashes Mono when the test domain unloads.
