@@ -1,7 +1,9 @@
 using System;
 using System.Data.Entity;
+using System.Data.SQLite;
 using System.Linq;
 using ElnoLix.DL.Entities;
+using ElnoLix.Utilities.Helper;
 
 namespace ElnoLix.DL
 {
@@ -9,6 +11,9 @@ namespace ElnoLix.DL
     {
         public ElnoLixContext() : base("name=ElnoLixContext")
         {
+            // As SQL Server's datetime, a date is stored and read as its plain value, without a zone, whatever its Kind.
+            if (Database.Connection is SQLiteConnection connection)
+                connection.ConnectionString += ";DateTimeFormatString=yyyy-MM-dd HH:mm:ss.FFFFFFF";
         }
 
         /// <summary>
@@ -29,7 +34,8 @@ namespace ElnoLix.DL
 
         /// <summary>
         /// The database stamps a new row's CreatedDate (the BL adds inbound items, shares and split
-        /// pieces without one): a row added without it gets the time it is saved.
+        /// pieces without one) and generates its UniqueNumberReference: a row added without them
+        /// gets the time it is saved and a unique identifier.
         /// </summary>
         public override int SaveChanges()
         {
@@ -38,6 +44,9 @@ namespace ElnoLix.DL
                 var created = entry.Entity.GetType().GetProperty("CreatedDate");
                 if (created?.PropertyType == typeof(DateTime) && (DateTime)created.GetValue(entry.Entity) == default(DateTime))
                     created.SetValue(entry.Entity, DateTime.UtcNow);
+                var reference = entry.Entity.GetType().GetProperty("UniqueNumberReference");
+                if (reference?.PropertyType == typeof(string) && string.IsNullOrEmpty((string)reference.GetValue(entry.Entity)))
+                    reference.SetValue(entry.Entity, GeneratorHelper.GenerateUniqueIdentifier());
             }
             return base.SaveChanges();
         }

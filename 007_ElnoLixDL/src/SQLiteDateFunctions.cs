@@ -7,8 +7,8 @@ namespace ElnoLix.DL
     /// <summary>
     /// EF's canonical date functions that queries use (TruncateTime, AddDays, AddMinutes): the
     /// SQLite engine has none of them, so they are registered for every connection. Dates arrive
-    /// as the provider's ISO 8601 text and go back as UTC with its "Z", so they equal a UTC parameter:
-    /// a date without a zone (the SQL-side DateTime.UtcNow, STRFTIME's text) is taken as UTC.
+    /// as the provider's ISO 8601 text without a zone (ElnoLixContext stores every date so) and go
+    /// back the same way, as the plain value.
     /// </summary>
     public static class SQLiteDateFunctions
     {

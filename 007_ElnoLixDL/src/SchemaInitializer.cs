@@ -8,7 +8,7 @@ namespace ElnoLix.DL
 {
     /// <summary>
     /// The SQLite provider creates no tables: on a database without them, this creates one table
-    /// per entity set of the model (columns and keys as the model maps them).
+    /// per entity set of the model (columns and keys as the model maps them), and the identity users' table.
     /// </summary>
     public class SchemaInitializer : IDatabaseInitializer<ElnoLixContext>
     {
@@ -29,6 +29,9 @@ namespace ElnoLix.DL
                     columns.Add($"PRIMARY KEY ({string.Join(", ", keys.Select(k => $"[{k}]"))})");
                 sql.AppendLine($"CREATE TABLE [{set.Table ?? set.Name}] ({string.Join(", ", columns)});");
             }
+            // The sign-in's identity users, which the model doesn't map and the BL's SQL updates.
+            if (!existing.Contains("AspNetUsers"))
+                sql.AppendLine("CREATE TABLE [AspNetUsers] ([Id] nvarchar PRIMARY KEY, [Email] nvarchar, [UserName] nvarchar, [NormalizedEmail] nvarchar, [NormalizedUserName] nvarchar, [ConcurrencyStamp] nvarchar);");
             if (sql.Length > 0)
                 context.Database.ExecuteSqlCommand(sql.ToString());
         }

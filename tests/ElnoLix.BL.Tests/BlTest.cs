@@ -25,6 +25,7 @@ using System.Threading.Tasks;
 using Amazon;
 using Amazon.S3;
 using Amazon.S3.Model;
+using ElnoLix.BL.Workflows.Domain;
 using ElnoLix.DL;
 using ElnoLix.DL.Entities;
 using ElnoLix.Utilities.Enums;
@@ -200,6 +201,13 @@ namespace ElnoLix.BL.Tests
                     IsFirstClass = true, IsMono = true, IsSimplex = true
                 }
             }, set);
+
+        /// <summary>The rule types an administrator picks from: a DocumentRuleTypes row for each RuleTypes number and the PAF check's.</summary>
+        protected void AddRuleTypes()
+        {
+            foreach (var (id, name) in Enum.GetValues(typeof(RuleTypes)).Cast<RuleTypes>().Select(t => ((int)t, t.ToString())).Append(((int)RuleType.PAFChecker, "PAF address check")))
+                Db.Database.ExecuteSqlCommand("INSERT INTO DocumentRuleTypes (Id, Name, Enabled) VALUES (@p0, @p1, 1)", id, name);
+        }
 
         /// <summary>Runs the job through its own Execute; `data` is the trigger's job data.</summary>
         protected static Task Execute(IJob job, IDictionary<string, object> data = null)

@@ -236,7 +236,8 @@ namespace ElnoLix.BL.Managers
         }
 
         /// <summary>
-        /// A page of the batches with their status name and their last change (when and by whom).
+        /// A page of the batches with their status name, their last change (when and by whom) and the
+        /// Royal Mail manifests of their items.
         /// </summary>
         public Paginator<BatchDetails> GetBatchesPaginated(int page, int numberOfItems, string orderBy, bool isAscending, Dictionary<string, object> filters)
         {
@@ -245,10 +246,18 @@ namespace ElnoLix.BL.Managers
                            join u in DbContext.UserProfiles on h.UpdatedByUserProfileId equals u.Id
                            select new { h.BatchId, h.CreatedDate, UserName = u.FirstName + " " + u.LastName }).ToList()
                 .GroupBy(h => h.BatchId).ToDictionary(g => g.Key, g => g.OrderByDescending(h => h.CreatedDate).First());
+            // The Royal Mail manifests that the batch's items were submitted in, one entry per manifest.
+            var manifests = (from link in DbContext.PostItemBatches
+                             join item in DbContext.PostItems on link.PostItemId equals item.Id
+                             join manifestBatch in DbContext.RoyalMailManifestBatches on item.RoyalMailManifestBatchId equals (int?)manifestBatch.Id
+                             join manifest in DbContext.RoyalMailManifests on manifestBatch.RoyalMailManifestId equals manifest.Id
+                             select new { link.BatchId, manifest.ManifestId, Status = manifest.Status.Name, manifest.SubmissionDate })
+                .Distinct().ToList().ToLookup(m => m.BatchId);
             var batches = DbContext.Batches.ToList().Select(b => new
             {
                 Batch = b,
-                LastChange = changes.TryGetValue(b.Id, out var change) ? change : null
+                LastChange = changes.TryGetValue(b.Id, out var change) ? change : null,
+                Manifests = manifests[b.Id].ToList()
             });
 
             var query = batches.Select(x => new BatchDetails
@@ -257,9 +266,9 @@ namespace ElnoLix.BL.Managers
                 BatchReference = x.Batch.BatchCode,
                 Name = x.Batch.Name,
                 Status = ((BatchStatusTypes)x.Batch.StatusId).ToString(),
-                ManifestId = new int[0],
-                ManifestStatus = new string[0],
-                SubmittedDate = new DateTime[0],
+                ManifestId = x.Manifests.Select(m => m.ManifestId),
+                ManifestStatus = x.Manifests.Select(m => m.Status),
+                SubmittedDate = x.Manifests.Select(m => m.SubmissionDate),
                 CreatedDate = x.Batch.CreatedDate,
                 UpdatedDate = x.LastChange?.CreatedDate,
                 UpdatedBy = x.LastChange?.UserName

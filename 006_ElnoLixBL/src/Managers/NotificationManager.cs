@@ -113,8 +113,7 @@ namespace ElnoLix.BL.Managers
             list.Add(new SelectListItem { Text = "Please Select", Value = (-1).ToString() });
             list.Add(new SelectListItem { Text = "All", Value = 0.ToString() });
             // Unnamed organisations still get a readable label, e.g. "Not named yet (12345)".
-            // Read whole and labelled in memory: the SQLite provider does not turn a number into text.
-            list.AddRange(DbContext.Organizations.AsEnumerable().Select(x => new SelectListItem { Text = (!string.IsNullOrEmpty(x.Name) ? x.Name : "Not named yet") + " " + "(" + x.AccountNumber + ")", Value = x.Id.ToString() }));
+            list.AddRange(DbContext.Organizations.Select(x => new SelectListItem { Text = (!string.IsNullOrEmpty(x.Name) ? x.Name : "Not named yet") + " " + "(" + x.AccountNumber + ")", Value = x.Id.ToString() }));
             return list.AsEnumerable();
         }
 

@@ -32,10 +32,7 @@ namespace ElnoLix.BL.Mapper
             {
                 ElnolixAutomapperWrapper.Initialize(cfg =>
                 {
-                    // The role number becomes text by a concatenation: in a query projection the SQLite
-                    // provider leaves out the cast that ToString() asks for.
-                    cfg.CreateMap<UserProfileModel, UserProfile>().ReverseMap()
-                        .ForMember(x => x.AspRoleId, opt => opt.MapFrom(x => x.AspRoleId.ToString() + ""));
+                    cfg.CreateMap<UserProfileModel, UserProfile>().ReverseMap();
                     cfg.CreateMap<PermissionModel, Permission>().ReverseMap();
                     cfg.CreateMap<PostItemModel, PostItem>().ReverseMap();
                     cfg.CreateMap<PostItemModel, DataItem>().ReverseMap();

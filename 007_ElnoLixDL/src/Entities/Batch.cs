@@ -14,7 +14,7 @@ namespace ElnoLix.DL.Entities
         public bool IsBatching { get; set; }
         public bool ApplyDefaultQuantity { get; set; }
         public int Quantity { get; set; }
-        public Guid CreatedByUserProfileId { get; set; }
+        public Guid? CreatedByUserProfileId { get; set; }
         [ForeignKey("CreatedByUserProfileId")]
         public virtual UserProfile CreatedByUserProfile { get; set; }
         public DateTime CreatedDate { get; set; }

@@ -27,5 +27,6 @@ namespace ElnoLix.DL.Entities
         public double? DeliveryPointSuffixScore { get; set; }
         public DateTime? UploadToOpusTime { get; set; }
         public int? DataItemId { get; set; }
+        public int? RoyalMailManifestBatchId { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations.Schema;
 using ElnoLix.Utilities.Enums;
 
 namespace ElnoLix.DL.Entities
@@ -7,6 +8,7 @@ namespace ElnoLix.DL.Entities
     {
         public int Id { get; set; }
         public DateTime CreatedDate { get; set; }
+        [ForeignKey("RuleTypeId")]
         public virtual DocumentRuleType DocumentRuleType { get; set; }
         public string AWSAccessKey { get; set; }
         public string AWSSecretKey { get; set; }

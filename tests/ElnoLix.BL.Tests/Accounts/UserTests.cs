@@ -162,8 +162,6 @@ namespace ElnoLix.BL.Tests.Accounts
         [Fact]
         public void TheSignInRowsGetUpperCaseNormalisedNamesAndEmails()
         {
-            // The sign-in tables belong to ASP.NET Identity, not to this data layer: the test makes the one it needs.
-            Db.Database.ExecuteSqlCommand("CREATE TABLE AspNetUsers (Id TEXT, Email TEXT, UserName TEXT, NormalizedEmail TEXT, NormalizedUserName TEXT, ConcurrencyStamp TEXT)");
             Db.Database.ExecuteSqlCommand("INSERT INTO AspNetUsers (Id, Email, UserName) VALUES ('1', 'ann@acme.test', 'ann'), ('2', 'bob@acme.test', 'bob')");
 
             new AccountManager().AddNormalizedNameAndEmail("1");

@@ -110,6 +110,28 @@ namespace ElnoLix.BL.Tests.Billing
         }
 
         [Fact]
+        public void APrintBatchListsTheManifestsItsItemsWereSubmittedIn()
+        {
+            var sender = AddSender();
+            var item = Fulfilled(sender, "301", firstClass: true, "C5", 60);
+            var batch = Save(new Batch { Name = "FIRST_C5", BatchCode = "B000001", CreatedDate = DateTime.UtcNow });
+            Save(new PostItemBatch { PostItemId = item.Id, BatchId = batch.Id, BatchFileName = "FIRST_C5_B000001.csv" });
+            var manager = new RoyalMailManifestManager();
+            var submitted = new DateTime(2026, 3, 2, 9, 30, 0);
+            var manifest = manager.CreateRoyalMailManifest(new RoyalMailManifest { ManifestId = 77, StatusId = 1, SubmissionDate = submitted, CreatedDate = DateTime.UtcNow });
+
+            // SaveManifestBatch stores the manifest's batch, then its UPDATE of the items' column fails on SQLite at SQL Server's
+            // own parameter type; the same UPDATE with SQLite's parameter links the item.
+            Assert.ThrowsAny<InvalidCastException>(() => manager.SaveManifestBatch(manifest, 5, new[] { item }));
+            Db.Database.ExecuteSqlCommand("UPDATE PostItems SET RoyalMailManifestBatchId = @p0 WHERE Id = @p1", Db.RoyalMailManifestBatches.Single().Id, item.Id);
+
+            var listed = new BatchManager().GetBatchesPaginated(1, 10, null, true, new Dictionary<string, object>()).Items.Single();
+            Assert.Equal(new[] { 77 }, listed.ManifestId);
+            Assert.Equal(new[] { "Created" }, listed.ManifestStatus);
+            Assert.Equal(new[] { submitted }, listed.SubmittedDate);
+        }
+
+        [Fact]
         public async Task EligibleItemsGoToTheCarrierInBatchesByClassAndFormatAndAFailedStepIsReported()
         {
             var sender = AddSender();

@@ -65,13 +65,14 @@ namespace ElnoLix.BL.Tests.Inbound
         protected DocumentRule AddReceiveRule(Organization organisation, LogicalOperators logical, int ruleType, string bucket, params (OperatorsType Operator, string Text)[] conditions)
         {
             while (Db.Triggers.Count() < 2) Save(new Trigger { Name = "Original filename", CreatedDate = DateTime.UtcNow }); // trigger 2: original filename
+            if (!Db.DocumentRuleTypes.Any()) AddRuleTypes();
             return Save(new DocumentRule
             {
                 RuleCode = "R", OrganizationId = organisation.Id, ProductCategoryId = (int)ProductCategoryTypes.Receive, ApplyTo = ApplyTo.All, LogicalOperator = logical,
                 TriggerConditions = conditions.Select(c => new TriggerCondition { TriggerId = 2, OperatorId = (int)c.Operator, Text = c.Text }).ToList(),
                 Actions = new List<RuleAction> { new RuleAction
                 {
-                    RuleTypeId = ruleType, DocumentRuleType = new DocumentRuleType { Name = "Split and upload to S3" },
+                    RuleTypeId = ruleType,
                     AWSAccessKey = "customer", AWSSecretKey = "secret", AWSRegion = "eu-west-1", S3BucketAddress = bucket
                 } }
             });

@@ -41,9 +41,11 @@ namespace ElnoLix.BL.Tests.Inbound
             Assert.Equal(new[] { 1.2m, 1.8m }, Read(db => db.BalanceHistories.Where(b => b.TransactionTypeId == (int)TransactionTypes.PostExpense).OrderBy(b => b.TransactionAmount).Select(b => b.TransactionAmount).ToList()));
             var share = Read(db => db.InboundPostItemShares.Single());
             Assert.Equal((split.Id, caseHandler.Id, (int)ShareTypes.ShareCase), (share.InboundPostItemId, share.SharedWithUserProfileId, share.ShareType));
-            Assert.Contains(Mails(), m => m.Contains("To: case@ac1.test") && m.Contains("Subject: Receive item has been shared with you"));
+            Assert.Contains(Mails(), m => m.Contains("To: case@ac1.test") && m.Contains("Subject: Receive item has been shared with you")
+                && m.Contains("The receive item " + split.UniqueNumberReference + " has been shared with you"));
+            Assert.NotEqual(split.UniqueNumberReference, letter.UniqueNumberReference);
             var admin = Db.UserProfiles.Find(organisation.AdministratorUserProfile_Id);
-            new InboundPostItemManager().MarkAsRead(letter.Id, admin);
+            new InboundPostItemManager().MarkAsRead(letter.UniqueNumberReference, admin);
             Assert.Empty(new InboundPostItemManager().RequestOriginals(new[] { Enc(letter.Id) }, admin)); // received today, not 60 days ago
         }
 

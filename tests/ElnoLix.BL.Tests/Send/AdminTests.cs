@@ -29,6 +29,10 @@ namespace ElnoLix.BL.Tests.Send
 
             Assert.True(manager.AddRule(model));
             var saved = manager.SearchRules("MONO").Single();
+            // The administration's drop-downs: the rule types and the organisations, each with its number as the value.
+            AddRuleTypes();
+            Assert.Contains(manager.GetRuleTypes(), i => i.Text == nameof(RuleTypes.SetPrintToColour) && i.Value == ((int)RuleTypes.SetPrintToColour).ToString());
+            Assert.Contains(manager.GetAllOrganizationList(saved.Id), i => i.Value == user.OrganizationId.ToString() && i.Selected);
             Assert.Equal(new[] { "Sales", "Legal" }, saved.RuleDepartments);
             saved.RuleDepartments = new List<string> { "Legal" };
             saved.Actions = new List<RuleActionModel> { new RuleActionModel { RuleTypeId = (int)RuleTypes.SetPrintToColour } };

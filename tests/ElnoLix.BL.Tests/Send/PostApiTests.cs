@@ -39,6 +39,11 @@ namespace ElnoLix.BL.Tests.Send
             var item = Db.PostItems.Include("DocumentRules").Single(i => i.Id == id);
             Assert.Matches(@"^AC1_\d{8}_\d\d-\d\d-\d\d_URN7_SC2_03_1\.20\.pdf$", item.UniqueDocumentReference);
             Assert.Equal(new[] { rule.Id }, item.DocumentRules.Select(r => r.Id));
+            // An item saved without a reference gets one as it is stored, and its document reference names it.
+            manager.SaveUnsuccessfulItemList(batch.Id, 3, 1.2m, new List<PostItemModel> { new PostItemModel { PostBatchId = batch.Id, StatusId = (int)PostStatusTypes.Failed } });
+            var failed = Db.PostItems.AsNoTracking().Single(i => i.Id != id);
+            Assert.Matches(@"^\w{20,}$", failed.UniqueNumberReference);
+            Assert.EndsWith($"_{failed.UniqueNumberReference}_SC2_03_1.20.pdf", failed.UniqueDocumentReference);
             Assert.Equal((int)PostStatusTypes.Validating, Db.PostStatusHistory.Single(h => h.PostItemId == id).StatusId);
             Assert.NotNull(Db.Organizations.AsNoTracking().Single().LastItemSentDate);
             Assert.False(manager.CheckUniqueness("h1") && !manager.CheckUniqueness("h2"));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using ElnoLix.BL.Managers;
 using ElnoLix.BL.Managers.API;
 using ElnoLix.BL.Model;
 using ElnoLix.BL.Workflows.Domain;
@@ -25,11 +26,12 @@ namespace ElnoLix.BL.Tests.Send
             batch = Save(new PostBatch { BatchIdFromClient = Guid.NewGuid(), PostedByUserProfileId = user.Id, SubmittedDate = DateTime.UtcNow, IsFirstClass = true, IsMono = true, IsSimplex = !duplex, IsDuplex = duplex, DocumentSubmissionId = Guid.NewGuid().GetHashCode() & int.MaxValue });
             for (int id = 1; id <= 9; id++)
                 Save(new Trigger { Name = "Trigger " + id, CreatedDate = DateTime.UtcNow });
+            AddRuleTypes();
         }
 
         private static RuleAction Action(RuleTypes type, Action<RuleAction> set = null)
         {
-            var action = new RuleAction { RuleTypeId = (int)type, Page = "1", CreatedDate = DateTime.UtcNow, DocumentRuleType = new DocumentRuleType { Name = type.ToString(), Enabled = true } };
+            var action = new RuleAction { RuleTypeId = (int)type, Page = "1", CreatedDate = DateTime.UtcNow };
             set?.Invoke(action);
             return action;
         }
@@ -83,6 +85,21 @@ namespace ElnoLix.BL.Tests.Send
             Assert.Empty(Directory.GetFiles(Path.Combine(Root, "~/DocumentRuleFiles")));
             var overridden = new PostRulesManager().OverrideBatchSettings(Db.PostBatches.Find(batch.Id), result);
             Assert.Equal((false, true, false, true, true, false), (overridden.IsFirstClass, overridden.IsSecondClass, overridden.IsSimplex, overridden.IsDuplex, overridden.IsColour, overridden.IsMono));
+        }
+
+        [Fact]
+        public void ARuleTheAdministratorSavedRunsAsItsRuleType()
+        {
+            Poster();
+            Assert.True(new DocumentRuleManager().AddRule(new DocumentRuleModel
+            {
+                RuleCode = "COLOUR", OrganizationId = user.OrganizationId, ProductCategoryId = (int)ProductCategoryTypes.Send, ApplyTo = ApplyTo.All, LogicalOperator = LogicalOperators.AND,
+                RuleDepartments = new List<string>(), RuleUsers = new List<DocumentRuleUsersModel>(),
+                TriggerConditions = new List<TriggerConditionModel> { new TriggerConditionModel { TriggerId = 1, OperatorId = (int)OperatorsType.Equals, Text = "PB1" } },
+                Actions = new List<RuleActionModel> { new RuleActionModel { RuleTypeId = (int)RuleTypes.SetPrintToColour } }
+            }));
+
+            Assert.True(Run<PreProcessingRuleBase>(Pdf("Invoice 1")).Color);
         }
 
         [Theory]

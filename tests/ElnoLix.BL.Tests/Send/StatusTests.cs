@@ -91,6 +91,21 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Fact]
+        public void ManualBatchingWaitsTenMinutesAfterAnAutomaticBatch()
+        {
+            var user = Poster();
+            var later = DateTime.Now.AddHours(6).TimeOfDay;
+            Config(c => { c.LateCutOffTime = later; c.FastTrackingCutOffTime = later; });
+            AddPostItem(user, PostStatusTypes.PostRoom, i => { i.PDFId = "a.pdf"; i.BatchStatusId = (int)PostItemBatchStatusTypes.NotStarted; i.Envelope = "C4"; i.PageCount = 2; });
+            Assert.True(new BatchManager().IsManualBatchingAllowed());
+
+            new TransferManager().AutomaticBatch(false);
+
+            Assert.Null(Db.Batches.AsNoTracking().Single().CreatedByUserProfileId);
+            Assert.False(new BatchManager().IsManualBatchingAllowed());
+        }
+
+        [Fact]
         public void AManualBatchTakesItsQuantityOfThePendingItemsOfItsName()
         {
             Bucket("AmazonBucketNameTransfer");

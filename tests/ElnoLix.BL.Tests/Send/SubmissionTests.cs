@@ -82,7 +82,6 @@ namespace ElnoLix.BL.Tests.Send
             Assert.Contains(submission.Id.ToString(), request.Payload);
 
             // The function fails the file; once the wait (1 s here) is spent on a submission still Received, the error is answered.
-            // (Processed items are read through a projection that SQLite's EF provider can't run: a number read as text.)
             Db.Database.ExecuteSqlCommand("UPDATE DocumentSubmissions SET StatusId = @p0", (int)DocumentSubmissionStatusTypes.Received);
             new DocumentSubmissionManager().AddDocumentSubmissionError(submission.Id, "Invalid page dimensions", 0, 0);
 
@@ -90,6 +89,15 @@ namespace ElnoLix.BL.Tests.Send
 
             Assert.Equal(417, result.StatusCode);
             Assert.Equal("Invalid page dimensions", Assert.Single(result.Response.FileErrors).Reason);
+
+            // Processed into one item: its reference, file and the envelope's must zone are answered.
+            Save(new Envelope { Name = "C5", MaxSheets = 5, CreatedDate = DateTime.UtcNow, AddressConfiguration = new AddressConfiguration { MustZoneX = 20, CreatedDate = DateTime.UtcNow } });
+            var item = AddPostItem(user, PostStatusTypes.ProcessComplete, i => { i.PostBatch = null; i.PostBatchId = batch.Id; i.PDFId = "item.pdf"; i.PageCount = 1; });
+            Db.Database.ExecuteSqlCommand("UPDATE DocumentSubmissions SET StatusId = @p0, TotalItemsCount = 1, ProcessedItemsCount = 1", (int)DocumentSubmissionStatusTypes.Processed);
+
+            var processed = Assert.Single(invoker.WaitForResult(submission.Id).Response.ProcessedItems);
+
+            Assert.Equal((item.UniqueNumberReference, "item.pdf", 20f), (processed.URN, processed.ItemPDFKey, processed.MustZoneX));
         }
 
         [Fact]
