@@ -2,6 +2,7 @@
 // No browser is rebuilt: the control keeps the address it is asked to load and raises the frame events
 // for it, so the code that hosts it runs. Only the members PdfDriver calls are here.
 using System;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace CefSharp
@@ -64,13 +65,26 @@ namespace CefSharp.Wpf
         public event EventHandler<FrameLoadEndEventArgs> FrameLoadEnd;
         public event EventHandler<ConsoleMessageEventArgs> ConsoleMessage;
 
-        public string Address { get; private set; }
+        /// <summary>Setting the address (or binding it) loads it, as in CefSharp.Wpf.</summary>
+        public static readonly DependencyProperty AddressProperty = DependencyProperty.Register(nameof(Address), typeof(string), typeof(ChromiumWebBrowser),
+            new PropertyMetadata(null, (d, e) => ((ChromiumWebBrowser)d).RaiseFrameEvents()));
+
+        public string Address
+        {
+            get => (string)GetValue(AddressProperty);
+            set => SetValue(AddressProperty, value);
+        }
 
         public IFrame GetMainFrame() => this;
 
         public void Load(string url)
         {
-            Address = url;
+            if (Address == url) RaiseFrameEvents();
+            else SetCurrentValue(AddressProperty, url);
+        }
+
+        private void RaiseFrameEvents()
+        {
             FrameLoadStart?.Invoke(this, new FrameLoadStartEventArgs(this, this));
             FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs(this, this));
         }
