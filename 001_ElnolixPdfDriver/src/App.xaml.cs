@@ -77,8 +77,8 @@ namespace Elnolix.PdfDriver
 
             Common.Identity.AutoLoginModel = loginViewModel.LoadAutoLoginModel();
             // Sign-in is required when there is no access token, or when the token has expired,
-            // the provider is not Credentials and auto login is off.
-            if (string.IsNullOrWhiteSpace(Common.Identity.AutoLoginModel.AccessToken) || (Common.Identity.AutoLoginModel.ExpiryDate < DateTime.UtcNow && Common.Identity.AutoLoginModel.SSOProvider != SSOProvider.Credentials && !Common.Identity.AutoLoginModel.AutoLogin))
+            // the provider is not Elnolix and auto login is off.
+            if (string.IsNullOrWhiteSpace(Common.Identity.AutoLoginModel.AccessToken) || (Common.Identity.AutoLoginModel.ExpiryDate < DateTime.UtcNow && Common.Identity.AutoLoginModel.SSOProvider != SSOProvider.Elnolix && !Common.Identity.AutoLoginModel.AutoLogin))
             {
                 TrayNotify("Login required", "You're not currently signed in to PostboxPrint™. Sign in and try again.");
                 logger.Info($"Login required for path {PdfPath}.");

@@ -126,7 +126,7 @@ namespace PlatformApi
                 Token_type = "bearer",
                 ExpiryDate = DateTime.UtcNow.AddSeconds(data.TokenLifetimeSeconds),
                 AutoLogin = true,
-                SSOProvider = ElnoLix.Utilities.Enums.SSOProvider.Credentials
+                SSOProvider = ElnoLix.Utilities.Enums.SSOProvider.Elnolix
             };
             accessTokens[model.AccessToken] = Tuple.Create(user, model.ExpiryDate.Value);
             refreshTokens[model.RefreshToken] = user;

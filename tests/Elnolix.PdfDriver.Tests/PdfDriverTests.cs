@@ -1,7 +1,9 @@
 using ElnoLix.CommonModels.Models;
 using ElnoLix.CommonModels.Results;
+using Elnolix.PdfDriver.BL;
 using Elnolix.PdfDriver.Common;
 using Elnolix.PdfDriver.ViewModels;
+using Microsoft.Identity.Client;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -10,6 +12,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Web;
 using Xunit;
 
@@ -40,7 +43,7 @@ namespace Elnolix.PdfDriver.Tests
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            File.WriteAllText(Path.Combine(Folder, "data.json"), @"{ ""Users"": [ { ""Email"": ""anna@example.test"", ""Password"": ""Secret-123"",
+            File.WriteAllText(Path.Combine(Folder, "data.json"), @"{ ""Users"": [ { ""Email"": ""anna@example.test"", ""Password"": ""Secret-123"", ""SsoToken"": ""ms-token"",
               ""Postboxes"": [ { ""Id"": ""1"", ""Name"": ""Statements"" }, { ""Id"": ""2"", ""Name"": ""Invoices"", ""IsDefault"": true } ] } ] }");
             Server = new PlatformApi.Server(Path.Combine(Folder, "data.json"), Path.Combine(Folder, "uploads"), port);
             Server.Start();
@@ -117,6 +120,38 @@ namespace Elnolix.PdfDriver.Tests
             Assert.NotEqual(saved.Token, login.Token);
             Assert.Equal(login.Token, SavedToken().AccessToken);
             Assert.True(SavedToken().ExpiryDate > DateTime.UtcNow);
+            AssertUploaded(login);
+        }
+
+        private class MicrosoftAccount : IAccount
+        {
+            public string Username => "anna@example.test";
+            public string Environment => "login.microsoftonline.com";
+            public AccountId HomeAccountId => new AccountId("anna", "anna", "common");
+        }
+
+        [Fact]
+        public void Start_after_a_Microsoft_sign_in_reuses_the_saved_token_without_a_password()
+        {
+            // MicrosoftSSOManager as SSOLogin goes on once MSAL has signed the user in: the Microsoft token goes to
+            // v2/Auth/LoginSSO and is saved (the Graph group lookup finds no cached account and sends no groups).
+            var msal = new AuthenticationResult("ms-token", false, "anna", DateTimeOffset.UtcNow.AddHours(1), DateTimeOffset.UtcNow.AddHours(1), "common",
+                new MicrosoftAccount(), null, new[] { "api" }, Guid.NewGuid(), "Bearer", null, null, null, null);
+            try
+            {
+                var signIn = typeof(MicrosoftSSOManager).GetMethod("SSOUseMSTokenToLogIn", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.Equal("ms-token", ((Task<string>)signIn.Invoke(new MicrosoftSSOManager(), new object[] { msal })).Result);
+            }
+            finally
+            {
+                MicrosoftSSOManager.IsMicrosoftLogin = false;
+            }
+            Assert.False(SavedToken().AutoLogin);
+
+            Identity.AutoLoginModel = AutoLoginModel.Empty;
+            var login = new LoginViewModel(pdf);
+            login.Initialize().Wait();
+            Assert.Equal("ms-token", login.Token);
             AssertUploaded(login);
         }
 

@@ -145,7 +145,7 @@ namespace Elnolix.PdfDriver.BL
                 var tokenModel = new AutoLoginModel();
                 tokenModel.AccessToken = accessToken;
                 tokenModel.AutoLogin = false;
-                tokenModel.SSOProvider = SSOProvider.AzureAD;
+                tokenModel.SSOProvider = SSOProvider.Microsoft;
                 // Expiry comes from MSAL and is stored in UTC.
                 tokenModel.ExpiryDate = ssoTokenResult.ExpiresOn.UtcDateTime;
                 TokenManager.SaveTokenModel(tokenModel, dontChangeStateRememberMe: true);
@@ -202,7 +202,7 @@ namespace Elnolix.PdfDriver.BL
                         {
                             ssoGroups.Add(new SSOGroupModel
                             {
-                                SSOProvider = SSOProvider.AzureAD,
+                                SSOProvider = SSOProvider.Microsoft,
                                 Name = g.DisplayName,
                                 Id = g.Id
                             });

@@ -445,7 +445,7 @@ namespace CyneTro.BL
                 {
                     AccessToken = accessToken,
                     ExpiryDate = expiryDate,
-                    SSOProvider = SSOProvider.AzureAD
+                    SSOProvider = SSOProvider.Microsoft
                 };
 
                 // SSO tokens are saved with AutoLogin false, so a restart needs a fresh
@@ -511,7 +511,7 @@ namespace CyneTro.BL
                     {
                         if (item is Group group)
                         {
-                            groups.Add(new SSOGroupModel { SSOProvider = SSOProvider.AzureAD, Name = group.DisplayName, Id = group.Id });
+                            groups.Add(new SSOGroupModel { SSOProvider = SSOProvider.Microsoft, Name = group.DisplayName, Id = group.Id });
                         }
                     }
                 }

@@ -110,7 +110,7 @@ namespace CyneTro.BL
             if (account == null) return null;
 
             AuthenticationResult result = await LoginManager.MSALClient.AcquireTokenSilent(LoginManager.MSSSOScopes, account).ExecuteAsync().ConfigureAwait(false);
-            var model = new AutoLoginModel { AccessToken = result.AccessToken, ExpiryDate = result.ExpiresOn.UtcDateTime, SSOProvider = SSOProvider.AzureAD };
+            var model = new AutoLoginModel { AccessToken = result.AccessToken, ExpiryDate = result.ExpiresOn.UtcDateTime, SSOProvider = SSOProvider.Microsoft };
             SaveTokenModel(model, false);
             return model;
         }

@@ -9,8 +9,6 @@ namespace ElnoLix.Utilities.Enums
         Elnolix,
         Microsoft,
         Google,
-        None,
-        Credentials,
-        AzureAD
+        None
     }
 }
