@@ -97,26 +97,21 @@ namespace ElnoLix.BL.Tests.Send
         [Fact]
         public void DeliveryPointSuffixIsTheBestAddressHitAboveTheThreshold()
         {
-            string search = null;
-            using (var elastic = new Http((request, body) =>
+            using (var addresses = Addresses(
+                new AddressServices.Address { Line1 = "16 High Street", PostTown = "Leeds", Postcode = "LS1 1AA", DeliveryPointSuffix = "2B" },
+                new AddressServices.Address { Line1 = "Flat 2", Line2 = "The Mill", Line3 = "14 High Street", PostTown = "Leeds", Postcode = "LS1 1AA", DeliveryPointSuffix = "1A" }))
             {
-                if (request == "GET /") return "{\"version\":{\"number\":\"7.10.2\",\"build_flavor\":\"default\"},\"tagline\":\"You Know, for Search\"}";
-                search = request + " " + body;
-                return "{\"took\":1,\"timed_out\":false,\"hits\":{\"max_score\":3.5,\"hits\":[{\"_index\":\"paf\",\"_id\":\"2\",\"_score\":1.0,\"_source\":{\"DeliveryPointSuffix\":\"2B\"}},{\"_index\":\"paf\",\"_id\":\"1\",\"_score\":3.5,\"_source\":{\"DeliveryPointSuffix\":\"1A\"}}]}}";
-            }))
-            {
-                SetAppSetting("ElasticSearchUrl", elastic.Url);
                 var configuration = Save(new InternalConfiguration { PAFQuery = "{\"query\":{\"match\":{\"address\":\"{FULL_ADDRESS}|{BUILDING_NUMBER}|{POST_CODE}\"}}}", PAFThresholdMin = 2 });
                 var item = new PostItemModel { Address = "Flat 2, \"The Mill\"\n14 High Street\nLeeds LS11AA", PostCode = "LS11AA", Recipient = "A Smith" };
                 Environment.SetEnvironmentVariable("IS_DELIVERY_POINT_SUFFIX_ENABLED", "true");
                 try
                 {
                     Assert.Equal("1A", new PostAPIManager().GetDeliveryPointSuffix(item, false).DeliveryPointSuffix);
-                    Assert.Equal("POST /paf/_search {\"query\":{\"match\":{\"address\":\"Flat 2 The Mill 14 High Street Leeds LS11AA|2|LS1 1AA\"}}}", search);
-                    configuration.PAFThresholdMin = 5;
+                    Assert.Equal("POST /paf/_search {\"query\":{\"match\":{\"address\":\"Flat 2 The Mill 14 High Street Leeds LS11AA|2|LS1 1AA\"}}}", addresses.Requests.Last());
+                    configuration.PAFThresholdMin = 12;
                     Db.SaveChanges();
                     var low = new PostAPIManager().GetDeliveryPointSuffix(item, false);
-                    Assert.Equal(("9Z", (double?)3.5), (low.DeliveryPointSuffix, low.Score));
+                    Assert.Equal(("9Z", (double?)11), (low.DeliveryPointSuffix, low.Score));
                     Assert.Equal("XY11", new PostAPIManager().GetDeliveryPointSuffix(item, true).DeliveryPointSuffix);
                 }
                 finally

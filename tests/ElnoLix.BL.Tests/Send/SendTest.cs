@@ -1,13 +1,10 @@
 // Helpers of the send-pipeline tests (issue 10) on top of BlTest: a poster with a priced package, the global
-// configuration row, PDFs made with ElnoLix.PDF, and a tiny HTTP stand-in on 127.0.0.1.
+// configuration row, PDFs made with ElnoLix.PDF, and the address services stand-in on 127.0.0.1.
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using ElnoLix.DL.Entities;
 using ElnoLix.PDF;
+using Newtonsoft.Json;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 
@@ -53,38 +50,20 @@ namespace ElnoLix.BL.Tests.Send
 
         protected static string Text(string path, int page = 1) => Pdfs.GetBox(path, page, 0, 0, 210, 297);
 
-        /// <summary>An HTTP stand-in on a free 127.0.0.1 port; `answer` gets the method, path and query, and body, and gives the JSON sent back.</summary>
-        protected sealed class Http : IDisposable
+        /// <summary>
+        /// The address services stand-in (stubs/AddressServices) on a free 127.0.0.1 port with these addresses; the postcode,
+        /// Loqate and Elasticsearch settings point at it.
+        /// </summary>
+        protected static AddressServices.Server Addresses(params AddressServices.Address[] addresses)
         {
-            private readonly HttpListener listener = new HttpListener();
-
-            public Http(Func<string, string, string> answer)
-            {
-                Url = "http://127.0.0.1:" + FreePort() + "/";
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                // Accepted asynchronously: a thread blocked in GetContext crashes Mono when the test domain unloads.
-                AsyncCallback accept = null;
-                accept = result =>
-                {
-                    try
-                    {
-                        var context = listener.EndGetContext(result);
-                        listener.BeginGetContext(accept, null);
-                        string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                        var bytes = Encoding.UTF8.GetBytes(answer(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery, body) ?? "");
-                        context.Response.ContentType = "application/json";
-                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                        context.Response.Close();
-                    }
-                    catch (Exception) { }
-                };
-                listener.BeginGetContext(accept, null);
-            }
-
-            public string Url { get; }
-
-            public void Dispose() => listener.Close();
+            var file = Path.Combine(Root, Guid.NewGuid() + ".json");
+            File.WriteAllText(file, JsonConvert.SerializeObject(addresses));
+            var server = new AddressServices.Server(file, FreePort());
+            server.Start();
+            foreach (var key in new[] { "LocalPostcodes", "Postcodes", "ElasticSearchUrl" })
+                SetAppSetting(key, server.Url);
+            SetAppSetting("LoqateCleanseAPIURL", server.Url + "loqate");
+            return server;
         }
     }
 }

@@ -82,17 +82,14 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Fact]
-        public void AnItemsAddressIsReadLookedUpAndSortedAndTakenOffThePage()
+        public void AnItemsAddressIsReadCleansedLookedUpAndSortedAndTakenOffThePage()
         {
             Config();
             Save(new Sorta { OutCode = "LS1", SSC = "ABCDE" });
-            using (var postcodes = new Http((request, body) => request == "GET /postcodes/LS1%201AA"
-                ? "{\"status\":200,\"result\":{\"postcode\":\"LS1 1AA\",\"incode\":\"1AA\",\"outcode\":\"LS1\"}}" : "{\"status\":404,\"error\":\"Postcode not found\"}"))
+            using (Addresses(new AddressServices.Address { Line1 = "1 High Street", PostTown = "Leeds", Postcode = "LS1 1AA" }))
             {
-                SetAppSetting("LocalPostcodes", postcodes.Url);
-                SetAppSetting("Postcodes", postcodes.Url);
-                var path = Pdf("Mr A Smith\n1 High Street\n12/03/2024\nLeeds\nLS1 1AA");
-                var info = Info(path);
+                var path = Pdf("Mr A Smith\n1 High St\n12/03/2024\nLeeds\nls11aa");
+                var info = Info(path, i => i.PAFAddressChecker = true);
 
                 var status = new PostValidationManager().ValidateItem(info);
 
@@ -103,7 +100,14 @@ namespace ElnoLix.BL.Tests.Send
                 Assert.Equal(DestinationCode.Local, address.DestinationCode);
                 Assert.Equal("LS1", address.PostCode.Outcode);
                 Assert.Equal(("ABC", "DE"), (address.SSCResidue, address.SSCDirect));
+                Assert.False(address.PAFAddressValidation);
                 Assert.True(string.IsNullOrWhiteSpace(Text(path)));
+
+                info = Info(Pdf("Mr B Jones\n5 Low Lane\nYork\nYO1 7HH"), i => i.PAFAddressChecker = true);
+                new PostValidationManager().ValidateItem(info);
+
+                Assert.Null(info.PostItemAddressInfo.PostCode.Postcode);
+                Assert.True(info.PostItemAddressInfo.PAFAddressValidation);
             }
         }
 
