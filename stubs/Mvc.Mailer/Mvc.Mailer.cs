@@ -1,11 +1,11 @@
-// Stands in for MvcMailer (Mvc.Mailer: mails rendered from MVC views): the views are not in the program, so Populate
-// builds a plain-text body from the view's name, the model's properties and the ViewBag entries; sending is handed
-// on to System.Net.Mail.
+// Stands in for MvcMailer (Mvc.Mailer: mails rendered from MVC views): Populate renders the named Razor view inside its
+// master as an HTML body, with the few Razor expressions the program's views use (@Model.Name, @ViewBag.Name, values
+// HTML-encoded, and @RenderBody() in the master); "~/" is the program's folder. Sending is handed on to System.Net.Mail.
 using System;
 using System.IO;
-using System.Linq;
+using System.Net;
 using System.Net.Mail;
-using System.Text;
+using System.Text.RegularExpressions;
 using System.Web.Mvc;
 
 namespace Mvc.Mailer
@@ -50,26 +50,30 @@ namespace Mvc.Mailer
     /// <summary>ViewData and ViewBag come from MVC's ControllerBase, as for a controller.</summary>
     public class MailerBase : ControllerBase
     {
+        private static readonly Regex Expression = new Regex(@"@(Model|ViewBag)\.(\w+)");
+
         public virtual MvcMailMessage Populate(Action<MvcMailMessage> action)
         {
             var message = new MvcMailMessage();
             action(message);
             message.Body = Render(message.ViewName);
-            message.IsBodyHtml = false;
+            if (message.MasterName != null)
+                message.Body = Render(message.MasterName).Replace("@RenderBody()", message.Body);
+            message.IsBodyHtml = true;
             return message;
         }
 
-        /// <summary>The view's name, then one "Name: value" line for each model property and ViewBag entry.</summary>
-        private string Render(string viewName)
+        /// <summary>The view's text with each @Model.Name and @ViewBag.Name replaced by its HTML-encoded value.</summary>
+        private string Render(string viewPath)
         {
-            var body = new StringBuilder(Path.GetFileNameWithoutExtension(viewName ?? "")).AppendLine();
-            var model = ViewData.Model;
-            if (model != null)
-                foreach (var property in model.GetType().GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
-                    body.AppendLine($"{property.Name}: {property.GetValue(model)}");
-            foreach (var entry in ViewData)
-                body.AppendLine($"{entry.Key}: {entry.Value}");
-            return body.ToString();
+            string text = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, viewPath.TrimStart('~', '/')));
+            return Expression.Replace(text, match =>
+            {
+                string name = match.Groups[2].Value;
+                object value = match.Groups[1].Value == "ViewBag" ? ViewData[name]
+                    : (ViewData.Model.GetType().GetProperty(name) ?? throw new InvalidOperationException($"{viewPath}: the model has no {name}")).GetValue(ViewData.Model);
+                return WebUtility.HtmlEncode(Convert.ToString(value));
+            });
         }
 
         protected override void ExecuteCore()

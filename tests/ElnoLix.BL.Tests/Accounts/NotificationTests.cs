@@ -154,7 +154,8 @@ namespace ElnoLix.BL.Tests.Accounts
 
             var mails = Mails();
             Assert.Equal(4, mails.Count);
-            Assert.Contains(mails, m => m.Contains("From: \"Elnolix\" <" + Setting("smptEmail") + ">") && m.Contains("ConfirmationEmail") && m.Contains("http://127.0.0.1:8080/c"));
+            Assert.Contains(mails, m => m.Contains("From: \"Elnolix\" <" + Setting("smptEmail") + ">") && m.Contains("Content-Type: text/html")
+                && m.Contains("Please confirm your e-mail address") && m.Contains("<a href=\"http://127.0.0.1:8080/c\">"));
             Assert.Contains(mails, m => m.Contains("Dear Ann &lt;Lee&gt;"));
             Assert.Contains(mails, m => m.Contains("To: " + Setting("smptEmail")) && m.Contains("account AC1 is expired"));
             Assert.Contains(mails, m => m.Contains("To: bob@acme.test") && m.Contains("Plain body"));
