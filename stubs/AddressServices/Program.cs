@@ -41,8 +41,10 @@ namespace AddressServices
         public string DeliveryPointSuffix { get; set; }
 
         /// <summary>The postcode without spaces, upper case.</summary>
+        [JsonIgnore]
         public string Compact => Server.Compact(Postcode);
 
+        [JsonIgnore]
         public HashSet<string> Words => new HashSet<string>(Server.Words(string.Join(" ", Line1, Line2, Line3, Line4, Line5, PostTown, Postcode, Compact)));
     }
 
