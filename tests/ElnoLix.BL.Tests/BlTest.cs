@@ -3,6 +3,8 @@
 //   - a fresh SQLite database: Db is a context on it, and managers made in the test (new XManager()) use the same file;
 //   - an empty S3: moto_server runs (with TLS) on a free 127.0.0.1 port for the whole run (AWS_ENDPOINT_URL points at it) and is
 //     reset per test; Bucket(name) makes a bucket, Put / Keys write and list, S3 is a client;
+//   - an empty FTP folder: Debian's pyftpdlib serves Root/ftp on a free 127.0.0.1 port (ftpPort) for the whole run, and
+//     FtpFolder is the ftpFolder in it that transfer files go to;
 //   - an empty mail folder that the SMTP sink (stubs/SmtpSink, on smptPort, its certificate trusted) writes to:
 //     Mails() gives the stored messages;
 //   - data helpers AddOrganisation / AddUser / AddPostbox / AddPostItem / AddConfiguration (saved at once, extra fields
@@ -43,7 +45,9 @@ namespace ElnoLix.BL.Tests
         protected static readonly string MailFolder = Path.Combine(Root, "mail");
         protected static readonly SmtpSink.SmtpSink Sink;
         private static readonly string Template = Path.Combine(Root, "template");
+        protected static readonly string FtpFolder = Path.Combine(Root, "ftp", ConfigurationManager.AppSettings["ftpFolder"]);
         private static readonly Process Moto;
+        private static readonly Process Ftp;
         private static readonly string MotoUrl;
 
         static BlTest()
@@ -61,11 +65,11 @@ namespace ElnoLix.BL.Tests
 
             int port = FreePort();
             MotoUrl = "https://127.0.0.1:" + port;
-            Moto = Process.Start(new ProcessStartInfo("moto_server", "-H 127.0.0.1 -s -p " + port) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            Moto.OutputDataReceived += (s, e) => { };
-            Moto.ErrorDataReceived += (s, e) => { };
-            Moto.BeginOutputReadLine();
-            Moto.BeginErrorReadLine();
+            Moto = Start("moto_server", "-H 127.0.0.1 -s -p " + port);
+            int ftpPort = FreePort();
+            Directory.CreateDirectory(FtpFolder);
+            SetAppSetting("ftpPort", ftpPort.ToString());
+            Ftp = Start("/usr/bin/python3", $"-m pyftpdlib -i 127.0.0.1 -p {ftpPort} -w -d {Path.Combine(Root, "ftp")} -u {Setting("ftpUsername")} -P {Setting("ftpPassword")}");
             AppDomain.CurrentDomain.DomainUnload += (s, e) => Stop();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
             Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL", MotoUrl);
@@ -73,6 +77,11 @@ namespace ElnoLix.BL.Tests
             {
                 try { using (var client = new WebClient()) client.DownloadString(MotoUrl + "/moto-api/"); break; }
                 catch (WebException) when (i < 150) { Thread.Sleep(200); }
+            }
+            for (int i = 0; ; i++)
+            {
+                try { new TcpClient("127.0.0.1", ftpPort).Close(); break; }
+                catch (SocketException) when (i < 150) { Thread.Sleep(200); }
             }
 
             Directory.CreateDirectory(Template);
@@ -93,8 +102,8 @@ namespace ElnoLix.BL.Tests
             AppDomain.CurrentDomain.SetData("DataDirectory", folder);
             using (var client = new WebClient())
                 client.UploadString(MotoUrl + "/moto-api/reset", "");
-            foreach (var mail in Directory.GetFiles(MailFolder))
-                File.Delete(mail);
+            foreach (var file in Directory.GetFiles(MailFolder).Concat(Directory.GetFiles(FtpFolder)))
+                File.Delete(file);
             Db = new ElnoLixContext();
         }
 
@@ -104,9 +113,20 @@ namespace ElnoLix.BL.Tests
 
         public virtual void Dispose() => Db.Dispose();
 
+        private static Process Start(string program, string arguments)
+        {
+            var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
         private static void Stop()
         {
-            try { if (!Moto.HasExited) Moto.Kill(); } catch (InvalidOperationException) { }
+            foreach (var process in new[] { Moto, Ftp })
+                try { if (process != null && !process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
         }
 
         /// <summary>Changes an appSetting for the rest of the run (read by managers made after the call).</summary>

@@ -254,9 +254,8 @@ namespace ElnoLix.BL.Tests
         }
 
         [Fact]
-        public async Task TransferToFTPJobBatchesFastTrackedItemsAndStoresTheDailyReportOnWorkingDays()
+        public async Task TransferToFTPJobUploadsTheFastTrackedItemsOnTheFastTrackTriggerAndTheRestOnTheOther()
         {
-            Bucket("AmazonBucketNameTransfer");
             Bucket("AmazonBucketNameReport");
             AddConfiguration();
             var user = AddUser(AddOrganisation());
@@ -272,12 +271,47 @@ namespace ElnoLix.BL.Tests
                 return;
             }
             Assert.Equal(new[] { fast.Id }, batched);
-            var transferFile = Assert.Single(Keys("AmazonBucketNameTransfer"));
+            var transferFile = Assert.Single(System.IO.Directory.GetFiles(FtpFolder));
             Assert.Contains("_FAST", transferFile);
-            Assert.Contains(fast.UniqueNumberReference + ",fast.pdf", Text("AmazonBucketNameTransfer", transferFile));
+            Assert.Contains(fast.UniqueNumberReference + ",fast.pdf", System.IO.File.ReadAllText(transferFile));
             var report = Db.Reports.AsNoTracking().Single();
             Assert.Equal(new[] { report.Name }, Keys("AmazonBucketNameReport"));
             Assert.Equal(ReportTypes.PostItemDailyAuto, report.Type);
+
+            await Execute(new TransferToFTPJob(), new System.Collections.Generic.Dictionary<string, object> { { "onlyFastTrack", "false" } });
+
+            var slowFile = Assert.Single(System.IO.Directory.GetFiles(FtpFolder).Where(f => f != transferFile));
+            Assert.Contains(slow.UniqueNumberReference + ",slow.pdf", System.IO.File.ReadAllText(slowFile));
+            Assert.Equal(2, Db.PostItems.AsNoTracking().Count(i => i.BatchStatusId == (int)PostItemBatchStatusTypes.Batched));
+        }
+
+        [Fact]
+        public async Task TransferToFTPJobLeavesTheItemsPendingAndMailsWhenTheFtpServerCannotBeReached()
+        {
+            AddConfiguration();
+            var user = AddUser(AddOrganisation());
+            AddPostItem(user, PostStatusTypes.PostRoom, i => { i.PDFId = "slow.pdf"; i.BatchStatusId = (int)PostItemBatchStatusTypes.NotStarted; });
+            var port = Setting("ftpPort");
+            SetAppSetting("ftpPort", FreePort().ToString());
+            try
+            {
+                await Execute(new TransferToFTPJob(), new System.Collections.Generic.Dictionary<string, object> { { "onlyFastTrack", "false" } });
+            }
+            finally
+            {
+                SetAppSetting("ftpPort", port);
+            }
+
+            Assert.Equal(PostItemBatchStatusTypes.NotStarted, (PostItemBatchStatusTypes)Db.PostItems.AsNoTracking().Single().BatchStatusId);
+            if (!WorkingDay(DateTime.UtcNow))
+            {
+                Assert.Empty(Mails());
+                return;
+            }
+            Assert.NotEqual((int)BatchStatusTypes.TransferFinished, Db.Batches.AsNoTracking().Single().StatusId);
+            var mail = Assert.Single(Mails());
+            Assert.Contains("To: " + Setting("customRecipient"), mail);
+            Assert.Contains("Subject: FTP server is unavailable", mail);
         }
 
         [Fact]

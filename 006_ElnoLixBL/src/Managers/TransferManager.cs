@@ -2,27 +2,35 @@ using ElnoLix.BL.Extensions;
 using ElnoLix.BL.Loggers;
 using ElnoLix.BL.Managers.Contracts;
 using ElnoLix.BL.Model;
+using ElnoLix.BL.Model.EmailModels;
 using ElnoLix.DL.Entities;
 using ElnoLix.Utilities.Enums;
 using ElnoLix.Utilities.Helper;
+using ElnoLix.Utilities.Messages;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.IO;
 using System.Linq;
+using System.Net;
 
 namespace ElnoLix.BL.Managers
 {
     /// <summary>
     /// Puts post-room items into production batches: the items of one transfer file name go into
-    /// one batch, each item records its batch, and the batch's file list is handed to the
-    /// transfer bucket the printer collects from.
+    /// one batch, each item records its batch, and the batch's file list is uploaded to the
+    /// print partner's FTP server.
     /// </summary>
     public class TransferManager : BaseManager, ITransferManager
     {
         private readonly NLogLogger logger = new NLogLogger("transfer-manager");
-        private readonly S3StorageManager s3StorageManager = new S3StorageManager();
-        private readonly string transferBucketName = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameTransfer"];
+        private readonly string ftpHost = System.Configuration.ConfigurationManager.AppSettings["ftpHost"];
+        private readonly string ftpPort = System.Configuration.ConfigurationManager.AppSettings["ftpPort"];
+        private readonly string ftpUsername = System.Configuration.ConfigurationManager.AppSettings["ftpUsername"];
+        private readonly string ftpPassword = System.Configuration.ConfigurationManager.AppSettings["ftpPassword"];
+        private readonly string ftpFolder = System.Configuration.ConfigurationManager.AppSettings["ftpFolder"];
+        private readonly string recipient = System.Configuration.ConfigurationManager.AppSettings["customRecipient"];
+        private bool ftpUnavailable;
 
         /// <summary>
         /// Post-room items with a PDF whose batching has not started, oldest first. A read-only
@@ -69,7 +77,8 @@ namespace ElnoLix.BL.Managers
                 {
                     var quantity = GetQuantity(group.Sorted, group.Items.First());
                     var items = group.Items.ToList();
-                    for (var start = 0; start < items.Count; start += quantity)
+                    // Once the FTP server can't be reached, the remaining items stay pending for the next run.
+                    for (var start = 0; start < items.Count && !ftpUnavailable; start += quantity)
                     {
                         var batch = new Batch
                         {
@@ -94,8 +103,8 @@ namespace ElnoLix.BL.Managers
         }
 
         /// <summary>
-        /// Records the batch on each item and stores one file list per transfer file name in the
-        /// transfer bucket; the batch ends as TransferFinished, or Failed when a list could not be stored.
+        /// Records the batch on each item and uploads one file list per transfer file name to the FTP
+        /// server; the batch ends as TransferFinished, or Failed when a list could not be uploaded.
         /// </summary>
         public void GroupByTransferFileNameAndTransmit(IEnumerable<PostItem> items, Batch batch)
         {
@@ -116,9 +125,9 @@ namespace ElnoLix.BL.Managers
                 var filePath = Path.Combine(Path.GetTempPath(), fileName);
                 File.WriteAllLines(filePath, new[] { "URN,PDF,Pages,Recipient,PostCode" }
                     .Concat(group.Select(x => $"{x.UniqueNumberReference},{x.PDFId},{x.PageCount},\"{x.Recipient}\",{x.PostCode}")));
-                if (!s3StorageManager.Store(filePath, fileName, transferBucketName))
+                if (ftpUnavailable || !Upload(filePath, fileName))
                 {
-                    logger.LogError($"Transfer file {fileName} could not be stored. BatchId: {batch.Id}");
+                    logger.LogError($"Transfer file {fileName} could not be uploaded. BatchId: {batch.Id}");
                     failed = true;
                     continue;
                 }
@@ -178,6 +187,35 @@ namespace ElnoLix.BL.Managers
                 (batched.Contains(id.Value) ? result.Processed : result.Errors).Add(id.Key);
             }
             return result;
+        }
+
+        /// <summary>
+        /// Uploads the file to the FTP server's folder. When the server can't be reached, the
+        /// recipient of the job's failure mails is told once.
+        /// </summary>
+        private bool Upload(string filePath, string fileName)
+        {
+            try
+            {
+                var request = (FtpWebRequest)WebRequest.Create($"ftp://{ftpHost}:{ftpPort}/{ftpFolder}/{fileName}");
+                request.Method = WebRequestMethods.Ftp.UploadFile;
+                request.Credentials = new NetworkCredential(ftpUsername, ftpPassword);
+                var content = File.ReadAllBytes(filePath);
+                using (var stream = request.GetRequestStream())
+                    stream.Write(content, 0, content.Length);
+                using (request.GetResponse())
+                    return true;
+            }
+            catch (WebException ex)
+            {
+                logger.LogError($"FTP upload of {fileName} failed: {ex.Message}");
+                if (ex.Status != WebExceptionStatus.ProtocolError)
+                {
+                    ftpUnavailable = true;
+                    new MvcEmailManager().SendOpusUnavailableEmail(new EmailModel { ToEmail = recipient, Subject = Messages.Email.OpusUnavailable });
+                }
+                return false;
+            }
         }
 
         private void SetAutomaticBatchInProgress(Configuration configuration, bool inProgress)

@@ -93,7 +93,6 @@ namespace ElnoLix.BL.Tests.Send
         [Fact]
         public void AManualBatchTakesItsQuantityOfThePendingItemsOfItsName()
         {
-            Bucket("AmazonBucketNameTransfer");
             Config();
             var user = Poster();
             Action<PostItem> pending = i => { i.PDFId = Guid.NewGuid() + ".pdf"; i.BatchStatusId = (int)PostItemBatchStatusTypes.NotStarted; i.Envelope = "C4"; i.PageCount = 12; };
@@ -108,7 +107,7 @@ namespace ElnoLix.BL.Tests.Send
             var batch = Db.Batches.AsNoTracking().Single();
             Assert.Equal((int)BatchStatusTypes.TransferFinished, batch.StatusId);
             Assert.Equal(new[] { items[0].Id, items[1].Id }, Db.PostItems.AsNoTracking().Where(i => i.CurrentBatchId == batch.Id).Select(i => i.Id).OrderBy(i => i));
-            Assert.Equal(new[] { $"{name}_{batch.BatchCode}.csv" }, Keys("AmazonBucketNameTransfer"));
+            Assert.Equal(new[] { $"{name}_{batch.BatchCode}.csv" }, System.IO.Directory.GetFiles(FtpFolder).Select(System.IO.Path.GetFileName));
             var equipment = Save(new Equipment());
             var history = manager.CreateBatchHistory(manager.DbContext.Batches.Find(batch.Id), manager.DbContext.UserProfiles.Find(user.Id), BatchStatusTypes.TransferFinished, BatchStatusTypes.PreflightStarted, new EquipmentManager().GetEquipmentById(equipment.Id).Result, "jam", true);
             Assert.Equal((equipment.Id, "jam", true), (history.EquipmentId.Value, history.BatchIssue, history.NeedReprinting));
