@@ -1,9 +1,12 @@
 // Stands in for Xero.NetStandard.OAuth2 (the client of the Xero accounting service, which can't be had here): sign-in
-// hands out tokens and connects one organisation (tenant) per app; the accounting API keeps, in this process, the
-// contacts, tax rates, branding themes and invoices it is given for each tenant, numbers new invoices and works out
-// what they come to.
+// hands out tokens and connects one organisation (tenant) per app; the accounting API keeps the contacts, tax rates,
+// branding themes and invoices it is given for each tenant, numbers new invoices and works out what they come to.
+// All of it is kept in a JSON file that every process on the machine reads: the appSetting "XeroStandInState" names it
+// (default xero-state.json beside the program), so a sign-in saved by one process serves the others.
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -12,6 +15,40 @@ using Xero.NetStandard.OAuth2.Config;
 using Xero.NetStandard.OAuth2.Model.Accounting;
 using Xero.NetStandard.OAuth2.Models;
 using Xero.NetStandard.OAuth2.Token;
+
+namespace Xero.NetStandard.OAuth2
+{
+    internal class Ledger
+    {
+        public List<Contact> Contacts = new List<Contact>();
+        public List<TaxRate> TaxRates = new List<TaxRate>();
+        public List<BrandingTheme> BrandingThemes = new List<BrandingTheme>();
+        public List<Invoice> Invoices = new List<Invoice>();
+    }
+
+    /// <summary>The connected organisations by app, the refresh tokens not yet used and the ledgers by tenant.</summary>
+    internal class State
+    {
+        public Dictionary<string, List<Tenant>> Connections = new Dictionary<string, List<Tenant>>();
+        public HashSet<string> RefreshTokens = new HashSet<string>();
+        public Dictionary<string, Ledger> Ledgers = new Dictionary<string, Ledger>();
+
+        private static readonly object Gate = new object();
+
+        /// <summary>Reads the state file, lets the work change the state and writes it back.</summary>
+        public static T Use<T>(Func<State, T> work)
+        {
+            var path = ConfigurationManager.AppSettings["XeroStandInState"] ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xero-state.json");
+            lock (Gate)
+            {
+                var state = File.Exists(path) ? JsonConvert.DeserializeObject<State>(File.ReadAllText(path)) : new State();
+                var result = work(state);
+                File.WriteAllText(path, JsonConvert.SerializeObject(state, Formatting.Indented));
+                return result;
+            }
+        }
+    }
+}
 
 namespace Xero.NetStandard.OAuth2.Config
 {
@@ -69,8 +106,6 @@ namespace Xero.NetStandard.OAuth2.Client
 
     public class XeroClient : IXeroClient
     {
-        private static readonly Dictionary<string, List<Tenant>> Connections = new Dictionary<string, List<Tenant>>();
-        private static readonly HashSet<string> RefreshTokens = new HashSet<string>();
         private readonly XeroConfiguration configuration;
 
         public XeroClient(XeroConfiguration configuration, IHttpClientFactory httpClientFactory)
@@ -88,24 +123,28 @@ namespace Xero.NetStandard.OAuth2.Client
         {
             if (string.IsNullOrEmpty(code))
                 throw new ArgumentException("An authorisation code is needed.", nameof(code));
-            lock (Connections)
-                if (!Connections.ContainsKey(configuration.ClientId ?? ""))
+            return Task.FromResult(State.Use(state =>
+            {
+                if (!state.Connections.ContainsKey(configuration.ClientId ?? ""))
                 {
                     var id = Guid.NewGuid();
-                    Connections[configuration.ClientId ?? ""] = new List<Tenant>
+                    state.Connections[configuration.ClientId ?? ""] = new List<Tenant>
                     {
                         new Tenant { TenantId = id, TenantType = "ORGANISATION", TenantName = "Organisation " + id.ToString("N").Substring(0, 8) }
                     };
                 }
-            return Task.FromResult(NewToken());
+                return NewToken(state);
+            }));
         }
 
         public Task<IXeroToken> RefreshAccessTokenAsync(IXeroToken xeroToken)
         {
-            lock (RefreshTokens)
-                if (xeroToken?.RefreshToken == null || !RefreshTokens.Remove(xeroToken.RefreshToken))
+            return Task.FromResult(State.Use(state =>
+            {
+                if (xeroToken?.RefreshToken == null || !state.RefreshTokens.Remove(xeroToken.RefreshToken))
                     throw new InvalidOperationException("invalid_grant: the refresh token is not known.");
-            return Task.FromResult(NewToken());
+                return NewToken(state);
+            }));
         }
 
         public async Task<IXeroToken> GetCurrentValidTokenAsync(IXeroToken xeroToken) =>
@@ -113,11 +152,11 @@ namespace Xero.NetStandard.OAuth2.Client
 
         public Task<List<Tenant>> GetConnectionsAsync(IXeroToken xeroToken)
         {
-            lock (Connections)
-                return Task.FromResult(Connections.TryGetValue(configuration.ClientId ?? "", out var tenants) ? tenants.ToList() : new List<Tenant>());
+            return Task.FromResult(State.Use(state =>
+                state.Connections.TryGetValue(configuration.ClientId ?? "", out var tenants) ? tenants : new List<Tenant>()));
         }
 
-        private IXeroToken NewToken()
+        private static IXeroToken NewToken(State state)
         {
             var token = new XeroOAuth2Token
             {
@@ -125,8 +164,7 @@ namespace Xero.NetStandard.OAuth2.Client
                 RefreshToken = Guid.NewGuid().ToString("N"),
                 ExpiresAtUtc = DateTime.UtcNow.AddMinutes(30)
             };
-            lock (RefreshTokens)
-                RefreshTokens.Add(token.RefreshToken);
+            state.RefreshTokens.Add(token.RefreshToken);
             return token;
         }
     }
@@ -136,26 +174,16 @@ namespace Xero.NetStandard.OAuth2.Api
 {
     public class AccountingApi
     {
-        private class Ledger
-        {
-            public readonly List<Contact> Contacts = new List<Contact>();
-            public readonly List<TaxRate> TaxRates = new List<TaxRate>();
-            public readonly List<BrandingTheme> BrandingThemes = new List<BrandingTheme>();
-            public readonly List<Invoice> Invoices = new List<Invoice>();
-        }
-
-        private static readonly Dictionary<string, Ledger> Ledgers = new Dictionary<string, Ledger>();
-
         private static T With<T>(string accessToken, string tenantId, Func<Ledger, T> work)
         {
             if (string.IsNullOrEmpty(accessToken))
                 throw new UnauthorizedAccessException("An access token is needed.");
-            lock (Ledgers)
+            return State.Use(state =>
             {
-                if (!Ledgers.TryGetValue(tenantId, out var ledger))
-                    Ledgers[tenantId] = ledger = new Ledger();
+                if (!state.Ledgers.TryGetValue(tenantId, out var ledger))
+                    state.Ledgers[tenantId] = ledger = new Ledger();
                 return work(ledger);
-            }
+            });
         }
 
         public Task<Organisations> GetOrganisationsAsync(string accessToken, string xeroTenantId) =>

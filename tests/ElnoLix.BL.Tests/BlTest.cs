@@ -76,6 +76,7 @@ namespace ElnoLix.BL.Tests
             }
 
             Directory.CreateDirectory(Template);
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xero-state.json")); // the Xero stand-in's state of an earlier run
             AppDomain.CurrentDomain.SetData("DataDirectory", Template);
             using (var db = new ElnoLixContext())
                 db.Database.Initialize(true);

@@ -156,10 +156,25 @@ namespace ElnoLix.BL.Tests
             Assert.Contains("The trial of Org AC1 ends soon.", mail);
         }
     
+        /// <summary>
+        /// The web application's Xero sign-in, in an application domain of its own (its static fields are its own), left loaded:
+        /// Mono crashes when NLog's handlers run at its unload.
+        /// </summary>
+        public class WebApplication : MarshalByRefObject
+        {
+            public void SignInToXero(string dataDirectory)
+            {
+                AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
+                new Managers.Xero.XeroManager().GetXeroToken("code", "accounting", null).Wait();
+            }
+        }
+
         [Fact]
         public async Task GenerateInvoicesJobInvoicesTheConfigurationsItemsAtXeroAndMailsTheReportAndItsPassword()
         {
-            await new Managers.Xero.XeroManager().GetXeroToken("code", "accounting", null);
+            var web = AppDomain.CreateDomain("web", null, AppDomain.CurrentDomain.SetupInformation);
+            ((WebApplication)web.CreateInstanceAndUnwrap(typeof(WebApplication).Assembly.FullName, typeof(WebApplication).FullName))
+                .SignInToXero((string)AppDomain.CurrentDomain.GetData("DataDirectory"));
             Save(new TaxType { Name = "20% (VAT on Income)", IsActive = true, XeroTaxType = "OUTPUT2" });
             Save(new BrandingTheme { Name = "Standard", IsActive = true, XeroID = Guid.NewGuid().ToString() });
             var organisation = AddOrganisation();
