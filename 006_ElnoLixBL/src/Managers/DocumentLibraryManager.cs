@@ -11,7 +11,7 @@ namespace ElnoLix.BL.Managers
     public class DocumentLibraryManager : BaseManager
     {
         private readonly string documentLibraryBucketName = System.Configuration.ConfigurationManager.AppSettings["DocumentLibraryBucketName"];
-        private readonly string TemporaryFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "Temp");
+        private readonly string TemporaryFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp");
 
         private readonly S3StorageManager s3StorageManager;
 

@@ -51,7 +51,7 @@ namespace ElnoLix.BL.Managers
             }
         }
 
-        private readonly string TemporaryFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "Temp");
+        private readonly string TemporaryFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp");
         private readonly string amazonBucketInboundScanned = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketInboundScanned"];
         private readonly string amazonBucketInbound = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketInbound"];
         private readonly int notificationDays = Int32.Parse(System.Configuration.ConfigurationManager.AppSettings["NotificationDays"]);

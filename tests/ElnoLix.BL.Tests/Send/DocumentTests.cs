@@ -54,7 +54,6 @@ namespace ElnoLix.BL.Tests.Send
         {
             Bucket("DocumentLibraryBucketName");
             var user = Poster();
-            Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "Temp");
             var manager = new DocumentLibraryManager();
 
             var id = manager.SaveDocument(new Upload("letter.docx", "template"), user);
