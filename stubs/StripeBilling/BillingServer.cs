@@ -1,6 +1,8 @@
 // Stands in for the Stripe billing API (api.stripe.com/v1) that Stripe.net calls: customers, card payment methods,
 // setup intents and payment intents, kept in memory. Point Stripe.net at it through its own setting, the client's
-// api base: StripeConfiguration.StripeClient = new StripeClient(key, apiBase: server.Url).
+// api base: StripeConfiguration.StripeClient = new StripeClient(key, apiBase: server.Url) (the business logic's
+// PaymentManager does so with its appSetting StripeApiBase).
+// Start: mono StripeBilling.exe [port]   (listens on http://127.0.0.1:<port>/, default 5110; declines every payment).
 // It answers unpaid: a payment intent confirmed on creation is declined (HTTP 402, error type Decline, "card_error"
 // unless set) until the caller sets Decline to null; cards appear only when the caller attaches one (AttachCard),
 // as the customer's browser would through a setup intent.
@@ -28,16 +30,35 @@ namespace StripeBilling
 
         public string Url { get; }
 
-        public BillingServer()
+        /// <summary>Listens on a port of 127.0.0.1 that is free now.</summary>
+        public BillingServer() : this(FreePort())
+        {
+        }
+
+        public BillingServer(int port)
+        {
+            Url = $"http://127.0.0.1:{port}";
+            listener.Prefixes.Add(Url + "/");
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        private static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Url = $"http://127.0.0.1:{port}";
-            listener.Prefixes.Add(Url + "/");
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            return port;
+        }
+
+        public static void Main(string[] args)
+        {
+            using (var server = new BillingServer(args.Length > 0 ? int.Parse(args[0]) : 5110))
+            {
+                Console.WriteLine("Stripe billing stand-in listening on " + server.Url + "/ (every payment is declined)");
+                Thread.Sleep(Timeout.Infinite);
+            }
         }
 
         /// <summary>Attaches a new card to the customer, as a completed setup intent does.</summary>

@@ -312,18 +312,28 @@ namespace ElnoLix.BL.Tests
         }
 
         [Fact]
-        public async Task UpdatePostTrayAndPostRoomStatusMovesTrayItemsTheBalanceCoversToThePostRoom()
+        public async Task UpdatePostTrayAndPostRoomStatusMovesTrayItemsTheBalanceCoversToThePostRoomAfterADeclinedAutomaticTopUp()
         {
             AddConfiguration(c => { c.DefaultPostTrayWaitingMin = 30; c.PostTrayMaxDaysHeld = 20; });
-            var organisation = AddOrganisation();
+            var organisation = AddOrganisation(set: o =>
+            {
+                o.StripeCustomerId = "cus_1"; o.PaymentMethodId = "pm_1"; o.IsAutoTopUpEnabled = true; o.AutoTopUpLowerLimit = 20m; o.AutoTopUpUpperLimit = 100m;
+            });
             var user = AddUser(organisation);
             Save(new BalanceHistory { OrganizationId = organisation.Id, TransactionTypeId = (int)TransactionTypes.TopUp, TransactionAmount = 5m, TransactionDate = DateTime.UtcNow.AddDays(-1) });
             var first = AddPostItem(user, PostStatusTypes.PostTray, i => { i.AmountWithVAT = 3m; i.CreatedDate = DateTime.UtcNow.AddHours(-2); });
             var second = AddPostItem(user, PostStatusTypes.PostTray, i => { i.AmountWithVAT = 3m; i.CreatedDate = DateTime.UtcNow.AddHours(-1); });
             var waiting = AddPostItem(user, PostStatusTypes.PostTray, i => i.AmountWithVAT = 1m);
 
-            await Execute(new UpdatePostTrayAndPostRoomStatus());
+            using (var billing = new StripeBilling.BillingServer())
+            {
+                SetAppSetting("StripeApiBase", billing.Url);
+                await Execute(new UpdatePostTrayAndPostRoomStatus());
+            }
 
+            var stored = Db.Organizations.AsNoTracking().Single();
+            Assert.Equal((true, (int?)AutoTopUpFailureTypes.AuthenticationRequired), (stored.AutoTopUpFailed, stored.AutoTopUpFailureType));
+            Assert.Contains("Auto top up failed", Db.Notifications.Select(n => n.Title));
             var items = Db.PostItems.AsNoTracking().ToDictionary(i => i.Id);
             Assert.Equal((int)PostStatusTypes.PostRoom, items[first.Id].StatusId);
             Assert.Equal((int)PostStatusTypes.PostTray, items[second.Id].StatusId);

@@ -32,6 +32,7 @@ namespace ElnoLix.BL.Managers
         /// non-numeric NotificationDays makes construction throw.
         /// </summary>
         private readonly string StripeApiKey = System.Configuration.ConfigurationManager.AppSettings["StripeApiKey"];
+        private readonly string StripeApiBase = System.Configuration.ConfigurationManager.AppSettings["StripeApiBase"];
         private readonly int notificationDays = int.Parse(System.Configuration.ConfigurationManager.AppSettings["NotificationDays"]);
 
         public PaymentManager()
@@ -48,8 +49,9 @@ namespace ElnoLix.BL.Managers
             logger = new NLogLogger("payment-manager");
 
             // StripeConfiguration.ApiKey is process-wide, so each new PaymentManager sets the key
-            // for all Stripe calls.
+            // for all Stripe calls, and the API's address where the StripeApiBase setting names one.
             StripeConfiguration.ApiKey = StripeApiKey;
+            StripeConfiguration.StripeClient = new StripeClient(StripeApiKey, apiBase: StripeApiBase);
         }
 
         public PaymentMethodModel GetPaymentMethodById(string paymentMethodId)

@@ -3,7 +3,6 @@ using System.Linq;
 using ElnoLix.BL.Managers;
 using ElnoLix.DL.Entities;
 using ElnoLix.Utilities.Enums;
-using Stripe;
 using StripeBilling;
 using Xunit;
 using static ElnoLix.BL.Tests.Accounts.AccountTests;
@@ -11,7 +10,7 @@ using static ElnoLix.BL.Tests.Accounts.AccountTests;
 namespace ElnoLix.BL.Tests.Accounts
 {
     /// <summary>
-    /// Card payments and automatic top-up through Stripe.net, pointed by its client's api base at the billing stand-in,
+    /// Card payments and automatic top-up through Stripe.net, pointed by the StripeApiBase setting at the billing stand-in,
     /// which declines payments unless a test lets them through; the low-balance warning.
     /// </summary>
     public class PaymentTests : BlTest
@@ -24,12 +23,7 @@ namespace ElnoLix.BL.Tests.Accounts
             base.Dispose();
         }
 
-        /// <summary>Managers are made first: a PaymentManager sets Stripe's process-wide key, then the client is pointed.</summary>
-        private T Pointed<T>(T manager)
-        {
-            StripeConfiguration.StripeClient = new StripeClient(Setting("StripeApiKey"), apiBase: billing.Url);
-            return manager;
-        }
+        public PaymentTests() => SetAppSetting("StripeApiBase", billing.Url);
 
         private Organization AddAccount(decimal balance, Action<Organization> set = null)
         {
@@ -52,7 +46,7 @@ namespace ElnoLix.BL.Tests.Accounts
         public void CardSetupMakesTheCustomerOnceAndTheOldestCardIsTheDefault()
         {
             var organisation = AddAccount(0m);
-            var manager = Pointed(new PaymentManager());
+            var manager = new PaymentManager();
 
             Assert.Throws<InvalidOperationException>(() => manager.InitiateCardSetup(999));
             Assert.EndsWith("_secret", manager.InitiateCardSetup(organisation.Id));
@@ -72,7 +66,7 @@ namespace ElnoLix.BL.Tests.Accounts
         public void ADetachedDefaultCardIsForgotten()
         {
             var organisation = AddAccount(0m, o => o.StripeCustomerId = "cus_x");
-            var manager = Pointed(new PaymentManager());
+            var manager = new PaymentManager();
             var card = billing.AttachCard("cus_x");
             manager.UpdatePaymentMethod(card, "Office card");
             Assert.Equal("Office card", manager.GetPaymentMethods("cus_x").Single().FriendlyName);
@@ -87,7 +81,7 @@ namespace ElnoLix.BL.Tests.Accounts
         public void AManualPaymentIsAskedForInPenceAndStaysUnpaidUntilTheBrowserPays()
         {
             var organisation = AddAccount(0m, o => o.StripeCustomerId = "cus_1");
-            var manager = Pointed(new PaymentManager());
+            var manager = new PaymentManager();
 
             var secret = manager.CreatePaymentIntent(organisation, "admin@acme.test", null, 12.34m, true);
 
@@ -102,7 +96,7 @@ namespace ElnoLix.BL.Tests.Accounts
             var organisation = AddAutoTopUpAccount(12.34m);
             billing.Decline = null;
 
-            Pointed(new PaymentManager()).TryAutoTopUp(organisation.Id);
+            new PaymentManager().TryAutoTopUp(organisation.Id);
 
             Assert.Equal(100m, new BalanceManager().GetOrganisationBalance(organisation.Id));
             Assert.Equal(87.66m, Read(db => db.Organizations.Find(organisation.Id).LastTopUpAmount));
@@ -113,7 +107,7 @@ namespace ElnoLix.BL.Tests.Accounts
         public void ADeclinedAutoTopUpWaitsForAuthenticationAndIsNotRetried()
         {
             var organisation = AddAutoTopUpAccount(5m);
-            var manager = Pointed(new PaymentManager());
+            var manager = new PaymentManager();
 
             manager.TryAutoTopUp(organisation.Id);
             manager.TryAutoTopUp(organisation.Id);
@@ -135,16 +129,16 @@ namespace ElnoLix.BL.Tests.Accounts
         {
             var organisation = AddAutoTopUpAccount(5m);
             billing.Decline = "insufficient_funds";
-            Pointed(new PaymentManager()).TryAutoTopUp(organisation.Id);
+            new PaymentManager().TryAutoTopUp(organisation.Id);
             Assert.Equal((int?)AutoTopUpFailureTypes.InsufficientFunds, Read(db => db.Organizations.Find(organisation.Id).AutoTopUpFailureType));
 
             billing.Decline = null;
-            Pointed(new PaymentManager()).TryAutoTopUp(organisation.Id);
+            new PaymentManager().TryAutoTopUp(organisation.Id);
             Assert.Equal(5m, new BalanceManager().GetOrganisationBalance(organisation.Id));
 
             Db.Organizations.Find(organisation.Id).AutoTopUpFailureDate = DateTime.UtcNow.AddDays(-2);
             Db.SaveChanges();
-            Pointed(new PaymentManager()).TryAutoTopUp(organisation.Id);
+            new PaymentManager().TryAutoTopUp(organisation.Id);
             Assert.Equal(100m, new BalanceManager().GetOrganisationBalance(organisation.Id));
         }
 
@@ -152,7 +146,7 @@ namespace ElnoLix.BL.Tests.Accounts
         public void SavingAutoTopUpSettingsClearsAnEarlierFailure()
         {
             var organisation = AddAutoTopUpAccount(5m);
-            Pointed(new PaymentManager()).TryAutoTopUp(organisation.Id);
+            new PaymentManager().TryAutoTopUp(organisation.Id);
             var admin = Read(db => db.UserProfiles.Single());
 
             new OrganisationManager().UpdateAutoTopUpDetails(admin, true, 30m, 150m, "pm_2");
@@ -168,7 +162,7 @@ namespace ElnoLix.BL.Tests.Accounts
             var organisation = AddAutoTopUpAccount(5m);
             billing.Decline = null;
 
-            Assert.True(Pointed(new AccountManager()).ChargeAccount(organisation.Id, new InboundPostItem { OrganizationId = organisation.Id, AmountWithVAT = 30m }));
+            Assert.True(new AccountManager().ChargeAccount(organisation.Id, new InboundPostItem { OrganizationId = organisation.Id, AmountWithVAT = 30m }));
 
             Assert.Equal(70m, new BalanceManager().GetOrganisationBalance(organisation.Id));
         }

@@ -3,7 +3,6 @@ using System.Linq;
 using ElnoLix.BL.Managers;
 using ElnoLix.DL.Entities;
 using ElnoLix.Utilities.Enums;
-using Stripe;
 using StripeBilling;
 using Xunit;
 
@@ -54,8 +53,8 @@ namespace ElnoLix.BL.Tests.Inbound
             var item = AddRead(organisation);
             using (var billing = new BillingServer())
             {
+                SetAppSetting("StripeApiBase", billing.Url);
                 var manager = new InboundPostItemManager();
-                StripeConfiguration.StripeClient = new StripeClient(Setting("StripeApiKey"), apiBase: billing.Url);
 
                 var warnings = manager.RequestOriginals(new[] { Enc(item.Id) }, Admin(organisation)).ToList();
 
