@@ -1,7 +1,7 @@
 namespace ElnoLix.Utilities.Enums
 {
     /// <summary>
-    /// Explicit values, with none at 0, so an unset value matches neither type.
+    /// Explicit values, with none at 0, so an unset value matches no type.
     /// </summary>
     public enum AccountTypes
     {
@@ -9,6 +9,7 @@ namespace ElnoLix.Utilities.Enums
         TopUp = 1,
         [System.ComponentModel.Description("Credit")]
         Credit = 2,
+        [System.ComponentModel.Description("Individual")]
         Individual = 3
     }
 }

@@ -17,6 +17,7 @@ namespace ElnoLix.Utilities.Enums
         Departments = 3,
         [System.ComponentModel.DataAnnotations.Display(Name = "Teams")]
         [System.ComponentModel.Description("Teams")]
-        Teams = 4,
+        Teams = 4
+
     }
 }

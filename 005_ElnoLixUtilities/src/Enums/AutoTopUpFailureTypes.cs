@@ -10,6 +10,7 @@ namespace ElnoLix.Utilities.Enums
         [System.ComponentModel.Description("Insufficient Funds")]
         InsufficientFunds = 2,
         [System.ComponentModel.Description("Unknown")]
-        Unknown = 3,
+        Unknown = 3
+
     }
 }

@@ -22,6 +22,6 @@ namespace ElnoLix.Utilities.Enums
         FulfillFinished = 13,
         Failed = 14,
         Waiting = 15,
-        NoItemsFound = 16,
+        NoItemsFound = 16
     }
 }

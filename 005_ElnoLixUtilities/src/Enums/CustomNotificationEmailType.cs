@@ -4,7 +4,7 @@ namespace ElnoLix.Utilities.Enums
 {
     /// <summary>
     /// Descriptions are not unique. UserFirstSignIn and SSOUserFirstSignIn share one, so a lookup
-    /// from Description back to a value cannot tell them apart. Values run from 1 to 21 with no
+    /// from Description back to a value cannot tell them apart. Values run from 1 to 27 with no
     /// gaps.
     /// </summary>
     public enum CustomNotificationEmailType
@@ -75,11 +75,26 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("Welcome to Elnolix")]
         SSOUserFirstSignIn = 21,
+
+        [Description("Main super user created")]
         MainSuperUserCreated = 22,
+
+        [Description("Low credit reminder")]
         LowCreditReminder = 23,
+
+        [Description("No top up")]
         NoTopUpNotification = 24,
+
+        /// <summary>
+        /// The "x%" is replaced by the balance warning percentage.
+        /// </summary>
+        [Description("Balance at x% of previous top up")]
         TopUpNotification = 25,
+
+        [Description("Insufficient funds for Post Tray items")]
         PostTrayInsufficientFunds = 26,
+
+        [Description("User signed in")]
         SignInNotification = 27
     }
 }

@@ -11,7 +11,9 @@ namespace ElnoLix.Utilities.Enums
         FirstClass = 1,
         [Description("2nd Class"), Display(Name = "2nd Class")]
         SecondClass = 2,
+        [Description("Print"), Display(Name = "Print")]
         Print = 3,
+        [Description("Data centre"), Display(Name = "Data centre")]
         DataCenter = 4
     }
 }

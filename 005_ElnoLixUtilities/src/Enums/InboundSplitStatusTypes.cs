@@ -17,7 +17,7 @@ namespace ElnoLix.Utilities.Enums
         [Description("Split completed")]
         SplitCompleted = 3,
         /// <summary>
-        /// SelectedForUpload (4) comes before UploadedToS3 (5). Failed is 6 and is declared last.
+        /// SelectedForUpload (4) comes before UploadedToS3 (5). Failed is 6.
         /// </summary>
         [Description("The split item is selected for upload to S3")]
         SelectedForUpload = 4,
@@ -25,6 +25,7 @@ namespace ElnoLix.Utilities.Enums
         UploadedToS3 = 5,
         [Description("The item could not be split")]
         Failed = 6,
+        [Description("Split received")]
         SplitReceived = 7
     }
 }

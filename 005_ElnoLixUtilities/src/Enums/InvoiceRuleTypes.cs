@@ -27,9 +27,17 @@ namespace ElnoLix.Utilities.Enums
         [Display(Name = "PBID")]
         [Description("PBID")]
         PBID = 5,
+        [Display(Name = "Reference hash")]
+        [Description("Reference hash")]
         ReferenceHash = 6,
+        [Display(Name = "Reference value")]
+        [Description("Reference value")]
         ReferenceValue = 7,
+        [Display(Name = "Tag")]
+        [Description("Tag")]
         Tag = 8,
+        [Display(Name = "User")]
+        [Description("User")]
         User = 9
     }
 }

@@ -14,6 +14,6 @@ namespace ElnoLix.Utilities.Enums
 
         [Display(Name = "OR")]
         [Description("OR")]
-        OR = 2,
+        OR = 2
     }
 }

@@ -15,7 +15,11 @@ namespace ElnoLix.Utilities.Enums
 
         [Description("Failed")]
         Failed = 3,
+
+        [Description("In processing")]
         InProcessing = 4,
+
+        [Description("Recalled")]
         Recall = 5
     }
 }

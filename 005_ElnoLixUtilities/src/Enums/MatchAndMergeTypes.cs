@@ -15,6 +15,9 @@ namespace ElnoLix.Utilities.Enums
         [Display(Name = "Match Identifier")]
         [Description("Match Identifier")]
         MatchIdentifier = 2,
+
+        [Display(Name = "Secondary First")]
+        [Description("Secondary First")]
         SecondaryFirst = 3
     }
 }

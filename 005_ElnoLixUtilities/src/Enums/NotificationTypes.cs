@@ -22,7 +22,11 @@ namespace ElnoLix.Utilities.Enums
         [Colour("green")]
         [Description("Success")]
         Success,
+        [Colour("#FFBF00")]
+        [Description("Cost")]
         Cost = 5,
-        TopUpBalance = 6,
+        [Colour("#FFBF00")]
+        [Description("Top up balance")]
+        TopUpBalance = 6
     }
 }

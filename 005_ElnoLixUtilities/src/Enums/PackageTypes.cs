@@ -12,7 +12,7 @@ namespace ElnoLix.Utilities.Enums
         Professional = 2,
         Enterprise = 3,
         /// <summary>
-        /// Values are explicit from 1 to 11, so reordering members does not change stored numbers.
+        /// Values are explicit from 1 to 12, so reordering members does not change stored numbers.
         /// </summary>
         Custom = 4,
         NHS = 5,

@@ -26,11 +26,14 @@ namespace ElnoLix.Utilities.Enums
         FourWeens = 4,
 
         /// <summary>
-        /// The last member is 30 days, not 35, so the steps are not all 7 days apart.
+        /// This member is 30 days, not 35, so the steps are not all 7 days apart.
         /// </summary>
         [Display(Name = "30 days")]
         [Description("30 days")]
         ТhirtyDays = 5,
+
+        [Display(Name = "Monthly")]
+        [Description("Monthly")]
         Monthly = 6
     }
 }

@@ -14,6 +14,6 @@ namespace ElnoLix.Utilities.Enums
 
         [Display(Name = "Colour")]
         [Description("Colour")]
-        Color = 2,
+        Color = 2
     }
 }

@@ -3,8 +3,8 @@ using System.ComponentModel;
 namespace ElnoLix.Utilities.Enums
 {
     /// <summary>
-    /// Values are explicit and have gaps. 31 is skipped, and 38 to 49 are unused before DBSaveError
-    /// at 50. Take new numbers from unused values.
+    /// Values are explicit and have gaps. 44 to 49 are unused before DBSaveError at 50. Take new
+    /// numbers from unused values.
     /// </summary>
     public enum ReasonTypes
     {
@@ -112,6 +112,9 @@ namespace ElnoLix.Utilities.Enums
         [Description("Automatic missing PDF")]
         AutomaticMissingPDF = 30,
 
+        [Description("Failed to write PDF")]
+        PdfDocumentWriteError = 31,
+
         [Description("Mailmerge get placeholders failed")]
         MailmergeGetPlaceholdersFailed = 32,
 
@@ -133,6 +136,24 @@ namespace ElnoLix.Utilities.Enums
         [Description("Cannot process as one of the attachments is password protected.")]
         PasswordProtectedPDFAttachment = 37,
 
+        [Description("Failed to flatten")]
+        Flatten = 38,
+
+        [Description("Failed to validate split")]
+        Splitability = 39,
+
+        [Description("Invalid document")]
+        InvalidDocument = 40,
+
+        [Description("Failed by organisation rule")]
+        OrganizationRuleOrderDataExtraction = 41,
+
+        [Description("Insufficient funds. Please top up.")]
+        TopupMessageGeneralWrongStatus = 42,
+
+        [Description("Postage repayment required")]
+        PostageRepaymentRequired = 43,
+
         /// <summary>
         /// DBSaveError is 50, apart from the other processing reasons.
         /// </summary>
@@ -143,13 +164,6 @@ namespace ElnoLix.Utilities.Enums
         /// The highest value is 51.
         /// </summary>
         [Description("Enforced failure due to missing PAF address match")]
-        EnforcedFailureDueToMissingPafAddressMatch = 51,
-        PdfDocumentWriteError = 52,
-        Flatten = 53,
-        Splitability = 54,
-        InvalidDocument = 55,
-        OrganizationRuleOrderDataExtraction = 56,
-        TopupMessageGeneralWrongStatus = 57,
-        PostageRepaymentRequired = 58
+        EnforcedFailureDueToMissingPafAddressMatch = 51
     }
 }

@@ -1,7 +1,8 @@
 namespace ElnoLix.Utilities.Enums
 {
     /// <summary>
-    /// Only NoShare is set to 1; the others follow as 2 and 3, so reordering changes them.
+    /// Of the first three only NoShare is set to 1; the others follow as 2 and 3, so reordering
+    /// changes them.
     /// </summary>
     public enum ShareTypes
     {

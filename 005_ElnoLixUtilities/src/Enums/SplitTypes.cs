@@ -43,6 +43,9 @@ namespace ElnoLix.Utilities.Enums
         [Description("Merge and email")]
         [Display(Name = "Merge and email")]
         MergeAndEmail = 8,
+
+        [Description("Split by dynamic barcode")]
+        [Display(Name = "Split by dynamic barcode")]
         DynamicBarcode = 9
     }
 }

@@ -30,9 +30,17 @@ namespace ElnoLix.Utilities.Enums
         /// </summary>
         [Description("Email charges")]
         EmailExpense = 7,
+
+        [Description("Account balance given")]
         AccountBalanceGiven = 8,
+
+        [Description("Account balance taken")]
         AccountBalanceTaken = 9,
+
+        [Description("Debit")]
         Debit = 10,
+
+        [Description("Payment")]
         Payment = 11
     }
 }

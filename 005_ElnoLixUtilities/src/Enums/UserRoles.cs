@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace ElnoLix.Utilities.Enums
 {
     /// <summary>
-    /// Values are explicit from 1 to 12; the number does not rank the role, since the basic and
+    /// Values are explicit from 1 to 15; the number does not rank the role, since the basic and
     /// specialist system administrator roles (5 to 11) come after SystemAdministrator.
     /// </summary>
     public enum UserRoles
@@ -47,8 +47,14 @@ namespace ElnoLix.Utilities.Enums
         /// </summary>
         [Description("Internal Administrator")]
         InternalAdministrator = 12,
+
+        [Description("System Administrator - Read only")]
         ReadOnlySystemAdmin = 13,
+
+        [Description("Auditor")]
         Auditor = 14,
+
+        [Description("Representative")]
         Representative = 15
     }
 }

@@ -1,7 +1,7 @@
 namespace ElnoLix.Utilities.Enums
 {
     /// <summary>
-    /// The only member is 1, so the default value 0 is not a webhook type.
+    /// Values start at 1, so the default value 0 is not a webhook type.
     /// </summary>
     public enum WebhookTypes
     {
