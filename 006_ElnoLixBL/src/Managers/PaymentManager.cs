@@ -338,7 +338,7 @@ namespace ElnoLix.BL.Managers
 
                     break;
                 default:
-                    // Other is also retried after 24 hours, on the same rule as insufficient
+                    // Unknown is also retried after 24 hours, on the same rule as insufficient
                     // funds.
                     organisationManager.UpdateOrganizationAutoTopupFailed(organizationId, AutoTopUpFailureTypes.Unknown);
 
@@ -413,8 +413,8 @@ namespace ElnoLix.BL.Managers
             var balance = balanceManager.GetOrganisationBalance(organization.Id);
 
             // Blocked when disabled, when the balance is not below the lower limit, when failed
-            // with AuthRequired at any time, or when failed for funds or other reasons under 24
-            // hours ago.
+            // with AuthenticationRequired at any time, or when failed for funds or other reasons
+            // under 24 hours ago.
             return !organization.IsAutoTopUpEnabled || // not enabled
                     balance >= organization.AutoTopUpLowerLimit || // balance alright
                     organization.AutoTopUpFailed && ( // auto top up failed...

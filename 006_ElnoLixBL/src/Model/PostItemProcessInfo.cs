@@ -53,7 +53,7 @@ namespace ElnoLix.BL.Model
         public DocumentSubmissionModel DocumentSubmission { get; set; }
 
         /// <summary>
-        /// True only for Europe or RestOfTheWorld; false when the address info or its destination
+        /// True only for Eu or International; false when the address info or its destination
         /// code is missing.
         /// </summary>
         public bool IsInternationalPostage => this.PostItemAddressInfo?.DestinationCode == DestinationCode.Eu || this.PostItemAddressInfo?.DestinationCode == DestinationCode.International;

@@ -197,8 +197,8 @@ namespace ElnoLix.BL.Managers.API.Validation
                 // Milliseconds is the millisecond component, so 0.2 s gives 200.
                 var delay = TimeSpan.FromSeconds(0.2).Milliseconds;
                 var submission = this.documentSubmissionManager.GetById(documentSubmissionId);
-                // Polls the stored status every 200 ms while it stays Splitting. Cancellation is
-                // acted on only once the status has left Splitting.
+                // Polls the stored status every 200 ms while it stays Processing. Cancellation is
+                // acted on only once the status has left Processing.
                 while (submission.StatusId == (int)DocumentSubmissionStatusTypes.Processing)
                 {
                     Thread.Sleep(delay);
