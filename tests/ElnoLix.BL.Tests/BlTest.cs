@@ -178,16 +178,21 @@ namespace ElnoLix.BL.Tests
         protected PostBox AddPostbox(UserProfile user, string name = "Inbox", Action<PostBox> set = null) =>
             Save(new PostBox { Id = Guid.NewGuid(), Name = name, UserProfileId = user.Id }, set);
 
-        /// <summary>The platform's configuration row: holidays long past, a document-integrity barcode zone.</summary>
-        protected ElnoLix.DL.Entities.Configuration AddConfiguration(Action<ElnoLix.DL.Entities.Configuration> set = null) =>
-            Save(new ElnoLix.DL.Entities.Configuration
+        /// <summary>
+        /// The platform's configuration row: its holidays half a year from today (a holiday recurs on its month and day), so
+        /// only a weekend makes today and the days around it no working day; a document-integrity barcode zone.
+        /// </summary>
+        protected ElnoLix.DL.Entities.Configuration AddConfiguration(Action<ElnoLix.DL.Entities.Configuration> set = null)
+        {
+            var holiday = DateTime.UtcNow.Date.AddMonths(6);
+            return Save(new ElnoLix.DL.Entities.Configuration
             {
-                Holiday1 = new DateTime(2000, 1, 1), Holiday2 = new DateTime(2000, 1, 1), Holiday3 = new DateTime(2000, 1, 1), Holiday4 = new DateTime(2000, 1, 1),
-                Holiday5 = new DateTime(2000, 1, 1), Holiday6 = new DateTime(2000, 1, 1), Holiday7 = new DateTime(2000, 1, 1), Holiday8 = new DateTime(2000, 1, 1),
+                Holiday1 = holiday, Holiday2 = holiday, Holiday3 = holiday, Holiday4 = holiday, Holiday5 = holiday, Holiday6 = holiday, Holiday7 = holiday, Holiday8 = holiday,
                 EarlyCutOffTime = new TimeSpan(12, 0, 0), MidCutOffTime = new TimeSpan(14, 0, 0), LateCutOffTime = new TimeSpan(16, 0, 0), VAT = 20,
                 TNTMail = "tnt@carrier.test", CreatedDate = DateTime.UtcNow,
                 DocumentIntegrityBarcodeConfig = new BarcodeConfiguration { BarcodeX = 10, BarcodeY = 10, BarcodeWidth = 100, BarcodeHeight = 40, CreatedDate = DateTime.UtcNow }
             }, set);
+        }
 
         /// <summary>A post item in a batch of its own, posted by the user (first class, mono, simplex).</summary>
         protected PostItem AddPostItem(UserProfile user, PostStatusTypes status = PostStatusTypes.Posted, Action<PostItem> set = null, PostBox postbox = null) =>

@@ -33,6 +33,7 @@ namespace ElnoLix.BL.Tests
             set?.Invoke(o);
         });
 
+        /// <summary>AddConfiguration keeps its holidays off today; the jobs read the clock, so no data makes a weekend a working day.</summary>
         private static bool WorkingDay(DateTime day) => day.DayOfWeek != DayOfWeek.Saturday && day.DayOfWeek != DayOfWeek.Sunday;
 
         private static string Text(string bucket, string key)
@@ -221,8 +222,9 @@ namespace ElnoLix.BL.Tests
             }
             var mail = Assert.Single(Mails());
             Assert.Contains("To: tnt@carrier.test", mail);
-            var manifest = System.IO.Directory.GetFiles(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Whistl", DateTime.UtcNow.ToString("yyyy")), "*.tnt").Single();
-            Assert.Contains(System.IO.Path.GetFileName(manifest), mail);
+            // The folder keeps the manifests of other days' runs: today's is the one mailed.
+            var manifest = System.IO.Directory.GetFiles(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Whistl", DateTime.UtcNow.ToString("yyyy")), "*.tnt")
+                .Single(f => mail.Contains(System.IO.Path.GetFileName(f)));
             var lines = System.IO.File.ReadAllLines(manifest);
             Assert.Equal(2, lines.Length);
             Assert.Contains("\"123\"", lines[1]);
@@ -281,6 +283,22 @@ namespace ElnoLix.BL.Tests
         }
 
         [Fact]
+        public async Task OnAHolidayTheCarrierJobsMailAndBatchNothing()
+        {
+            AddConfiguration(c => c.Holiday1 = DateTime.UtcNow.Date);
+            Save(new TNTRecord { CollectionDate = DateTime.UtcNow, BoxCode = "B1", SSC = "123", ItemQuantity = 3, Weight = 0.3m });
+            var fast = AddPostItem(AddUser(AddOrganisation()), PostStatusTypes.PostRoom, i => { i.PDFId = "fast.pdf"; i.IsFastTracked = true; i.BatchStatusId = (int)PostItemBatchStatusTypes.NotStarted; });
+
+            await Execute(new GenerateTNTJob());
+            await Execute(new GenerateWhistlXLSXJob());
+            await Execute(new TransferToFTPJob(), new System.Collections.Generic.Dictionary<string, object> { { "onlyFastTrack", "true" } });
+
+            Assert.Empty(Mails());
+            Assert.Equal((int)PostItemBatchStatusTypes.NotStarted, Db.PostItems.AsNoTracking().Single(i => i.Id == fast.Id).BatchStatusId);
+            Assert.Empty(Db.Reports);
+        }
+
+        [Fact]
         public async Task UpdateOrganizationSpentJobStoresTheSpendOfTheLastTwoMonthsAndItsChange()
         {
             var organisation = AddOrganisation();
@@ -323,12 +341,34 @@ namespace ElnoLix.BL.Tests
             var organisation = AddOrganisationWithPackage(set: o => o.Package.PackageSpec.CutOffTimeType = (int)CutOffTimeTypes.Early);
             var item = AddPostItem(AddUser(organisation), PostStatusTypes.PostVan, i => { i.BatchStatusId = (int)PostItemBatchStatusTypes.Batched; i.CreatedDate = DateTime.UtcNow.AddDays(-10); });
 
-            await Execute(new UpdatePostVanAndPostManStatus());
+            // Vans leave from 09:00 local time; the post man delivers on working days from 18:00: at noon the item is with him.
+            await AtLocalHour(12, () => Execute(new UpdatePostVanAndPostManStatus()));
 
-            // Vans leave from 09:00 local time; the post man delivers on working days from 18:00.
-            var now = DateTime.Now;
-            var expected = now.Hour < 9 ? PostStatusTypes.PostVan : WorkingDay(now) && now.Hour >= 18 ? PostStatusTypes.Delivered : PostStatusTypes.PostMan;
-            Assert.Equal((int)expected, Db.PostItems.AsNoTracking().Single().StatusId);
+            Assert.Equal((int)PostStatusTypes.PostMan, Db.PostItems.AsNoTracking().Single().StatusId);
+        }
+
+        /// <summary>
+        /// Runs `action` with the process's time zone chosen so that local time is `hour` o'clock (Etc/GMT zones, UTC-9 to
+        /// UTC+14): the status jobs read the local clock themselves.
+        /// </summary>
+        private static async Task AtLocalHour(int hour, Func<Task> action)
+        {
+            var offset = (hour - DateTime.UtcNow.Hour + 24) % 24;
+            if (offset > 14)
+                offset -= 24;
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset));
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.InRange(DateTime.Now.Hour, hour, hour + 1);
+                await action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
     }
 }

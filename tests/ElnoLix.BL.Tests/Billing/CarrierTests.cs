@@ -182,9 +182,11 @@ namespace ElnoLix.BL.Tests.Billing
         [Fact]
         public void PrenoteFormEstimatesTodaysBagsFromTheSameWeekdayLastWeek()
         {
+            // The job asks for the form on working days only: on a Saturday or Sunday no earlier same weekday is one, and the
+            // estimate steps back week by week off the calendar.
             var lastWeek = DateTime.UtcNow.AddDays(-7);
-            while (lastWeek.DayOfWeek == DayOfWeek.Saturday || lastWeek.DayOfWeek == DayOfWeek.Sunday)
-                lastWeek = lastWeek.AddDays(-7);
+            if (lastWeek.DayOfWeek == DayOfWeek.Saturday || lastWeek.DayOfWeek == DayOfWeek.Sunday)
+                return;
             Save(new TNTRecord { CollectionDate = lastWeek, BoxCode = "B1", SSC = "12", ItemQuantity = 400, Weight = 9000 });
             Save(new TNTRecord { CollectionDate = lastWeek, BoxCode = "B2", SSC = "34", ItemQuantity = 50, Weight = 900 });
             Save(new TNTRecord { CollectionDate = lastWeek.AddDays(-1), BoxCode = "B3", SSC = "56", ItemQuantity = 900, Weight = 9 });

@@ -37,7 +37,7 @@ namespace ElnoLix.BL.Tests.Inbound
             }
 
             var today = DateTime.UtcNow;
-            var workingDay = today.DayOfWeek != DayOfWeek.Saturday && today.DayOfWeek != DayOfWeek.Sunday && !(today.Month == 1 && today.Day == 1); // holidays: 1 January
+            var workingDay = today.DayOfWeek != DayOfWeek.Saturday && today.DayOfWeek != DayOfWeek.Sunday; // the holidays are off today
             var reminded = Mails().Where(m => m.Contains("Subject: Unread Receive items")).Select(m => m.Split('\n').First(l => l.StartsWith("To: ")).Trim()).OrderBy(t => t);
             Assert.Equal(workingDay ? new[] { "To: carl@ac1.test", "To: dora@ac1.test" } : new string[0], reminded);
             Assert.Equal(workingDay, Read(db => db.UserProfiles.Find(carl.Id).LastCaseHandlerNotificationSent) != null);
