@@ -235,6 +235,23 @@ namespace ElnoLix.BL.Tests
                 Db.Database.ExecuteSqlCommand("INSERT INTO DocumentRuleTypes (Id, Name, Enabled) VALUES (@p0, @p1, 1)", id, name);
         }
 
+        /// <summary>Runs `action` with the process in the time zone `zone` (as TZ names it, e.g. "Etc/GMT-11" for UTC+11), then in its own again.</summary>
+        protected static async Task InTimeZone(string zone, Func<Task> action)
+        {
+            var own = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", own);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
         /// <summary>Runs the job through its own Execute; `data` is the trigger's job data.</summary>
         protected static Task Execute(IJob job, IDictionary<string, object> data = null)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using ElnoLix.BL.Managers;
 using ElnoLix.DL;
 using ElnoLix.DL.Entities;
@@ -11,28 +12,18 @@ namespace ElnoLix.BL.Tests
     public class DateTests : BlTest
     {
         [Fact]
-        public void DateQueriesGiveTheSameResultsWithTheProcessElevenHoursEastOfUtc()
+        public Task DateQueriesGiveTheSameResultsWithTheProcessElevenHoursEastOfUtc() => InTimeZone("Etc/GMT-11", () =>
         {
-            var zone = Environment.GetEnvironmentVariable("TZ");
-            Environment.SetEnvironmentVariable("TZ", "Etc/GMT-11");
-            TimeZoneInfo.ClearCachedData();
-            try
-            {
-                var endedAt = new DateTime(2026, 3, 2, 9, 30, 0, DateTimeKind.Utc);
-                var ended = AddOrganisation("AC1", o => { o.Trial = true; o.EndTrial = DateTime.UtcNow.AddHours(-5); o.LastItemSentDate = endedAt; });
-                AddOrganisation("AC2", o => { o.Trial = true; o.EndTrial = DateTime.UtcNow.AddHours(5); });
-                Save(new InvoiceConfiguration { OrganizationId = ended.Id, NextInvoiceDate = DateTime.Now, CreatedDate = DateTime.UtcNow });
+            var endedAt = new DateTime(2026, 3, 2, 9, 30, 0, DateTimeKind.Utc);
+            var ended = AddOrganisation("AC1", o => { o.Trial = true; o.EndTrial = DateTime.UtcNow.AddHours(-5); o.LastItemSentDate = endedAt; });
+            AddOrganisation("AC2", o => { o.Trial = true; o.EndTrial = DateTime.UtcNow.AddHours(5); });
+            Save(new InvoiceConfiguration { OrganizationId = ended.Id, NextInvoiceDate = DateTime.Now, CreatedDate = DateTime.UtcNow });
 
-                Assert.Equal(new[] { "AC1" }, new OrganisationManager().GetTrialOrganisations().Select(o => o.AccountNumber));
-                using (var db = new ElnoLixContext())
-                    Assert.Equal(endedAt, db.Organizations.Single(o => o.Id == ended.Id).LastItemSentDate);
-                Assert.Single(new InvoiceManager().GetAllActiveInvoiceConfigurations(DateTime.Now));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("TZ", zone);
-                TimeZoneInfo.ClearCachedData();
-            }
-        }
+            Assert.Equal(new[] { "AC1" }, new OrganisationManager().GetTrialOrganisations().Select(o => o.AccountNumber));
+            using (var db = new ElnoLixContext())
+                Assert.Equal(endedAt, db.Organizations.Single(o => o.Id == ended.Id).LastItemSentDate);
+            Assert.Single(new InvoiceManager().GetAllActiveInvoiceConfigurations(DateTime.Now));
+            return Task.CompletedTask;
+        });
     }
 }

@@ -410,24 +410,16 @@ namespace ElnoLix.BL.Tests
         /// Runs `action` with the process's time zone chosen so that local time is `hour` o'clock (Etc/GMT zones, UTC-9 to
         /// UTC+14): the status jobs read the local clock themselves.
         /// </summary>
-        private static async Task AtLocalHour(int hour, Func<Task> action)
+        private static Task AtLocalHour(int hour, Func<Task> action)
         {
             var offset = (hour - DateTime.UtcNow.Hour + 24) % 24;
             if (offset > 14)
                 offset -= 24;
-            var zone = Environment.GetEnvironmentVariable("TZ");
-            Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset));
-            TimeZoneInfo.ClearCachedData();
-            try
+            return InTimeZone("Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset), () =>
             {
                 Assert.InRange(DateTime.Now.Hour, hour, hour + 1);
-                await action();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("TZ", zone);
-                TimeZoneInfo.ClearCachedData();
-            }
+                return action();
+            });
         }
     }
 }
