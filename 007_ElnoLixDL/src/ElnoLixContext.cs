@@ -34,8 +34,8 @@ namespace ElnoLix.DL
 
         /// <summary>
         /// The database stamps a new row's CreatedDate (the BL adds inbound items, shares and split
-        /// pieces without one) and generates its UniqueNumberReference: a row added without them
-        /// gets the time it is saved and a unique identifier.
+        /// pieces without one) and generates its UniqueNumberReference (a data item's URN): a row added
+        /// without them gets the time it is saved and a unique identifier.
         /// </summary>
         public override int SaveChanges()
         {
@@ -44,7 +44,7 @@ namespace ElnoLix.DL
                 var created = entry.Entity.GetType().GetProperty("CreatedDate");
                 if (created?.PropertyType == typeof(DateTime) && (DateTime)created.GetValue(entry.Entity) == default(DateTime))
                     created.SetValue(entry.Entity, DateTime.UtcNow);
-                var reference = entry.Entity.GetType().GetProperty("UniqueNumberReference");
+                var reference = entry.Entity.GetType().GetProperty("UniqueNumberReference") ?? entry.Entity.GetType().GetProperty("URN");
                 if (reference?.PropertyType == typeof(string) && string.IsNullOrEmpty((string)reference.GetValue(entry.Entity)))
                     reference.SetValue(entry.Entity, GeneratorHelper.GenerateUniqueIdentifier());
             }

@@ -61,13 +61,13 @@ namespace ElnoLix.BL.Managers
                 if (!userIds.Any(x => x == member.UserProfileId))
                 {
                     // A removed member may lose access to their default postbox through this team,
-                    // so it is checked before the membership row goes.
-                    if (member.UserProfile.DefaultPostboxId != null)
+                    // so it is checked once the membership row's removal is pending.
+                    DbContext.TeamMembers.Remove(member);   
+                    if (DbContext.UserProfiles.Find(member.UserProfileId).DefaultPostboxId != null)
                     {
                         RemoveDefaultPostBoxIfNotAccessible(member);
                     }
 
-                    DbContext.TeamMembers.Remove(member);   
                     logger.LogInfo($"Team member removed. UserProfileId '{member.UserProfileId}' was removed by user with ID '{currentUserId}' from the team with ID '{teamId}'");
 
                 }
@@ -223,7 +223,8 @@ namespace ElnoLix.BL.Managers
         /// </summary>
         private void RemoveDefaultPostBoxIfNotAccessible(TeamMember member)
         {
-            var postBox = DbContext.PostBoxes.FirstOrDefault(p => p.Id == member.UserProfile.DefaultPostboxId);
+            var defaultPostboxId = DbContext.UserProfiles.Find(member.UserProfileId).DefaultPostboxId;
+            var postBox = DbContext.PostBoxes.FirstOrDefault(p => p.Id == defaultPostboxId);
             if (!postBox.IsAccessibleByUser(member.UserProfileId))
             {
                 var userProfile = DbContext.UserProfiles.FirstOrDefault(p => p.Id == member.UserProfileId);

@@ -44,6 +44,29 @@ namespace ElnoLix.BL.Tests.Accounts
         }
 
         [Fact]
+        public void AMemberRemovedFromATeamLosesOnlyADefaultPostboxTheyNoLongerReach()
+        {
+            var cat = AddUser(acme, "cat@acme.test");
+            var shared = AddPostbox(ann, "Shared", p => p.IsTeamBox = true);
+            var personal = AddPostbox(ann, "Mine");
+            var manager = new TeamManager();
+            var postRoom = manager.CreateTeam(new Team { Name = "Post room", OrganizationId = acme.Id });
+            var legal = manager.CreateTeam(new Team { Name = "Legal", OrganizationId = acme.Id });
+            manager.AddDeleteTeamMembers(postRoom, new[] { bob.Id }, true, false, ann.Id);
+            manager.AddDeleteTeamMembers(legal, new[] { ann.Id, bob.Id, cat.Id }, true, false, ann.Id);
+            manager.SavePostboxTeams(shared.Id, new[] { postRoom, legal });
+            var postboxes = new PostBoxManager();
+            postboxes.SetUserDefaultPostbox(ann.Id, personal.Id);
+            postboxes.SetUserDefaultPostbox(bob.Id, shared.Id);
+            postboxes.SetUserDefaultPostbox(cat.Id, shared.Id);
+
+            new TeamManager().AddDeleteTeamMembers(legal, new Guid[0], true, false, ann.Id);
+
+            Assert.Empty(Members(legal));
+            Assert.Equal(new Guid?[] { personal.Id, shared.Id, null }, Read(db => new[] { ann, bob, cat }.Select(u => db.UserProfiles.Find(u.Id).DefaultPostboxId).ToArray()));
+        }
+
+        [Fact]
         public void ATeamIsDeletedOnlyByAUserOfItsOrganisation()
         {
             var eve = AddUser(AddOrganisation("AC2"), "eve@other.test");

@@ -224,7 +224,7 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Fact]
-        public void AMatchAndMergeRuleStoresTheSecondaryDocumentAsADataItem()
+        public void AMatchAndMergeRuleStoresTheSecondaryDocumentAsADataItemRecalledByItsUrn()
         {
             Poster();
             Bucket("AmazonBucketName");
@@ -241,6 +241,12 @@ namespace ElnoLix.BL.Tests.Send
             var dataItem = Db.DataItems.AsNoTracking().Single();
             Assert.Equal((DataItemTypes.SecondaryWithoutPrimary, MatchAndMergeStatuses.Pending, batch.Id), (dataItem.DataItemType, dataItem.MatchAndMergeStatus, dataItem.PostBatchId));
             Assert.Equal(new[] { dataItem.PDFId }, Keys("AmazonBucketName"));
+
+            Assert.NotNull(dataItem.URN);
+            Bucket("AmazonBucketNameError");
+            new DataItemManager().RecallItemsByUrn(new List<string> { dataItem.URN });
+            Assert.Equal(MatchAndMergeStatuses.Recall, Db.DataItems.AsNoTracking().Single().MatchAndMergeStatus);
+            Assert.Equal(new[] { dataItem.PDFId }, Keys("AmazonBucketNameError"));
         }
     }
 }
