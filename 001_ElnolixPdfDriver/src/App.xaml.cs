@@ -327,6 +327,17 @@ namespace Elnolix.PdfDriver
                         var message = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                         ApiCoreResultModel<UploadFileSuccessResponse> result = JsonConvert.DeserializeObject<ApiCoreResultModel<UploadFileSuccessResponse>>(message);
 
+                        if (result?.Data == null)
+                        {
+                            // No Data object: take the server's message, else the status reason.
+                            ErrorResponse errorResult = JsonConvert.DeserializeObject<ErrorResponse>(message);
+                            error = result?.Messages?.FirstOrDefault() ?? errorResult?.Message;
+                            if (string.IsNullOrEmpty(error))
+                                error = response.ReasonPhrase;
+                            logger.Error($"Filepath: {filePath}, PostboxId: {postboxId}.{error}");
+                            return false;
+                        }
+
                         if (!result.Data.Success)
                         {
                             // Null when the server sends no messages.
