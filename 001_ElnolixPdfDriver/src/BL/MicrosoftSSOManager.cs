@@ -50,7 +50,6 @@ namespace Elnolix.PdfDriver.BL
             var fileName = Path.GetFileName(CacheFileName);
             var directoryPath = Path.GetDirectoryName(CacheFileName);
             var storageProps = new StorageCreationPropertiesBuilder(fileName, directoryPath)
-                              .WithUnprotectedFile()
                               .Build();
 
             MsalCacheHelper helper;
