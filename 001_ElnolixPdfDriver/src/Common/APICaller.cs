@@ -74,20 +74,20 @@ namespace Elnolix.PdfDriver.Common
                 request.Headers.Add(HttpRequestHeader.Authorization, auth);
             }
 
-            if (method == "POST")
-            {
-                request.ContentType = "application/json";
-                var str = JsonConvert.SerializeObject(postdataDic);
-                var bytes = Encoding.UTF8.GetBytes(str);
-                request.ContentLength = bytes.Length;
-                using (Stream os = request.GetRequestStream())
-                {
-                    os.Write(bytes, 0, bytes.Length);
-                }
-            }
-
             try
             {
+                if (method == "POST")
+                {
+                    request.ContentType = "application/json";
+                    var str = JsonConvert.SerializeObject(postdataDic);
+                    var bytes = Encoding.UTF8.GetBytes(str);
+                    request.ContentLength = bytes.Length;
+                    using (Stream os = request.GetRequestStream())
+                    {
+                        os.Write(bytes, 0, bytes.Length);
+                    }
+                }
+
                 var response = (HttpWebResponse)request.GetResponse();
 
                 // Statuses of 400 and above throw from GetResponse and end in the catch block;
@@ -95,9 +95,9 @@ namespace Elnolix.PdfDriver.Common
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     result.StatusCode = (int)response.StatusCode;
-                    var ascii = Encoding.ASCII;
+                    var encoding = Encoding.UTF8;
 
-                    using (var reader = new StreamReader(response.GetResponseStream(), ascii))
+                    using (var reader = new StreamReader(response.GetResponseStream(), encoding))
                     {
                         string pjson = reader.ReadToEnd();
                         response.Close();
@@ -172,9 +172,9 @@ namespace Elnolix.PdfDriver.Common
                     // Set for any successful response, then replaced along with everything else by
                     // the deserialised body.
                     result.StatusCode = (int)((HttpWebResponse)response).StatusCode;
-                    var ascii = Encoding.ASCII;
+                    var encoding = Encoding.UTF8;
 
-                    using (var reader = new StreamReader(response.GetResponseStream(), ascii))
+                    using (var reader = new StreamReader(response.GetResponseStream(), encoding))
                     {
                         string pjson = reader.ReadToEnd();
                         response.Close();
