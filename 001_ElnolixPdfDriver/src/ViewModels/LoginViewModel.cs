@@ -39,6 +39,7 @@ namespace Elnolix.PdfDriver.ViewModels
         private string uploadedFileUrl;
         private bool autoLoginFailed;
         private bool isPasswordVisible;
+        private bool isRetryingAfterRefresh;
 
         /// <summary>
         /// Constructor. Takes in the path of the PDF we are working with while we login and upload it to our system.
@@ -515,8 +516,8 @@ namespace Elnolix.PdfDriver.ViewModels
 
                 var postParams = new Dictionary<string, string>
                 {
-                    { "grant_type", "refresh_token" },
-                    { "refresh_token", Common.Identity.AutoLoginModel.RefreshToken }
+                    { "AccessToken", Common.Identity.AutoLoginModel.AccessToken },
+                    { "RefreshToken", Common.Identity.AutoLoginModel.RefreshToken }
                 };
 
                 string postData = String.Empty;
@@ -574,12 +575,20 @@ namespace Elnolix.PdfDriver.ViewModels
                 }
                 catch (WebException e)
                 {
-                    // Only 401 leads to a token refresh. Other HTTP errors, or failures with no
-                    // response, show the login screen.
+                    // Only a first 401 leads to a token refresh. Other HTTP errors, a 401 after
+                    // the refresh, or failures with no response, show the login screen.
                     bool isLoginFailedAgain = (e.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized;
-                    if (isLoginFailedAgain)
+                    if (isLoginFailedAgain && !isRetryingAfterRefresh)
                     {
-                        RefreshToken();
+                        isRetryingAfterRefresh = true;
+                        try
+                        {
+                            RefreshToken();
+                        }
+                        finally
+                        {
+                            isRetryingAfterRefresh = false;
+                        }
                     }
                     else
                     {
