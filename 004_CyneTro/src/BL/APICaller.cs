@@ -96,8 +96,8 @@ namespace CyneTro.BL
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     result.StatusCode = (int)response.StatusCode;
-                    // The body is decoded as ASCII, so non-ASCII characters come out as '?'.
-                    var encoding = Encoding.ASCII;
+                    // The body is decoded as UTF-8.
+                    var encoding = Encoding.UTF8;
                     using (var reader = new StreamReader(response.GetResponseStream(), encoding))
                     {
                         string responseText = reader.ReadToEnd();
@@ -182,7 +182,7 @@ namespace CyneTro.BL
                 using (var response = await webRequest.GetResponseAsync())
                 {
                     result.StatusCode = (int)((HttpWebResponse)response).StatusCode;
-                    var encoding = Encoding.ASCII;
+                    var encoding = Encoding.UTF8;
                     using (var reader = new StreamReader(response.GetResponseStream(), encoding))
                     {
                         string responseText = reader.ReadToEnd();
@@ -272,8 +272,8 @@ namespace CyneTro.BL
 
         /// <summary>
         /// Returns true as soon as the download starts. The callback then gets the target path
-        /// whether the download succeeded, failed or was cancelled, because the completion handler
-        /// ignores the event args. The file name is the last segment of address, e.g.
+        /// only when the download succeeds; a failed or cancelled download is logged instead.
+        /// The file name is the last segment of address, e.g.
         /// .../report.pdf is saved as &lt;folder&gt;\report.pdf. trayIcon must not be null.
         /// </summary>
         public static bool DownloadFile(string address, string folder, NotifyIcon trayIcon, Func<string, bool> callback)
@@ -305,6 +305,11 @@ namespace CyneTro.BL
 
         private static void WebClient_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            if (e.Cancelled || e.Error != null)
+            {
+                logger.Error(string.Format("Download did not complete - path: {0}, cancelled: {1}", DownloadedFilePath, e.Cancelled), e.Error);
+                return;
+            }
             // The callback's return value is ignored.
             DownloadCompletedCallback(DownloadedFilePath);
         }
@@ -326,6 +331,7 @@ namespace CyneTro.BL
             var uri = new Uri(address);
             var header = new WebHeaderCollection();
             header.Add("batchId", batchId);
+            webClient.Headers.Add(header);
 
             webClient.UploadFileAsync(uri, filePath);
         }
