@@ -218,6 +218,10 @@ namespace CyneTro.BL
 
                     //check user
                     var userInfo = MemoryCacheProvider.Get<UserProfile>("User");
+                    if (userInfo == null || !userInfo.IsActive)
+                    {
+                        return false;
+                    }
                     // Any folder-creation error from MakeCurrentUser is ignored here, and the
                     // method still reports success.
                     MakeCurrentUser(userInfo, out string currentUserError, refreshResult.Data.ExpiryDate);
@@ -345,12 +349,16 @@ namespace CyneTro.BL
         {
             Dictionary<string, string> inputModel = new Dictionary<string, string>();
             ApiCoreResultModel<ConfigurationModel> result = await APICaller.AsyncCall<ConfigurationModel>("v2/Configuration", "GET", token, inputModel);
-            // Unlike UpdateSystemConfiguration, this does not copy DeleteAfterXday, so that field
-            // takes its default value in the cached entry.
+            if (result == null || result.StatusCode != 200 || result.Data == null)
+            {
+                return;
+            }
+            // Like UpdateSystemConfiguration, this copies DeleteAfterXday into the cached entry.
             MemoryCacheProvider.Set("Configuration", new MemoryCacheProviders.Models.Configuration
             {
                 MaxNumberOfSheetDuplex = result.Data.MaxNumberOfSheetDuplex,
                 MaxNumberOfSheetSimplex = result.Data.MaxNumberOfSheetSimplex,
+                DeleteAfterXday = result.Data.DeleteAfterXday,
                 LeftTime = result.Data.LeftTime,
                 CreatedDate = DateTime.UtcNow,
                 UpdatedDate = DateTime.UtcNow
@@ -468,6 +476,11 @@ namespace CyneTro.BL
 
                 //check user
                 UserProfile userInfo = MemoryCacheProvider.Get<UserProfile>("User");
+                if (userInfo == null || !userInfo.IsActive)
+                {
+                    IsMicrosoftLogin = false;
+                    return "Invalid login credentials";
+                }
                 MakeCurrentUser(userInfo, out string currentUserError, expiryDate);
 
                 return currentUserError;
