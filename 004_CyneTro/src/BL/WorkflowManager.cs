@@ -606,7 +606,14 @@ namespace CyneTro.BL
             }
             // Returning here leaves the history not completed and IsUploadStarted false.
             // ReprocessFile later picks this up as an upload that never started and retries it.
-            if (CheckInternetConnection() == false) { return; }
+            if (CheckInternetConnection() == false)
+            {
+                if (isValidDocument)
+                {
+                    folderManager.MoveFile(faildFilePath, documentPath, out error);
+                }
+                return;
+            }
             // From here on the batch counts as started. If it is interrupted after this point,
             // ReprocessFile archives it rather than uploading it again.
             ph.IsUploadStarted = true;
