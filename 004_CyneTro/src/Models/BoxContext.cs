@@ -29,6 +29,7 @@ namespace CyneTro.Models
             }
             catch (Exception)
             {
+                throw;
             }
         }
         DbEntityEntry<T> IBoxContext.Entry<T>(T entity)
