@@ -100,7 +100,7 @@ namespace CyneTro.Views
 
         private void GridViewColumnHeader_Click(object sender, RoutedEventArgs e)
         {
-            if (e.OriginalSource is DataGridColumnHeader headerClicked)
+            if (e.OriginalSource is DataGridColumnHeader headerClicked && headerClicked.Column != null)
             {
                 // Headers listed in unsortedColumns never change the remembered sort.
                 if (unsortedColumns.Contains(headerClicked.Column.Header.ToString()))
