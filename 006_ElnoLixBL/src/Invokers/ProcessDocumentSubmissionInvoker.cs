@@ -230,10 +230,9 @@ namespace ElnoLix.BL.Invokers
             {
                 System.Threading.Thread.Sleep(waitingTimeInMilliseconds);
                 documentSubmission = _documentSubmissionManager.GetById(documentSubmissionId);
-                // The timeout only fires while the status is Uploading or Uploaded. With any other
-                // early status the loop keeps polling past the budget.
+                // The timeout fires while the status is still any of the preflighting statuses.
                 if (stopWatch.ElapsedMilliseconds > totalWaitingTimeInMilliseconds &&
-                    (documentSubmission.StatusId == (int)DocumentSubmissionStatusTypes.Uploading || documentSubmission.StatusId == (int)DocumentSubmissionStatusTypes.Uploaded))
+                    (documentSubmission.StatusId <= (int)DocumentSubmissionStatusTypes.Preflighting || documentSubmission.StatusId == (int)DocumentSubmissionStatusTypes.PreflightingMerge))
                 {
                     _logger.LogError($"Document submission Id: {documentSubmissionId} - Waiting more than {AmazonLambdaWaitingTimeInSeconds} seconds for the preflighting to finish.");
                     return CreateError(documentSubmissionId);
@@ -245,9 +244,9 @@ namespace ElnoLix.BL.Invokers
             {
                 System.Threading.Thread.Sleep(waitingTimeInMilliseconds);
                 documentSubmission = _documentSubmissionManager.GetById(documentSubmissionId);
-                // After the budget is spent, only a submission still in Received status ends the
-                // wait with an error.
-                if (stopWatch.ElapsedMilliseconds > totalWaitingTimeInMilliseconds && documentSubmission.StatusId == (int)DocumentSubmissionStatusTypes.Received)
+                // After the budget is spent, a submission still at or before Processing status ends
+                // the wait with an error.
+                if (stopWatch.ElapsedMilliseconds > totalWaitingTimeInMilliseconds && documentSubmission.StatusId <= (int)DocumentSubmissionStatusTypes.Processing)
                 {
                     _logger.LogError($"Document submission Id: {documentSubmissionId} - Waiting more than {AmazonLambdaWaitingTimeInSeconds} seconds for the split to start.");
                     return CreateError(documentSubmissionId);
@@ -280,9 +279,8 @@ namespace ElnoLix.BL.Invokers
                 return CreateError(documentSubmissionId);
             }
 
-            // The stopwatch stays stopped from here, so ElapsedMilliseconds no longer grows, and
-            // the timeout check in the next loop compares against a fixed value.
-            stopWatch.Stop();
+            // The stopwatch is restarted here, so the next loop gets its own budget.
+            stopWatch.Restart();
 
             // Only a preview is awaited. For example, with 120 split items and
             // SplitPreviewItemsCount 5, the wait ends after 5 items are processed or failed. A
@@ -309,9 +307,9 @@ namespace ElnoLix.BL.Invokers
                 {
                     _logger.LogError($"Document submission Id: {documentSubmissionId} - Unable to get {totalItems} processed. Current processed items count: {documentSubmission.ProcessedItemsCount}. Current errors count: {documentSubmission.ErrorsCount}.");
 
-                    // Only split submissions, or submissions that have already finished, return an
-                    // error here. Any other submission keeps polling.
-                    if ((documentSubmission.TypeId == (int)PostTypes.Split || documentSubmission.StatusId == (int)DocumentSubmissionStatusTypes.Processed) || documentSubmission.StatusId == (int)DocumentSubmissionStatusTypes.ProcessedSuccessfully)
+                    // Split and regular submissions, or submissions that have already finished,
+                    // return an error here. Any other submission keeps polling.
+                    if ((documentSubmission.TypeId == (int)PostTypes.Split || documentSubmission.TypeId == (int)PostTypes.Regular || documentSubmission.StatusId == (int)DocumentSubmissionStatusTypes.Processed) || documentSubmission.StatusId == (int)DocumentSubmissionStatusTypes.ProcessedSuccessfully)
                     {
                         return CreateError(documentSubmissionId);
                     }
@@ -610,7 +608,7 @@ namespace ElnoLix.BL.Invokers
             processedItem.ItemId = itemId;
             processedItem.ItemPDFKey = postItemModel.PDFId;
             processedItem.StatusId = postItemModel.StatusId;
-            processedItem.AmountWithoutVAT = postItemModel.AmountWithVAT;
+            processedItem.AmountWithoutVAT = postItemModel.Cost;
             processedItem.URN = postItemModel.UniqueNumberReference;
 
             return processedItem;
