@@ -177,7 +177,7 @@ namespace ElnoLix.BL.Managers.API
 
             var retries = 0;
             // Up to three attempts with a one second pause between them; once they are used up the
-            // path is returned although the file may not exist.
+            // error is logged and rethrown.
             while (retries < 3)
             {
                 try
@@ -189,22 +189,23 @@ namespace ElnoLix.BL.Managers.API
                 }
                 catch (WebException e)
                 {
+                    retries++;
                     // Retry on any failed download status.
-                    if (e.Status != WebExceptionStatus.Success)
+                    if (e.Status != WebExceptionStatus.Success && retries < 3)
                     {
-                        retries++;
                         Task.Delay(1000).Wait();
                         continue;
                     }
 
                     logger.LogError($"WebException during downloading file url: {url}. Attachment name: {attachmentName}", e);
+                    throw;
                 }
                 catch (Exception e)
                 {
                     logger.LogError($"Error downloading file url: {url}. Attachment name: {attachmentName}", e);
                     throw;
                 }
-                // Reached after a successful download or a logged WebException, and ends the
+                // Reached after a successful download, and ends the
                 // retries.
                 break;
             }
