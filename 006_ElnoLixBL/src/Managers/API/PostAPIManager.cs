@@ -140,8 +140,7 @@ namespace ElnoLix.BL.Managers.API
         }
 
         /// <summary>
-        /// An unknown postItemId adds nothing. A failed save is only logged, not rethrown, so the
-        /// caller cannot tell whether the attachments were stored.
+        /// An unknown postItemId adds nothing. A failed save is logged and rethrown.
         /// </summary>
         public void SavePostItemAttachments(int postItemId, IEnumerable<PostItemAttachmentModel> attachments)
         {
@@ -167,6 +166,7 @@ namespace ElnoLix.BL.Managers.API
             catch (Exception ex)
             {
                 logger.LogError($"Save post item attachments failed. PostItemId: {postItemId}, Attachment names: {attachmentNames}", ex);
+                throw;
             }
         }
 
