@@ -50,6 +50,8 @@ namespace ElnoLix.BL.Managers.API.Validation
         {
             this.postcodesCaller = postcodesCaller;
             this.sortaManager = sortaManager;
+            logger = new NLogLogger("address-validator");
+            pafAddressManager = new PAFAddressManager();
         }
 
         /// <summary>
@@ -537,8 +539,9 @@ namespace ElnoLix.BL.Managers.API.Validation
                 Match m = Regex.Match(lines[i], @"(?'countyName'([a-zA-Z]+?\s+)+)(?'postcode'" + UK_postcodeRegex + ")");
                 if (m.Success)
                 {
+                    var line = lines[i];
                     var countyName = m.Groups["countyName"].Value;
-                    lines[i] = countyName;
+                    lines[i] = line.Substring(0, m.Index) + countyName;
                     var postCode = m.Groups["postcode"].Value;
                     lines.Insert(i + 1, postCode);
                 }
