@@ -136,9 +136,9 @@ namespace ElnoLix.BL.Managers
             var isLateBatch = Math.Abs((currentTimeSpan - lateCutOffBatch).TotalMinutes) > 15;
             // The same rule applies around the fast-track cut-off, with a 10-minute window.
             var isFastBatch = Math.Abs((currentTimeSpan - fastrackCutOffBatch).TotalMinutes) > 10;
-            // First() throws if there is no configuration row. An automatic batch in progress
-            // always blocks manual batching.
-            var alllowmanualBatch = DbContext.Configurations.First().AutomaticBatchInProgress ? false : isLateBatch && isFastBatch;
+            // With no configuration row, no automatic batch is treated as in progress. An
+            // automatic batch in progress always blocks manual batching.
+            var alllowmanualBatch = DbContext.Configurations.FirstOrDefault()?.AutomaticBatchInProgress == true ? false : isLateBatch && isFastBatch;
             return alllowmanualBatch;
         }
 
