@@ -42,6 +42,8 @@ namespace ElnoLix.BL.Managers
             string savePath = Guid.NewGuid() + Path.GetExtension(file.FileName);
             string path = Path.Combine(TemporaryFolder, savePath);
             file.SaveAs(path);
+            try
+            {
             if (s3StorageManager.Store(path, savePath, documentLibraryBucketName))
             {
                 DocumentLibrary newDocument = new DocumentLibrary
@@ -53,8 +55,12 @@ namespace ElnoLix.BL.Managers
 
                 return newDocument.Id;
             }
-            File.Delete(path);
             return null;
+            }
+            finally
+            {
+                File.Delete(path);
+            }
            
         }
     }
