@@ -54,11 +54,10 @@ namespace ElnoLix.BL.Managers
             string department = pb.UserProfile.Department == null ? string.Empty : pb.UserProfile.Department.ToLower();
             int organizationId = pb.UserProfile.OrganizationId;
             int? documentSubmissionId = pb.DocumentSubmissionId;
-            // The key depends only on the submission id, so two batches with the same
-            // DocumentSubmissionId share one cached list for twelve hours even when they come from
-            // different users, departments or organisations. A null id gives the key
-            // "GetDocumentRules_".
-            string cacheKey = "GetDocumentRules_" + documentSubmissionId;
+            // The key combines the submission id with the organisation, user and department, so
+            // batches from different users, departments or organisations never share a cached
+            // list.
+            string cacheKey = "GetDocumentRules_" + documentSubmissionId + "_" + organizationId + "_" + userId + "_" + department;
             // A cache miss returns null and triggers the database load below. A cached empty list
             // is not null, so it is served without querying again.
             List<DocumentRuleModel> rules = (List<DocumentRuleModel>)memCache.GetValue(cacheKey);
@@ -257,7 +256,12 @@ namespace ElnoLix.BL.Managers
             {
                 DbContext.RuleActions.Remove(action);
             }
-            entity.Actions = ruleModel.Actions.Select(a => this.Mapper.GetMappedObject<RuleActionModel, RuleAction>(a)).ToList();
+            List<RuleAction> newActions = ruleModel.Actions.Select(a => this.Mapper.GetMappedObject<RuleActionModel, RuleAction>(a)).ToList();
+            foreach (RuleAction action in newActions)
+            {
+                action.CreatedDate = DateTime.UtcNow;
+            }
+            entity.Actions = newActions;
 
             entity.UpdatedDate = DateTime.UtcNow;
 
