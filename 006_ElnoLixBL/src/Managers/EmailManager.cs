@@ -34,9 +34,9 @@ namespace ElnoLix.BL.Managers
             // The configured address always replaces any sender already set on the message, with
             // the display name "Elnolix".
             message.From = new MailAddress(smptEmail, "Elnolix");
-            // Mvc.Mailer sends through its own client abstraction, so the shared SmtpClient is
-            // wrapped and keeps the same host and credentials.
-            var wrapper = new SmtpClientWrapper(this.smtpClient);
+            // Mvc.Mailer sends through its own client abstraction and disposes it afterwards, so a
+            // new SmtpClient with the same host and credentials is wrapped.
+            var wrapper = new SmtpClientWrapper(CreateSmtpClient());
             message.Send(wrapper);
         }
 
