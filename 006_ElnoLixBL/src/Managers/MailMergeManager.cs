@@ -47,7 +47,7 @@ namespace ElnoLix.BL.Managers
                 var document = new XmlDocument();
                 document.Load(filePath);
 
-                totalSize = document.ChildNodes[0].ChildNodes.Count;
+                totalSize = document.DocumentElement.ChildNodes.Count;
             }
             else
             {
