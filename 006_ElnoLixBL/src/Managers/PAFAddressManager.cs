@@ -65,6 +65,8 @@ namespace ElnoLix.BL.Managers
                 auth = " bearer " + auth;
                 httpRequest.Headers.Add("Authorization", auth);
             }
+            try
+            {
             if (method == "POST")
             {
                 String encodedData = postdata;
@@ -76,17 +78,14 @@ namespace ElnoLix.BL.Managers
                 using (Stream requestStream = httpRequest.GetRequestStream())
                     requestStream.Write(encodedDataAsBytes, 0, encodedDataAsBytes.Length);
             }
-            try
-            {
                 // A non-2xx status makes GetResponse throw, so it ends up in the catch with
                 // IsCallSuccess false.
                 var response = (HttpWebResponse)httpRequest.GetResponse();
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     result.IsCallSuccess = true;
-                    // The body is read as ASCII, so any non-ASCII characters in the reply become
-                    // '?'.
-                    System.Text.Encoding enc = System.Text.Encoding.ASCII;
+                    // The body is read as UTF-8, so non-ASCII characters in the reply are kept.
+                    System.Text.Encoding enc = System.Text.Encoding.UTF8;
                     using (var sr = new StreamReader(response.GetResponseStream(), enc))
                     {
                         var result1 = sr.ReadToEnd();
