@@ -330,7 +330,7 @@ namespace ElnoLix.BL.Managers
             {
                 searchValue = searchValue.ToLower();
 
-                predicate = predicate.Or(i => i.UniqueDocumentReference != null && i.UniqueNumberReference.ToLower().Contains(searchValue));
+                predicate = predicate.Or(i => i.UniqueNumberReference != null && i.UniqueNumberReference.ToLower().Contains(searchValue));
                 if (TypeHelper.ToDescription(DestinationCode.PostTray).ToLower().Contains(searchValue))
                 {
                     predicate = predicate.Or(i => i.DestinationCode != null && i.DestinationCode == DestinationCode.PostTray);
@@ -556,8 +556,12 @@ namespace ElnoLix.BL.Managers
                             {
                                 logger.LogInfo($"Team item was recalled. Post item ID '{postItemId}' was recalled by user ID '{currentUser.Id}'");
                             }
+                            model.SuccessfullyRecalledItems.Add(postItemHash);
                         }
-                        model.SuccessfullyRecalledItems.Add(postItemHash);
+                        else
+                        {
+                            model.RecallFailedItems.Add(postItemHash);
+                        }
                     }
                 }
                 DbContext.BulkUpdate(batchesToUpdate);
@@ -782,6 +786,7 @@ namespace ElnoLix.BL.Managers
                     catch (Exception ex)
                     {
                         logger.LogError("Error inserting to archived post items", ex);
+                        break;
                     }
 
                     try
@@ -973,6 +978,7 @@ namespace ElnoLix.BL.Managers
                     catch (Exception ex)
                     {
                         logger.LogError("Error deleting PostItems", ex);
+                        break;
                     }
 
                     try
@@ -982,6 +988,7 @@ namespace ElnoLix.BL.Managers
                     catch (Exception ex)
                     {
                         logger.LogError("Error deleting PostBatches", ex);
+                        break;
                     }
                 }
                 catch (Exception esx)
