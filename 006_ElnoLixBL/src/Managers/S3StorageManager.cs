@@ -321,7 +321,7 @@ namespace ElnoLix.BL.Managers
 
                 // Blocks on the async call. Only S3 exceptions are caught here, and any other
                 // exception goes to the caller.
-                var result = amazonS3Client.DeleteObjectAsync(request).Result;
+                var result = amazonS3Client.DeleteObjectAsync(request).GetAwaiter().GetResult();
 
                 logger.LogInfo("end delete " + pdfId);
             }
@@ -705,7 +705,7 @@ namespace ElnoLix.BL.Managers
 
                 // Rename is copy then delete within the same bucket. If the copy throws, the
                 // source is untouched.
-                var response = amazonS3Client.CopyObjectAsync(request).Result;
+                var response = amazonS3Client.CopyObjectAsync(request).GetAwaiter().GetResult();
                 DeleteFile(fromFileName, bucketName);
 
                 logger.LogInfo("end renaming " + fromFileName);
@@ -863,9 +863,9 @@ namespace ElnoLix.BL.Managers
         }
 
         /// <summary>
-        /// async void: callers cannot await this method or catch its errors.
+        /// Blocks until the deletion completes; errors reach the caller.
         /// </summary>
-        public async void DeleteDirectory(string dirName, string bucketName)
+        public void DeleteDirectory(string dirName, string bucketName)
         {
             var listObjectsRequest = new ListObjectsV2Request
             {
@@ -902,7 +902,7 @@ namespace ElnoLix.BL.Managers
             if(deleteObjectsRequest.Objects.Count > 0)
             {
                 logger.LogInfo($"Deleting multiple objects from bucket {bucketName} and prefix {dirName}. {deleteObjectsRequest.Objects.Count} files found.");
-                await amazonS3Client.DeleteObjectsAsync(deleteObjectsRequest);
+                amazonS3Client.DeleteObjectsAsync(deleteObjectsRequest).GetAwaiter().GetResult();
             }
         }
     }
