@@ -74,8 +74,8 @@ namespace ElnoLix.BL.Managers
                 var keywordSearchPageSize = SplitDocumentChunkSize;
 
                 // Searches the file in windows of SplitDocumentChunkSize pages, starting at i *
-                // SplitDocumentChunkSize. It stops at the first window that yields no keyword
-                // pages.
+                // SplitDocumentChunkSize. It stops once the next window would start past the last
+                // page.
                 do
                 {                    
                     var splitedByKeywordIndexes = i * SplitDocumentChunkSize;
@@ -85,7 +85,7 @@ namespace ElnoLix.BL.Managers
                     intervals.AddRange(splitByKeyordIntervals);
                     i++;
 
-                } while (splitByKeyordIntervals.Any());
+                } while (i * SplitDocumentChunkSize < pageCount);
 
                 // Adds the first page and the end marker so the first and last pieces are bounded
                 // even if the keyword is never found.

@@ -161,7 +161,7 @@ namespace ElnoLix.BL.Managers.API.Validation
                                                                         watchZoneY,
                                                                         watchZoneWidth,
                                                                         watchZoneHeight,
-                                                                        documentInfo.PageCount,
+                                                                        pdfManipulator.GetPageCount(documentInfo.FilePath, out _),
                                                                         out message);
 
             documentInfo.DocumentSubmission.TotalItemsCount = splittedFilesCount;
