@@ -237,9 +237,9 @@ namespace ElnoLix.BL.Managers
 
             cells.Add(new RowCellModel { Order = cellOrder++, Value = invoiceResult.ContactName, Format = textFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = item.UniqueNumberReference.ToString(), Format = textFormat });
-            // The pattern is day-month-year followed by minutes and seconds, with no hour,
+            // The pattern is day-month-year followed by hours, minutes and seconds,
             // formatted with the invariant culture so it does not vary with server locale.
-            cells.Add(new RowCellModel { Order = cellOrder++, Value = item.CreatedDate.ToString("dd-MM-yy mm:ss", CultureInfo.InvariantCulture), Format = textFormat });
+            cells.Add(new RowCellModel { Order = cellOrder++, Value = item.CreatedDate.ToString("dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture), Format = textFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = item.Recipient, Format = textFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = item.PostCode, Format = textFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = GetPostageClass(item), Format = textFormat });
@@ -276,7 +276,7 @@ namespace ElnoLix.BL.Managers
         {
             List<RowCellModel> cells = new List<RowCellModel>();
             cells.Add(new RowCellModel { Order = 1, Value = item.UniqueNumberReference.ToString(), Format = textFormat });
-            cells.Add(new RowCellModel { Order = 2, Value = item.CreatedDate.ToString("dd-MM-yy mm:ss", CultureInfo.InvariantCulture), Format = textFormat });
+            cells.Add(new RowCellModel { Order = 2, Value = item.CreatedDate.ToString("dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture), Format = textFormat });
             cells.Add(new RowCellModel { Order = 3, Value = item.Recipient, Format = textFormat });
             cells.Add(new RowCellModel { Order = 4, Value = item.PostCode, Format = textFormat });
             cells.Add(new RowCellModel { Order = 5, Value = GetPostageClass(item), Format = textFormat });
