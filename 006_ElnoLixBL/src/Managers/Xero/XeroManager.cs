@@ -62,6 +62,11 @@ namespace ElnoLix.BL.Managers.Xero
 
             xeroToken = await xeroClient.RequestXeroTokenAsync(code);
 
+            foreach (var existing in DbContext.XeroSettings.Where(xs => xs.ClientId == xeroConfig.ClientId).ToList())
+            {
+                DeleteXeroSettings(existing);
+            }
+
             SaveXeroSettings(xeroToken);
 
             await InitializeXeroClient();
