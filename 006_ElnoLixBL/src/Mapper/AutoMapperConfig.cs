@@ -209,8 +209,8 @@ namespace ElnoLix.BL.Mapper
         }
 
         /// <summary>
-        /// Every exported, concrete type that implements IMapTo&lt;T&gt; is registered here with T
-        /// as the source and the type itself as the destination.
+        /// Every exported, concrete type that implements IMapTo&lt;T&gt; is registered here with the
+        /// type itself as the source and T as the destination.
         /// </summary>
         private static void LoadReverseMappings(IEnumerable<Type> types, IMapperConfigurationExpression mapperConfiguration)
         {
@@ -219,7 +219,7 @@ namespace ElnoLix.BL.Mapper
                         where i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IMapTo<>) &&
                               !t.IsAbstract &&
                               !t.IsInterface
-                        select new { Source = i.GetGenericArguments()[0], Destination = t }).ToArray();
+                        select new { Source = t, Destination = i.GetGenericArguments()[0] }).ToArray();
 
             foreach (var map in maps)
             {

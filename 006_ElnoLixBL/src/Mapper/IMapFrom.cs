@@ -8,7 +8,7 @@ namespace ElnoLix.BL.Mapper
     }
 
     /// <summary>
-    /// A model that <typeparamref name="T"/> is mapped to (registered by <see cref="AutoMapperConfig"/>).
+    /// A model that is mapped to <typeparamref name="T"/> (registered by <see cref="AutoMapperConfig"/>).
     /// </summary>
     public interface IMapTo<T>
     {
