@@ -41,11 +41,11 @@ namespace ElnoLix.BL.Workflows
                 _postAPIManager.ChargeForFailDocumentWorkflow(postItem.Id);
 
                 // Takes the last two underscore parts of the file name as start and end pages,
-                // e.g. "doc_3_5.pdf" gives 3 and 5; fewer than two parts throws.
+                // e.g. "doc_3_5.pdf" gives 3 and 5; for a split batch, fewer than two parts throws.
                 string[] fileNamePageParts = Path.GetFileNameWithoutExtension(settings.FileName).Split('_');
-                string page1 = fileNamePageParts[fileNamePageParts.Length - 2], page2 = fileNamePageParts[fileNamePageParts.Length - 1];
                 // Pages are parsed only for split batches; otherwise both are 0.
                 bool isSplit = postItem.PostBatch.IsSplittedByKeyword || postItem.PostBatch.IsSplittedByPage;
+                string page1 = isSplit ? fileNamePageParts[fileNamePageParts.Length - 2] : null, page2 = isSplit ? fileNamePageParts[fileNamePageParts.Length - 1] : null;
 
                 FileError fileError = new FileError
                 {
