@@ -50,6 +50,20 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Fact]
+        public void AnXmlMergeFileWithADeclarationIsCutIntoChunksOfItsRows()
+        {
+            var user = Poster();
+            var submission = Save(new DocumentSubmission { TypeId = (int)PostTypes.Merge, StatusId = (int)DocumentSubmissionStatusTypes.Processing, PostedByUserProfileId = user.Id, BatchIdFromClient = Guid.NewGuid(), CreatedDate = DateTime.UtcNow });
+            var data = Path.Combine(Root, Guid.NewGuid() + ".xml");
+            File.WriteAllText(data, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Rows>" + string.Concat(Enumerable.Range(1, 7).Select(n => $"\n  <Row><Name>Person {n}</Name></Row>")) + "\n</Rows>");
+
+            var chunks = new MailMergeManager(new DocumentSubmissionManager(), new S3StorageManager()).SplitIntoChunks(submission.Id, data, 5).Select(c => (c.Start, c.End));
+
+            Assert.Equal(new[] { (1, 5), (6, 7) }, chunks);
+            Assert.Equal(7, Db.DocumentSubmissions.AsNoTracking().Single().TotalItemsCount);
+        }
+
+        [Fact]
         public void TemplatesAreKeptInTheLibraryOnS3OncePerName()
         {
             Bucket("DocumentLibraryBucketName");

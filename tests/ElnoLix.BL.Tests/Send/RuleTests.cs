@@ -22,7 +22,7 @@ namespace ElnoLix.BL.Tests.Send
         private void Poster(bool duplex = false)
         {
             user = base.Poster();
-            // Rules are cached per submission id for the whole run: a number of this test's own.
+            // Rules are cached per submission id and poster for the whole run: a number of this test's own.
             batch = Save(new PostBatch { BatchIdFromClient = Guid.NewGuid(), PostedByUserProfileId = user.Id, SubmittedDate = DateTime.UtcNow, IsFirstClass = true, IsMono = true, IsSimplex = !duplex, IsDuplex = duplex, DocumentSubmissionId = Guid.NewGuid().GetHashCode() & int.MaxValue });
             for (int id = 1; id <= 9; id++)
                 Save(new Trigger { Name = "Trigger " + id, CreatedDate = DateTime.UtcNow });
@@ -140,6 +140,20 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Fact]
+        public void RulesCachedForOneOrganisationsBatchAreNotAppliedToAnotherOrganisationsBatchOfTheSameSubmission()
+        {
+            Poster();
+            Rule(LogicalOperators.AND, new[] { When(1, OperatorsType.Equals, "PB1") }, Action(RuleTypes.SetPrintToColour));
+            var path = Pdf("a");
+            Assert.True(Run<PreProcessingRuleBase>(path).Color);
+
+            var stranger = base.Poster(accountNumber: "AC2", email: "bob@other.test");
+            batch = Save(new PostBatch { BatchIdFromClient = Guid.NewGuid(), PostedByUserProfileId = stranger.Id, SubmittedDate = DateTime.UtcNow, IsFirstClass = true, IsMono = true, IsSimplex = true, DocumentSubmissionId = batch.DocumentSubmissionId });
+
+            Assert.Null(Run<PreProcessingRuleBase>(path).Color);
+        }
+
+        [Fact]
         public void FlagRulesSetTheirTagsAndZonesAndTheEnvelopeTakesTheZones()
         {
             Poster(duplex: true);
@@ -221,6 +235,20 @@ namespace ElnoLix.BL.Tests.Send
             Assert.Equal((0.5m, 0.6m), (failed.Cost, failed.AmountWithVAT));
             var error = Assert.Single(result.FileErrors);
             Assert.Equal((3, 4), (error.SplitStartPage, error.SplitEndPage));
+        }
+
+        [Fact]
+        public void FailingADocumentOfAnUnsplitBatchRecordsAnErrorForTheWholeFile()
+        {
+            Poster();
+            Config();
+            var item = AddPostItem(user, PostStatusTypes.Validating, i => { i.PostBatch = null; i.PostBatchId = batch.Id; });
+            Rule(LogicalOperators.AND, new[] { When(1, OperatorsType.Equals, "PB1") }, Action(RuleTypes.FailDocument));
+
+            var result = Run<PostProcessingRuleBase>(Pdf("a"), i => { i.PostItemId = item.Id; i.FileName = "letters.pdf"; });
+
+            var error = Assert.Single(result.FileErrors);
+            Assert.Equal(("letters.pdf", 0, 0), (error.OriginalFilename, error.SplitStartPage, error.SplitEndPage));
         }
 
         [Fact]

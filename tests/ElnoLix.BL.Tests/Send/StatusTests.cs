@@ -91,6 +91,20 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Fact]
+        public void AColleaguesTrayItemIsNotRecalledAndIsReportedAsFailed()
+        {
+            var user = Poster();
+            var item = AddPostItem(AddUser(Db.Organizations.Single(), "bob@acme.test"), PostStatusTypes.PostTray, i => i.PDFId = "b.pdf");
+            var manager = new PostManager();
+
+            var recall = manager.RecallItemsApi(new[] { Id(item) }, manager.DbContext.UserProfiles.Find(user.Id));
+
+            Assert.Empty(recall.SuccessfullyRecalledItems);
+            Assert.Equal(new[] { Id(item) }, recall.RecallFailedItems);
+            Assert.Equal(PostStatusTypes.PostTray, Status(item));
+        }
+
+        [Fact]
         public void ManualBatchingWaitsTenMinutesAfterAnAutomaticBatch()
         {
             var user = Poster();

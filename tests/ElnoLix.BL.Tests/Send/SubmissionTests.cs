@@ -101,6 +101,18 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Fact]
+        public void ASplitWhoseItemsStallIsAnsweredWithAnErrorOnceTheWaitIsSpent()
+        {
+            var user = Poster();
+            var submission = Submission(user, PostTypes.Split, DocumentSubmissionStatusTypes.ProcessingItems, Batch(user), s => s.TotalItemsCount = 3);
+
+            var waiting = System.Threading.Tasks.Task.Run(() => new ProcessDocumentSubmissionInvoker().WaitForResult(submission.Id));
+
+            Assert.True(waiting.Wait(TimeSpan.FromSeconds(15)), "Still waiting for the items after 15 s");
+            Assert.Equal(417, waiting.Result.StatusCode);
+        }
+
+        [Fact]
         public void InvokerStartsAMergeWithinThePackageLimitAndCancelStopsIt()
         {
             // A finished merge holds none of the one slot; a running one does. Ids far above other tests' ones: Cancel's

@@ -69,6 +69,21 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Fact]
+        public void AKeywordBeyondTheFirstSearchWindowSplitsTheDocumentThere()
+        {
+            // The search runs in windows of SplitDocumentChunkSize (10) pages; the page count is read from the file.
+            Bucket("AmazonSplitBucketName");
+            var path = Pdf(Enumerable.Range(1, 12).Select(p => p == 11 ? "Dear Ann INVOICE" : "page " + p).ToArray());
+            var info = Info(path, i => { i.IsSplitByKeyword = true; i.SplitKeyword = "INVOICE"; i.SplitConfiguration = new SplitConfiguration { WatchZoneX = 15, WatchZoneY = 15, WatchZoneWidth = 100, WatchZoneHeight = 20 }; });
+
+            Assert.False(new PostValidationManager().ProcessPostDocument(info).HasError);
+
+            Assert.Equal(2, Db.DocumentSubmissions.AsNoTracking().Single().TotalItemsCount);
+            var name = Path.GetFileNameWithoutExtension(path);
+            Assert.Equal(new[] { $"{info.SplitPath}/{name}_00000001_00000010.pdf", $"{info.SplitPath}/{name}_00000011_00000012.pdf" }, Pieces(2));
+        }
+
+        [Fact]
         public void ASplitCountThatLeavesPagesOverIsRejectedBeforeAnythingIsSplit()
         {
             Bucket("AmazonSplitBucketName");
@@ -108,6 +123,20 @@ namespace ElnoLix.BL.Tests.Send
 
                 Assert.Null(info.PostItemAddressInfo.PostCode.Postcode);
                 Assert.True(info.PostItemAddressInfo.PAFAddressValidation);
+            }
+        }
+
+        [Fact]
+        public void TheStreetBeforeTheTownAndPostcodeOnOneLineIsKept()
+        {
+            Config();
+            using (Addresses())
+            {
+                var info = Info(Pdf("Mr A Smith\nFlat 1\n12 High Street Leeds LS1 1AA"));
+
+                Assert.False(new PostValidationManager().ValidateItem(info).HasError);
+
+                Assert.Contains("Flat 1" + Environment.NewLine + "12 High Street Leeds", info.PostItemAddressInfo.Address);
             }
         }
 
