@@ -284,8 +284,8 @@ namespace CyneTro.BL
             string error;
             var configuration = MemoryCacheProvider.Get<Configuration>("Configuration");
             if (configuration == null) { return; }
-            var varifiedSizeDirectory = PathHelper.GetFloderPath(Identity.CurrentUserEmail, "_Failed");
-            var files = Directory.GetFiles(varifiedSizeDirectory);
+            var failedDirectory = PathHelper.GetFloderPath(Identity.CurrentUserEmail, "_Failed");
+            var files = Directory.GetFiles(failedDirectory);
             foreach (var file in files)
             {
                 var createdTime = File.GetCreationTime(file);
@@ -560,7 +560,7 @@ namespace CyneTro.BL
 
             var list = new List<ProcessingDoc>();
             string error = string.Empty;
-            string faildFilePath = string.Empty;
+            string verifiedFilePath = string.Empty;
             bool isValidDocument = true;
             string serverUploadMessage = string.Empty;
 
@@ -597,12 +597,12 @@ namespace CyneTro.BL
                 isValidDocument = false;
             }
 
-            // Only a valid document moves to the verified directory. Otherwise faildFilePath stays
+            // Only a valid document moves to the verified directory. Otherwise verifiedFilePath stays
             // empty, and the upload block below is skipped.
             if (isValidDocument)
             {
-                faildFilePath = Path.Combine(info.VarifiedSizeDirectory, info.OrifinalFileNameWithExtension);
-                folderManager.MoveFile(documentPath, faildFilePath, out error);
+                verifiedFilePath = Path.Combine(info.VarifiedSizeDirectory, info.OrifinalFileNameWithExtension);
+                folderManager.MoveFile(documentPath, verifiedFilePath, out error);
             }
             // Returning here leaves the history not completed and IsUploadStarted false.
             // ReprocessFile later picks this up as an upload that never started and retries it.
@@ -610,7 +610,7 @@ namespace CyneTro.BL
             {
                 if (isValidDocument)
                 {
-                    folderManager.MoveFile(faildFilePath, documentPath, out error);
+                    folderManager.MoveFile(verifiedFilePath, documentPath, out error);
                 }
                 return;
             }
@@ -619,7 +619,7 @@ namespace CyneTro.BL
             ph.IsUploadStarted = true;
             MemoryCacheProvider.Set("PostHistory", ph);
             int uploaded = 0;
-            int fiald = 0;
+            int failedCount = 0;
 
             if (ph.Workflow == null)
             {
@@ -631,43 +631,43 @@ namespace CyneTro.BL
 
             // Keeps a timestamped copy in _Originals before the upload is attempted. For an
             // invalid document the source path is empty.
-            folderManager.CopyFile(faildFilePath, destinationFile, out error);
+            folderManager.CopyFile(verifiedFilePath, destinationFile, out error);
 
-            if (string.IsNullOrEmpty(faildFilePath) == false)
+            if (string.IsNullOrEmpty(verifiedFilePath) == false)
             {
-                var isUploaded = uploadManager.UploadFile(faildFilePath, CurrentUser.AccessToken, ph.Workflow.PostboxId, out serverUploadMessage);
+                var isUploaded = uploadManager.UploadFile(verifiedFilePath, CurrentUser.AccessToken, ph.Workflow.PostboxId, out serverUploadMessage);
                 // Retries exactly once, with a token refreshed if expired, and only when the
                 // server reply text is exactly "Unauthorized.".
                 if (isUploaded == false && serverUploadMessage == "Unauthorized.")
                 {
                     var accessToken = TokenManager.GetAccessTokenIfExpired(CurrentUser.AccessToken, LoginManager.IsMicrosoftLogin).ConfigureAwait(false).GetAwaiter().GetResult(); // we might start refreshing token if it is expired.
-                    isUploaded = uploadManager.UploadFile(faildFilePath, accessToken, ph.Workflow.PostboxId, out serverUploadMessage);
+                    isUploaded = uploadManager.UploadFile(verifiedFilePath, accessToken, ph.Workflow.PostboxId, out serverUploadMessage);
                 }
 
                 if (isUploaded)
                 {
-                    var uploadedFilePath = Path.Combine(info.UploadedDirectory, Path.GetFileName(faildFilePath));
-                    folderManager.MoveFile(faildFilePath, uploadedFilePath, out error);
+                    var uploadedFilePath = Path.Combine(info.UploadedDirectory, Path.GetFileName(verifiedFilePath));
+                    folderManager.MoveFile(verifiedFilePath, uploadedFilePath, out error);
                     uploaded++;
                 }
                 else
                 {
-                    fiald++;
+                    failedCount++;
                 }
             }
 
             // A failed upload leaves the file in the verified directory. It is sent through
             // Invalid so the next step moves it to _Failed with everything else.
-            if (fiald != 0)
+            if (failedCount != 0)
             {
                 MoveAllfilesTo(info.VarifiedSizeDirectory, info.InvalidDirectory, out error); //Move all rest files from Varified to Invalid
             }
 
             // Only a valid document is counted, so totals are 0 for an invalid document and 1
             // otherwise.
-            ph.TotalItems = uploaded + fiald;
+            ph.TotalItems = uploaded + failedCount;
             ph.UploadedCount = uploaded;
-            ph.FailedCount = fiald;
+            ph.FailedCount = failedCount;
 
             var failedFolder = Path.Combine(PathHelper.GetRootFloderPath(info.Email), "_Failed");
             MoveAllfilesTo(info.InvalidDirectory, failedFolder, out error); //Move all rest files from Invalid to Failed
