@@ -19,7 +19,7 @@ namespace ElnoLix.BL.Extensions
         /// </summary>
         public static string TransferFileName(this PostItem item, bool sorted)
         {
-            var papaerSize = item.PostBatch.IsMono ? "BLK" : "COL";
+            var colour = item.PostBatch.IsMono ? "BLK" : "COL";
             var stock = item.CustomStock ? "CUS" : "STD";
             var envelope = item.Envelope;
             var postClass = item.PostBatch.IsFirstClass ? "1ST" : "2ND";
@@ -36,11 +36,11 @@ namespace ElnoLix.BL.Extensions
                 // IsSimplex is set, the item gets the MAN suffix.
                 if (item.PostBatch.IsDuplex && item.PageCount <= 60 || item.PostBatch.IsSimplex && item.PageCount <= 30)
                 {
-                    return $"{papaerSize}_{stock}_{envelope}_{postType}_{sortType}_{"BRE"}_{item.InsertTypeCode}_{accountCode}";
+                    return $"{colour}_{stock}_{envelope}_{postType}_{sortType}_{"BRE"}_{item.InsertTypeCode}_{accountCode}";
                 }
                 else
                 {
-                    return $"{papaerSize}_{stock}_{envelope}_{postType}_{sortType}_{"BRE"}_{item.InsertTypeCode}_{accountCode}_MAN";
+                    return $"{colour}_{stock}_{envelope}_{postType}_{sortType}_{"BRE"}_{item.InsertTypeCode}_{accountCode}_MAN";
                 }
             }
             else if (item.HasDRE)
@@ -49,11 +49,11 @@ namespace ElnoLix.BL.Extensions
                 if (item.PostBatch.IsDuplex && item.PageCount <= 60 || item.PostBatch.IsSimplex && item.PageCount <= 30)
                 {
                     // DRE names carry no insert code or account number, unlike BRE and OFF.
-                    return $"{papaerSize}_{stock}_{envelope}_{postType}_{sortType}_{"DRE"}";
+                    return $"{colour}_{stock}_{envelope}_{postType}_{sortType}_{"DRE"}";
                 }
                 else
                 {
-                    return $"{papaerSize}_{stock}_{envelope}_{postType}_{sortType}_{"DRE"}_MAN";
+                    return $"{colour}_{stock}_{envelope}_{postType}_{sortType}_{"DRE"}_MAN";
                 }
             }
             else if (item.OfflineInsertTag)
@@ -61,34 +61,34 @@ namespace ElnoLix.BL.Extensions
                 var accountCode = item.PostBatch.UserProfile.Organization.AccountNumber;
                 if (item.PostBatch.IsDuplex && item.PageCount <= 60 || item.PostBatch.IsSimplex && item.PageCount <= 30)
                 {
-                    return $"{papaerSize}_{stock}_{envelope}_{postType}_{sortType}_{"OFF"}_{item.InsertTypeCode}_{accountCode}";
+                    return $"{colour}_{stock}_{envelope}_{postType}_{sortType}_{"OFF"}_{item.InsertTypeCode}_{accountCode}";
                 }
                 else
                 {
-                    return $"{papaerSize}_{stock}_{envelope}_{postType}_{sortType}_{"OFF"}_{item.InsertTypeCode}_{accountCode}_MAN";
+                    return $"{colour}_{stock}_{envelope}_{postType}_{sortType}_{"OFF"}_{item.InsertTypeCode}_{accountCode}_MAN";
                 }
             }
             else if (!string.IsNullOrWhiteSpace(item.CustomOuterName))
             {
                 if (item.PostBatch.IsDuplex && item.PageCount <= 60 || item.PostBatch.IsSimplex && item.PageCount <= 30)
                 {
-                    return $"{papaerSize}_{stock}_{envelope}_{postType}_{sortType}_OUT_{item.CustomOuterName}";
+                    return $"{colour}_{stock}_{envelope}_{postType}_{sortType}_OUT_{item.CustomOuterName}";
                 }
                 else
                 {
                     // Unlike the other branches, MAN comes before the OUT segment here.
-                    return $"{papaerSize}_{stock}_{envelope}_{postType}_{sortType}_MAN_OUT_{item.CustomOuterName}";
+                    return $"{colour}_{stock}_{envelope}_{postType}_{sortType}_MAN_OUT_{item.CustomOuterName}";
                 }
             }
             else
             {
                 if (item.PostBatch.IsDuplex && item.PageCount <= 60 || item.PostBatch.IsSimplex && item.PageCount <= 30)
                 {
-                    return $"{papaerSize}_{stock}_{envelope}_{postType}_{sortType}";
+                    return $"{colour}_{stock}_{envelope}_{postType}_{sortType}";
                 }
                 else
                 {
-                    return $"{papaerSize}_{stock}_{envelope}_{postType}_{sortType}_MAN";
+                    return $"{colour}_{stock}_{envelope}_{postType}_{sortType}_MAN";
                 }
             }
         }
@@ -188,15 +188,15 @@ namespace ElnoLix.BL.Extensions
             string classCode = item.DestinationCode == DestinationCode.Eu || item.DestinationCode == DestinationCode.International ? (item.DestinationCode == DestinationCode.Eu ? "EUR " : "ROW ") : (item.PostBatch.IsFirstClass ? "1st " : "2nd ");
             string fastTrack = item.IsFastTracked ? "FT " : string.Empty;
             string offline = item.OfflineInsertTag ? "OFF " : string.Empty;
-            string brew = item.BreTag ? "BRE " : string.Empty;
+            string bre = item.BreTag ? "BRE " : string.Empty;
             string dre = item.HasDRE ? "DRE " : string.Empty;
             // This is a sheet count, so the 60 limit here allows up to 120 duplex pages. That
             // differs from the page limits used in TransferFileName.
             var totalPage = item.PostBatch.IsSimplex ? item.PageCount : item.PageCount / 2 + item.PageCount % 2;
             string manual = totalPage > 60 ? "MAN " : string.Empty;
-            // Error type 28 is flagged as FBW.
-            string FBW = item.DocumentErrorTypeId == 28 ? "FBW " : string.Empty;
-            return $"{classCode}{fastTrack}{offline}{brew}{dre}{manual}{FBW}";
+            // An item failed by a workflow is flagged as FBW.
+            string failedByWorkflow = item.DocumentErrorTypeId == (int)ReasonTypes.ItemFailedByWorkflow ? "FBW " : string.Empty;
+            return $"{classCode}{fastTrack}{offline}{bre}{dre}{manual}{failedByWorkflow}";
         }
 
         /// <summary>
