@@ -20,16 +20,16 @@ namespace ElnoLix.BL.Managers
         {
             // These flags are sent as the two Separate… options below; both are always true, so
             // "True" is sent for each.
-            var sptdToWordsAndNumbers = true;
-            var sptdOutWrkinDateTime = true;
+            var separateOutCompanyAndDepartment = true;
+            var separateOutTownCountyPostcode = true;
             var refDic = new Dictionary<string, string>
             {
                 { "Key", key },
                 { "Addresses", "\"" + string.Join(",", lines) + "\"" },
                 {"MatchLevel", "VanityPropertyOrStreet"},
                 {"Lines", "5"},
-                {"SeparateOutCompanyAndDepartment", sptdToWordsAndNumbers.ToString()},
-                {"SeparateOutTownCountyPostcode", sptdOutWrkinDateTime.ToString()},
+                {"SeparateOutCompanyAndDepartment", separateOutCompanyAndDepartment.ToString()},
+                {"SeparateOutTownCountyPostcode", separateOutTownCountyPostcode.ToString()},
             };
             // No bearer token is passed; the service key travels in the form body instead.
             return Call<T>(url, "POST", string.Empty, refDic);
