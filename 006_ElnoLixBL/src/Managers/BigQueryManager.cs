@@ -197,7 +197,7 @@ namespace ElnoLix.BL.Managers
                 {
                 model.COGS_Paper = SetCogsPaper(postItemBase.BatchedDate.Value);
                 model.COGS_Print = SetCogsPrint(postItemBase.BatchedDate.Value, postItemBase.PostItemPostBatch, postItemBase.PageCount);
-                model.COGS_Envelope = SetCogsEnvelopе(postItemBase.BatchedDate.Value, postItemBase.Envelope);
+                model.COGS_Envelope = SetCogsEnvelope(postItemBase.BatchedDate.Value, postItemBase.Envelope);
                 model.COGS_BRE = SetCogsBRE(postItemBase.BatchedDate.Value, postItemBase.BreTag);
                 model.COGS_DRE = SetCogsDRE(postItemBase.BatchedDate.Value, postItemBase.HasDRE);
                 model.COGS_Postage = SetCogsPostage(postItemBase.BatchedDate.Value, (Enums.DestinationCode?)postItemBase.DestinationCode, postItemBase.Weight, postItemBase.PostItemPostBatch, postItemBase.Envelope);
@@ -605,7 +605,7 @@ namespace ElnoLix.BL.Managers
             return !breTag ? 0.00m : cogs.BRE;
         }
 
-        private decimal? SetCogsEnvelopе(DateTime cogsDate, string envelope)
+        private decimal? SetCogsEnvelope(DateTime cogsDate, string envelope)
         {
             var cogs = GetCogsForDate(cogsDate);
 
