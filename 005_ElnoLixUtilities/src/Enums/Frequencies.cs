@@ -23,7 +23,7 @@ namespace ElnoLix.Utilities.Enums
 
         [Display(Name = "21 days")]
         [Description("21 days")]
-        ТhreeWeeks,
+        ThreeWeeks,
 
         [Display(Name = "28 days")]
         [Description("28 days")]

@@ -17,7 +17,7 @@ namespace ElnoLix.Utilities.Enums
         Referral = 3,
 
         [Description("Social media")]
-        SocialМedia = 4,
+        SocialMedia = 4,
 
         [Description("Direct Mail")]
         DirectMail = 5,

@@ -19,7 +19,7 @@ namespace ElnoLix.Utilities.Enums
 
         [Display(Name = "21 days")]
         [Description("21 days")]
-        ТhreeWeeks = 3,
+        ThreeWeeks = 3,
 
         [Display(Name = "28 days")]
         [Description("28 days")]
@@ -30,7 +30,7 @@ namespace ElnoLix.Utilities.Enums
         /// </summary>
         [Display(Name = "30 days")]
         [Description("30 days")]
-        ТhirtyDays = 5,
+        ThirtyDays = 5,
 
         [Display(Name = "Monthly")]
         [Description("Monthly")]

@@ -15,7 +15,7 @@ namespace ElnoLix.Utilities.Enums
         /// may not match it.
         /// </summary>
         [Description("Franking machine")]
-        FrankingМachine = 2,
+        FrankingMachine = 2,
 
         [Description("PPI (Pre-Paid Indicia)")]
         PPI = 3,
