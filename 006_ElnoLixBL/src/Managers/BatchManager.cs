@@ -138,8 +138,7 @@ namespace ElnoLix.BL.Managers
             var isFastBatch = Math.Abs((currentTimeSpan - fastrackCutOffBatch).TotalMinutes) > 10;
             // With no configuration row, no automatic batch is treated as in progress. An
             // automatic batch in progress always blocks manual batching.
-            var alllowmanualBatch = DbContext.Configurations.FirstOrDefault()?.AutomaticBatchInProgress == true ? false : isLateBatch && isFastBatch;
-            return alllowmanualBatch;
+            return DbContext.Configurations.FirstOrDefault()?.AutomaticBatchInProgress != true && isLateBatch && isFastBatch;
         }
 
         private IEnumerable<PendingBatchModel> CreatePostBatchModel(IEnumerable<IGrouping<string, PostItem>> items)

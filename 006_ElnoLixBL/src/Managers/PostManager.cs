@@ -425,12 +425,12 @@ namespace ElnoLix.BL.Managers
             bool IsUrnNullOrWhiteSpace = string.IsNullOrWhiteSpace(urn);
             IEnumerable<PostItemBase> postItems = DbContext.PostItems.Where(post => post.CreatedDate >= startDate && post.CreatedDate <= endDate
                                             && (!accountId.HasValue || post.PostBatch.UserProfile.OrganizationId == accountId)
-                                            && (post.StatusId == (int)status || (int)status == (int)PostStatusTypes.AllItems)
+                                            && (post.StatusId == (int)status || status == PostStatusTypes.AllItems)
                                             && (!userId.HasValue || post.PostBatch.UserProfile.Id == userId)
                                             && (IsUrnNullOrWhiteSpace || post.UniqueNumberReference == urn));
             IEnumerable<PostItemBase> archivedPostItems = DbContext.ArchivedPostItems.Where(post => post.CreatedDate >= startDate && post.CreatedDate <= endDate
                                             && (!accountId.HasValue || post.ArchivedPostBatch.UserProfile.OrganizationId == accountId)
-                                            && (post.StatusId == (int)status || (int)status == (int)PostStatusTypes.AllItems)
+                                            && (post.StatusId == (int)status || status == PostStatusTypes.AllItems)
                                             && (!userId.HasValue || post.ArchivedPostBatch.UserProfile.Id == userId)
                                             && (IsUrnNullOrWhiteSpace || post.UniqueNumberReference == urn));
 

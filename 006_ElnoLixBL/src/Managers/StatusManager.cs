@@ -120,11 +120,7 @@ namespace ElnoLix.BL.Managers
 
                 if (itemsToUpdate.Any())
                 {
-                    var currentTime = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff");
-
                     postItemStatusManager.SetPostRoomStatus(itemsToUpdate, organizationId);
-
-                    var sumPayed = itemsToUpdate.Sum(x => x.AmountWithVAT);
 
                     AddHistoryRecord(itemsToUpdate, TransactionTypes.Deduction);
 
