@@ -1,4 +1,4 @@
-// Helpers of the send-pipeline tests (issue 10) on top of BlTest: a poster with a priced package, the global
+// Helpers of the send-pipeline tests on top of BlTest: a poster with a priced package, the global
 // configuration row, PDFs made with ElnoLix.PDF, and the address services stand-in on 127.0.0.1.
 using System;
 using System.IO;
