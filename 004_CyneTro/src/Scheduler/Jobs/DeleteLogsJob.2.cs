@@ -1,3 +1,0 @@
-namespace CyneTro.Scheduler.Jobs
-{
-}
