@@ -13,10 +13,10 @@ namespace ElnoLix.BL.Managers
 {
     public partial class DataItemManager : BaseManager, IDataItemManager
     {
-        private const int SuperUserRoleId = 2;
-        private const int AdministratorRoleId = 3;
-        private const int SupportRoleId = 4;
-        private const int SuperSupportRoleId = 7;
+        private const int SuperUserRoleId = (int)UserRoles.SuperUser;
+        private const int AdministratorRoleId = (int)UserRoles.Administrator;
+        private const int SupportRoleId = (int)UserRoles.SystemAdministrator;
+        private const int SuperSupportRoleId = (int)UserRoles.SysAdminSupport;
 
         private readonly string amazonBucketNameError = System.Configuration.ConfigurationManager.AppSettings["AmazonBucketNameError"];
         private readonly S3StorageManager s3StorageManager;

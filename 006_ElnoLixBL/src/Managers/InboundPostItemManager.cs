@@ -91,7 +91,7 @@ namespace ElnoLix.BL.Managers
 
             var query =
             DbContext.InboundPostItems
-            .Where(inboundPostItem => (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= 3) && inboundPostItem.StatusId > 1 && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
+            .Where(inboundPostItem => (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= (int)InboundSplitStatusTypes.SplitCompleted) && inboundPostItem.StatusId > (int)InboundPostStatusTypes.AwaitingApproval && (startDate == null || inboundPostItem.CreatedDate >= startDate) && (endDate == null || inboundPostItem.CreatedDate < endDate))
             .OrderByDescending(inboundPostItem => inboundPostItem.CreatedDate);
 
             return ElnolixAutomapperWrapper.To<InboundPostItemModel>(query.Take(maxItemsDisplayed));
@@ -105,7 +105,7 @@ namespace ElnoLix.BL.Managers
         {
             var query =
             DbContext.InboundPostItems
-            .Where(inboundPostItem => inboundPostItem.OrganizationId == organizationId && inboundPostItem.StatusId > 1 && (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= 3))
+            .Where(inboundPostItem => inboundPostItem.OrganizationId == organizationId && inboundPostItem.StatusId > (int)InboundPostStatusTypes.AwaitingApproval && (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= (int)InboundSplitStatusTypes.SplitCompleted))
             .OrderByDescending(inboundPostItem => inboundPostItem.CreatedDate);
             return ElnolixAutomapperWrapper.To<InboundPostItemModel>(query);
         }
@@ -152,7 +152,7 @@ namespace ElnoLix.BL.Managers
         /// <returns></returns>
         public int GetUnreadCountForOrganization(int organizationId)
         {
-            var itemsCollections = DbContext.InboundPostItems.Where(inboundPostItem => inboundPostItem.OrganizationId == organizationId && inboundPostItem.StatusId == 2 && (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= 3));
+            var itemsCollections = DbContext.InboundPostItems.Where(inboundPostItem => inboundPostItem.OrganizationId == organizationId && inboundPostItem.StatusId == (int)InboundPostStatusTypes.Received && (!inboundPostItem.IsSplitItem || inboundPostItem.SplitStatusId >= (int)InboundSplitStatusTypes.SplitCompleted));
             return itemsCollections.ToList().Count();
         }
 
@@ -179,9 +179,9 @@ namespace ElnoLix.BL.Managers
         public void MarkAsRead(int postId, UserProfile user)
         {
             var inboundPostItem = DbContext.InboundPostItems.Find(postId);
-            if (inboundPostItem.StatusId == 2)
+            if (inboundPostItem.StatusId == (int)InboundPostStatusTypes.Received)
             {
-                inboundPostItem.StatusId = 3;
+                inboundPostItem.StatusId = (int)InboundPostStatusTypes.Read;
             }
             inboundPostItem.ReadByUserProfileId = user.Id;
             inboundPostItem.ReadDateTime = DateTime.UtcNow;
@@ -197,9 +197,9 @@ namespace ElnoLix.BL.Managers
         public void MarkAsRead(string urn, UserProfile user)
         {
             var inboundPostItem = DbContext.InboundPostItems.FirstOrDefault(ib => ib.UniqueNumberReference == urn);
-            if (inboundPostItem.StatusId == 2)
+            if (inboundPostItem.StatusId == (int)InboundPostStatusTypes.Received)
             {
-                inboundPostItem.StatusId = 3;
+                inboundPostItem.StatusId = (int)InboundPostStatusTypes.Read;
             }
             inboundPostItem.ReadByUserProfileId = user.Id;
             inboundPostItem.ReadDateTime = DateTime.UtcNow;
@@ -295,7 +295,7 @@ namespace ElnoLix.BL.Managers
                 {
                     var postId = int.Parse(StringHelper.Base64Decode(id));
                     return DbContext.InboundPostItemShares.FirstOrDefault(x => x.InboundPostItemId == postId && x.SharedWithUserProfileId == userProfileId);
-                }).Where(item => item != null && item.IsRead && item.InboundPostItem.StatusId < 4 && item.InboundPostItem.OrganizationId == organisationId).ToList();
+                }).Where(item => item != null && item.IsRead && item.InboundPostItem.StatusId < (int)InboundPostStatusTypes.OriginalRequested && item.InboundPostItem.OrganizationId == organisationId).ToList();
 
                 if (!shareItems.Any())
                 {
@@ -1577,7 +1577,7 @@ namespace ElnoLix.BL.Managers
         /// </summary>
         public Paginator<InboundPostItemDetails> GetInboundItemsForOrganizationPaging(int organizationId, int page = 1, int numberOfItems = 10, string orderBy = null, bool IsAcsending = false, Dictionary<string, object> filters = null)
         {
-            var items = DbContext.InboundPostItems.Where(x => x.OrganizationId == organizationId && x.StatusId > 1 && (!x.IsSplitItem || x.SplitStatusId >= 3));
+            var items = DbContext.InboundPostItems.Where(x => x.OrganizationId == organizationId && x.StatusId > (int)InboundPostStatusTypes.AwaitingApproval && (!x.IsSplitItem || x.SplitStatusId >= (int)InboundSplitStatusTypes.SplitCompleted));
             return new Paginator<InboundPostItemDetails>(DbContext, page, numberOfItems, orderBy ?? "CreatedDate",
                 IsAcsending ? OrderDirection.Ascending : OrderDirection.Descending, filters, null, ToDetails(DbContext, items));
         }

@@ -221,7 +221,7 @@ namespace ElnoLix.BL.Managers
         /// <returns>Queryable result.</returns>
         public IQueryable<UserProfile> GetAllSuperAndAdminUsersPerOrganisation(int? organisationId)
         {
-            var result = DbContext.UserProfiles.Where(u => u.UserStatusId != 4 && (u.AspRoleId == 2 || u.AspRoleId == 3) && u.OrganizationId == organisationId);
+            var result = DbContext.UserProfiles.Where(u => u.UserStatusId != (int)UserStatusTypes.Deleted && (u.AspRoleId == (int)UserRoles.SuperUser || u.AspRoleId == (int)UserRoles.Administrator) && u.OrganizationId == organisationId);
             return result;
         }
 
@@ -395,7 +395,7 @@ namespace ElnoLix.BL.Managers
 
         private IQueryable<UserProfile> GetAllUsersBySuperUser(Guid? userId, int organizationId)
         {
-            var result = DbContext.UserProfiles.Where(u => (u.Id == userId || ((u.SuperUserId == userId || u.OrganizationId == organizationId) && u.AspRoleId != 2)) && u.UserStatusId != (int)UserStatusTypes.Deleted);
+            var result = DbContext.UserProfiles.Where(u => (u.Id == userId || ((u.SuperUserId == userId || u.OrganizationId == organizationId) && u.AspRoleId != (int)UserRoles.SuperUser)) && u.UserStatusId != (int)UserStatusTypes.Deleted);
             return result;
         }
 
@@ -424,7 +424,7 @@ namespace ElnoLix.BL.Managers
         /// <returns>List of users.</returns>
         private IQueryable<UserProfile> GetAllUsersByAdministrator(int? organisationId)
         {
-            var result = DbContext.UserProfiles.Where(u => u.OrganizationId == organisationId && u.UserStatusId != 4);
+            var result = DbContext.UserProfiles.Where(u => u.OrganizationId == organisationId && u.UserStatusId != (int)UserStatusTypes.Deleted);
             return result;
         }
 
@@ -462,7 +462,7 @@ namespace ElnoLix.BL.Managers
                 FirstName = userProfile.FirstName,
                 LastName = userProfile.LastName,
                 RecentActivity = userProfile.LastLoginDate,
-                IsActive = userProfile.UserStatusId == 1,
+                IsActive = userProfile.UserStatusId == (int)UserStatusTypes.Active,
                 Role = userProfile.AspRoleId,
                 CreatedDate = userProfile.CreatedDate,
                 Permission = new UserPermissionModel

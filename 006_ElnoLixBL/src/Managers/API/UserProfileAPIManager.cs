@@ -26,7 +26,7 @@ namespace ElnoLix.BL.Managers.API
         public bool IsUserActive(string userName)
         {
             var user = this.DbContext.UserProfiles.FirstOrDefault(u => u.Email.ToLower() == userName.ToLower());
-            if (user == null || user.UserStatusId != 1)
+            if (user == null || user.UserStatusId != (int)ElnoLix.Utilities.Enums.UserStatusTypes.Active)
             {
                 return false;
             }
