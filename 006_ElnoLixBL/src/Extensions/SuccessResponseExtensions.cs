@@ -18,7 +18,7 @@ namespace ElnoLix.BL.Extensions
             var chunks = Path.GetFileNameWithoutExtension(file).Split('_');
             // Submission type 1 never gets a page range. A name without an underscore also skips
             // parsing.
-            if (info.DocumentSubmission.TypeId != 1 && chunks.Length > 1)
+            if (info.DocumentSubmission.TypeId != (int)ElnoLix.Utilities.Enums.PostTypes.Regular && chunks.Length > 1)
             {
                 try
                 {

@@ -193,7 +193,7 @@ namespace ElnoLix.BL.Managers
             model.DreTag = postItemBase.HasDRE;
             // COGS and margin are filled only for items whose BatchStatusId is 3 and that have a
             // BatchedDate; otherwise those fields stay null.
-            if (postItemBase.BatchStatusId == 3 && postItemBase.BatchedDate.HasValue)
+            if (postItemBase.BatchStatusId == (int)Enums.PostItemBatchStatusTypes.Batched && postItemBase.BatchedDate.HasValue)
                 {
                 model.COGS_Paper = SetCogsPaper(postItemBase.BatchedDate.Value);
                 model.COGS_Print = SetCogsPrint(postItemBase.BatchedDate.Value, postItemBase.PostItemPostBatch, postItemBase.PageCount);

@@ -315,7 +315,7 @@ namespace ElnoLix.BL.Managers
                 Title = type.ToDescription(),
                 Description = hubContent,
                 Dismissable = true,
-                NotificationTypeId = 1,
+                NotificationTypeId = (int)NotificationTypes.Information,
                 StartDate = DateTime.UtcNow,
                 ExpiryDate = DateTime.UtcNow.AddDays(days),
                 OrganizationId = organizationId,

@@ -159,7 +159,7 @@ namespace ElnoLix.BL.Managers
                 StatusId = (int)DocumentSubmissionStatusTypes.ProcessingItems,
                 BatchIdFromClient = Guid.Parse(model.BatchIdFromClient),
                 ProcessedItemsCount = 0,
-                TotalItemsCount = model.TypeId == 1 ? 1 : (int?)null
+                TotalItemsCount = model.TypeId == (int)PostTypes.Regular ? 1 : (int?)null
             };
 
             DbContext.DocumentSubmissions.Add(documentSubmission);
@@ -177,7 +177,7 @@ namespace ElnoLix.BL.Managers
             {
                 var submission = new DocumentSubmission
                 {
-                    TypeId = 1,
+                    TypeId = (int)PostTypes.Regular,
                     DocumentName = dataItem.DocumentSubmission.DocumentName,
                     PostBoxId = dataItem.DocumentSubmission.PostBoxId,
                     StatusId = (int)DocumentSubmissionStatusTypes.ProcessingItems,
@@ -875,7 +875,7 @@ namespace ElnoLix.BL.Managers
                 // Only submissions with TypeId 1 are re-queued for preflight. Any submission that
                 // owns several such items is reset more than once, and it may appear more than
                 // once in the bulk update list.
-                if (postBatch.TypeId == 1)
+                if (postBatch.TypeId == (int)PostTypes.Regular)
                 {
                     postBatch.StatusId = (int)DocumentSubmissionStatusTypes.PreFlightProcessQueued;
                     postBatch.TotalItemsCount = null;

@@ -9,7 +9,7 @@ namespace ElnoLix.BL.Managers
 	{
 		public IEnumerable<PostItem> GetFulfilledItems()
 		{
-			return DbContext.PostItems.Where(x => x.ProductionStatusId == 3);
+			return DbContext.PostItems.Where(x => x.ProductionStatusId == (int)ElnoLix.Utilities.Enums.ProductionStatusTypes.Fulfilled);
 		}
 
 		public IEnumerable<PostItem> GetItemsByCurrentBatchId(int batchId)

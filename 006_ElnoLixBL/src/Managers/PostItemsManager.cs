@@ -37,7 +37,7 @@ namespace ElnoLix.BL.Managers
 			{
 				var id = int.Parse(StringHelper.Base64Decode(s));
 				var postItem = DbContext.PostItems.Find(id);
-				if (postItem.StatusId != 1)
+				if (postItem.StatusId != (int)ElnoLix.Utilities.Enums.PostStatusTypes.PostTray)
 				{
 					notInTrayURNs.Add(postItem.UniqueNumberReference);
 				}

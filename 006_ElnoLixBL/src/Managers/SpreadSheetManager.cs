@@ -256,7 +256,7 @@ namespace ElnoLix.BL.Managers
             cells.Add(new RowCellModel { Order = cellOrder++, Value = item.Reference, Format = textFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = invoiceResult.InvoiceDate.ToString("dd-MM-yy mm:ss", CultureInfo.InvariantCulture), Format = textFormat });
             // Marks the item as failed by workflow only when its document error type id is 28.
-            cells.Add(new RowCellModel { Order = cellOrder++, Value = item.DocumentErrorTypeId == 28 ? "True" : "False", Format = textFormat });
+            cells.Add(new RowCellModel { Order = cellOrder++, Value = item.DocumentErrorTypeId == (int)ElnoLix.Utilities.Enums.ReasonTypes.ItemFailedByWorkflow ? "True" : "False", Format = textFormat });
             cells.Add(new RowCellModel { Order = cellOrder++, Value = item.PostBatch.UserProfile.CostCenter, Format = textFormat });
             // This runs one database query per item to list the sender's team names, which are
             // joined with ";" into a single cell.

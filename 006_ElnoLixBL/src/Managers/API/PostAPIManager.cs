@@ -108,8 +108,8 @@ namespace ElnoLix.BL.Managers.API
             
             post.DocumentRules = rules.ToList();
 
-            post.ProductionStatusId = 1;
-            post.BatchStatusId = 1;
+            post.ProductionStatusId = (int)ProductionStatusTypes.NotStarted;
+            post.BatchStatusId = (int)PostItemBatchStatusTypes.NotStarted;
             post.UniqueDocumentReference = MakeUniqueDocumentReference(model.PostBatchId, post.PageCount.GetValueOrDefault(), post.AmountWithVAT, post.UniqueNumberReference);
 
             try
@@ -179,11 +179,11 @@ namespace ElnoLix.BL.Managers.API
             foreach (PostItemModel file in invalidFiles)
             {
                 PostItem post = Mapper.GetMappedObject<PostItemModel, PostItem>(file);
-                post.ProductionStatusId = 1;
+                post.ProductionStatusId = (int)ProductionStatusTypes.NotStarted;
                 // The item is saved first so the database assigns its key and any generated
                 // values. The reload then brings UniqueNumberReference back before it is used in
                 // the document reference.
-                post.BatchStatusId = 1;
+                post.BatchStatusId = (int)PostItemBatchStatusTypes.NotStarted;
 
                 DbContext.PostItems.Add(post);
                 DbContext.SaveChanges();
@@ -211,8 +211,8 @@ namespace ElnoLix.BL.Managers.API
                 file.StatusId = 9;
 
                 PostItem post = Mapper.GetMappedObject<PostItemModel, PostItem>(file);
-                post.ProductionStatusId = 1;
-                post.BatchStatusId = 1;
+                post.ProductionStatusId = (int)ProductionStatusTypes.NotStarted;
+                post.BatchStatusId = (int)PostItemBatchStatusTypes.NotStarted;
 
                 List<DocumentRule> rules = new List<DocumentRule>();
                 foreach (int ruleId in file.RuleIDs.ToList())
@@ -498,7 +498,7 @@ namespace ElnoLix.BL.Managers.API
                 InCode = inCode,
                 OutCode = outCode,
                 DestinationCode = destinationCode,
-                StatusId = 6,
+                StatusId = (int)PostStatusTypes.Failed,
                 PDFId = "--",
                 Cost = 0,
                 PageCount = pageCount,
