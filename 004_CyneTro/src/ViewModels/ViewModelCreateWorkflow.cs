@@ -151,9 +151,9 @@ namespace CyneTro.ViewModels
             //If user has selected MultiRecipient, the split page number
             //could never be more than MaxNumberOfSheetDuplex/MaxNumberOfSheetSimplex
 
-            if (DocumentRecipientTypeId == 2)
+            if (DocumentRecipientTypeId == (int)MemoryCacheProviders.Enums.DocumentRecipientType.MultiRecipientPerDocument)
             {
-                if (DocumentSideTypeId == 1)
+                if (DocumentSideTypeId == (int)MemoryCacheProviders.Enums.DocumentSideType.Single)
                 {
                     if (SplitNumber.HasValue == false || SplitNumber < 1 || SplitNumber > Config.MaxNumberOfSheetSimplex)
                     {
@@ -163,7 +163,7 @@ namespace CyneTro.ViewModels
 
                     }
                 }
-                else if (DocumentSideTypeId == 2)
+                else if (DocumentSideTypeId == (int)MemoryCacheProviders.Enums.DocumentSideType.Double)
                 {
                     if (SplitNumber.HasValue == false || SplitNumber < 1 || SplitNumber > Config.MaxNumberOfSheetDuplex)
                     {

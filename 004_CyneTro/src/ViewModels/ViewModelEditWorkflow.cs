@@ -29,7 +29,7 @@ namespace CyneTro.ViewModels
             // Any recipient type other than 1 is shown as multi-recipient. In that case
             // SplitPageCount must have a value, because .Value on an empty nullable throws
             // InvalidOperationException.
-            if (item.DocumentRecipientTypeId == 1)
+            if (item.DocumentRecipientTypeId == (int)MemoryCacheProviders.Enums.DocumentRecipientType.OneRecipientPerDocument)
             {
                 OneRecipientOption = true;
             }
@@ -41,7 +41,7 @@ namespace CyneTro.ViewModels
 
             // Each pair gets exactly one flag set. Any stored value other than the one tested
             // falls to the second option.
-            if (item.DeliveryTypeId == 1)
+            if (item.DeliveryTypeId == (int)MemoryCacheProviders.Enums.DeliveryType.FirstClass)
             {
                 FirstClassOption = true;
             }
@@ -50,7 +50,7 @@ namespace CyneTro.ViewModels
                 SecondClassOption = true;
             }
 
-            if (item.DocumentSideTypeId == 1)
+            if (item.DocumentSideTypeId == (int)MemoryCacheProviders.Enums.DocumentSideType.Single)
             {
                 SingleSideOption = true;
             }
@@ -60,7 +60,7 @@ namespace CyneTro.ViewModels
             }
 
             // Here the tested value is 2 and it maps to mono; every other value shows colour.
-            if (item.PrintTypeId == 2)
+            if (item.PrintTypeId == (int)MemoryCacheProviders.Enums.PrintType.Mono)
             {
                 MonoOption = true;
             }
@@ -189,10 +189,10 @@ namespace CyneTro.ViewModels
             //If user has selected MultiRecipient, the split page number
             //could never be more than MaxNumberOfSheetDuplex/MaxNumberOfSheetSimplex
 
-            if (DocumentRecipientTypeId == 2)
+            if (DocumentRecipientTypeId == (int)MemoryCacheProviders.Enums.DocumentRecipientType.MultiRecipientPerDocument)
             {
                 // With a simplex limit of 5, split values 1 to 5 pass, while null, 0 or 6 fail.
-                if (DocumentSideTypeId == 1)
+                if (DocumentSideTypeId == (int)MemoryCacheProviders.Enums.DocumentSideType.Single)
                 {
                     if (SplitNumber.HasValue == false || SplitNumber < 1 || SplitNumber > Config.MaxNumberOfSheetSimplex)
                     {
@@ -202,7 +202,7 @@ namespace CyneTro.ViewModels
 
                     }
                 }
-                else if (DocumentSideTypeId == 2)
+                else if (DocumentSideTypeId == (int)MemoryCacheProviders.Enums.DocumentSideType.Double)
                 {
                     if (SplitNumber.HasValue == false || SplitNumber < 1 || SplitNumber > Config.MaxNumberOfSheetDuplex)
                     {
