@@ -154,19 +154,20 @@ namespace Elnolix.PdfDriver.Common
                 request.Headers.Add(HttpRequestHeader.Authorization, auth);
             }
 
-            if (method == "POST")
-            {
-                request.ContentType = "application/json";
-                var str = JsonConvert.SerializeObject(postdataDic);
-                var bytes = Encoding.UTF8.GetBytes(str);
-                request.ContentLength = bytes.Length;
-                using (Stream os = request.GetRequestStream())
-                {
-                    os.Write(bytes, 0, bytes.Length);
-                }
-            }
             try
             {
+                if (method == "POST")
+                {
+                    request.ContentType = "application/json";
+                    var str = JsonConvert.SerializeObject(postdataDic);
+                    var bytes = Encoding.UTF8.GetBytes(str);
+                    request.ContentLength = bytes.Length;
+                    using (Stream os = request.GetRequestStream())
+                    {
+                        os.Write(bytes, 0, bytes.Length);
+                    }
+                }
+
                 using (var response = await request.GetResponseAsync())
                 {
                     // Set for any successful response, then replaced along with everything else by
@@ -217,20 +218,20 @@ namespace Elnolix.PdfDriver.Common
                 request.Headers.Add(HttpRequestHeader.Authorization, "bearer " + auth);
             }
 
-            if (method == "POST")
-            {
-                request.ContentType = "application/json";
-                var str = JsonConvert.SerializeObject(postdata, Formatting.Indented);
-                var bytes = Encoding.UTF8.GetBytes(str);
-                request.ContentLength = bytes.Length;
-                using (Stream os = request.GetRequestStream())
-                {
-                    os.Write(bytes, 0, bytes.Length);
-                }
-            }
-
             try
             {
+                if (method == "POST")
+                {
+                    request.ContentType = "application/json";
+                    var str = JsonConvert.SerializeObject(postdata, Formatting.Indented);
+                    var bytes = Encoding.UTF8.GetBytes(str);
+                    request.ContentLength = bytes.Length;
+                    using (Stream os = request.GetRequestStream())
+                    {
+                        os.Write(bytes, 0, bytes.Length);
+                    }
+                }
+
                 using (var response = await request.GetResponseAsync())
                 {
                     result.StatusCode = (int)((HttpWebResponse)response).StatusCode;
