@@ -201,14 +201,8 @@ namespace ElnoLix.BL.Managers
                 model.COGS_BRE = SetCogsBRE(postItemBase.BatchedDate.Value, postItemBase.BreTag);
                 model.COGS_DRE = SetCogsDRE(postItemBase.BatchedDate.Value, postItemBase.HasDRE);
                 model.COGS_Postage = SetCogsPostage(postItemBase.BatchedDate.Value, (Enums.DestinationCode?)postItemBase.DestinationCode, postItemBase.Weight, postItemBase.PostItemPostBatch, postItemBase.Envelope);
-                // Receives model.Envelope and the batch's HasDRE; the DRE part is then aligned with
-                // the item's own flag so it matches COGS_DRE.
-                model.COGS_Total = SetCogsToTal(postItemBase.BatchedDate.Value, model.COGS_Postage, model.Envelope, postItemBase.BreTag, postItemBase.PostItemPostBatch, model.COGS_Print, model.COGS_Paper);
-                if (model.COGS_Total.HasValue && postItemBase.HasDRE != postItemBase.PostItemPostBatch.HasDRE)
-                {
-                    var dreCost = GetCogsForDate(postItemBase.BatchedDate.Value).DRE.Value;
-                    model.COGS_Total += postItemBase.HasDRE ? dreCost : -dreCost;
-                }
+                // Receives model.Envelope and the item's own HasDRE, the flag COGS_DRE uses.
+                model.COGS_Total = SetCogsToTal(postItemBase.BatchedDate.Value, model.COGS_Postage, model.Envelope, postItemBase.BreTag, postItemBase.HasDRE, model.COGS_Print, model.COGS_Paper);
                 // Margin is computed from the total, so a missing COGS row for the batched day
                 // leaves both margin fields null.
                 model.MarginAmount = SetMarginAmount(model.COGS_Total, model.Cost);
@@ -339,7 +333,7 @@ namespace ElnoLix.BL.Managers
             return cost - cogsTotal;
         }
 
-        private decimal? SetCogsToTal(DateTime cogsDate, decimal? cogsPostage, string envelop, bool BreTag, PostBatchBase postBatch, decimal? printCost, decimal? cogsPaper)
+        private decimal? SetCogsToTal(DateTime cogsDate, decimal? cogsPostage, string envelop, bool BreTag, bool hasDRE, decimal? printCost, decimal? cogsPaper)
         {
             var cogs = GetCogsForDate(cogsDate);
 
@@ -359,7 +353,7 @@ namespace ElnoLix.BL.Managers
                 totalCost += printCost.Value;
             }
 
-            if (postBatch.HasDRE)
+            if (hasDRE)
             {
                 totalCost += cogs.DRE.Value;
             }
