@@ -44,18 +44,18 @@ namespace ElnoLix.BL.Managers
             file.SaveAs(path);
             try
             {
-            if (s3StorageManager.Store(path, savePath, documentLibraryBucketName))
-            {
-                DocumentLibrary newDocument = new DocumentLibrary
-                   { OriginalFilename = file.FileName, S3Filename = savePath, UserProfileId = userProfile.Id, OrganisationId = userProfile.OrganizationId };
+                if (s3StorageManager.Store(path, savePath, documentLibraryBucketName))
+                {
+                    DocumentLibrary newDocument = new DocumentLibrary
+                       { OriginalFilename = file.FileName, S3Filename = savePath, UserProfileId = userProfile.Id, OrganisationId = userProfile.OrganizationId };
 
-                // Save to the database.
-                DbContext.DocumentLibrary.Add(newDocument);
-                DbContext.SaveChanges();
+                    // Save to the database.
+                    DbContext.DocumentLibrary.Add(newDocument);
+                    DbContext.SaveChanges();
 
-                return newDocument.Id;
-            }
-            return null;
+                    return newDocument.Id;
+                }
+                return null;
             }
             finally
             {

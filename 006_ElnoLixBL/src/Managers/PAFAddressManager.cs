@@ -67,17 +67,17 @@ namespace ElnoLix.BL.Managers
             }
             try
             {
-            if (method == "POST")
-            {
-                String encodedData = postdata;
-                byte[] encodedDataAsBytes = System.Text.Encoding.UTF8.GetBytes(encodedData);
-                // ContentLength must match the byte count written below, or the request fails.
-                httpRequest.ContentLength = encodedDataAsBytes.Length;
-                httpRequest.ContentType = "application/x-www-form-urlencoded";
+                if (method == "POST")
+                {
+                    String encodedData = postdata;
+                    byte[] encodedDataAsBytes = System.Text.Encoding.UTF8.GetBytes(encodedData);
+                    // ContentLength must match the byte count written below, or the request fails.
+                    httpRequest.ContentLength = encodedDataAsBytes.Length;
+                    httpRequest.ContentType = "application/x-www-form-urlencoded";
 
-                using (Stream requestStream = httpRequest.GetRequestStream())
-                    requestStream.Write(encodedDataAsBytes, 0, encodedDataAsBytes.Length);
-            }
+                    using (Stream requestStream = httpRequest.GetRequestStream())
+                        requestStream.Write(encodedDataAsBytes, 0, encodedDataAsBytes.Length);
+                }
                 // A non-2xx status makes GetResponse throw, so it ends up in the catch with
                 // IsCallSuccess false.
                 var response = (HttpWebResponse)httpRequest.GetResponse();
