@@ -56,7 +56,7 @@ namespace ElnoLix.BL.Managers
         public void RecallItems(string[] selectedDataItems)
         {
             IEnumerable<int> decodedStr = selectedDataItems.Select(x => int.Parse(StringHelper.Base64Decode(x)));
-            IEnumerable<DataItem> items = GetDataItemsByIds(decodedStr);
+            IEnumerable<DataItem> items = GetDataItemsByIds(decodedStr).ToList();
             string bucketName = AmazonBucketName;
             
             foreach (DataItem dataItem in items)
@@ -64,6 +64,7 @@ namespace ElnoLix.BL.Managers
                 bool wasSuccessful = s3StorageManager.MoveFile(dataItem.PDFId, bucketName, amazonBucketNameError);
                 if(!wasSuccessful)
                 {
+                    DbContext.SaveChanges();
                     throw new ArgumentException("Unable to find DataItem " + dataItem.PDFId);
                 }
 
@@ -109,7 +110,7 @@ namespace ElnoLix.BL.Managers
                 }
                 
             }
-            query.Include(x => x.DocumentSubmission).Include(x => x.DocumentSubmission.DocumentSubmissionAttachments).Include(x => x.PostedByUserProfile)
+            query = query.Include(x => x.DocumentSubmission).Include(x => x.DocumentSubmission.DocumentSubmissionAttachments).Include(x => x.PostedByUserProfile)
                 .Include(x => x.ShateDetails);
 
             Paginator<DataItem> paginator = new Paginator<DataItem>(DbContext, page, numberOfItems, orderBy, isAcsending ? OrderDirection.Ascending : OrderDirection.Descending,
@@ -163,13 +164,13 @@ namespace ElnoLix.BL.Managers
             IQueryable<DataItem> ownedItems = DbContext.DataItems.Where(pi => pi.PostBatch.PostedByUserProfileId == userId && pi.MatchAndMergeStatus == status);
             IQueryable<DataItem> teamItems = DbContext.DataItems.Where(pi => pi.PostBatch.PostBox.IsTeamBox
                 && pi.PostBatch.PostBox.Teams.Any(t => t.Team.TeamMembers.Any(m => m.UserProfileId == userId && m.Permission.ViewItems))
-                && pi.MatchAndMergeStatus == MatchAndMergeStatuses.Processed);
+                && pi.MatchAndMergeStatus == status);
             return ownedItems.Union(teamItems);
         }
 
         public void RecallItemsByUrn(List<string> dataItemUrns)
         {
-            IQueryable<DataItem> items = GetDataItemsByUrn(dataItemUrns);
+            IEnumerable<DataItem> items = GetDataItemsByUrn(dataItemUrns).ToList();
             string bucketName = AmazonBucketName;
 
             foreach (DataItem dataItem in items)
@@ -177,6 +178,7 @@ namespace ElnoLix.BL.Managers
                 bool wasSuccessful = s3StorageManager.MoveFile(dataItem.PDFId, bucketName, amazonBucketNameError);
                 if (!wasSuccessful)
                 {
+                    DbContext.SaveChanges();
                     throw new ArgumentException("Unable to find DataItem " + dataItem.PDFId);
                 }
 

@@ -86,6 +86,7 @@ namespace ElnoLix.BL.Tests.Send
             Bucket("AmazonBucketNameError");
             var user = Poster();
             Put("AmazonBucketName", "d1.pdf", new byte[] { 1 });
+            Put("AmazonBucketName", "d2.pdf", new byte[] { 2 });
             var manager = new DataItemManager();
             DataItem Item(DataItemTypes type, string pdf) => manager.CreateDataItem(new DataItem { URN = "U" + pdf, PDFId = pdf, DataItemType = type, MatchAndMergeType = MatchAndMergeTypes.SecondaryFirst, MatchAndMergeStatus = MatchAndMergeStatuses.Pending, PostedByUserProfileId = user.Id, CreatedDate = DateTime.UtcNow });
             var primary = Item(DataItemTypes.Primary, "d1.pdf");
@@ -97,14 +98,44 @@ namespace ElnoLix.BL.Tests.Send
             Assert.Equal(new[] { primary.Id }, manager.GetPrimaryDataItemsByType(MatchAndMergeTypes.SecondaryFirst).Select(d => d.Id));
             Assert.Equal(new[] { secondary.Id }, manager.GetSecondaryDataItemsByType(MatchAndMergeTypes.SecondaryFirst).Select(d => d.Id));
             manager.SetPostItemId(primary.Id, post.Id);
-            manager.RecallItems(new[] { StringHelper.Base64Encode(primary.Id.ToString()) });
-            Assert.Throws<ArgumentException>(() => manager.RecallItemsByUrn(new List<string> { "Ud2.pdf" }));
+            var lost = Item(DataItemTypes.Primary, "d3.pdf");
+
+            // A file that can't be moved stops the recall; the items moved before it stay recalled.
+            Assert.Throws<ArgumentException>(() => manager.RecallItems(new[] { primary.Id, lost.Id }.Select(id => StringHelper.Base64Encode(id.ToString())).ToArray()));
+            Assert.Throws<ArgumentException>(() => new DataItemManager().RecallItemsByUrn(new List<string> { "Ud2.pdf", "Ud3.pdf" }));
 
             var item = Db.DataItems.AsNoTracking().Single(d => d.Id == primary.Id);
             Assert.Equal((MatchAndMergeStatuses.Recall, (int?)post.Id), (item.MatchAndMergeStatus, item.PostItemId));
-            Assert.Equal(new[] { "d1.pdf" }, Keys("AmazonBucketNameError"));
+            Assert.Equal(new[] { MatchAndMergeStatuses.Recall, MatchAndMergeStatuses.Pending }, Db.DataItems.AsNoTracking().Where(d => d.Id != primary.Id).OrderBy(d => d.Id).ToList().Select(d => d.MatchAndMergeStatus).ToArray());
+            Assert.Equal(new[] { "d1.pdf", "d2.pdf" }, Keys("AmazonBucketNameError"));
             Assert.Equal("42", extracted.GetPostItemExtractedDataByDataItemId(primary.Id).Value);
             Assert.Equal("Account", extracted.GetPostItemExtractedDataByPostItemIds(new List<int> { post.Id }).Single().FieldName);
+        }
+
+        [Fact]
+        public void AUsersDataItemPageHoldsTheTeamItemsOfTheStatusAskedForWithTheirPoster()
+        {
+            var kim = Poster(email: "kim@acme.test");
+            var lou = AddUser(Db.Organizations.Single(), "lou@acme.test");
+            var box = AddPostbox(lou, "Team", p => p.IsTeamBox = true);
+            var teams = new TeamManager();
+            var team = teams.CreateTeam(new Team { Name = "Post room", OrganizationId = kim.OrganizationId });
+            teams.AddDeleteTeamMembers(team, new[] { kim.Id }, true, false, lou.Id);
+            teams.SavePostboxTeams(box.Id, new[] { team });
+            void Item(string pdf, UserProfile by, MatchAndMergeStatuses status, PostBox postbox = null) => Save(new DataItem
+            {
+                URN = "U" + pdf, PDFId = pdf, MatchAndMergeStatus = status, PostedByUserProfileId = by.Id, CreatedDate = DateTime.UtcNow,
+                PostBatch = new PostBatch { BatchIdFromClient = Guid.NewGuid(), PostedByUserProfileId = by.Id, PostBoxId = postbox?.Id, SubmittedDate = DateTime.UtcNow }
+            });
+            Item("own.pdf", kim, MatchAndMergeStatuses.Recall);
+            Item("team.pdf", lou, MatchAndMergeStatuses.Recall, box);
+            Item("team-processed.pdf", lou, MatchAndMergeStatuses.Processed, box);
+            var manager = new DataItemManager();
+
+            var page = manager.GetDataItemsPaginated(manager.DbContext.UserProfiles.Find(kim.Id), false, 1, 10, "Id", true, new Dictionary<string, object> { { "MatchAndMergeStatus", (int)MatchAndMergeStatuses.Recall } });
+
+            Assert.Equal(new[] { "own.pdf", "team.pdf" }, page.Items.Select(d => d.PDFId));
+            Assert.True(manager.DbContext.Entry(page.Items[1]).Reference(d => d.PostedByUserProfile).IsLoaded);
         }
 
         [Fact]
