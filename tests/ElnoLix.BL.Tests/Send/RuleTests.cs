@@ -129,6 +129,16 @@ namespace ElnoLix.BL.Tests.Send
         }
 
         [Fact]
+        public void ATimeTriggerGivenToTheMinuteHoldsForThatWholeMinute()
+        {
+            Poster();
+            while (DateTime.UtcNow.Second >= 50) System.Threading.Thread.Sleep(1000);
+            Rule(LogicalOperators.AND, new[] { When(4, OperatorsType.Equals, DateTime.UtcNow.ToString("HH:mm")) }, Action(RuleTypes.SetPrintToColour));
+
+            Assert.True(Run<PreProcessingRuleBase>(Pdf("a")).Color);
+        }
+
+        [Fact]
         public void AnOrRuleNeedsOneTriggerAndItemsMadeFromDataItemsGetNoRules()
         {
             Poster();

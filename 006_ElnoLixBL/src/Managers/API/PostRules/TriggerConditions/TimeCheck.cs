@@ -27,13 +27,17 @@ namespace ElnoLix.BL.Managers.API.PostRules.TriggerConditions
             if (!TimeSpan.TryParse(triggerCondition.Text, out time))
                 return false;
 
-            // Compared with the current UTC time of day, which carries sub-second ticks.
+            // Compared with the current UTC time of day. For equality it is cut to the unit the
+            // text is given in (minutes for "14:30", seconds for "14:30:15"), so the condition
+            // holds for that whole minute or second.
+            var unit = triggerCondition.Text.Split(':').Length > 2 ? TimeSpan.TicksPerSecond : TimeSpan.TicksPerMinute;
+            var now = new TimeSpan(DateTime.UtcNow.TimeOfDay.Ticks / unit * unit);
             switch (triggerCondition.OperatorId)
             {
                 case (int)OperatorsType.Equals:
-                    return DateTime.UtcNow.TimeOfDay == time;
+                    return now == time;
                 case (int)OperatorsType.IsNotEqualTo:
-                    return DateTime.UtcNow.TimeOfDay != time;
+                    return now != time;
                 case (int)OperatorsType.IsGreaterThan:
                     return DateTime.UtcNow.TimeOfDay > time;
                 case (int)OperatorsType.IsGreaterThanOrEqualTo:
