@@ -35,9 +35,9 @@ namespace ElnoLix.BL.Factories
                 case (int)RuleType.AddPostageClass2:
                     return new SetPostageSecondClass(); 
                 case (int)RuleType.AddPrintDuplex:
-                    return new SetPrintSimplex(); ;
-                case (int)RuleType.AddPrintSimplex:
                     return new SetPrintDuplex(); ;
+                case (int)RuleType.AddPrintSimplex:
+                    return new SetPrintSimplex(); ;
                 case (int)RuleType.AddPrintMono:
                     return new SetPrintMono(); 
                 case (int)RuleType.AddPrintColor:

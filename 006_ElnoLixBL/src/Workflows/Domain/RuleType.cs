@@ -4,8 +4,7 @@ namespace ElnoLix.BL.Workflows.Domain
 {
     /// <summary>
     /// Document rule types (a rule action's RuleTypeId) under the names the rule factory uses; the
-    /// numbers are the stored ones of <see cref="RuleTypes"/>. The print-side names are the
-    /// factory's: AddPrintDuplex is the single-sided rule it answers with SetPrintSimplex.
+    /// numbers are the stored ones of <see cref="RuleTypes"/>.
     /// </summary>
     public enum RuleType
     {
@@ -19,8 +18,8 @@ namespace ElnoLix.BL.Workflows.Domain
         AddWhiteZone = RuleTypes.SetWhitezone,
         AddPrintMono = RuleTypes.SetPrintToBlack,
         AddPrintColor = RuleTypes.SetPrintToColour,
-        AddPrintDuplex = RuleTypes.SetPrintingToOneSided,
-        AddPrintSimplex = RuleTypes.SetPrintingToTwoSided,
+        AddPrintDuplex = RuleTypes.SetPrintingToTwoSided,
+        AddPrintSimplex = RuleTypes.SetPrintingToOneSided,
         AddPostageClass2 = RuleTypes.SetPostageToSecondClass,
         AddPostageClass1 = RuleTypes.SetPostageToFirstClass,
         BypassPreSorting = RuleTypes.SetBypassPostTray,
