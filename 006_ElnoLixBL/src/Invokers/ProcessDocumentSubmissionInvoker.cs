@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading.Tasks;
 using Amazon.Lambda;
 using Amazon.Lambda.Model;
 using Amazon.StepFunctions;
@@ -492,8 +493,9 @@ namespace ElnoLix.BL.Invokers
                 _logger.LogInfo($"ProcessDocumentSubmission invoke started. DocumentSubmissionId: {documentSubmission.Id}, StatusId: {documentSubmission.StatusId}");
                 // create lambda request
                 var request = CreateInvokeRequest(parameters);
-                // invoke lambda
-                _amazonLambdaClient.InvokeAsync(request);
+                // invoke lambda; it is not awaited, so a failed invocation is logged when it ends
+                _amazonLambdaClient.InvokeAsync(request).ContinueWith(t => _logger.LogError($"Error while invoking processing document submission {documentSubmission.Id}.", t.Exception),
+                    TaskContinuationOptions.OnlyOnFaulted);
 
                 var updatedDocumentSubmission = _documentSubmissionManager.GetById(documentSubmission.Id);
 
