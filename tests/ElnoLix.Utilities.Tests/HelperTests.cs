@@ -17,6 +17,7 @@ namespace ElnoLix.Utilities.Tests
             Assert.Equal(string.Empty, ((PostageTypes)99).DisplayName());
             Assert.Equal("Email to Letter", SplitTypes.EmailAndLetter.ToDescription());
             Assert.Equal("Trial ending in 1 day", CustomNotificationEmailType.TrialEnding1Day.ToDescription());
+            Assert.Equal("Account number", EmailNotificationFields.AccountNumber.ToDescription());
             // One name per value: with two, Mono gives either name (and its attributes) for the value.
             Assert.Empty(typeof(PostageTypes).Assembly.GetTypes().Where(t => t.IsEnum && Enum.GetNames(t).Length != Enum.GetValues(t).Cast<object>().Distinct().Count()).Select(t => t.Name));
         }

@@ -16,10 +16,10 @@ namespace ElnoLix.Utilities.Enums
         /// </summary>
         [Description("Account name")]
         [NotificationField("[account-name]")]
-        AccountNumber,
+        AccountName,
         [Description("Account number")]
         [NotificationField("[account-number]")]
-        AccountName,
+        AccountNumber,
         [Description("Sender's first name")]
         [NotificationField("[user-firstname]")]
         FirstName,
