@@ -181,6 +181,20 @@ namespace CyneTro.Tests
             Assert.Equal("%PDF-1.4 letter", File.ReadAllText(Uploaded("11", "1-letter.pdf")));
             Assert.Single(Directory.GetFiles(UserFolder("_Originals"), "letter-*.pdf"));
             Assert.Empty(Directory.GetFiles(UserFolder("Letters")));
+
+            // A file still being written is moved whole, once the writer lets it go.
+            string partial = Path.Combine(UserFolder("Letters"), "partial.pdf"), moved = Path.Combine(folder, "partial.pdf");
+            Task<bool> move;
+            using (var writer = new FileStream(partial, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+            {
+                writer.Write(new byte[] { 1 }, 0, 1);
+                writer.Flush();
+                move = Task.Run(() => new FolderManager().MoveFile(partial, moved, out _));
+                Thread.Sleep(1500);
+                writer.Write(new byte[] { 2 }, 0, 1);
+            }
+            Assert.True(move.Result);
+            Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(moved));
         }
 
         [Fact]

@@ -154,18 +154,17 @@ namespace CyneTro.BL
                     return false;
                 }
 
-                // The copy runs before the in-use wait, so the destination can be written while
-                // the source is still held open; only the delete waits. File.Copy without
-                // overwrite throws if the destination already exists, and the source is then left
-                // in place.
-                File.Copy(sourcePath, destinationPath);
-
                 // Polls without a timeout: if the file never becomes free, this call blocks the
                 // calling thread indefinitely, sleeping WaitSec between checks.
                 while (FileHelper.IsFileInUse(sourcePath))
                 {
                     Thread.Sleep(WaitSec);
                 }
+
+                // The copy runs once the source is free, so a file still being written is not
+                // copied in part. File.Copy without overwrite throws if the destination already
+                // exists, and the source is then left in place.
+                File.Copy(sourcePath, destinationPath);
 
                 File.Delete(sourcePath);
             }
