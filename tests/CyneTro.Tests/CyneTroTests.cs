@@ -237,7 +237,8 @@ namespace CyneTro.Tests
                 var batch = Guid.NewGuid();
                 Directory.CreateDirectory(Path.Combine(Setting.DataDirectory, "_Processing", batch.ToString()));
                 File.WriteAllText(Path.Combine(Setting.DataDirectory, "_Processing", batch.ToString(), name), "%PDF-1.4 " + name);
-                Run(() => history.AddAsync(new PostHistory { BatchId = batch, OriginalFileName = name, WorkflowId = 1, IsUploadStarted = started }));
+                // The record's positional id (2) now stands for another postbox than the one it was made for.
+                Run(() => history.AddAsync(new PostHistory { BatchId = batch, OriginalFileName = name, WorkflowId = 2, Workflow = new WorkflowGridDataModel { PostboxId = "11" }, IsUploadStarted = started }));
             }
 
             Run(() => new InterruptionHandlingJob().Execute(null));

@@ -424,10 +424,10 @@ namespace CyneTro.BL
                     var uploadNotStartedBatchDirectory = PathHelper.GetFloderPath("_Processing", uploadNotStarted.BatchId.ToString());
                     var originalLeftFilePath = Path.Combine(uploadNotStartedBatchDirectory, uploadNotStarted.OriginalFileName);
 
-                    // The workflow is looked up by its positional id in the current list. If no
-                    // postbox holds that position any more, the leftover is archived instead of
-                    // uploaded.
-                    uploadNotStarted.Workflow = GetWorkflowModelById(uploadNotStarted.WorkflowId);
+                    // The workflow is looked up by the postbox of the one stored with the record,
+                    // since positional ids change when the list does. If that postbox is no longer
+                    // listed, the leftover is archived instead of uploaded.
+                    uploadNotStarted.Workflow = workflowList.FirstOrDefault(wf => wf.PostboxId == uploadNotStarted.Workflow?.PostboxId);
                     if (uploadNotStarted.Workflow == null)
                     {
                         await MoveOriginalAndRemoveBatchDirectory(uploadNotStarted, originalLeftFilePath, uploadNotStartedBatchDirectory);
@@ -444,6 +444,7 @@ namespace CyneTro.BL
                             {
                                 BatchId = info.BatchId,
                                 WorkflowId = info.Workflow.Id,
+                                Workflow = info.Workflow,
                                 OriginalFileName = info.OrifinalFileNameWithExtension,
                                 FailedCount = 0,
                                 TotalItems = 0,
