@@ -8,7 +8,9 @@ namespace CyneTro.MemoryCacheProviders
         public enum DeliveryType
         {
             FirstClass = 1,
-            SecondClass = 2
+            SecondClass = 2,
+            Priority = 3,
+            Eco = 4
         }
 
         public enum DocumentRecipientType

@@ -32,9 +32,9 @@ namespace CyneTro.ViewModels
                 ColourOption = true;
             }
 
-            // Each class flag follows its permission. Only first and second class feed
-            // DeliveryTypeId, with first class ahead, so a user allowed both starts on first
-            // class. A user allowed neither starts at 0 and cannot save until one is chosen.
+            // Each class flag follows its permission. DeliveryTypeId takes the first set flag in
+            // the order first, second, priority, eco, so a user allowed several starts on the
+            // first of them. A user allowed none starts at 0 and cannot save until one is chosen.
             SecondClassOption = this.CanPrintSecondClass;
 
             FirstClassOption = this.CanPrintFirstClass;

@@ -39,11 +39,19 @@ namespace CyneTro.ViewModels
                 SplitNumber = item.SplitPageCount.Value;
             }
 
-            // Each pair gets exactly one flag set. Any stored value other than the one tested
+            // Each group gets exactly one flag set. Any stored value other than the ones tested
             // falls to the second option.
             if (item.DeliveryTypeId == (int)MemoryCacheProviders.Enums.DeliveryType.FirstClass)
             {
                 FirstClassOption = true;
+            }
+            else if (item.DeliveryTypeId == (int)MemoryCacheProviders.Enums.DeliveryType.Priority)
+            {
+                PriorityClassOption = true;
+            }
+            else if (item.DeliveryTypeId == (int)MemoryCacheProviders.Enums.DeliveryType.Eco)
+            {
+                EcoClassOption = true;
             }
             else
             {

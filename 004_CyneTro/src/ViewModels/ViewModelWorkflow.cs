@@ -346,8 +346,8 @@ namespace CyneTro.ViewModels
         public ConfigurationModel Config { get; set; }
 
         /// <summary>
-        /// Only the first and second class flags feed this id. First class wins when both are set,
-        /// and if neither is set the result is 0.
+        /// Each class flag gives its own id, in the order first, second, priority, eco, so the
+        /// first set flag wins; if none is set the result is 0.
         /// </summary>
         public int DeliveryTypeId
         {
@@ -361,6 +361,16 @@ namespace CyneTro.ViewModels
                 if (SecondClassOption)
                 {
                     return (int)DeliveryType.SecondClass;
+                }
+
+                if (PriorityClassOption)
+                {
+                    return (int)DeliveryType.Priority;
+                }
+
+                if (EcoClassOption)
+                {
+                    return (int)DeliveryType.Eco;
                 }
 
                 return 0;
